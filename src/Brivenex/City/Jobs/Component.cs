@@ -1,0 +1,62 @@
+namespace Brivenex.City.Jobs
+{
+    /// <summary>
+    /// Groups are numbered in one run, so adding a member shifts every later group:
+    /// INFRASTRUCTURE_ANY is 15, SUMMON_TRAILER 36.
+    /// </summary>
+    public enum Component
+    {
+        //STRUCTURE
+        STRUCTURE_ANY,
+        /// <summary>
+        /// STRUCTURE_HOUSE through STRUCTURE_PARK follow StructureType's order, one higher:
+        /// STRUCTURE_HOUSE is 1, StructureType.HOUSE is 0.
+        /// </summary>
+        STRUCTURE_HOUSE,
+        STRUCTURE_GROCERY_STORE,
+        STRUCTURE_DEPARTMENT_STORE,
+        STRUCTURE_POLICE_STATION,
+        STRUCTURE_FIRE_STATION,
+        STRUCTURE_HOSPITAL,
+        STRUCTURE_RECYCLING_PLANT,
+        STRUCTURE_RESTAURANT,
+        STRUCTURE_ENTERTAINMENT,
+        STRUCTURE_SALON,
+        STRUCTURE_SCHOOL,
+        STRUCTURE_PARK,
+        STRUCTURE_STORIES,
+        STRUCTURE_VALUE,
+
+        //INFRASTRUCTURE
+        INFRASTRUCTURE_ANY,
+        INFRASTRUCTURE_SIDEWALK,
+        INFRASTRUCTURE_ROAD,
+        INFRASTRUCTURE_ROAD_PIECE,
+        INFRASTRUCTURE_ROAD_INTERSECTION,
+
+        //DECORATION
+        DECORATION_ANY,
+        DECORATION_NATURE,
+        DECORATION_NATURE_AXE,
+        DECORATION_NATURE_PICKAXE,
+        DECORATION_TOWN_ITEM,
+        DECORATION_TOWN_LIGHT,
+        DECORATION_TRAFFIC_CONTROL,
+
+        //POPULATION
+        POPULATION_COUNT,
+        POPULATION_TOTAL,
+        POPULATION_HAPPINESS,
+
+        //CUSTOMIZATION
+        CUSTOMIZATION_BUILDTEAM_LEVEL_INCREASE,
+        CUSTOMIZATION_BUILDTEAM_LEVEL_VALUE,
+        CUSTOMIZATION_CHARACTER,
+
+        TERRAFORM_DIG,
+        TERRAFORM_RAISE,
+        TERRAFORM_REPLACE,
+
+        SUMMON_TRAILER
+    }
+}

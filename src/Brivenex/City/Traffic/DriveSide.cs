@@ -1,0 +1,11 @@
+namespace Brivenex.City.Traffic
+{
+    /// <summary>
+    /// RIGHT is 0, the value of an unset field.
+    /// </summary>
+    public enum DriveSide
+    {
+        RIGHT,
+        LEFT
+    }
+}

@@ -1,0 +1,14 @@
+namespace Brivenex.Trailer
+{
+    /// <summary>
+    /// NONE is 0, the value of an unset field.
+    /// </summary>
+    public enum State
+    {
+        NONE,
+        BUILD_TEAM,
+        ENTRY,
+        DESK,
+        WARDROBE
+    }
+}

@@ -1,0 +1,15 @@
+using UnityEngine;
+
+namespace Brivenex.UserInterface
+{
+    /// <summary>
+    /// None is 0 and separate from Center (2).
+    /// </summary>
+    public enum ScreenHorizontal
+    {
+        None,
+        Left,
+        Center,
+        Right
+    }
+}

@@ -8,7 +8,6 @@ using System;
 
 using TerrainEngine;
 using TerrainEngine.ConstructionKit;
-using Pathfinding;
 
 
 /// <summary>
@@ -632,8 +631,8 @@ public class CKChunkProcessor : IBlockProcessor
         this.ModifiedChunks.Clear();
 
 
-        ConstructionKit.CKFlushAction UndoAction = null;
-        if (AddToUndoManager && UndoRedoProcessor.Instance != null) UndoAction = new ConstructionKit.CKFlushAction(this);
+        CKFlushAction UndoAction = null;
+        if (AddToUndoManager && UndoRedoProcessor.Instance != null) UndoAction = new CKFlushAction(this);
 
 
         byte Type = 0, Texture = 0, Rotation = 0;

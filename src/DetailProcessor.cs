@@ -30,7 +30,7 @@ public class DetailProcessor : IViewableProcessor
 
     public List<MaterialProperties> MaterialsProperties = new List<MaterialProperties>(5);
 
-    public PoolInfoRef TempDetailsDataInfo = null;
+    public PoolInfoRef TempDetailsDataInfo;
 
     /// <summary>
     /// Access to Details Objects
@@ -1034,7 +1034,7 @@ public class DetailProcessor : IViewableProcessor
 		ProcessorVoxelChangeType ModifyType = Point.ModifyType;
 		switch(ModifyType)
 		{
-			case ProcessorVoxelChangeType.Change:
+			case ProcessorVoxelChangeType.SET:
 				{
 					byte Type = Data.GetByte(Point.x, Point.y, Point.z);
 					// The same +1 offset applies, so detail 0 is stored as 1.

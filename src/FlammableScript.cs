@@ -104,7 +104,7 @@ public class FlammableScript : MonoBehaviour
 		// so the voxel burns once.
 		for (int i = TObject.CurrentBlock.Voxels.Customs.Count - 1; i >= 0; i--)
 		{
-			ICustomType Data = TObject.CurrentBlock.Voxels.Customs.array[i];
+			ICustomTerrainData Data = TObject.CurrentBlock.Voxels.Customs.array[i];
 			if (Data is SimpleTypeDatas)
 			{
 				byte Type = Data.GetByte(TObject.LocalVoxel.x, TObject.LocalVoxel.y, TObject.LocalVoxel.z);
@@ -138,7 +138,7 @@ public class FlammableScript : MonoBehaviour
 		}
 		for (int i = TObject.CurrentBlock.Voxels.Customs.Count - 1; i >= 0; i--)
 		{
-			ICustomType Data = TObject.CurrentBlock.Voxels.Customs.array[i];
+			ICustomTerrainData Data = TObject.CurrentBlock.Voxels.Customs.array[i];
 			if (Data is SimpleTypeDatas)
 			{
 				// Each of the 26 neighbours has a 50% chance of being skipped.
@@ -194,7 +194,7 @@ public class FlammableScript : MonoBehaviour
 			return false;
 		for (int i = Block.Voxels.Customs.Count - 1; i >= 0; i--)
 		{
-			ICustomType Data = Block.Voxels.Customs.array[i];
+			ICustomTerrainData Data = Block.Voxels.Customs.array[i];
 			if (Data is SimpleTypeDatas)
 			{
 				byte Type = Data.GetByte(x, y, z);

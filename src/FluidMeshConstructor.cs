@@ -1,5 +1,6 @@
 using System;
 using UnityEngine;
+using TerrainEngine;
 
 /// <summary>
 /// The base hooks do nothing, and GenerateMesh returns null until a subclass overrides it.

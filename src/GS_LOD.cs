@@ -109,12 +109,12 @@ public class GS_LOD : IGameObjectSpawnScript
         return false;
     }
 
-    public virtual void Active(GS_LODSwitcher Switcher, float Range)
+    public override void Active(GS_LODSwitcher Switcher, float Range)
     {
         State = true;
     }
 
-    public virtual void Disable(GS_LODSwitcher Switcher)
+    public override void Disable(GS_LODSwitcher Switcher)
     {
         State = false;
     }

@@ -280,7 +280,7 @@ public class GameObjectProcessor : IBlockProcessor
                             Info.y = (ushort)(P.y + y * GameObjectDatas.VoxelPerChunk);
                             Info.z = (ushort)(P.z + z * GameObjectDatas.VoxelPerChunk);
                             Info.MaxDrawDistance = GO.MaxDrawDistance;
-                            Info.WorldPosition = (GO.HeightSide == HeightSideChoice.Ground ?
+                            Info.WorldPosition = (GO.HeightSide == HeightSides.BOTTOM ?
                                 Block.GetWorldPosition(Info.x, Info.y, Info.z, GO.AutoAlignToGround)
                                 : Block.GetTopWorldPosition(Info.x, Info.y, Info.z, GO.AutoAlignToGround));
                             Info.WorldPosition.y += GO.YOffset;
@@ -997,7 +997,7 @@ public class GameObjectProcessor : IBlockProcessor
                 {
                     Obj = null;
                     LODScript = null;
-                    if (LInfo.Type == LodTypes.OBJECT)
+                    if (LInfo.Type == LodTypes.GAMEOBJECT)
                     {
                         Obj = Instantiate(LInfo.LodObject) as GameObject;
                         SubScripts.AddRange(Obj.GetComponentsInChildren<IGameObjectSpawnScript>());

@@ -31,8 +31,6 @@ public class GrassProcessor : IViewableProcessor
 
     public string NormalPropertyName = "_BumpMap";
     public FilterMode Filter = FilterMode.Trilinear;
-    [System.NonSerialized]
-    public List<TerrainChunkRef> ModifiedChunks = new List<TerrainChunkRef>();
     private PoolInfoRef GrassPool;
 
     public GrassInfo GetInfo(string Name)
@@ -1297,7 +1295,7 @@ public class GrassProcessor : IViewableProcessor
     {
         if (Terrain.Script == null) return;
 
-        ITerrainScript.SubScriptsContainer Container = Terrain.Script.GetContainer(InternalDataName.GetHashCode());
+        ITerrainScript.SubScriptsContainer Container = Terrain.Script.GetContainer(InternalDataName.GetHashCode(), false);
 
         if (Container == null) return;
 

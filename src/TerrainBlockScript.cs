@@ -1,6 +1,5 @@
 using System;
 using TerrainEngine;
-using TerrainEngine.Deform;
 using TerrainEngine.ConstructionKit;
 using UnityEngine;
 using Type = System.Type;

@@ -1,7 +1,6 @@
 using TerrainEngine;
 using UnityEngine;
 using Pathfinding;
-using TerrainEngine.Deform;
 
 public class TerrainSphereTool : MonoBehaviour
 {

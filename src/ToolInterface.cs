@@ -7,7 +7,6 @@ using Random = UnityEngine.Random;
 using TerrainEngine;
 using TerrainEngine.ConstructionKit;
 using UnityEngine.SceneManagement;
-using TerrainEngine.Management;
 
 /// <summary>
 /// Drives the building editor. It raycasts the cursor onto the voxel grid, picks the active

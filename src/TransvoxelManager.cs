@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using TerrainEngine;
-using TerrainBuilder;
 using UnityEngine;
 
 /// <summary>

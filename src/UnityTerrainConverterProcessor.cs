@@ -1,4 +1,5 @@
 using UnityEngine;
+using TerrainEngine;
 
 /// <summary>
 /// Unity terraintool Converter

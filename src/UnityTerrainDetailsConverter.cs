@@ -179,7 +179,7 @@ public class UnityTerrainDetailsConverter : DetailProcessor
 
                  // TypeIndex advances in the z loop header even on continue, so it stays equal to
                  // x * size + z.
-                 y = (int)Block.HeightMap.GetHeight(TypeIndex);
+                 y = (int)Block.HeightMap.GetLocalHeight(OffsetX + x, OffsetZ + z);
                 // Columns at height 0 or below, or at or above the block top, get no detail.
                 if (y <= 0 || y >= Block.VoxelsPerAxis)
                     continue;

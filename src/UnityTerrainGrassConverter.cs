@@ -180,7 +180,7 @@ public class UnityTerrainGrassConverter : GrassProcessor
 
                 // TypeIndex advances in the z loop header even on continue, so it stays equal to x
                 // * size + z.
-                y = (int)Block.HeightMap.GetHeight(TypeIndex);
+                y = (int)Block.HeightMap.GetLocalHeight(OffsetX + x, OffsetZ + z);
                 if (y <= 0 || y >= Block.VoxelsPerAxis)
                     continue;
 

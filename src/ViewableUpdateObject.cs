@@ -20,7 +20,7 @@ public class ViewableUpdateObject : IAction
         this.Position = Position;
         this.LOD = LOD;
     }
-    public override bool Execute(ActionThread Thread)
+    public override bool OnExecute(ActionThread Thread)
     {
         // Walks DrawChunkCount chunks from the local chunk, calling the LOD's activation delegate.
         TerrainChunk.GetChunksIteration(Block, CurrentLocalChunk.x, CurrentLocalChunk.y, CurrentLocalChunk.z, Position, LOD.DrawChunkCount, LOD.ActiveChunkDelegate, false, (byte)Processor.Resolution);

@@ -191,11 +191,11 @@ public class Voxel2DModifyTool : MonoBehaviour {
         List<TerrainEngine.VoxelFlush> Flushs = (List<TerrainEngine.VoxelFlush>)Data;
         foreach (TerrainEngine.VoxelFlush Flush in Flushs)
         {
-            if (Flush.OldType != VoxelTypes.EMPTY && Flush.NewType == VoxelTypes.EMPTY)
+            if (Flush.OldType != (byte)VoxelTypes.EMPTY && Flush.NewType == (byte)VoxelTypes.EMPTY)
             {
                 Items[Flush.OldType]++;
             }
-            else if (Flush.OldType == VoxelTypes.EMPTY && Flush.NewType != VoxelTypes.EMPTY)
+            else if (Flush.OldType == (byte)VoxelTypes.EMPTY && Flush.NewType != (byte)VoxelTypes.EMPTY)
             {
                 if (Items[Flush.NewType] > 0)
                     Items[Flush.NewType]--;

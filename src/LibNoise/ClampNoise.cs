@@ -55,7 +55,7 @@ namespace LibNoise
 			}
 			return ret;
 		}
-		public override double GetValue (double x, double z, LibNoise.BiomeData Modules)
+		public override double GetValue (double x, double z, BiomeData Modules)
 		{
 			double ret = Input.GetValue(x,z,Modules);
 			if(ret >= Middle-Size && ret <= Middle+Size)
@@ -109,7 +109,7 @@ namespace LibNoise
 			return ret;
 		}
 		
-		public override double GetValue (double x, double y, double z, LibNoise.BiomeData Modules)
+		public override double GetValue (double x, double y, double z, BiomeData Modules)
 		{
 			double ret = Input.GetValue(x,y,z,Modules);
 			if(ret >= Middle-Size && ret <= Middle+Size)

@@ -21,7 +21,7 @@ public class Erode1PostProcess : LibNoise.IPostProcess
 	/// rain_freq must be nonzero, or the modulo throws DivideByZeroException. With iterations ≤ 0
 	/// only base.Process runs.
 	/// </summary>
-	public override void Process (LibNoise.BiomeData Biomes, TerrainEngine.HeightMapContainer Container)
+	public override void Process (BiomeData Biomes, TerrainEngine.HeightMapContainer Container)
 	{
 		base.Process (Biomes, Container);
 

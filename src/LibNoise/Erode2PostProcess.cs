@@ -16,7 +16,7 @@ public class Erode2PostProcess : LibNoise.IPostProcess
 	{
 	}
 
-	public override void Process (LibNoise.BiomeData Biomes, TerrainEngine.HeightMapContainer Container)
+	public override void Process (BiomeData Biomes, TerrainEngine.HeightMapContainer Container)
 	{
 		base.Process (Biomes, Container);
 

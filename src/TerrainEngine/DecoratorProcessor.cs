@@ -48,7 +48,7 @@ namespace TerrainEngine
             this.Blocks = new System.Collections.Generic.List<TerrainEngine.ITerrainBlock>();
         }
 
-        public override void OnInitManager(TerrainEngine.TerrainManager Manager)
+        public override void OnInitManager(TerrainManager Manager)
         {
             base.OnInitManager(Manager);
             this.InitOctree(Manager.Informations);
@@ -118,7 +118,7 @@ namespace TerrainEngine
         {
             // The list is reused across calls, so it is cleared before the container fills it.
             this.Blocks.Clear();
-            TerrainEngine.TerrainManager.Instance.Container.GetBlocksByDistance(this.Blocks, this.CurrentPosition);
+            TerrainManager.Instance.Container.GetBlocksByDistance(this.Blocks, this.CurrentPosition);
             TerrainEngine.ITerrainBlock b = null;
             for (System.Int32 i = 0; i < this.Blocks.Count; i++)
             {

@@ -3,7 +3,6 @@ using System;
 using System.Threading;
 
 using UnityEngine;
-using Dark;
 
 namespace TerrainEngine
 {

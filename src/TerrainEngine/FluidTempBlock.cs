@@ -190,7 +190,7 @@ namespace TerrainEngine
 				// Maps the level into 0.5..1.0 as 0.5 + V/Max*0.5. Half full gives 0.75 and full
 				// gives 1.0. A written liquid cell therefore stays at or above the 0.5 cut that
 				// Init uses.
-				this.Block.Voxels.SetTypeAndVolume((int)this.x, (int)this.y, (int)this.z, this.ChunkId, this.FlattenVoxel, (int)this.Type, 0.5f + (float)this.Volume / (float)FluidData.MaxVolume * 0.5f);
+				this.Block.Voxels.SetTypeAndVolume((int)this.x, (int)this.y, (int)this.z, this.ChunkId, this.FlattenVoxel, this.Type, 0.5f + (float)this.Volume / (float)FluidData.MaxVolume * 0.5f);
 			}
 			return true;
 		}

@@ -226,7 +226,7 @@ public class ModifyToolV2 : ITerrainModifier
     }
     private void OnGUI()
     {
-        if (TerrainManager.Instance == null || TerrainManager.Instance.State <= World.State.LoadingChunks)
+        if (TerrainManager.Instance == null || TerrainManager.Instance.State <= TerrainManager.LoadingStates.STARTED)
         {
             return;
         }

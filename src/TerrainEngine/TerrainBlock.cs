@@ -5,7 +5,6 @@ using System.Threading;
 
 using UnityEngine;
 
-using TerrainEngine.MarchingCubes;
 using Pathfinding;
 
 namespace TerrainEngine

@@ -1,4 +1,3 @@
-using TerrainBuilder;
 using TerrainEngine;
 using UnityEngine;
 

@@ -60,7 +60,7 @@ namespace TerrainEngine
 				for(x = 1;x < SizeX-1;x++)
 				{
 					//Draw Air
-					if(j == 0 && Data[x,y].Type == VoxelTypes.EMPTY)
+					if(j == 0 && Data[x,y].Type == (byte)VoxelTypes.EMPTY)
 					{
 						Data[x,y].Light = 255;
 						foreach(Vector2 Dir in Voxel2DHelper.CheckDirections)
@@ -70,7 +70,7 @@ namespace TerrainEngine
 						}
 						continue;
 					}
-					if(j != 0 && Data[x,y].Type != VoxelTypes.EMPTY && Data[x,y].Light != 255)
+					if(j != 0 && Data[x,y].Type != (byte)VoxelTypes.EMPTY && Data[x,y].Light != 255)
 					{
 						byte Max = 0;
 						foreach(Vector2 Dir in Voxel2DHelper.CheckDirections)

@@ -86,7 +86,7 @@ namespace TerrainEngine
 		{
 			if(Info == null)
 				return false;
-			if(TypeAffinityId != VoxelTypes.EMPTY || Info.TypeAffinityId != VoxelTypes.EMPTY)
+			if(TypeAffinityId != (byte)VoxelTypes.EMPTY || Info.TypeAffinityId != (byte)VoxelTypes.EMPTY)
 			{
 				if(TypeAffinityId == Info.Type || Info.TypeAffinityId == Type)
 					return true;

@@ -152,7 +152,7 @@ namespace TerrainEngine
                 for (int zz = ChunkWorldZ; zz < ChunkWorldZ + VoxelPerChunk; zz++, index++)
                 {
                     // Local ground
-                    var GroundLocal = (int)Block.HeightMap.GetHeight(index);
+                    var GroundLocal = (int)Block.HeightMap.GetLocalHeight(xx, zz);
 
                     // Heights of 0 or less, or of VoxelsPerAxis or more, lie outside the block
                     // vertically and get no grass.

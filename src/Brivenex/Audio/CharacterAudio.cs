@@ -1,6 +1,5 @@
 using Brivenex.Player;
 using Brivenex.VoxelTerrain;
-using Crest;
 using DarkTonic.MasterAudio;
 using UnityEngine;
 using static Brivenex.Player.Player;

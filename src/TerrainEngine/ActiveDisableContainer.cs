@@ -1,0 +1,76 @@
+using System;
+using System.Collections.Generic;
+using UnityEngine;
+
+namespace TerrainEngine
+{
+    /// <summary>
+    /// Inspector list of scene changes made by Call: objects to activate, to deactivate and to
+    /// toggle, behaviours to enable and disable. With Delay, Call only arms it and Update applies it
+    /// once the delay has passed. InverseStates swaps the activate and deactivate lists.
+    /// </summary>
+    [Serializable]
+    public class ActiveDisableContainer
+    {
+        public List<GameObject> GoToActive = new List<GameObject>();
+        public List<GameObject> GoToDisable = new List<GameObject>();
+        public List<GameObject> GoToInvertState = new List<GameObject>();
+        public List<Behaviour> BehavioursToEnable = new List<Behaviour>();
+        public List<Behaviour> BehavioursToDisable = new List<Behaviour>();
+        public float Delay;
+
+        [NonSerialized]
+        private float CallTime = -1f;
+
+        public void Call()
+        {
+            if (Delay > 0f)
+                CallTime = Time.realtimeSinceStartup + Delay;
+            else
+                Apply();
+        }
+
+        public void Update()
+        {
+            if (CallTime >= 0f && Time.realtimeSinceStartup >= CallTime)
+            {
+                CallTime = -1f;
+                Apply();
+            }
+        }
+
+        public void InverseStates()
+        {
+            List<GameObject> Go = GoToActive;
+            GoToActive = GoToDisable;
+            GoToDisable = Go;
+            List<Behaviour> B = BehavioursToEnable;
+            BehavioursToEnable = BehavioursToDisable;
+            BehavioursToDisable = B;
+        }
+
+        private void Apply()
+        {
+            if (GoToActive != null)
+                foreach (GameObject Obj in GoToActive)
+                    if (Obj != null)
+                        Obj.SetActive(true);
+            if (GoToDisable != null)
+                foreach (GameObject Obj in GoToDisable)
+                    if (Obj != null)
+                        Obj.SetActive(false);
+            if (GoToInvertState != null)
+                foreach (GameObject Obj in GoToInvertState)
+                    if (Obj != null)
+                        Obj.SetActive(!Obj.activeSelf);
+            if (BehavioursToEnable != null)
+                foreach (Behaviour B in BehavioursToEnable)
+                    if (B != null)
+                        B.enabled = true;
+            if (BehavioursToDisable != null)
+                foreach (Behaviour B in BehavioursToDisable)
+                    if (B != null)
+                        B.enabled = false;
+        }
+    }
+}

@@ -1,0 +1,224 @@
+using System;
+using UnityEngine;
+
+namespace TerrainEngine
+{
+    /// <summary>
+    /// Voxel samples of a cube of the terrain, Border voxels wider than Size on every side.
+    /// </summary>
+    public class VoxelTempData : IPoolable
+    {
+        public int Size, Border, Length;
+        public byte[] Types;
+        public float[] Volumes;
+
+        public void Init(int Size, int Border)
+        {
+            this.Size = Size;
+            this.Border = Border;
+            Length = Size + Border * 2;
+            int Total = Length * Length * Length;
+            if (Types == null || Types.Length < Total)
+            {
+                Types = new byte[Total];
+                Volumes = new float[Total];
+            }
+        }
+
+        /// <summary>
+        /// Index of sample (x,y,z), 0 being the first voxel inside the border.
+        /// </summary>
+        public int GetIndex(int x, int y, int z)
+        {
+            return ((x + Border) * Length + y + Border) * Length + z + Border;
+        }
+    }
+
+    /// <summary>
+    /// Cube-voxel block: every solid voxel (type set, volume at least 0.5, not a fluid) shows its
+    /// faces that touch an empty voxel, textured from the voxel palette's atlas.
+    /// </summary>
+    public class VoxelBlock : TerrainBlock
+    {
+        public VoxelManager Manager;
+
+        private static readonly Vector3[] Normals = { Vector3.left, Vector3.right, Vector3.up, Vector3.down, Vector3.forward, Vector3.back };
+
+        public VoxelBlock(VoxelManager Manager)
+            : base(Manager.Informations)
+        {
+            this.Manager = Manager;
+        }
+
+        public VoxelTempData GetTempData(ActionThread Thread, int x, int y, int z, int Size, int Border)
+        {
+            VoxelTempData Data = Thread.Pool.GetData<VoxelTempData>("VoxelTempData", false);
+            Data.Init(Size, Border);
+            byte Type = 0;
+            float Volume = 0;
+            for (int i = -Border; i < Size + Border; i++)
+                for (int j = -Border; j < Size + Border; j++)
+                    for (int k = -Border; k < Size + Border; k++)
+                    {
+                        GetByteAndFloat(x + i, y + j, z + k, ref Type, ref Volume, false);
+                        int Index = Data.GetIndex(i, j, k);
+                        Data.Types[Index] = Type;
+                        Data.Volumes[Index] = Volume;
+                    }
+            return Data;
+        }
+
+        private bool IsSolid(VoxelTempData Temp, int Index)
+        {
+            byte Type = Temp.Types[Index];
+            return Type != 0 && Temp.Volumes[Index] >= 0.5f && GetVoxelType(Type) != VoxelTypes.FLUID;
+        }
+
+        /// <summary>
+        /// Meshes the Size cube of Temp (its voxel (0,0,0) at block voxel (wx,wy,wz) minus the
+        /// block's origin) into Data. With NoBorders, faces toward samples outside the cube are
+        /// left out.
+        /// </summary>
+        public static void Generate(VoxelBlock Block, TempMeshData Info, IMeshData Data, VoxelTempData Temp, int wx, int wy, int wz, int sx, int sy, int sz, int Border, bool NoBorders)
+        {
+            Info.Clear();
+            for (int x = 0; x < sx; x++)
+                for (int y = 0; y < sy; y++)
+                    for (int z = 0; z < sz; z++)
+                    {
+                        int Index = Temp.GetIndex(x, y, z);
+                        if (!Block.IsSolid(Temp, Index))
+                            continue;
+                        for (int Dir = 0; Dir < 6; Dir++)
+                        {
+                            VectorI3 D = BlockHelper.direction[Dir];
+                            int nx = x + D.x, ny = y + D.y, nz = z + D.z;
+                            bool Outside = nx < 0 || ny < 0 || nz < 0 || nx >= sx || ny >= sy || nz >= sz;
+                            if (Outside && NoBorders)
+                                continue;
+                            if (Block.IsSolid(Temp, Temp.GetIndex(nx, ny, nz)))
+                                continue;
+                            AddFace(Block.Manager, Block, Temp.Types[Index], x, y, z, Dir, (byte)BlockHelper.facesEnum[Dir], ref Info, Block.Information.Scale, 0f, 0f);
+                        }
+                    }
+            Data.Vertices = Info.Vertices.ToArray();
+            Data.Normals = Info.Normals.ToArray();
+            Data.UVs = Info.Uvs.ToArray();
+            Data.Indices = new int[][] { Info.Triangles.Indices.ToArray() };
+            Data.Materials = Block.Manager != null && Block.Manager.WorldSharedMaterial != null ? Block.Manager.WorldSharedMaterial : new Material[1];
+            Data.States = TerrainManager.Instance != null ? TerrainManager.Instance.DefaultMeshState : Data.States;
+        }
+
+        public override void Generate(ActionThread Thread, ref TempMeshData Info, ref IMeshData Data, int ChunkId)
+        {
+            int V = Information.VoxelPerChunk;
+            int x = 0, y = 0, z = 0;
+            TerrainChunk.GetChunkStart(Information.ChunkPerBlock, V, ref x, ref y, ref z, ChunkId);
+            VoxelTempData Temp = GetTempData(Thread, x, y, z, V, 1);
+            if (Info == null)
+                Info = Thread.Pool.UnityPool.TempChunkPool.GetData<TempMeshData>();
+            Data = PoolManager.UPool.GetSimpleMeshData();
+            Generate(this, Info, Data, Temp, x, y, z, V, V, V, 1, false);
+            Temp.Close();
+        }
+
+        /// <summary>
+        /// Adds the face Dir (BlockHelper.direction order) of voxel (x,y,z) to Info: its top
+        /// lowered by TopOffset, a side's bottom raised by BottomHeight (both in voxels), UVs from
+        /// the palette's face FaceEnum of Type.
+        /// </summary>
+        public static void AddFace(VoxelManager Manager, TerrainBlock Block, byte Type, int x, int y, int z, int Dir, int FaceEnum, ref TempMeshData Info, float Scale, float TopOffset, float BottomHeight)
+        {
+            Vector3 N = Normals[Dir];
+            Vector3 Min = new Vector3(x, y + (Dir == 2 || Dir == 3 ? 0 : BottomHeight), z);
+            Vector3 Max = new Vector3(x + 1, y + 1 - TopOffset, z + 1);
+            Vector3 U, Vv, A;
+            if (Dir < 2)
+            {
+                A = new Vector3(Dir == 1 ? Max.x : Min.x, Min.y, Min.z);
+                U = new Vector3(0, Max.y - Min.y, 0);
+                Vv = new Vector3(0, 0, 1);
+            }
+            else if (Dir < 4)
+            {
+                A = new Vector3(Min.x, Dir == 2 ? Max.y : Min.y, Min.z);
+                U = new Vector3(0, 0, 1);
+                Vv = new Vector3(1, 0, 0);
+            }
+            else
+            {
+                A = new Vector3(Min.x, Min.y, Dir == 4 ? Max.z : Min.z);
+                U = new Vector3(1, 0, 0);
+                Vv = new Vector3(0, Max.y - Min.y, 0);
+            }
+            if (Vector3.Dot(Vector3.Cross(U, Vv), N) < 0)
+            {
+                Vector3 T = U;
+                U = Vv;
+                Vv = T;
+            }
+            int Start = Info.Vertices.Count;
+            Vector3[] P = { A, A + U, A + U + Vv, A + Vv };
+            IVoxelPalette Palette = TerrainManager.Instance != null ? TerrainManager.Instance.Palette : null;
+            for (int i = 0; i < 4; i++)
+            {
+                Info.Vertices.Add(P[i] * Scale);
+                Info.Normals.Add(N);
+                Info.Uvs.Add(Palette != null ? Palette.GetUv(Type, FaceEnum, i) : new Vector2(i == 1 || i == 2 ? 1 : 0, i >= 2 ? 1 : 0));
+            }
+            FList<int> I = Info.Triangles.Indices;
+            I.Add(Start);
+            I.Add(Start + 1);
+            I.Add(Start + 2);
+            I.Add(Start);
+            I.Add(Start + 2);
+            I.Add(Start + 3);
+        }
+    }
+
+    /// <summary>
+    /// Block of the hexagonal-cell engine.
+    /// </summary>
+    public class HexagonalBlock : TerrainBlock
+    {
+        public HexagonalBlock(TerrainInformation Information)
+            : base(Information)
+        {
+        }
+    }
+
+    /// <summary>
+    /// A cube-engine palette entry: top, bottom and side textures (their atlas ids), the fluid
+    /// material and the colour generators.
+    /// </summary>
+    [Serializable]
+    public class BlockInformation : VoxelInformation
+    {
+        public Texture2D Top, Bottom, Side;
+        [NonSerialized]
+        public int TopID, BottomID, SideID;
+        public Material FluidMaterial;
+        public IColorGenerator[] ColorGenerators = new IColorGenerator[0];
+    }
+
+    /// <summary>
+    /// Atlas UVs of a cube block: BlockFaces[face, corner] for the faces Top, Side, Bottom, each
+    /// rect inset by (decX, decY).
+    /// </summary>
+    public class BlockUVCoordinates
+    {
+        public Vector2[,] BlockFaces = new Vector2[3, 4];
+
+        public BlockUVCoordinates(Rect Top, Rect Side, Rect Bottom, float decX, float decY)
+        {
+            Rect[] R = { Top, Side, Bottom };
+            for (int f = 0; f < 3; f++)
+            {
+                BlockFaces[f, 0] = new Vector2(R[f].xMin + decX, R[f].yMin + decY);
+                BlockFaces[f, 1] = new Vector2(R[f].xMax - decX, R[f].yMin + decY);
+                BlockFaces[f, 2] = new Vector2(R[f].xMax - decX, R[f].yMax - decY);
+                BlockFaces[f, 3] = new Vector2(R[f].xMin + decX, R[f].yMax - decY);
+            }
+        }
+    }
+}

@@ -1,9 +1,8 @@
 /// <summary>
-/// Type filters for the surface height searches: Ground (0) takes any solid voxel and skips
-/// fluids, All (255) takes any voxel.
+/// Type filter for the surface height searches: Ground (0) takes any solid voxel and skips
+/// fluids.
 /// </summary>
 public enum VoxelTags : byte
 {
-    Ground = 0,
-    All = 255
+    Ground = 0
 }

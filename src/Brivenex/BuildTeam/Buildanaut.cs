@@ -579,7 +579,7 @@ namespace Brivenex.BuildTeam {
 			ActionState = ActionState.DO_ACTION;
 		}
 		
-		private void SpawnParticle(Section section) {
+		private void SpawnParticle(City.Construction.Section section) {
 			if (section == null) return;
 			
 			switch(section.SectionType) {

@@ -16,15 +16,6 @@ namespace Brivenex.Trailer
         CONSTRUCTION
     }
 
-    public enum State
-    {
-        NONE,
-        BUILD_TEAM,
-        ENTRY,
-        DESK,
-        WARDROBE
-    }
-
     /// <summary>
     /// Summoned with Spawn_Trailer, entered with Enter, and left through SetState(State.NONE),
     /// which calls Exit.

@@ -339,7 +339,7 @@ namespace Brivenex.City.Construction {
 			// of built.
 			if(frameData == null) { return; }
 			
-			SectionData sectionData = Road.Instance.get_Section(frameData.SectionKey);
+			Infrastructure.Road.SectionData sectionData = Road.Instance.get_Section(frameData.SectionKey);
 			Piece piece = Road.Instance.get_Piece(frameData.SectionKey, frameData.PieceKey);
 			if(sectionData != null && piece != null) {
 				sectionData.Construct(piece, ignoreStats);

@@ -18,9 +18,9 @@ namespace Brivenex.City.Design
         public Brivenex.Mesh.Mesh Mesh;
 
         [SerializeField]
-        public Data Material;
+        public Items.Data Material;
 
-        public void Initialize(Data data)
+        public void Initialize(Items.Data data)
         {
             this.Material = data;
             // Any item type other than FLOORING gets the SIDING_ prefix. Spaces are stripped from

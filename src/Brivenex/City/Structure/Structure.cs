@@ -127,7 +127,7 @@ namespace Brivenex.City.Structure
 				// Add the mesh data
 				mesh.AddData(Data.MeshData[m]);
 				// Initialize mesh
-				mesh.Initialize(Data.MeshData[m].MaterialPath, isStructure: true, isSpecial: true);
+				mesh.Initialize(Data.MeshData[m].MaterialPath, true, true);
 				// Draw the mesh
 				mesh.DrawMesh();
 				
@@ -342,7 +342,7 @@ namespace Brivenex.City.Structure
 				staircase.Mesh.SetMaterial(staircase.Material);
 			}
 			
-			Design design = staircaseObj.AddComponent(typeof(Design)) as Design;
+			Items.Design design = staircaseObj.AddComponent(typeof(Items.Design)) as Items.Design;
 			design.Initialize(data);
             data.DesignItem = design.gameObject;
 			

@@ -72,7 +72,7 @@ namespace Brivenex.City.Traffic
 
             switch (piece.RoadType)
             {
-                case RoadType.STRAIGHT:
+                case Infrastructure.Road.RoadType.STRAIGHT:
 
                     trafficPiece = Instantiate(Resources.Load("Infrastructure/Traffic/Pieces/TrafficPiece_Normal")) as GameObject;
                     if (trafficPiece != null)
@@ -81,24 +81,24 @@ namespace Brivenex.City.Traffic
                     }
 
                     break;
-                case RoadType.CROSSWALK:
+                case Infrastructure.Road.RoadType.CROSSWALK:
                     trafficPiece = Instantiate(Resources.Load("Infrastructure/Traffic/Pieces/TrafficPiece_Crosswalk")) as GameObject;
                     if (trafficPiece != null)
                     {
                         trafficPiece.transform.rotation = Quaternion.Euler(new Vector3(0, unitRotation * 90, 0));
                     }
                     break;
-                case RoadType.TURN:
+                case Infrastructure.Road.RoadType.TURN:
                     trafficPiece = Instantiate(Resources.Load("Infrastructure/Traffic/Pieces/TrafficPiece_Turn")) as GameObject;
                     if (trafficPiece != null)
                     {
                         trafficPiece.transform.rotation = Quaternion.Euler(new Vector3(0, unitRotation * 90, 0));
                     }
                     break;
-                case RoadType.THREEWAY:
+                case Infrastructure.Road.RoadType.THREEWAY:
                     trafficPiece = Instantiate(Resources.Load("Infrastructure/Traffic/Pieces/TrafficPiece_Threeway")) as GameObject;
                     break;
-                case RoadType.FOURWAY:
+                case Infrastructure.Road.RoadType.FOURWAY:
                     trafficPiece = Instantiate(Resources.Load("Infrastructure/Traffic/Pieces/TrafficPiece_Fourway")) as GameObject;
                     break;
                 default:
@@ -137,7 +137,7 @@ namespace Brivenex.City.Traffic
         /// </summary>
         private void CreateSpawner(Piece piece)
         {
-            if (piece.RoadType != RoadType.STRAIGHT)
+            if (piece.RoadType != RoadType.NORMAL)
             {
                 return;
             }
@@ -230,7 +230,7 @@ namespace Brivenex.City.Traffic
 
                 for (int j = 0; j < Road.Instance.SectionData[i].Pieces.Count; j++)
                 {
-                    if (Road.Instance.SectionData[i].Pieces[j].RoadType == RoadType.STRAIGHT && 
+                    if (Road.Instance.SectionData[i].Pieces[j].RoadType == Infrastructure.Road.RoadType.STRAIGHT && 
                         Road.Instance.SectionData[i].Pieces[j].Constructed == true && 
                         Road.Instance.SectionData[i].Pieces[j].TrafficPiece != null)
                     {

@@ -7,7 +7,7 @@ namespace Brivenex.City.Design.Reticle
 	{
 		// #############################################################################################
 
-		public Mesh Mesh; 
+		public UnityEngine.Mesh Mesh; 
 
 		[DoNotSerializeAttribute] public Renderer Renderer;
 

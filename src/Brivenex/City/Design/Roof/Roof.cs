@@ -11,7 +11,7 @@ namespace Brivenex.City.Design.Roof
     public class Roof : MonoBehaviour
     {
         [SerializeField] public int LevelIndex = 0;
-        [DoNotSerialize] public Mesh Mesh;
+        [DoNotSerialize] public UnityEngine.Mesh Mesh;
         [DoNotSerialize] public MeshCollider MeshCollider;
         [DoNotSerialize] public Renderer Renderer;
 
@@ -1085,7 +1085,7 @@ namespace Brivenex.City.Design.Roof
         /// and summed per vertex. Each tangent is then made orthogonal to its normal. A triangle
         /// whose UVs have no area makes div zero.
         /// </summary>
-        public void CalculateMeshTangents(Mesh Mesh)
+        public void CalculateMeshTangents(UnityEngine.Mesh Mesh)
         {
             //speed up math by copying the mesh arrays
 

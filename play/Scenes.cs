@@ -13,6 +13,33 @@ public static class Scenes
 
     static void BuildGame()
     {
-        new GameObject("Main Camera").tag = "MainCamera";
+        BuildTerrain(1);
+    }
+
+    /// <summary>
+    /// The terrain part of the game scene: the ActionProcessor that runs the engine's threads,
+    /// the TerrainManager object (a TransvoxelManager with its MarchingPalette, height map and
+    /// collider processors; Resources/Terrain/TerrainManager.prefab), started with the seed as
+    /// Brivenex.TerrainEngineExpanded.Manager.Initialize starts it, and the viewer: the main
+    /// camera carrying a TerrainObject and the LocalTerrainObjectServerScript that loads the
+    /// terrain around it.
+    /// </summary>
+    public static TerrainManager BuildTerrain(int Seed)
+    {
+        new GameObject("ActionProcessor").AddComponent<ActionProcessor>();
+        GameObject Terrain = (GameObject)Object.Instantiate(Resources.Load<GameObject>("Terrain/TerrainManager"));
+        Terrain.name = "TerrainManager";
+        TerrainManager Manager = Terrain.GetComponent<TerrainManager>();
+        Manager.Informations.Init();
+        Manager.Informations.Seed = "" + Seed;
+        Manager.enabled = true;
+
+        GameObject Viewer = new GameObject("Main Camera");
+        Viewer.tag = "MainCamera";
+        Viewer.transform.position = new Vector3(32, 50, 32);
+        Viewer.AddComponent<Camera>();
+        Viewer.AddComponent<TerrainObject>();
+        Viewer.AddComponent<LocalTerrainObjectServerScript>().CTransform = Viewer.transform;
+        return Manager;
     }
 }

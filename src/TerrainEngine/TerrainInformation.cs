@@ -124,7 +124,7 @@ namespace TerrainEngine
                 // The hash is cached on first read, so later changes to Seed are not picked up.
                 // The + 1 keeps the result above zero, which this check treats as computed.
                 if (_Seed <= 0)
-                    _Seed = Math.Abs(Seed.GetHashCode()) + 1;
+                    _Seed = Math.Abs(System.Linq.Enumerable.Aggregate(Seed, 0, (h, c) => h * 31 + c)) + 1;
 
                 return _Seed;
             }

@@ -30,7 +30,7 @@ namespace Brivenex.Trailer
         public bool Spawning = true;
 
         public GameObject Body;
-        public Animator Animator_Door;
+        public UnityEngine.Animator Animator_Door;
         public bool IsAnimating = false;
 
         public Transform CameraPosition_Exterior = null;

@@ -1,3 +1,5 @@
+using System.Diagnostics;
+using System.Threading;
 using UnityEngine;
 
 /// <summary>
@@ -26,6 +28,16 @@ public static class Scenes
     /// </summary>
     public static TerrainManager BuildTerrain(int Seed)
     {
+        float Start = Time.realtimeSinceStartup;
+        Stopwatch Clock = Stopwatch.StartNew();
+        EngineHost.FrameStart += delegate
+        {
+            // The engine's workers are real threads: frames keep Unity's real-time pace so the
+            // game clock never runs ahead of them.
+            double Ahead = Time.realtimeSinceStartup - Start - Clock.Elapsed.TotalSeconds;
+            if (Ahead > 0)
+                Thread.Sleep((int)(Ahead * 1000));
+        };
         new GameObject("ActionProcessor").AddComponent<ActionProcessor>();
         GameObject Terrain = (GameObject)Object.Instantiate(Resources.Load<GameObject>("Terrain/TerrainManager"));
         Terrain.name = "TerrainManager";

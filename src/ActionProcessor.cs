@@ -45,6 +45,7 @@ public class ActionProcessor : MonoBehaviour
             return;
         if (!TManager.IsRunning)
             TManager.Start(ThreadCount);
+        TManager.StartTime = DateTime.UtcNow.AddSeconds(-Time.realtimeSinceStartup);
         float Start = Time.realtimeSinceStartup;
         Unity.Update();
         UpdateTime = (Time.realtimeSinceStartup - Start) * 1000f;

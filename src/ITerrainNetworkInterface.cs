@@ -59,8 +59,8 @@ public class ITerrainNetworkInterface : MonoBehaviour
     }
 
     /// <summary>
-    /// Lets the processors veto and follow every voxel of a flush, and tells them when it is
-    /// done.
+    /// Lets the processors veto and follow every voxel of a flush, and tells them when it is done
+    /// and which chunks were rebuilt.
     /// </summary>
     public class ProcessorsFlushHandler : TerrainFlushHandler
     {
@@ -81,6 +81,13 @@ public class ITerrainNetworkInterface : MonoBehaviour
             for (int i = 0; i < Manager.Processors.Count; i++)
                 Manager.Processors[i].OnFlushVoxels(ActionProcessor.Unity, null, ref Flush);
             return true;
+        }
+
+        public override void OnChunkBuild(TerrainBlock Block, int ChunkId)
+        {
+            TerrainManager Manager = TerrainManager.Instance;
+            for (int i = 0; i < Manager.Processors.Count; i++)
+                Manager.Processors[i].OnChunkBuild(Block, ChunkId, null);
         }
 
         public override void OnFlushDone(TerrainFlushAction Action)

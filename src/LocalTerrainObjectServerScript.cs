@@ -37,7 +37,7 @@ public class LocalTerrainObjectServerScript : MonoBehaviour
     /// </summary>
     public void UpdatePosition()
     {
-        if (TerrainManager.Instance == null || TerrainManager.Instance.State < TerrainManager.LoadingStates.LOADED)
+        if (TerrainManager.Instance == null || TerrainManager.Instance.State < TerrainManager.LoadingStates.STARTED)
             return;
         if (TerrainManager.Instance.Server == null)
         {

@@ -65,7 +65,7 @@ namespace Brivenex
         private void Update()
         {
             // Hide/show the build text to maximize the view.
-            if (Input.GetKeyDown(KeyCode.F7) == true)
+            if (UnityEngine.Input.GetKeyDown(KeyCode.F7) == true)
             {
                 // Only the renderer is toggled; the text stays set.
                 Renderer.enabled = !Renderer.enabled;

@@ -142,14 +142,14 @@ namespace Brivenex {
             }
 
             // Check game folder is present
-            string path = System.IO.Directory.GetCurrentDirectory() + "\\" + DataManager.GameDataDirectory;
+            string path = System.IO.Directory.GetCurrentDirectory() + "/" + DataManager.GameDataDirectory;
             DataManager.CheckFolders(path);
             // Check save sub-folder is present
-            path += "\\" + DataManager.SaveDataDirectory;
+            path += "/" + DataManager.SaveDataDirectory;
             DataManager.CheckFolders(path);
 
             // Check if save is in quick sub-folder
-            path += "\\QuickSave";
+            path += "/QuickSave";
             // When CheckFolders accepts "QuickSave" it is used. Otherwise "QuickSave 1",
             // "QuickSave 2" and so on are tried until one is accepted, with no upper limit.
             if (DataManager.CheckFolders(path)) {

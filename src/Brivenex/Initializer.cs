@@ -286,7 +286,7 @@ namespace Brivenex
 					// Data is refreshed before its ItemType is read. Only blocks are removed.
 					item.Data = item.GetData ();
 					
-					if ( item.Data.ItemType == ItemType.BLOCK )
+					if ( item.Data.ItemType <= ItemType.TRAFFIC )
 						CityControl.Instance.ItemControl.Remove ( item, true, true );
 				}
 			}

@@ -1,8 +1,6 @@
 using Brivenex.Camera;
 using Brivenex.City;
-using Brivenex.Construction;
 using Brivenex.Equipment;
-using Brivenex.Python;
 using Brivenex.UserInterface;
 using UnityEngine;
 

@@ -168,9 +168,9 @@ namespace TerrainEngine
         {
             GeneratingBlock = null;
             Info.Block.SetState(TerrainBlockStates.GENERATED, true);
-            ProgressSystem.Instance.SetProgress("Generating : " + Info.Block.LocalPosition, 100, ThreadManager.UnityTime);
             if (Info.OnDone != null)
                 Info.OnDone(Info.Block);
+            ProgressSystem.Instance.SetProgress("Generating : " + Info.Block.LocalPosition, 100, ThreadManager.UnityTime);
         }
 
         public override string ToString()

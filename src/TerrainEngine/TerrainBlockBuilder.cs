@@ -64,6 +64,7 @@ namespace TerrainEngine
                 Done();
                 return;
             }
+            AllLoadedSent = false;
             Block = Manager.CreateTerrain();
             if (Block == null)
             {
@@ -138,6 +139,8 @@ namespace TerrainEngine
                 foreach (IBlockProcessor P in Processors)
                     P.ActiveUpdaters(Block);
                 ProgressSystem.Instance.SetProgress("Building : " + Block.LocalPosition, 100, ThreadManager.UnityTime);
+                if (GeneralLog.DrawLogs)
+                    GeneralLog.Log("Builder", Block.LocalPosition + " Block built : " + ChunksToGenerate + " chunks generated, " + Count(Block, false) + " meshes");
                 Done();
             }
             else if (Step == CLOSING)
@@ -159,9 +162,35 @@ namespace TerrainEngine
             else if (!IsGenerating && !AllLoadedSent && TotalGeneratedCount != 0 && Builder.Actions.Count == 0 && ProgressSystem.Instance.GetProgress(ThreadManager.UnityTime) >= 100f)
             {
                 AllLoadedSent = true;
+                if (GeneralLog.DrawLogs)
+                {
+                    int Blocks = 0, Meshes = 0, Colliders = 0;
+                    for (int i = 0; i < Container.Blocks.Count; i++, Blocks++)
+                    {
+                        Meshes += Count(Container.Blocks[i] as TerrainBlock, false);
+                        Colliders += Count(Container.Blocks[i] as TerrainBlock, true);
+                    }
+                    GeneralLog.Log("Builder", "All terrain loaded (" + Manager.State + ") : " + Blocks + " blocks, " + Meshes + " chunk meshes, " + Colliders + " colliders on layer " + LayerMask.LayerToName(Manager.ChunkPrefab != null ? Manager.ChunkPrefab.layer : 0));
+                }
                 foreach (IBlockProcessor P in Processors)
                     P.OnAllTerrainLoaded();
             }
+        }
+
+        /// <summary>
+        /// Chunk objects of the block holding a mesh (or a collider mesh).
+        /// </summary>
+        private static int Count(TerrainBlock B, bool Colliders)
+        {
+            int N = 0;
+            for (int c = 0; B != null && B.Chunks != null && c < B.Information.TotalChunksPerBlock; c++)
+            {
+                TerrainChunkScript S = B.HasScript[c] ? B.GetChunkScript(c) : null;
+                Mesh M = S == null ? null : Colliders ? (S.CCollider != null ? S.CCollider.sharedMesh : null) : S.GetMesh(false);
+                if (M != null && M.vertexCount != 0)
+                    N++;
+            }
+            return N;
         }
 
         private void Done()
@@ -230,12 +259,17 @@ namespace TerrainEngine
             {
                 if (Inner != null)
                     Inner.OnGenerateChunk(Thread, Block, ChunkId);
+                foreach (IBlockProcessor P in Owner.Processors)
+                    P.OnFirstChunkGenerate(Thread, Owner.Block, Block, ChunkId, null);
             }
 
             public override bool CanStartToBuild()
             {
                 if (Inner != null && !Inner.CanStartToBuild())
                     return false;
+                foreach (IBlockProcessor P in Owner.Processors)
+                    if (Owner.Block != null && !P.OnTerrainIsReadyToDraw(Owner.Block))
+                        return false;
                 if (!Started && Owner.Block != null)
                 {
                     Started = true;

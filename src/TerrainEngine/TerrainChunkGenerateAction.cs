@@ -210,9 +210,9 @@ namespace TerrainEngine
 				TerrainChunkGenerateAction Action = Pool.GetData<TerrainChunkGenerateAction>();
 				Action.Init(Chunks.array[i].ChunkRef, false);
 				Counter.Add(Action);
-				ActionProcessor.AddToThreadFast(Action);
                 if (Event != null)
                     Event.OnCreateGenerateAction(this, Action);
+				ActionProcessor.AddToThreadFast(Action);
 			}
 		}
 		public override bool OnExecute(ActionThread Thread)

@@ -1,5 +1,4 @@
 using Brivenex.Player;
-using Brivenex.VoxelTerrain;
 using DarkTonic.MasterAudio;
 using UnityEngine;
 using static Brivenex.Player.Player;

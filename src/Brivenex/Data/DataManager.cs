@@ -7,10 +7,10 @@ using System.Xml.Serialization;
 using UnityEngine;
 using System.Xml;
 using Serialization;
-using Brivenex.UserInterface.Blueprint;
+using Blueprint = Brivenex.UserInterface.Blueprint;
 using Brivenex.Items;
 using System.Text;
-using Brivenex.City.Jobs;
+using Jobs = Brivenex.City.Jobs;
 
 
 namespace Brivenex.Data
@@ -79,13 +79,13 @@ namespace Brivenex.Data
             // Runs once per process; nothing here resets Initialized.
             if (Initialized) return;
             
-            string path = System.IO.Directory.GetCurrentDirectory() + "\\" + GameDataDirectory;
+            string path = System.IO.Directory.GetCurrentDirectory() + "/" + GameDataDirectory;
             CheckFolders(path);
 
             GameSettings gameSettings = new GameSettings();
             // A missing folder or file falls back to GameSettings.Initialize.
-            if (DirectoryExists(path) && FileExists(path + "\\GameSettings.xml"))
-            {   gameSettings = gameSettings.Load(path + "\\GameSettings.xml");  }
+            if (DirectoryExists(path) && FileExists(path + "/GameSettings.xml"))
+            {   gameSettings = gameSettings.Load(path + "/GameSettings.xml");  }
             else
             {   gameSettings.Initialize(); }
             GameSettings = gameSettings;
@@ -105,7 +105,7 @@ namespace Brivenex.Data
             GameData.SetData(text);
             GameData.NewGame = true;
 
-            GameData.Save(GetPath_ActiveDirectory() + "\\GameData.xml");
+            GameData.Save(GetPath_ActiveDirectory() + "/GameData.xml");
         }
 
         /// <summary>
@@ -114,9 +114,9 @@ namespace Brivenex.Data
         /// </summary>
         public static void ResetGameData()
         {
-            string path = System.IO.Directory.GetCurrentDirectory() + "\\" + GameDataDirectory;
+            string path = System.IO.Directory.GetCurrentDirectory() + "/" + GameDataDirectory;
             CheckFolders(path);
-            path += "\\" + ActiveDirectory;
+            path += "/" + ActiveDirectory;
             CheckFolders(path);
 
             //Step 1 - Delete all your files inside each sub-directory using the '*.*' wildcard.
@@ -184,7 +184,7 @@ namespace Brivenex.Data
         public static void LoadGameData()
         {
             GameData data = new GameData();
-            data = data.Load(GetPath_ActiveDirectory() + "\\GameData.xml");
+            data = data.Load(GetPath_ActiveDirectory() + "/GameData.xml");
             data.NewGame = false;
             GameData = data;
         }
@@ -195,7 +195,7 @@ namespace Brivenex.Data
         public static void LoadGameData(string directory)
         {
             GameData data = new GameData();
-            data = data.Load(directory + "\\GameData.xml");
+            data = data.Load(directory + "/GameData.xml");
             data.NewGame = false;
             GameData = data;
         }
@@ -229,7 +229,7 @@ namespace Brivenex.Data
 
             // GameData.xml and GameData.dat are written into ActiveData first, and a named save is
             // then a copy of that folder.
-            GameData.Save(GetPath_ActiveDirectory() + "\\GameData.xml");
+            GameData.Save(GetPath_ActiveDirectory() + "/GameData.xml");
 
             byte[] levelBytes = LevelSerializer.SerializeLevel(false, Id);
 
@@ -239,7 +239,7 @@ namespace Brivenex.Data
                 Directory.CreateDirectory(path);
             }            
 
-            File.WriteAllBytes(path + "\\GameData.dat", levelBytes);
+            File.WriteAllBytes(path + "/GameData.dat", levelBytes);
 
             GameData.NewGame = false;
             // Input is re-enabled after every save, quick or not.
@@ -331,7 +331,7 @@ namespace Brivenex.Data
 
             // The whole GameData.dat is read into memory. A missing file throws, and the coroutine
             // ends without LoadComplete.
-            FileStream dataStream = File.Open(directory + "\\GameData.dat", FileMode.Open);
+            FileStream dataStream = File.Open(directory + "/GameData.dat", FileMode.Open);
             byte[] data = new byte[dataStream.Length];
             dataStream.Read(data, 0, (int)dataStream.Length);
             dataStream.Close();
@@ -382,9 +382,9 @@ namespace Brivenex.Data
             List<Brivenex.UserInterface.PauseMenu.General.Save.Data> datas = new List<Brivenex.UserInterface.PauseMenu.General.Save.Data>();
 
             //check to make sure the game-data folder exists, if not create it
-            string path = System.IO.Directory.GetCurrentDirectory() + "\\" + GameDataDirectory;
+            string path = System.IO.Directory.GetCurrentDirectory() + "/" + GameDataDirectory;
             CheckFolders(path);
-            path += "\\" + SaveDataDirectory;
+            path += "/" + SaveDataDirectory;
             CheckFolders(path);
             
             //get directories within the directory
@@ -403,10 +403,10 @@ namespace Brivenex.Data
         static Brivenex.UserInterface.PauseMenu.General.Save.Data GetData(string path)
         {
             // Folders without GameData.xml are skipped by GetSavedData.
-            if (System.IO.File.Exists(path + "\\GameData.xml") == false)
+            if (System.IO.File.Exists(path + "/GameData.xml") == false)
             {   return null;    }
 
-            StreamReader reader = new StreamReader(path + "\\GameData.xml");
+            StreamReader reader = new StreamReader(path + "/GameData.xml");
             XmlDocument doc = new XmlDocument();
             // With no resolver, external DTDs and entities referenced in the file are not fetched.
             doc.XmlResolver = null;
@@ -745,11 +745,11 @@ namespace Brivenex.Data
         //BLUEPRINTS
         public static bool HasBlueprintData()
         {
-            string path = System.IO.Directory.GetCurrentDirectory() + "\\" + GameDataDirectory;
+            string path = System.IO.Directory.GetCurrentDirectory() + "/" + GameDataDirectory;
             if (!System.IO.Directory.Exists(path))
             {   System.IO.Directory.CreateDirectory(path);   }
 
-            path = System.IO.Directory.GetCurrentDirectory() + "\\" + GameDataDirectory + "\\" + BlueprintsDirectory;
+            path = System.IO.Directory.GetCurrentDirectory() + "/" + GameDataDirectory + "/" + BlueprintsDirectory;
             if (!System.IO.Directory.Exists(path))
             {   System.IO.Directory.CreateDirectory(path); }
 
@@ -765,9 +765,9 @@ namespace Brivenex.Data
             List<Blueprint.Data> datas = new List<Blueprint.Data>();
 
             //check to make sure the game-data folder exists, if not create it
-            string path = System.IO.Directory.GetCurrentDirectory() + "\\" + GameDataDirectory;
+            string path = System.IO.Directory.GetCurrentDirectory() + "/" + GameDataDirectory;
             CheckFolders(path);
-            path += "\\" + BlueprintsDirectory;
+            path += "/" + BlueprintsDirectory;
             CheckFolders(path);
 
             //get directories within the directory
@@ -782,7 +782,7 @@ namespace Brivenex.Data
             }
 
             //check to make sure the game-data folder exists, if not create it
-            path = System.IO.Directory.GetCurrentDirectory() + "\\" + GameDataDirectory + "\\" + WorkshopDirectory;            
+            path = System.IO.Directory.GetCurrentDirectory() + "/" + GameDataDirectory + "/" + WorkshopDirectory;            
             CheckFolders(path);
 
             //get directories within the directory
@@ -801,7 +801,7 @@ namespace Brivenex.Data
         {
             // No existence check here. A folder lacking Blueprint.xml makes the reader throw
             // FileNotFoundException, which ends GetBlueprintData for all folders.
-            StreamReader reader = new StreamReader(path + "\\Blueprint.xml");
+            StreamReader reader = new StreamReader(path + "/Blueprint.xml");
             XmlDocument doc = new XmlDocument();
             doc.XmlResolver = null;
             doc.LoadXml(reader.ReadToEnd());
@@ -812,9 +812,9 @@ namespace Brivenex.Data
             {
                 XmlNodeList xmlItem = col.ChildNodes;
                 Blueprint.Data buffer = new Blueprint.Data();
-                buffer.SetPath_Data(path + "\\Blueprint.xml");
+                buffer.SetPath_Data(path + "/Blueprint.xml");
                 // The preview path is set whether or not Preview.jpg exists.
-                buffer.SetPath_Image(path + "\\Preview.jpg");
+                buffer.SetPath_Image(path + "/Preview.jpg");
                 foreach (XmlNode childItem in xmlItem)
                 {
                     switch (childItem.Name)
@@ -1158,7 +1158,7 @@ namespace Brivenex.Data
         //Paths
         public static string GetPath_ActiveDirectory()
         {
-            return System.IO.Directory.GetCurrentDirectory() + "\\" + GameDataDirectory + "\\" + ActiveDirectory;
+            return System.IO.Directory.GetCurrentDirectory() + "/" + GameDataDirectory + "/" + ActiveDirectory;
         }
         
                 

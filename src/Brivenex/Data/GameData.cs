@@ -151,7 +151,7 @@ namespace Brivenex.Data
         {
             // The path is relative to the process working directory and uses backslash separators,
             // for example <cwd>\<GameDataDirectory>\<ActiveDirectory>\GameData.xml.
-            Save(Directory.GetCurrentDirectory() + "\\" + DataManager.GameDataDirectory + "\\" + DataManager.ActiveDirectory + "\\GameData.xml");
+            Save(Directory.GetCurrentDirectory() + "/" + DataManager.GameDataDirectory + "/" + DataManager.ActiveDirectory + "/GameData.xml");
         }
 
         public void Save(string path)

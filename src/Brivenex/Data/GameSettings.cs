@@ -831,7 +831,7 @@ namespace Brivenex.Data
         public void Save()
         {
             // The path is built from the process working directory with backslash separators.
-            Save(Directory.GetCurrentDirectory() + "\\" + DataManager.GameDataDirectory + "\\GameSettings.xml");
+            Save(Directory.GetCurrentDirectory() + "/" + DataManager.GameDataDirectory + "/GameSettings.xml");
         }
 
         public void Save(string path)

@@ -5,7 +5,6 @@ using UnityEngine;
 using Brivenex.Data;
 using Brivenex.City;
 using Brivenex.Items;
-using Brivenex.UI;
 
 namespace Brivenex.Items
 {

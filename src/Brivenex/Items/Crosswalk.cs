@@ -31,7 +31,7 @@ namespace Brivenex.Items
 
             if (section == null)
             {
-                section = Road.Instance[this.TrafficPiece.transform.position];
+                section = Road.Instance.get_Section(this.TrafficPiece.transform.position);
             }
 
             if (section != null)

@@ -55,7 +55,7 @@ namespace Brivenex.Items
         private void check_RoadPiece()
         {
             //Get Piece
-            Piece dataReturn = City.Infrastructure.Road.Road.Instance.get_Piece(transform.position);
+            Piece dataReturn = Brivenex.City.Infrastructure.Road.Road.Instance.get_Piece(transform.position);
             // Valid only when a piece exists at this position and accepts a crosswalk.
             if (dataReturn != null && dataReturn.check_ValidCrosswalk())
             {

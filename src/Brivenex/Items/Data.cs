@@ -2,9 +2,7 @@ using System;
 using UnityEngine;
 using System.Collections.Generic;
 using System.Xml.Serialization;
-using Brivenex.City.Walls;
 using Brivenex;
-using Brivenex.Systems;
 using Brivenex.Utility;
 
 namespace Brivenex.Items
@@ -37,7 +35,7 @@ namespace Brivenex.Items
         /// </summary>
         [DoNotSerialize]
         [XmlIgnore]
-        public ObjectType ObjectType = null;
+        public ObjectType? ObjectType = null;
         [SerializeField]
         public string Path;
         [SerializeField]

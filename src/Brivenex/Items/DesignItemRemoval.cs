@@ -90,13 +90,13 @@ namespace Brivenex.Items
                         case 0: //Wall Right
                             if (Items[i] != null && Items[i].Parent != null && !Items[i].Parent.Removing)
                             {
-                                City.Design.Design.Instance.RemoveItem(Items[i].Parent);
+                                Brivenex.City.Design.Design.Instance.RemoveItem(Items[i].Parent);
                             }
                             break;
                         case 1: //Wall Left
                             if (Items[i] != null && Items[i].Parent != null && !Items[i].Parent.Removing)
                             {
-                                City.Design.Design.Instance.RemoveItem(Items[i].Parent);
+                                Brivenex.City.Design.Design.Instance.RemoveItem(Items[i].Parent);
                             }
                             break;
                         case 2: //Corner 1
@@ -107,19 +107,19 @@ namespace Brivenex.Items
                                     case 90:
                                         if (Items[i] != null && Items[i].Parent != null && !Items[i].Parent.Removing)
                                         {
-                                            City.Design.Design.Instance.RemoveItem(Items[i].Parent);
+                                            Brivenex.City.Design.Design.Instance.RemoveItem(Items[i].Parent);
                                         }
                                         break;
                                     case 135:
                                         if (Items[i] != null && Items[i].Parent != null && !Items[i].Parent.Removing)
                                         {
-                                            City.Design.Design.Instance.RemoveItem(Items[i].Parent);
+                                            Brivenex.City.Design.Design.Instance.RemoveItem(Items[i].Parent);
                                         }
                                         break;
                                     case 180:
                                         if (Items[i] != null && Items[i].Parent != null && !Items[i].Parent.Removing)
                                         {
-                                            City.Design.Design.Instance.RemoveItem(Items[i].Parent);
+                                            Brivenex.City.Design.Design.Instance.RemoveItem(Items[i].Parent);
                                         }
                                         break;
                                     default:
@@ -135,19 +135,19 @@ namespace Brivenex.Items
                                     case 180:
                                         if (Items[i] != null && Items[i].Parent != null && !Items[i].Parent.Removing)
                                         {
-                                            City.Design.Design.Instance.RemoveItem(Items[i].Parent);
+                                            Brivenex.City.Design.Design.Instance.RemoveItem(Items[i].Parent);
                                         }
                                         break;
                                     case 225:
                                         if (Items[i] != null && Items[i].Parent != null && !Items[i].Parent.Removing)
                                         {
-                                            City.Design.Design.Instance.RemoveItem(Items[i].Parent);
+                                            Brivenex.City.Design.Design.Instance.RemoveItem(Items[i].Parent);
                                         }
                                         break;
                                     case 270:
                                         if (Items[i] != null && Items[i].Parent != null && !Items[i].Parent.Removing)
                                         {
-                                            City.Design.Design.Instance.RemoveItem(Items[i].Parent);
+                                            Brivenex.City.Design.Design.Instance.RemoveItem(Items[i].Parent);
                                         }
                                         break;
                                     default:
@@ -163,19 +163,19 @@ namespace Brivenex.Items
                                     case 0:
                                         if (Items[i] != null && Items[i].Parent != null && !Items[i].Parent.Removing)
                                         {
-                                            City.Design.Design.Instance.RemoveItem(Items[i].Parent);
+                                            Brivenex.City.Design.Design.Instance.RemoveItem(Items[i].Parent);
                                         }
                                         break;
                                     case 270:
                                         if (Items[i] != null && Items[i].Parent != null && !Items[i].Parent.Removing)
                                         {
-                                            City.Design.Design.Instance.RemoveItem(Items[i].Parent);
+                                            Brivenex.City.Design.Design.Instance.RemoveItem(Items[i].Parent);
                                         }
                                         break;
                                     case 315:
                                         if (Items[i] != null && Items[i].Parent != null && !Items[i].Parent.Removing)
                                         {
-                                            City.Design.Design.Instance.RemoveItem(Items[i].Parent);
+                                            Brivenex.City.Design.Design.Instance.RemoveItem(Items[i].Parent);
                                         }
                                         break;
                                     // Euler yaw lies in [0, 360), but rounding can still give 360,
@@ -183,7 +183,7 @@ namespace Brivenex.Items
                                     case 360:
                                         if (Items[i] != null && Items[i].Parent != null && !Items[i].Parent.Removing)
                                         {
-                                            City.Design.Design.Instance.RemoveItem(Items[i].Parent);
+                                            Brivenex.City.Design.Design.Instance.RemoveItem(Items[i].Parent);
                                         }
                                         break;
                                     default:
@@ -199,19 +199,19 @@ namespace Brivenex.Items
                                     case 0:
                                         if (Items[i] != null && Items[i].Parent != null && !Items[i].Parent.Removing)
                                         {
-                                            City.Design.Design.Instance.RemoveItem(Items[i].Parent);
+                                            Brivenex.City.Design.Design.Instance.RemoveItem(Items[i].Parent);
                                         }
                                         break;
                                     case 45:
                                         if (Items[i] != null && Items[i].Parent != null && !Items[i].Parent.Removing)
                                         {
-                                            City.Design.Design.Instance.RemoveItem(Items[i].Parent);
+                                            Brivenex.City.Design.Design.Instance.RemoveItem(Items[i].Parent);
                                         }
                                         break;
                                     case 90:
                                         if (Items[i] != null && Items[i].Parent != null && !Items[i].Parent.Removing)
                                         {
-                                            City.Design.Design.Instance.RemoveItem(Items[i].Parent);
+                                            Brivenex.City.Design.Design.Instance.RemoveItem(Items[i].Parent);
                                         }
                                         break;
                                     // Yaw from 359.5 upward rounds to 360; this case keeps it with
@@ -219,7 +219,7 @@ namespace Brivenex.Items
                                     case 360:
                                         if (Items[i] != null && Items[i].Parent != null && !Items[i].Parent.Removing)
                                         {
-                                            City.Design.Design.Instance.RemoveItem(Items[i].Parent);
+                                            Brivenex.City.Design.Design.Instance.RemoveItem(Items[i].Parent);
                                         }
                                         break;
                                     default:

@@ -342,10 +342,10 @@ namespace Brivenex.Items
 
             if (length > 0)
             {
-                City.Design.Block dataReturn = null;
+                Brivenex.City.Design.Block dataReturn = null;
                 for (int i = 0; i < length; i++)
                 {
-                    dataReturn = City.Design.Design.Instance.GetBlockAt_WorldPoint(levelIndex, Points[i].position, true);
+                    dataReturn = Brivenex.City.Design.Design.Instance.GetBlockAt_WorldPoint(levelIndex, Points[i].position, true);
 
                     if (dataReturn == null)
                     {

@@ -2,8 +2,6 @@ using System.Collections.Generic;
 using UnityEngine;
 using Brivenex.City.Infrastructure.Road;
 using Brivenex.TerrainEngineExpanded;
-using Brivenex.City.Props.Vehicles.SpawningUtilities;
-using Brivenex.City.Props.Vehicles.TrafficDirectors;
 
 namespace Brivenex.Items {
     /// <summary>

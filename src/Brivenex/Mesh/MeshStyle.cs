@@ -16,6 +16,10 @@ namespace Brivenex.Mesh
         ROAD_TURN,
         ROAD_THREE_WAY,
         ROAD_FOUR_WAY,
-        SIDEWALK
+        SIDEWALK,
+        Grid,
+        GridInvalid,
+        TRIANGLES_WHITE,
+        TRIANGLES_RED
     }
 }

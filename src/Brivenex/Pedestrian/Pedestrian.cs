@@ -134,7 +134,7 @@ namespace Brivenex.Pedestrian
                 case MotionState.ENTER_STRUCTURE:
                     // This is checked every tick so that a building demolished during the walk
                     // sends the pedestrian back to planning.
-                    Structure.Data destination = CityControl.Instance.StructureControl.GetStructure(DestinationKey, DestinationType);
+                    City.Structure.Data destination = CityControl.Instance.StructureControl.GetStructure(DestinationKey, DestinationType);
                     if (destination == null || destination.Structure.Destroying)
                     {
                         MotionState = MotionState.THINKING;
@@ -309,7 +309,7 @@ namespace Brivenex.Pedestrian
         {
             if (!complete.error)
             {
-                Structure.Data destination = CityControl.Instance.StructureControl.GetStructure(DestinationKey, DestinationType);
+                City.Structure.Data destination = CityControl.Instance.StructureControl.GetStructure(DestinationKey, DestinationType);
                 if (destination != null)
                 {
                     // The door approach is appended so that one path leads from the street through
@@ -391,7 +391,7 @@ namespace Brivenex.Pedestrian
         {
             if (!complete.error)
             {
-                Structure.Data destination = GetHome();
+                City.Structure.Data destination = GetHome();
                 if (destination == null)
                 {
                     Deactivate(false);
@@ -497,7 +497,7 @@ namespace Brivenex.Pedestrian
         /// </summary>
         public Data GetData()
         {
-            Structure.Data home = CityControl.Instance.StructureControl.GetStructure(HomeKey, StructureType.HOUSE);
+            City.Structure.Data home = CityControl.Instance.StructureControl.GetStructure(HomeKey, StructureType.HOUSE);
             if(home != null)
             {
                 return home.GetData(Key);
@@ -505,7 +505,7 @@ namespace Brivenex.Pedestrian
             return null;
         }
 
-        public Structure.Data GetHome()
+        public City.Structure.Data GetHome()
         {
             return CityControl.Instance.StructureControl.GetStructure(HomeKey, StructureType.HOUSE);
         }
@@ -516,7 +516,7 @@ namespace Brivenex.Pedestrian
         /// <summary>
         /// Influence is scaled to 0..1: 40 gives 0.4, 150 gives 1, and negatives give 0.
         /// </summary>
-        public float GetHappinessAdjustment(Structure.Data data)
+        public float GetHappinessAdjustment(City.Structure.Data data)
         {
             return Mathf.Clamp(data.Influence / 100.0f, 0.0f, 1.0f);
         }
@@ -526,7 +526,7 @@ namespace Brivenex.Pedestrian
         #region Structure
         private void SetExitTime()
         {
-            Structure.Data destination = CityControl.Instance.StructureControl.GetStructure(DestinationKey, DestinationType);
+            City.Structure.Data destination = CityControl.Instance.StructureControl.GetStructure(DestinationKey, DestinationType);
             if (destination != null)
             {
                 Data data = GetData();
@@ -623,7 +623,7 @@ namespace Brivenex.Pedestrian
             DestinationKey = -1;
             DestinationType = StructureType.NONE;
 
-            Structure.Data destination = null;
+            City.Structure.Data destination = null;
             switch (task)
             {
                 case Task.WANDER:
@@ -636,7 +636,7 @@ namespace Brivenex.Pedestrian
                     return;
 
                 case Task.HOME:
-                    Structure.Data go_home = GetHome();
+                    City.Structure.Data go_home = GetHome();
                     if (go_home != null)
                     {
                         SetPath_Home(go_home.GetPathEnd());

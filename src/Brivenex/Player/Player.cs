@@ -830,7 +830,7 @@ namespace Brivenex.Player
             {
                 // With nothing equipped, the equip animation plays directly. Otherwise the current
                 // tool is hidden first.
-                if (Equipment.EquipmentType == EquipmentType.NONE)
+                if (Equipment.EquipmentType == EquipmentType.EMPTY)
                 {
                     Animator.CrossFade("Buildanaut.Equipment.Jackhammer.FromEmpty.Equip", 0.1f, 0);
                 }
@@ -1034,7 +1034,7 @@ namespace Brivenex.Player
             {
                 InteractionPoint = interactionPoint;
 
-                UserInterface.UserInterface.Instance.Overhead.Add(transform, new Vector3(0f, 2.5f, 0), Overhead.IconType.PLAYER_ACTION, 0, Color.white);
+                UserInterface.UserInterface.Instance.Overhead.Add(transform, new Vector3(0f, 2.5f, 0), UserInterface.Overhead.IconType.PLAYER_ACTION, 0, Color.white);
             }
         }
 

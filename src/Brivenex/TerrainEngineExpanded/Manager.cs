@@ -57,7 +57,7 @@ namespace Brivenex.TerrainEngineExpanded {
 
             TerrainManager.Informations.Seed = "" + seed;
             TerrainManager.Informations.Name = DataManager.GameData.ProfileName;
-            TerrainManager.Informations.FolderName = DataManager.GameDataDirectory + "\\" + DataManager.ActiveDirectory;
+            TerrainManager.Informations.FolderName = DataManager.GameDataDirectory + "/" + DataManager.ActiveDirectory;
 
             // Seed and densities are stored as strings in the saved game data.
             DataManager.GameData.Seed = "" + seed;

@@ -646,7 +646,7 @@ namespace Brivenex.TerrainEngineExpanded
                     // removed.
                     item.Data = item.GetData ();
 				
-                    if (item.Data.ItemType == Item.ItemTypes.ITEM)
+                    if (item.Data.ItemType <= ItemType.TRAFFIC)
                     {
                         CityControl.Instance.ItemControl.Remove (item, true, true);
                     }

@@ -135,7 +135,7 @@ namespace Brivenex.TerrainEngineExpanded
                     // Data is refreshed before its type is read. Only ITEM entries are removed.
                     item.Data = item.GetData ();
 
-                    if (item.Data.ItemType == Item.ItemTypes.ITEM)
+                    if (item.Data.ItemType <= ItemType.TRAFFIC)
                     {
                         Brivenex.City.CityControl.Instance.ItemControl.Remove (item, true, true);
                     }

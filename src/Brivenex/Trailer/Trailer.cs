@@ -88,7 +88,7 @@ namespace Brivenex.Trailer
                 case State.BUILD_TEAM:
 
                     Player.Player.Instance.SetPosition(PointInterior_BuildTeam);
-                    UserInterface.UserInterface.Instance.Overhead.Add(Player.Player.Instance.transform, new Vector3(0, 2.5f, 0), Overhead.IconType.PLAYER_ACTION, 5, Color.white);
+                    UserInterface.UserInterface.Instance.Overhead.Add(Player.Player.Instance.transform, new Vector3(0, 2.5f, 0), UserInterface.Overhead.IconType.PLAYER_ACTION, 5, Color.white);
                     Container_BuildTeam.SetActive(true);
 
                     break;
@@ -96,14 +96,14 @@ namespace Brivenex.Trailer
                 case State.ENTRY:
 
                     Player.Player.Instance.SetPosition(PointInterior_Entry);
-                    UserInterface.UserInterface.Instance.Overhead.Add(Player.Player.Instance.transform, new Vector3(0, 2.5f, 0), Overhead.IconType.PLAYER_ACTION, 6, Color.white);
+                    UserInterface.UserInterface.Instance.Overhead.Add(Player.Player.Instance.transform, new Vector3(0, 2.5f, 0), UserInterface.Overhead.IconType.PLAYER_ACTION, 6, Color.white);
 
                     break;
 
                 case State.DESK:
 
                     Player.Player.Instance.SetPosition(PointInterior_Desk);
-                    UserInterface.UserInterface.Instance.Overhead.Add(Player.Player.Instance.transform, new Vector3(0, 2.5f, 0), Overhead.IconType.PLAYER_ACTION, 7, Color.white);
+                    UserInterface.UserInterface.Instance.Overhead.Add(Player.Player.Instance.transform, new Vector3(0, 2.5f, 0), UserInterface.Overhead.IconType.PLAYER_ACTION, 7, Color.white);
                     Container_Desk.SetActive(true);
 
                     break;
@@ -111,7 +111,7 @@ namespace Brivenex.Trailer
                 case State.WARDROBE:
 
                     Player.Player.Instance.SetPosition(PointInterior_Wardrobe);
-                    UserInterface.UserInterface.Instance.Overhead.Add(Player.Player.Instance.transform, new Vector3(0, 2.5f, 0), Overhead.IconType.PLAYER_ACTION, 8, Color.white);
+                    UserInterface.UserInterface.Instance.Overhead.Add(Player.Player.Instance.transform, new Vector3(0, 2.5f, 0), UserInterface.Overhead.IconType.PLAYER_ACTION, 8, Color.white);
                     Container_Wardrobe.SetActive(true);
 
                     break;

@@ -31,7 +31,7 @@ namespace Brivenex.UserInterface
         [SerializeField]
         public Transform ContainerPreviewCamera;
         [SerializeField]
-        public Camera PreviewCamera;
+        public UnityEngine.Camera PreviewCamera;
         public float ZoomMinimum;
         public float ZoomMaximum;
         public float VerticalMovementMinimum;
@@ -119,13 +119,13 @@ namespace Brivenex.UserInterface
         {
             // Concatenating with an empty string turns a null name into "" and the enum into its
             // name.
-            StructureName.SetText(string.Empty + Design.Instance.Blueprint.Name);
-            StructureType.SetText(string.Empty + Design.Instance.Blueprint.StructureType);
+            StructureName.SetText(string.Empty + City.Design.Design.Instance.Blueprint.Name);
+            StructureType.SetText(string.Empty + City.Design.Design.Instance.Blueprint.StructureType);
             // n0 adds group separators and drops decimals, so 1234567 shows as "$1,234,567"; the
             // separator depends on culture.
-            StructureCost.SetText("$" + string.Format("{0:n0}", Design.Instance.GetDesignCost()));
+            StructureCost.SetText("$" + string.Format("{0:n0}", City.Design.Design.Instance.GetDesignCost()));
             // Width x length x level count, e.g. "4x6x3".
-            StructureDimensions.SetText(string.Empty + Design.Instance.AreaWidth + "x" + Design.Instance.AreaLength + "x" + Design.Instance.Blueprint.Levels.Count);
+            StructureDimensions.SetText(string.Empty + City.Design.Design.Instance.AreaWidth + "x" + City.Design.Design.Instance.AreaLength + "x" + City.Design.Design.Instance.Blueprint.Levels.Count);
         }
 
         /// <summary>
@@ -152,21 +152,21 @@ namespace Brivenex.UserInterface
             // Detached from this screen so the pivot can sit at the design's world center. Because
             // it no longer goes down with this object, OnDisable destroys it on its own.
             ContainerPreviewCamera.parent = null;
-            float width = Design.Instance.AreaWidth;
-            float length = Design.Instance.AreaLength;
+            float width = City.Design.Design.Instance.AreaWidth;
+            float length = City.Design.Design.Instance.AreaLength;
             float height = 0f;
             // Pivot lift by level count: up to 2 levels gives 2, 3 gives 4, 4 gives 6.5, and more
             // gives 8. For example, 3 levels puts the pivot 1 unit above the design center (4 -
             // 3).
-            if(Design.Instance.Blueprint.Levels.Count <= 2)
+            if(City.Design.Design.Instance.Blueprint.Levels.Count <= 2)
             {
                 height = 2f;
             }
-            else if(Design.Instance.Blueprint.Levels.Count == 3)
+            else if(City.Design.Design.Instance.Blueprint.Levels.Count == 3)
             {
                 height = 4f;
             }
-            else if (Design.Instance.Blueprint.Levels.Count == 4)
+            else if (City.Design.Design.Instance.Blueprint.Levels.Count == 4)
             {
                 height = 6.5f;
             }
@@ -174,7 +174,7 @@ namespace Brivenex.UserInterface
             {
                 height = 8f;
             }
-            Vector3 position = Design.Instance.transform.position + Design.Instance.GetCenter_World();
+            Vector3 position = City.Design.Design.Instance.transform.position + City.Design.Design.Instance.GetCenter_World();
             position.y += height - 3f;
             ContainerPreviewCamera.position = position;
             // Reused as the camera's local offset from the pivot, so y starts at 0.
@@ -212,13 +212,13 @@ namespace Brivenex.UserInterface
 
             // Vertical travel is 1.5 units per level each way around 0, so 3 levels gives
             // -4.5..4.5.
-            VerticalMovementMinimum = position.y - Design.Instance.Blueprint.Levels.Count * 1.5f;
-            VerticalMovementMaximum = position.y + Design.Instance.Blueprint.Levels.Count * 1.5f;
+            VerticalMovementMinimum = position.y - City.Design.Design.Instance.Blueprint.Levels.Count * 1.5f;
+            VerticalMovementMaximum = position.y + City.Design.Design.Instance.Blueprint.Levels.Count * 1.5f;
 
             PreviewCamera.transform.localPosition = position;
             // Starts tilted 30 degrees down and yawed 30 degrees off the design's quarter-turn
             // rotation. UnitRotation 1 gives a yaw of 60.
-            ContainerPreviewCamera.eulerAngles = new Vector3(30f, (Design.Instance.UnitRotation * 90f) - 30f, 0f);
+            ContainerPreviewCamera.eulerAngles = new Vector3(30f, (City.Design.Design.Instance.UnitRotation * 90f) - 30f, 0f);
         }
 
         /// <summary>
@@ -245,19 +245,19 @@ namespace Brivenex.UserInterface
         {
             // The snapshot is read before Close, which destroys this screen and its preview
             // camera.
-            Design.Instance.Blueprint.Save(ScreenCapture());
+            City.Design.Design.Instance.Blueprint.Save(ScreenCapture());
             Close();
         }
 
         public void Upload()
         {
-            Design.Instance.Blueprint.Upload(Comment, ScreenCapture());
+            City.Design.Design.Instance.Blueprint.Upload(Comment, ScreenCapture());
             Close();
         }
 
         public void Close()
         {
-            Design.Instance.SetDisplayLayers(true);
+            City.Design.Design.Instance.SetDisplayLayers(true);
             UserInterface.Instance.SetState(InterfaceState.DESIGN, false);
             UserInterface.Instance.RemoveInterface(this);
             Destroy(gameObject);
@@ -305,12 +305,12 @@ namespace Brivenex.UserInterface
             if (string.IsNullOrEmpty(text))
             {
                 StructureName.SetText(string.Empty);
-                Design.Instance.Blueprint.Name = string.Empty;
+                City.Design.Design.Instance.Blueprint.Name = string.Empty;
             }
             else
             {
                 StructureName.SetText(string.Empty + text);
-                Design.Instance.Blueprint.Name = string.Empty + text;
+                City.Design.Design.Instance.Blueprint.Name = string.Empty + text;
             }
         }
 

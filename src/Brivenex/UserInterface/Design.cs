@@ -27,7 +27,7 @@ namespace Brivenex.UserInterface
 		/// Roof settings edited by the sliders and toggles below, loaded from the current level by
 		/// SetMenuSubstate_Roof.
 		/// </summary>
-		[ SerializeField ]	public Data									RoofData;
+		[ SerializeField ]	public City.Design.Roof.Data									RoofData;
 
 		/// <summary>
 		/// Index of the roof material slot waiting for the next FLOORING or WALLS pick; -1 means
@@ -733,7 +733,7 @@ namespace Brivenex.UserInterface
 
 			float oldHeight = RoofData.RoofHeight;
 
-			RoofData.RoofHeightValue = slider.Value;
+			RoofData.r_RoofHeightValue = slider.Value;
 
 			// The derived RoofHeight is compared, not the raw slider value, so a slider move that
 			// leaves the height unchanged does not rebuild the roof.
@@ -743,67 +743,67 @@ namespace Brivenex.UserInterface
 			// Writing the stored value back makes the slider show what the roof data kept, which
 			// can differ from the value written if the property adjusts it. The slider setters
 			// below all follow this pattern.
-			slider.Value = RoofData.RoofHeightValue;
+			slider.Value = RoofData.r_RoofHeightValue;
 		}
 
 		public void SetStyleMansardBaseDepth( UISlider slider )
 		{
 			float oldHeight = RoofData.BaseDepth;
 
-			RoofData.BaseDepthValue = slider.Value;
+			RoofData.r_BaseDepthValue = slider.Value;
 
 			if( oldHeight != RoofData.BaseDepth )
 				UpdateRoof();
 
-			slider.Value = RoofData.BaseDepthValue;
+			slider.Value = RoofData.r_BaseDepthValue;
 		}
 
 		public void SetStyleMansardTopDepth( UISlider slider )
 		{
 			float oldHeight = RoofData.TopDepth;
 
-			RoofData.TopDepthValue = slider.Value;
+			RoofData.r_TopDepthValue = slider.Value;
 
 			if( oldHeight != RoofData.TopDepth )
 				UpdateRoof();
 
-			slider.Value = RoofData.TopDepthValue;
+			slider.Value = RoofData.r_TopDepthValue;
 		}
 
 		public void SetStyleDirection( UISlider slider )
 		{
 			float oldHeight = RoofData.RoofDirection;
 
-			RoofData.RoofDirectionValue = slider.Value;
+			RoofData.r_RoofDirectionValue = slider.Value;
 
 			if( oldHeight != RoofData.RoofDirection )
 				UpdateRoof();
 
-			slider.Value = RoofData.RoofDirectionValue;
+			slider.Value = RoofData.r_RoofDirectionValue;
 		}
 
 		public void SetStyleTeeth( UISlider slider )
 		{
 			float oldHeight = RoofData.NumberOfTeeth;
 
-			RoofData.NumberOfTeethValue = slider.Value;
+			RoofData.r_NumberOfTeethValue = slider.Value;
 
 			if( oldHeight != RoofData.NumberOfTeeth )
 				UpdateRoof();
 
-			slider.Value = RoofData.NumberOfTeethValue;
+			slider.Value = RoofData.r_NumberOfTeethValue;
 		}
 
 		public void SetStyleSegments( UISlider slider )
 		{
 			float oldHeight = RoofData.NumberOfSegments;
 
-			RoofData.NumberOfSegmentsValue = slider.Value;
+			RoofData.r_NumberOfSegmentsValue = slider.Value;
 
 			if( oldHeight != RoofData.NumberOfSegments )
 				UpdateRoof();
 
-			slider.Value = RoofData.NumberOfSegmentsValue;
+			slider.Value = RoofData.r_NumberOfSegmentsValue;
 		}
 
 		public void SetParapetState()
@@ -820,36 +820,36 @@ namespace Brivenex.UserInterface
 		{
 			float oldHeight = RoofData.ParapetHeight;
 
-			RoofData.ParapetHeightValue = slider.Value;
+			RoofData.r_ParapetHeightValue = slider.Value;
 
 			if( oldHeight != RoofData.ParapetHeight )
 				UpdateRoof();
 
-			slider.Value = RoofData.ParapetHeightValue;
+			slider.Value = RoofData.r_ParapetHeightValue;
 		}
 
 		public void SetParapetFrontDepth( UISlider slider )
 		{
 			float oldHeight = RoofData.ParapetFrontDepth;
 
-			RoofData.ParapetFrontDepthValue = slider.Value;
+			RoofData.r_ParapetFrontDepthValue = slider.Value;
 
 			if( oldHeight != RoofData.ParapetFrontDepth )
 				UpdateRoof();
 
-			slider.Value = RoofData.ParapetFrontDepthValue;
+			slider.Value = RoofData.r_ParapetFrontDepthValue;
 		}
 
 		public void SetParapetBackDepth( UISlider slider )
 		{
 			float oldHeight = RoofData.ParapetBackDepth;
 
-			RoofData.ParapetBackDepthValue = slider.Value;
+			RoofData.r_ParapetBackDepthValue = slider.Value;
 
 			if( oldHeight != RoofData.ParapetBackDepth )
 				UpdateRoof();
 
-			slider.Value = RoofData.ParapetBackDepthValue;
+			slider.Value = RoofData.r_ParapetBackDepthValue;
 		}
 
 		public void SetDormerState()
@@ -864,60 +864,60 @@ namespace Brivenex.UserInterface
 		{
 			float oldHeight = RoofData.DormerHeight;
 
-			RoofData.DormerHeightValue = slider.Value;
+			RoofData.r_DormerHeightValue = slider.Value;
 
 			if( oldHeight != RoofData.DormerHeight )
 				UpdateRoof();
 
-			slider.Value = RoofData.DormerHeightValue;
+			slider.Value = RoofData.r_DormerHeightValue;
 		}
 
 		public void SetDormerHeightRatio( UISlider slider )
 		{
 			float oldHeight = RoofData.DormerHeightRatio;
 
-			RoofData.DormerHeightRatioValue = slider.Value;
+			RoofData.r_DormerHeightRatioValue = slider.Value;
 
 			if( oldHeight != RoofData.DormerHeightRatio )
 				UpdateRoof();
 
-			slider.Value = RoofData.DormerHeightRatioValue;
+			slider.Value = RoofData.r_DormerHeightRatioValue;
 		}
 
 		public void SetDormerWidth( UISlider slider )
 		{
 			float oldHeight = RoofData.DormerWidth;
 
-			RoofData.DormerWidthValue = slider.Value;
+			RoofData.r_DormerWidthValue = slider.Value;
 
 			if( oldHeight != RoofData.DormerWidth )
 				UpdateRoof();
 
-			slider.Value = RoofData.DormerWidthValue;
+			slider.Value = RoofData.r_DormerWidthValue;
 		}
 
 		public void SetDormerSpacing( UISlider slider )
 		{
 			float oldHeight = RoofData.DormerSpacing;
 
-			RoofData.DormerSpacingValue = slider.Value;
+			RoofData.r_DormerSpacingValue = slider.Value;
 
 			if( oldHeight != RoofData.DormerSpacing )
 				UpdateRoof();
 
-			slider.Value = RoofData.DormerSpacingValue;
+			slider.Value = RoofData.r_DormerSpacingValue;
 		}
 
 		public void SetDormerRoofHeight( UISlider slider )
 		{
 			float oldHeight = RoofData.DormerRoofHeight;
 
-			RoofData.DormerRoofHeightValue = slider.Value;
+			RoofData.r_DormerRoofHeightValue = slider.Value;
 
 			if( oldHeight != RoofData.DormerRoofHeight )
 				UpdateRoof();
 
-			slider.Value = RoofData.DormerRoofHeightValue;
+			slider.Value = RoofData.r_DormerRoofHeightValue;
 		}
 
 		/// <summary>

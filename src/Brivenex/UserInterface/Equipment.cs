@@ -10,9 +10,6 @@ using Brivenex.Player;
 using Brivenex.Input;
 using Brivenex.Items;
 using Brivenex.Equipment;
-using Brivenex.Elevators;
-using Brivenex.Utilities;
-using Brivenex.Utilities.Audio;
 
 using Brivenex.UserInterface;
 using Brivenex.UserInterface.ItemMenu;

@@ -59,6 +59,7 @@ namespace Brivenex.UserInterface
         DESIGN_ROOF_STEEPLE_INACTIVE,
         DESIGN_ROOF_STEEPLE_ACTIVE,
 
-        DESIGN_ENTRY_SELECT
+        DESIGN_ENTRY_SELECT,
+        DESIGN_ROOF_TYPE
     }
 }

@@ -9,7 +9,7 @@ namespace Brivenex.City.Construction {
 	using Brivenex.City.Design;
 	using Brivenex.City.Infrastructure;
 	using Brivenex.City.Infrastructure.Road;
-	using Brivenex.Components;
+	using Piece = Brivenex.City.Infrastructure.Road.Piece;
 	using Brivenex.Effects;
 	
 	/// <summary>
@@ -178,10 +178,10 @@ namespace Brivenex.City.Construction {
 					// Only the first two sites are looked at. When the first has no sections left
 					// the second is used, and later sites wait.
 					if(ConstructionSiteData[0].Sections.Count > 0) {
-						return ConstructionSiteData[0].Section;
+						return ConstructionSiteData[0].get_Section();
 	        		} else {
 						if(ConstructionSiteData.Count > 1 && ConstructionSiteData[1].Sections.Count > 0) {
-							return ConstructionSiteData[1].Section;
+							return ConstructionSiteData[1].get_Section();
 						}
 	        		}
 				}
@@ -202,10 +202,10 @@ namespace Brivenex.City.Construction {
 				/* Structures */
 				if(ConstructionSiteData.Count > 0) {
 					if(ConstructionSiteData[0].Sections.Count > 0) {
-						return ConstructionSiteData[0].Section;
+						return ConstructionSiteData[0].get_Section();
 	        		} else {
 						if(ConstructionSiteData.Count > 1 && ConstructionSiteData[1].Sections.Count > 0) {
-							return ConstructionSiteData[1].Section;
+							return ConstructionSiteData[1].get_Section();
 						}
 	        		}
 				}

@@ -8,7 +8,6 @@ using Brivenex.Mesh;
 using Brivenex.City;
 using Brivenex.City.Construction;
 using Brivenex.City.Construction.Structure;
-using Brivenex.Player.Builder;
 using Brivenex.City.Infrastructure.Road;
 using Brivenex.City.Infrastructure.Sidewalk;
 

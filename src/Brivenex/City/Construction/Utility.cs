@@ -1,7 +1,6 @@
 using Brivenex.City.Design;
 using Brivenex.Items;
 using Brivenex.Mesh;
-using Brivenex.Tower;
 using System;
 using System.Collections.Generic;
 using UnityEngine;

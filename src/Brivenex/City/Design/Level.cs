@@ -1339,7 +1339,7 @@ namespace Brivenex.City.Design
             // neighbour also ends the path.
             if (block.ColumnIndex != target.ColumnIndex && block.RowIndex != target.RowIndex)
             {
-                StepDiagonal(block.Neighbour(direction), value, direction, target, remove);
+                StepDiagonal(block.get_Neighbour(direction), value, direction, target, remove);
             }
         }
 

@@ -73,7 +73,7 @@ namespace Brivenex.City.Design
 				float value = 0f;
 
 				for(int i = 0; i < Blocks.Count; ++i)
-					value += this.Blocks[i].Area;
+					value += this.Blocks[i].get_Area();
 
 				return value;
 			}

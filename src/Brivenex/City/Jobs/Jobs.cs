@@ -263,7 +263,8 @@ namespace Brivenex.City.Jobs
 		/// </summary>
 		public void JobComplete(Data data)
 		{
-			CityControl.Instance.Wallet.AdjustWallet(Player.Player.Instance.transform.position, new UnityEngine.Vector3(0.0f, 1.75f, 0.0f), data.Reward_Funds);
+			CityControl.Instance.Wallet.AdjustWallet(data.Reward_Funds);
+			CityControl.Instance.Wallet.AdjustWallet(Player.Player.Instance.transform.position, new UnityEngine.Vector3(0.0f, 1.75f, 0.0f), data.Reward_Funds, true);
 			MasterAudio.PlaySoundAndForget("Notification");
 			if (OnJobComplete != null)
 				OnJobComplete.Invoke(data);

@@ -1,5 +1,4 @@
 using System;
-using Brivenex.Environment;
 using Brivenex.Pedestrian;
 
 namespace Brivenex.City.Structure

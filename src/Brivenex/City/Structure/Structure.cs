@@ -2,7 +2,6 @@ using UnityEngine;
 using System.Collections;
 using System.Collections.Generic;
 
-using Brivenex.Render;
 using Brivenex.Mesh;
 using Brivenex.Items;
 using Brivenex.Items.Staircase;

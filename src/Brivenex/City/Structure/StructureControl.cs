@@ -587,7 +587,7 @@ namespace Brivenex.City.Structure
 			{
 				// The latch only re-arms late in the day, e.g. at 23.4. The next day's collection
 				// at 0.2 is then allowed again.
-				if(CityControl.Instance.WeatherSystem.HourCounter > 23)
+				if(CityControl.Instance.WeatherSystem.HourCounter >= 23)
 				{
 					RevenueCollected = false;
 				}
@@ -632,7 +632,7 @@ namespace Brivenex.City.Structure
 							Vector3 position,
 							Mesh.Data[] meshData,
 							DesignData[] items,
-							Roof[] roofMeshData)
+							Construction.Structure.Roof[] roofMeshData)
 		{
 			// The key must be chosen before Add so it is already unique when the entry is
 			// registered.

@@ -230,7 +230,7 @@ namespace Brivenex.Equipment.Scanner
 
         public void SetBlueprint()
         {
-            Blueprint.Data data = DataManager.LatestBlueprint;
+            UserInterface.Blueprint.Data data = DataManager.LatestBlueprint;
             Debug.Log($"<color=cyan>SetBlueprint</color> ->: UnitRotation: {data.UnitRotation}, Width: {data.Width}, Length: {data.Length}");
 
             // Minimum, maximum and current values are equal, so a blueprint area cannot be

@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using Brivenex.City.Blueprint;
 using Brivenex.City.Design;
+using Design = Brivenex.City.Design.Design;
 using Brivenex.City.Infrastructure.Road;
 using Brivenex.City.Infrastructure.Sidewalk;
 using Brivenex.Data;

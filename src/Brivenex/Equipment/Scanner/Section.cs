@@ -101,15 +101,15 @@ namespace Brivenex.Equipment.Scanner
             {
                 if (widthIsEven)
                 {
-                    origin = Brivenex.Utility.CalculateStep(Direction.LEFT, this.transform.localPosition, unitDirection, (width / 2) - 0.5F);
+                    origin = Utility.CalculateStep(Direction.LEFT, this.transform.localPosition, unitDirection, (width / 2) - 0.5F);
                 }
                 else
                 {
-                    origin = Brivenex.Utility.CalculateStep(Direction.LEFT, this.transform.localPosition, unitDirection, (width / 2));
+                    origin = Utility.CalculateStep(Direction.LEFT, this.transform.localPosition, unitDirection, (width / 2));
                 }
 
                 // Rows are one unit apart, no matter what StepSize is.
-                origin = Brivenex.Utility.CalculateStep(Direction.FORWARD, origin, unitDirection, i);
+                origin = Utility.CalculateStep(Direction.FORWARD, origin, unitDirection, i);
 
                 Row row = new Row();
                 row.Initialize(this.transform, origin, width, unitDirection);
@@ -119,12 +119,12 @@ namespace Brivenex.Equipment.Scanner
 
         public void Step(Direction direction, byte unitDirection, int stepSize)
         {
-            this.transform.localPosition = Brivenex.Utility.CalculateStep(direction, this.transform.localPosition, unitDirection, stepSize);
+            this.transform.localPosition = Utility.CalculateStep(direction, this.transform.localPosition, unitDirection, stepSize);
         }
 
         public void Step(Direction direction, byte unitDirection, float stepSize)
         {
-            this.transform.localPosition = Brivenex.Utility.CalculateStep(direction, this.transform.localPosition, unitDirection, stepSize);
+            this.transform.localPosition = Utility.CalculateStep(direction, this.transform.localPosition, unitDirection, stepSize);
         }
 
         public void StretchDepth(byte unitDirection, int stepSize)
@@ -132,7 +132,7 @@ namespace Brivenex.Equipment.Scanner
             // The row is sorted before Blocks[0] is read. At least one row must exist.
             this.Rows[this.Rows.Count - 1].SortRow(unitDirection);
             // The new row starts stepSize + 0.5 ahead of the last row's first block centre.
-            Vector3 origin = Brivenex.Utility.CalculateStep(Direction.FORWARD, this.Rows[this.Rows.Count - 1].Blocks[0].Center, unitDirection, stepSize + 0.5F);
+            Vector3 origin = Utility.CalculateStep(Direction.FORWARD, this.Rows[this.Rows.Count - 1].Blocks[0].Center, unitDirection, stepSize + 0.5F);
             Row row = new Row();
             row.Initialize(this.transform, origin, this.Width, unitDirection);
             this.Rows.Add(row);

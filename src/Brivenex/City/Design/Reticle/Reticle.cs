@@ -1,7 +1,6 @@
 #region
 
 using Brivenex.Camera;
-using Brivenex.City.Design.Blueprint;
 using Brivenex.Data;
 using Brivenex.Input;
 using Brivenex.Items;

@@ -1052,7 +1052,7 @@ namespace Brivenex.City.Infrastructure.Road
 			switch (direction)
 			{
 			case 0:
-				if(Intersection)
+				if(Intersection || UnitRotation == 1)
 				{
 					scanPosition.z += 6;
 				}
@@ -1068,7 +1068,7 @@ namespace Brivenex.City.Infrastructure.Road
 				}
 				break;
 			case 1:
-				scanPosition.x += 6;
+				scanPosition.x += Intersection || UnitRotation == 0 ? 6 : 2;
 
 				if(Physics.Raycast (scanPosition, Vector3.down, out hit, 3, 393216))
 				{
@@ -1077,7 +1077,7 @@ namespace Brivenex.City.Infrastructure.Road
 				}
 				break;
 			case 2:
-				if(Intersection)
+				if(Intersection || UnitRotation == 1)
 				{
 					scanPosition.z -= 6;
 				}
@@ -1093,7 +1093,7 @@ namespace Brivenex.City.Infrastructure.Road
 				}
 				break;
 			case 3:
-				scanPosition.x -= 6;
+				scanPosition.x -= Intersection || UnitRotation == 0 ? 6 : 2;
 
 				if(Physics.Raycast (scanPosition, Vector3.down, out hit, 3, 393216))
 				{
@@ -1114,7 +1114,7 @@ namespace Brivenex.City.Infrastructure.Road
 
 			Vector3 position = Center;
 
-			if(Intersection)
+			if(Intersection || UnitRotation == 1)
 			{
 				position.z += 6;
 			}
@@ -1145,7 +1145,7 @@ namespace Brivenex.City.Infrastructure.Road
 			}
 
 			position = Center;
-			position.x += 6;
+			position.x += Intersection || UnitRotation == 0 ? 6 : 2;
 
 			if(Road.Instance.get_Piece (position) != null)
 			{
@@ -1168,7 +1168,7 @@ namespace Brivenex.City.Infrastructure.Road
 
 			position = Center;
 
-			if(Intersection)
+			if(Intersection || UnitRotation == 1)
 			{
 				position.z -= 6;
 			}
@@ -1197,7 +1197,7 @@ namespace Brivenex.City.Infrastructure.Road
 			}
 
 			position = Center;
-			position.x -= 6;
+			position.x -= Intersection || UnitRotation == 0 ? 6 : 2;
 
 			if(Road.Instance.get_Piece (position) != null)
 			{

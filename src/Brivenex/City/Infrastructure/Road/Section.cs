@@ -92,25 +92,25 @@ namespace Brivenex.City.Infrastructure.Road {
 
 		void DrawTurn (Piece piece, byte turnType) {
 			if (piece.Constructed) {
-				Mesh.AddData (Utility.CreateIntersectionPiece_Turn (piece.Center, 0.2f, Vector3.zero, turnType));
+				Mesh.AddData (Brivenex.Mesh.Utility.CreateIntersectionPiece_Turn (piece.Center, 0.2f, Vector3.zero, turnType));
 			} else {
-				Mesh.AddData (Utility.CreateIntersectionPiece_Turn (piece.Center, 0f, Vector3.zero, turnType));
+				Mesh.AddData (Brivenex.Mesh.Utility.CreateIntersectionPiece_Turn (piece.Center, 0f, Vector3.zero, turnType));
 			}
 		}
 
 		void DrawThreeWay (Piece piece, byte turnType) {
 			if (piece.Constructed) {
-				Mesh.AddData (Utility.CreateIntersectionPiece_Threeway (piece.Center, 0.2f, Vector3.zero, turnType));
+				Mesh.AddData (Brivenex.Mesh.Utility.CreateIntersectionPiece_Threeway (piece.Center, 0.2f, Vector3.zero, turnType));
 			} else {
-				Mesh.AddData (Utility.CreateIntersectionPiece_Threeway (piece.Center, 0f, Vector3.zero, turnType));
+				Mesh.AddData (Brivenex.Mesh.Utility.CreateIntersectionPiece_Threeway (piece.Center, 0f, Vector3.zero, turnType));
 			}
 		}
 
 		void DrawFourWay (Piece piece, byte turnType) {
 			if (piece.Constructed) {
-				Mesh.AddData (Utility.CreateIntersectionPiece_Fourway (piece.Center, 0.2f, Vector3.zero, turnType));
+				Mesh.AddData (Brivenex.Mesh.Utility.CreateIntersectionPiece_Fourway (piece.Center, 0.2f, Vector3.zero, turnType));
 			} else {
-				Mesh.AddData (Utility.CreateIntersectionPiece_Fourway (piece.Center, 0f, Vector3.zero, turnType));
+				Mesh.AddData (Brivenex.Mesh.Utility.CreateIntersectionPiece_Fourway (piece.Center, 0f, Vector3.zero, turnType));
 			}
 		}
 

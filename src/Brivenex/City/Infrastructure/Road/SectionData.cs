@@ -1,5 +1,4 @@
 using System;
-using Brivenex.City.Tools.Traffic;
 using DarkTonic.MasterAudio;
 using Pathfinding;
 using UnityEngine;
@@ -7,7 +6,6 @@ using System.Collections.Generic;
 using System.Linq;
 using Brivenex.Audio;
 using Brivenex.TerrainEngineExpanded;
-using Brivenex.City.PropTool;
 
 namespace Brivenex.City.Infrastructure.Road {
 	[Serializable]
@@ -106,6 +104,7 @@ namespace Brivenex.City.Infrastructure.Road {
 			// Equals(null) also catches a destroyed component whose reference is still set.
 			if (Section == null || Section.Equals (null)) {
 				Section = Road.Instance.CreateSection ();
+				Intersection = intersection;
 			}
 			if (Section != null) {
 				Section.Initialize (Key, get_RoadType ());
@@ -244,6 +243,10 @@ namespace Brivenex.City.Infrastructure.Road {
 			}
 			return null;
 		}
+
+		public Piece this[int key] { get { return get_Piece (key); } }
+
+		public Piece this[Vector3 position] { get { return get_Piece (position); } }
 
 		public float get_Length () {
 			float length = 0;

@@ -2,7 +2,6 @@ using Brivenex.Mesh;
 using UnityEngine;
 using System;
 using Brivenex.City.Infrastructure.Road;
-using Brivenex.Pathfinding;
 using Pathfinding;
 using Rewired;
 

@@ -18,7 +18,7 @@ namespace Brivenex.UserInterface.BuildTeam.Preview
         public BuildTeam BuildTeam;
 
         [SerializeField]
-        public Camera Camera;
+        public UnityEngine.Camera Camera;
 
         [SerializeField]
         public Transform PositionContainer, RotatorContainer;

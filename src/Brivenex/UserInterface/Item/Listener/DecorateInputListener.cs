@@ -32,13 +32,13 @@ namespace Brivenex.UserInterface.Item.Listener
       // disabled listener.
       Items.TrafficItem.OnValidPlacement += SetConfirmState;
       Items.CrosswalkItem.OnValidPlacement += SetConfirmState;
-      Equipment.Decorate.Decorate.OnValidPlacement += SetConfirmState;
+      Brivenex.Equipment.Decorate.Decorate.OnValidPlacement += SetConfirmState;
     }
     void OnDisable()
     {
       Items.TrafficItem.OnValidPlacement -= SetConfirmState;
       Items.CrosswalkItem.OnValidPlacement -= SetConfirmState;
-      Equipment.Decorate.Decorate.OnValidPlacement -= SetConfirmState;
+      Brivenex.Equipment.Decorate.Decorate.OnValidPlacement -= SetConfirmState;
     }
 
     public void SetConfirmState( bool state )

@@ -21,10 +21,10 @@ namespace Brivenex.UserInterface.ItemMenu.Preview
 
 
         [SerializeField]
-        Camera m_Camera;
+        UnityEngine.Camera m_Camera;
 
         [DoNotSerialize]
-        public Camera Camera
+        public UnityEngine.Camera Camera
         {
             get{return m_Camera;}
             set{m_Camera = value;}

@@ -1,6 +1,5 @@
 using UnityEngine;
 using System;
-using Brivenex.Music;
 using Brivenex.UserInterface.Item;
 using Brivenex.Items;
 

@@ -10,6 +10,7 @@ namespace Brivenex.UserInterface.ItemMenu.Selection
         ASCENDING_VALUE,
         DESCENDING_VALUE,
         ASCENDING_INFLUENCE,
-        DESCENDING_INFLUENCE
+        DESCENDING_INFLUENCE,
+        NONE
     }
 }

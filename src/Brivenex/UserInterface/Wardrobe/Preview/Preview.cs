@@ -18,7 +18,7 @@ namespace Brivenex.UserInterface.Wardrobe.Preview
 		//------------------------------------------------------------------------------------------
 
 		[SerializeField] public Wardrobe Wardrobe;
-		[SerializeField] public Camera Camera;
+		[SerializeField] public UnityEngine.Camera Camera;
 		[SerializeField] public Transform PositionContainer;
 		[SerializeField] public Transform RotatorContainer;
 		[SerializeField] public bool HasInput;

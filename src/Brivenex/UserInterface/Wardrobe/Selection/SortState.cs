@@ -6,6 +6,7 @@ namespace Brivenex.UserInterface.Wardrobe.Selection
     public enum SortState
     {
         ASCENDING_NAME,
-        DESCENDING_NAME
+        DESCENDING_NAME,
+        NONE
     }
 }

@@ -77,11 +77,11 @@ namespace Brivenex.UserInterface.PauseMenu.General.Save
                 return;
             }
 
-            string path = System.IO.Directory.GetCurrentDirectory() + "\\" + DataManager.GameDataDirectory;
+            string path = System.IO.Directory.GetCurrentDirectory() + "/" + DataManager.GameDataDirectory;
 
             DataManager.CheckFolders( path );
             
-            path += "\\" + DataManager.SaveDataDirectory;
+            path += "/" + DataManager.SaveDataDirectory;
 
             DataManager.CheckFolders( path );
 
@@ -102,7 +102,7 @@ namespace Brivenex.UserInterface.PauseMenu.General.Save
                 }
             }
 
-            path += "\\" + sb;
+            path += "/" + sb;
 
             // A true result from CheckFolders is taken as a usable folder. Otherwise " 1", " 2"
             // and so on are appended until one is, e.g. "NewTown 2".

@@ -44,6 +44,31 @@ public class IGameObjectsScriptsContainer : MonoBehaviour
     }
 
     /// <summary>
+    /// Takes the spawned object at At out of its block: its LOD switcher leaves its cell, the client
+    /// slot and, with ClearData, the stored id are cleared. With Release the object goes back to its
+    /// pool on the Unity thread's next pass (its scripts hearing OnRemove when CallScripts), so what
+    /// the caller does with it this frame still finds it.
+    /// </summary>
+    public void Despawn(bool CallScripts, bool RemoveSwitcher, GameObjectClientDatas.ClientGameObjectSpawn At, bool ClearData, bool Release)
+    {
+        if (ClientData != null)
+        {
+            if (RemoveSwitcher)
+                ClientData.RemoveSwitcher(At);
+            ClientData.SetObject(At.x, At.y, At.z, null, null);
+        }
+        if (ClearData && Data != null)
+            Data.SetByte(At.x, At.y, At.z, 0);
+        if (Release)
+        {
+            GameObjectPoolRemoveAction Action = PoolManager.Pool.GetData<GameObjectPoolRemoveAction>("GameObjectPoolRemoveAction", false);
+            Action.Init(-1, gameObject);
+            Action.Spawned = CallScripts;
+            ActionProcessor.AddToUnity(Action);
+        }
+    }
+
+    /// <summary>
     /// True when the change of the voxel the object stands on removes it: the voxel is emptied.
     /// </summary>
     public virtual bool OnVoxelChange(VoxelFlush Flush)

@@ -38,7 +38,6 @@ namespace Brivenex
 
             Instance = this;
             m_Player = ReInput.players.GetPlayer(0);
-            m_Inputs = GetComponentsInChildren<UserInput>(true);
         }
 
         private void Start()
@@ -56,6 +55,11 @@ namespace Brivenex
 
         private void Update()
         {
+            if (m_Inputs == null)
+            {
+                return;
+            }
+
             foreach (UserInput input in m_Inputs)
             {
                 if (input == null || !input.Subscribed)
@@ -92,6 +96,7 @@ namespace Brivenex
         public void SetInputMethod(InputMethod inputMethod)
         {
             InputMethod = inputMethod;
+            m_Inputs = GetComponentsInChildren<UserInput>(true);
 
             foreach (InputMethod method in Enum.GetValues(typeof(InputMethod)))
             {

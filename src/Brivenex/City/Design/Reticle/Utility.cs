@@ -24,7 +24,7 @@ namespace Brivenex.City.Design.Reticle
 				float dz = Mathf.Round(z * 2f) * 0.5f - startZ;
 
 				// The diagonal sides must be whole half cells long, so dx + dz is kept a whole
-				// number by pulling the shorter-travelled... longer axis back half a cell.
+				// number by pulling the cursor back half a cell on the axis it moved further along.
 				if (Mathf.RoundToInt((dx + dz) * 2f) % 2 != 0)
 				{
 					if (Mathf.Abs(dz) >= Mathf.Abs(dx))

@@ -20,11 +20,10 @@ public static class Scenes
 
     /// <summary>
     /// The terrain part of the game scene: the ActionProcessor that runs the engine's threads,
-    /// the TerrainManager object (a TransvoxelManager with its MarchingPalette, height map and
-    /// collider processors; Resources/Terrain/TerrainManager.prefab), started with the seed as
-    /// Brivenex.TerrainEngineExpanded.Manager.Initialize starts it, and the viewer: the main
-    /// camera carrying a TerrainObject and the LocalTerrainObjectServerScript that loads the
-    /// terrain around it.
+    /// the TerrainManager object (Resources/Terrain/TerrainManager.prefab: a TransvoxelManager with
+    /// its MarchingPalette, the game's processors and Brivenex's terrain Manager), started by
+    /// Manager.Initialize with the seed, and the viewer: the main camera carrying a TerrainObject
+    /// and the LocalTerrainObjectServerScript that loads the terrain around it.
     /// </summary>
     public static TerrainManager BuildTerrain(int Seed)
     {
@@ -38,13 +37,18 @@ public static class Scenes
             if (Ahead > 0)
                 Thread.Sleep((int)(Ahead * 1000));
         };
+        // The menu's part: the build number and a new game profile (DataManager.GameData).
+        GameObject Build = new GameObject("BuildNumber");
+        Build.SetActive(false);
+        Build.AddComponent<Brivenex.BuildNumber>().SpriteText = Build.AddComponent<SpriteText>();
+        Build.SetActive(true);
+        Brivenex.Data.DataManager.NewGame("Brivenex");
+
         new GameObject("ActionProcessor").AddComponent<ActionProcessor>();
         GameObject Terrain = (GameObject)Object.Instantiate(Resources.Load<GameObject>("Terrain/TerrainManager"));
         Terrain.name = "TerrainManager";
-        TerrainManager Manager = Terrain.GetComponent<TerrainManager>();
-        Manager.Informations.Init();
-        Manager.Informations.Seed = "" + Seed;
-        Manager.enabled = true;
+        // As the terrain settings of a new game: the seed, half the object and grass densities.
+        Terrain.GetComponent<Brivenex.TerrainEngineExpanded.Manager>().Initialize(Seed, 0.5f, 0.5f);
 
         GameObject Viewer = new GameObject("Main Camera");
         Viewer.tag = "MainCamera";
@@ -52,6 +56,6 @@ public static class Scenes
         Viewer.AddComponent<Camera>();
         Viewer.AddComponent<TerrainObject>();
         Viewer.AddComponent<LocalTerrainObjectServerScript>().CTransform = Viewer.transform;
-        return Manager;
+        return Terrain.GetComponent<TerrainManager>();
     }
 }

@@ -1,6 +1,7 @@
 /// <summary>
-/// Which surface an object sits on: the top of the ground (TOP) or the underside of a ceiling
-/// (BOTTOM). Le_Bas is the same side as BOTTOM.
+/// Which side of an object touches the terrain: its BOTTOM (Le_Bas) stands on the ground, its TOP
+/// hangs from a ceiling. The generators' sides name the ground's faces, so a BOTTOM object grows
+/// on the TOP face of the ground.
 /// </summary>
 public enum HeightSides : byte
 {

@@ -301,13 +301,14 @@ namespace TerrainEngine
         public bool CheckSlope;
 
         /// <summary>
-        /// The object grows on Side (top or bottom of the ground), on fluid when VType is FLUID.
+        /// Side is the ground's face (TOP: ground, BOTTOM: ceiling, fluid when VType is FLUID);
+        /// an object grows there with its other side touching it.
         /// </summary>
         public bool IsValidBiome(BiomeData Data, HeightSides Side, VoxelTypes VType)
         {
             if (Object == null)
                 return false;
-            return Object.HeightSide == Side;
+            return Object.HeightSide != Side;
         }
     }
 

@@ -1,4 +1,5 @@
 using System;
+using System.IO;
 using System.Linq;
 using TerrainEngine;
 using UnityEngine;
@@ -9,6 +10,12 @@ public class TerrainTests : IDisposable
 {
     // Columns around the viewer (32, 50, 32), inside block (0,0,0), whose chunks get colliders.
     static readonly Vector2[] Points = { new Vector2(20, 24), new Vector2(27, 41), new Vector2(32, 32), new Vector2(38, 22), new Vector2(44, 40), new Vector2(25, 33) };
+
+    static TerrainTests()
+    {
+        // The new game's profile and saves go under a temporary working folder.
+        Directory.SetCurrentDirectory(Directory.CreateTempSubdirectory("game-tests-").FullName);
+    }
 
     static bool Down(float x, float z, out RaycastHit Hit)
     {
@@ -90,6 +97,45 @@ public class TerrainTests : IDisposable
         Assert.False(Vertices.SequenceEqual(Chunk.GetMesh(false).vertices));
         Assert.True(Down(32, 32, out Hit));
         Assert.InRange(Hit.point.y, Before - 4f, Before - 1f);
+    }
+
+    /// <summary>
+    /// The seed's objects (GameObjectProcessor) spawn standing on the terrain, and the grass
+    /// (AdvancedGrass) builds chunk meshes whose blades stand on it.
+    /// </summary>
+    [Fact]
+    public void ObjectsAndGrassStandOnTheTerrain()
+    {
+        Load(4);
+        GrassScript[] Grass = null;
+        for (int Frame = 0; Frame < 600 && (Grass = UnityEngine.Object.FindObjectsOfType<GrassScript>()).Length < 10; Frame++)
+            EngineHost.Step(1);
+        RaycastHit Hit, Other;
+        int Checked = 0;
+        foreach (IGameObjectsScriptsContainer Spawned in UnityEngine.Object.FindObjectsOfType<IGameObjectsScriptsContainer>())
+        {
+            Vector3 P = Spawned.transform.position;
+            if (!Down(P.x, P.z, out Hit))
+                continue;
+            Checked++;
+            Assert.InRange(P.y, Hit.point.y - 0.05f, Hit.point.y + 0.05f);
+        }
+        Assert.True(Checked > 10);
+
+        Assert.True(Grass.Length >= 10);
+        foreach (GrassScript Script in Grass)
+        {
+            // Each blade is a quad: bottom-left, top-left, top-right, bottom-right; its base
+            // sits at the lower of its two corners' ground.
+            Vector3[] V = Script.GetComponent<MeshFilter>().sharedMesh.vertices;
+            Assert.NotEmpty(V);
+            for (int i = 0; i < V.Length; i += 4)
+            {
+                Vector3 A = Script.transform.TransformPoint(V[i]), B = Script.transform.TransformPoint(V[i + 3]);
+                if (Down(A.x, A.z, out Hit) && Down(B.x, B.z, out Other))
+                    Assert.InRange(A.y, Math.Min(Hit.point.y, Other.point.y) - 0.1f, Math.Min(Hit.point.y, Other.point.y) + 0.1f);
+            }
+        }
     }
 
     public void Dispose()

@@ -69,8 +69,8 @@ namespace UnityEngine
 
         public void SetPropertyBlock(MaterialPropertyBlock properties)
         {
-            m_Block = new MaterialPropertyBlock();
-            m_Block.values = new Dictionary<int, object>(properties.values);
+            // A null block clears the renderer's properties, as in Unity.
+            m_Block = properties == null ? null : new MaterialPropertyBlock { values = new Dictionary<int, object>(properties.values) };
         }
 
         internal virtual Mesh BoundsMesh { get { return null; } }

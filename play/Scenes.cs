@@ -10,12 +10,13 @@ public static class Scenes
 {
     public static void Register()
     {
-        EngineHost.RegisterScene("Game", BuildGame);
+        EngineHost.RegisterScene(GameScene.Menu, GameScene.BuildMenu);
+        EngineHost.RegisterScene(GameScene.Game, BuildGame);
     }
 
     static void BuildGame()
     {
-        BuildTerrain(1);
+        GameScene.BuildGame();
     }
 
     /// <summary>

@@ -16,8 +16,9 @@ using Player = Brivenex.Player.Player;
 
 /// <summary>
 /// The menu scene and the game scene as the game holds them. Each is built inactive and woken
-/// root by root at the end, as a scene load wakes its objects. The Initializer sleeps until the
-/// game is loaded (its ground search needs the terrain) and the player until it spawns it.
+/// root by root at the end, as a scene load wakes its objects. Under the GameManager (where the
+/// player returns after the trailer) sleep the Initializer, until the game is loaded (its ground
+/// search needs the terrain), and the player, until the Initializer spawns it.
 /// </summary>
 public static class GameScene
 {
@@ -42,8 +43,7 @@ public static class GameScene
     static void Wake()
     {
         foreach (GameObject Go in Roots)
-            if (Go.name != "Player" && Go.name != "Initializer")
-                Go.SetActive(true);
+            Go.SetActive(true);
         Roots.Clear();
     }
 
@@ -76,7 +76,8 @@ public static class GameScene
 
     public static void BuildGame()
     {
-        GameObject Root = Node("GameManager");
+        GameObject Game = Node("GameManager");
+        GameObject Root = Game;
         GameManager Manager = Root.AddComponent<GameManager>();
         Manager.Storage = Root.AddComponent<StoreInformation>();
         Manager.SceneLoad = Root.AddComponent<SceneLoad>();
@@ -91,7 +92,12 @@ public static class GameScene
         View.Camera = Root.AddComponent<Camera>();
         View.LockCamera = true;
 
-        Node("CityControl").AddComponent<CityControl>();
+        Root = Node("CityControl");
+        Root.AddComponent<CityControl>();
+        GameObject Roads = Node("Road", Root);
+        Roads.AddComponent<Brivenex.City.Infrastructure.Road.Road>().Container = Roads.transform;
+        GameObject Sidewalks = Node("Sidewalk", Root);
+        Sidewalks.AddComponent<Brivenex.City.Infrastructure.Sidewalk.Sidewalk>().Container = Sidewalks.transform;
         Root = Node("ItemPreview");
         ItemPreview Preview = Root.AddComponent<ItemPreview>();
         Preview.preview_TrafficDirector = Node("TrafficDirector", Root);
@@ -100,9 +106,10 @@ public static class GameScene
         Preview.preview_Crosswalk.SetActive(false);
 
         BuildCharacterSpawner();
-        Transform Body = BuildPlayer();
+        Transform Body = BuildPlayer(Game);
 
-        Root = Node("Initializer");
+        Root = Node("Initializer", Game);
+        Root.SetActive(false);
         Initializer Start = Root.AddComponent<Initializer>();
         Start.Player = Body;
         Start.container_TerrainObjectGroundAligners = Node("GroundAligners");
@@ -156,9 +163,10 @@ public static class GameScene
     /// <summary>
     /// The player, asleep with its Player component off until the Initializer spawns it.
     /// </summary>
-    static Transform BuildPlayer()
+    static Transform BuildPlayer(GameObject Game)
     {
-        GameObject Root = Node("Player");
+        GameObject Root = Node("Player", Game);
+        Root.SetActive(false);
         Root.transform.position = new Vector3(0, 32, 0);
         CharacterController Controller = Root.AddComponent<CharacterController>();
         Controller.center = new Vector3(0, 1, 0);

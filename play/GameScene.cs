@@ -102,8 +102,6 @@ public static class GameScene
         ItemPreview Preview = Root.AddComponent<ItemPreview>();
         Preview.preview_TrafficDirector = Node("TrafficDirector", Root);
         Preview.preview_Crosswalk = Node("Crosswalk", Root);
-        Preview.preview_TrafficDirector.SetActive(false);
-        Preview.preview_Crosswalk.SetActive(false);
 
         BuildCharacterSpawner();
         Transform Body = BuildPlayer(Game);
@@ -140,19 +138,18 @@ public static class GameScene
         Node("Tool_Attachment_Node", Node("Bip01 R Hand", Bones));
         Node("CarryNode", Bones);
         Container.Helmet = Node("Helmet", Bones).transform;
-        Container.ContainerHats = Clothing(Template, "Hats", ClothingType.HAT);
-        Container.ContainerHeads = Clothing(Template, "Heads", ClothingType.HEAD);
-        Container.ContainerClothes = Clothing(Template, "Clothes", ClothingType.BODY);
-        Container.ContainerBelts = Clothing(Template, "Belts", ClothingType.BELT);
+        Container.ContainerHats = Clothing(Node("ContainerHats", Template), "Hat", ClothingType.HAT);
+        Container.ContainerHeads = Clothing(Node("ContainerHeads", Template), "Head", ClothingType.HEAD);
+        Container.ContainerClothes = Clothing(Node("ContainerClothes", Template), "Clothes", ClothingType.BODY);
+        Container.ContainerBelts = Clothing(Node("ContainerBelts", Template), "Belt", ClothingType.BELT);
         Container.Faces.Add(new ClothingMaterial());
         Container.Skin.Add(new ClothingMaterial());
         Root.AddComponent<CharacterSpawner>().Container = Container;
     }
 
-    static GameObject Clothing(GameObject Template, string Name, ClothingType Type)
+    static GameObject Clothing(GameObject Holder, string Name, ClothingType Type)
     {
-        GameObject Holder = Node("Container" + Name, Template);
-        GameObject Item = Node(Name.TrimEnd('s'), Holder);
+        GameObject Item = Node(Name, Holder);
         Item.SetActive(false);
         Clothing Piece = Item.AddComponent<Clothing>();
         Piece.Type = Type;

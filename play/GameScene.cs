@@ -203,6 +203,7 @@ public static class GameScene
         Node("ActionProcessor").AddComponent<ActionProcessor>();
         GameObject Terrain = (GameObject)Object.Instantiate(Resources.Load<GameObject>("Terrain/TerrainManager"));
         Terrain.name = "TerrainManager";
+        Terrain.GetComponent<TerrainManager>().enabled = false;
         Terrain.SetActive(false);
         Roots.Add(Terrain);
         Manager World = Terrain.GetComponentInChildren<Manager>(true);

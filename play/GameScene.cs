@@ -70,7 +70,7 @@ public static class GameScene
         Number.SpriteText = Build.AddComponent<SpriteText>();
         Interface();
         Node("Main Camera").AddComponent<Camera>().tag = "MainCamera";
-        Node("MenuStart").AddComponent<MenuStart>();
+        Node("MenuStart").AddComponent<Brivenex.UserInterface.MainMenu.MenuStart>();
         Wake();
     }
 
@@ -192,35 +192,11 @@ public static class GameScene
     /// </summary>
     static void BuildTerrain(GameManager Game, Transform Body, GameObject Initializer)
     {
-        float Start = Time.realtimeSinceStartup;
-        Stopwatch Clock = Stopwatch.StartNew();
-        EngineHost.FrameStart += delegate
-        {
-            double Ahead = Time.realtimeSinceStartup - Start - Clock.Elapsed.TotalSeconds;
-            if (Ahead > 0)
-                Thread.Sleep((int)(Ahead * 1000));
-        };
-        Node("ActionProcessor").AddComponent<ActionProcessor>();
-        GameObject Terrain = (GameObject)Object.Instantiate(Resources.Load<GameObject>("Terrain/TerrainManager"));
-        Terrain.name = "TerrainManager";
-        Terrain.GetComponent<TerrainManager>().enabled = false;
+        GameObject Terrain = Scenes.TerrainPart();
         Terrain.SetActive(false);
         Roots.Add(Terrain);
-        Manager World = Terrain.GetComponentInChildren<Manager>(true);
-        if (World == null)
-        {
-            World = Terrain.AddComponent<Manager>();
-            World.TerrainManager = Terrain.GetComponent<TerrainManager>();
-            World.Palette = Terrain.GetComponentInChildren<MarchingPalette>(true);
-            World.AdvancedHeightMap = Terrain.GetComponentInChildren<AdvancedHeightMap>(true);
-        }
-        // Density holders only, until the prefab carries these processors.
-        if (World.GameObjectProcessor == null)
-            (World.GameObjectProcessor = Node("Objects", Terrain).AddComponent<GameObjectProcessor>()).enabled = false;
-        if (World.AdvancedGrassProcessor == null)
-            (World.AdvancedGrassProcessor = Node("Grass", Terrain).AddComponent<AdvancedGrass>()).enabled = false;
 
-        BrivenexLoadingProcessor Loading = Terrain.GetComponentInChildren<BrivenexLoadingProcessor>(true) ?? Node("Loading", Terrain).AddComponent<BrivenexLoadingProcessor>();
+        BrivenexLoadingProcessor Loading = Terrain.GetComponentInChildren<BrivenexLoadingProcessor>(true);
         Loading.m_OnTerrainLoaded = new UnityEvent();
         Loading.m_OnTerrainLoaded.m_PersistentCalls.Add(new PersistentCall { target = Game, methodName = "Load" });
         Loading.m_OnGameLoaded = new UnityEvent();

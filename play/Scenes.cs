@@ -28,16 +28,6 @@ public static class Scenes
     /// </summary>
     public static TerrainManager BuildTerrain(int Seed)
     {
-        float Start = Time.realtimeSinceStartup;
-        Stopwatch Clock = Stopwatch.StartNew();
-        EngineHost.FrameStart += delegate
-        {
-            // The engine's workers are real threads: frames keep Unity's real-time pace so the
-            // game clock never runs ahead of them.
-            double Ahead = Time.realtimeSinceStartup - Start - Clock.Elapsed.TotalSeconds;
-            if (Ahead > 0)
-                Thread.Sleep((int)(Ahead * 1000));
-        };
         // The menu's part: the build number and a new game profile (DataManager.GameData).
         GameObject Build = new GameObject("BuildNumber");
         Build.SetActive(false);
@@ -45,9 +35,7 @@ public static class Scenes
         Build.SetActive(true);
         Brivenex.Data.DataManager.NewGame("Brivenex");
 
-        new GameObject("ActionProcessor").AddComponent<ActionProcessor>();
-        GameObject Terrain = (GameObject)Object.Instantiate(Resources.Load<GameObject>("Terrain/TerrainManager"));
-        Terrain.name = "TerrainManager";
+        GameObject Terrain = TerrainPart();
         // As the terrain settings of a new game: the seed, half the object and grass densities.
         Terrain.GetComponent<Brivenex.TerrainEngineExpanded.Manager>().Initialize(Seed, 0.5f, 0.5f);
 
@@ -58,5 +46,26 @@ public static class Scenes
         Viewer.AddComponent<TerrainObject>();
         Viewer.AddComponent<LocalTerrainObjectServerScript>().CTransform = Viewer.transform;
         return Terrain.GetComponent<TerrainManager>();
+    }
+
+    /// <summary>
+    /// The ActionProcessor that runs the engine's threads and the TerrainManager object, which waits
+    /// for Manager.Initialize. Frames keep Unity's real-time pace from here on, since the engine's
+    /// workers are real threads and the game clock must not run ahead of them.
+    /// </summary>
+    public static GameObject TerrainPart()
+    {
+        float Start = Time.realtimeSinceStartup;
+        Stopwatch Clock = Stopwatch.StartNew();
+        EngineHost.FrameStart += delegate
+        {
+            double Ahead = Time.realtimeSinceStartup - Start - Clock.Elapsed.TotalSeconds;
+            if (Ahead > 0)
+                Thread.Sleep((int)(Ahead * 1000));
+        };
+        new GameObject("ActionProcessor").AddComponent<ActionProcessor>();
+        GameObject Terrain = (GameObject)Object.Instantiate(Resources.Load<GameObject>("Terrain/TerrainManager"));
+        Terrain.name = "TerrainManager";
+        return Terrain;
     }
 }

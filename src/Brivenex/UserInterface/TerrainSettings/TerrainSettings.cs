@@ -1,0 +1,52 @@
+using Brivenex.Input;
+using Brivenex.TerrainEngineExpanded;
+using UnityEngine;
+
+namespace Brivenex.UserInterface.TerrainSettings
+{
+	/// <summary>
+	/// TERRAIN_SETTINGS (opened by GameManager for a new game): seed and densities, then the
+	/// loading screen and the world start as GameManager does for a saved game.
+	/// </summary>
+	public class TerrainSettings : Interface
+	{
+		public UITextField Seed;
+		public UISlider ObjectDensity;
+		public UISlider GrassDensity;
+
+		public override void SetInput(bool state)
+		{
+			if (state && !listening_MenuInput_OnConfirm)
+			{
+				MenuInput.OnConfirm += Confirm;
+				listening_MenuInput_OnConfirm = true;
+			}
+			else if (!state && listening_MenuInput_OnConfirm)
+			{
+				MenuInput.OnConfirm -= Confirm;
+				listening_MenuInput_OnConfirm = false;
+			}
+		}
+
+		public override void Confirm(bool state)
+		{
+			if (state)
+			{
+				Generate();
+			}
+		}
+
+		public void RandomSeed()
+		{
+			Seed.text = "" + Random.Range(0, 1000000);
+		}
+
+		public void Generate()
+		{
+			int seed;
+			int.TryParse(Seed.Content, out seed);
+			UserInterface.Instance.SetState(InterfaceState.LOADING_SCREEN, true);
+			Manager.Instance.Initialize(seed, ObjectDensity.Value, GrassDensity.Value);
+		}
+	}
+}

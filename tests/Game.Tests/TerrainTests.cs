@@ -126,14 +126,15 @@ public class TerrainTests : IDisposable
         foreach (GrassScript Script in Grass)
         {
             // Each blade is a quad: bottom-left, top-left, top-right, bottom-right; its base
-            // sits at the lower of its two corners' ground.
+            // sits at the lower of its two corners' ground, within half a voxel, since the blade
+            // follows the height map and the collider the meshed surface between voxels.
             Vector3[] V = Script.GetComponent<MeshFilter>().sharedMesh.vertices;
             Assert.NotEmpty(V);
             for (int i = 0; i < V.Length; i += 4)
             {
                 Vector3 A = Script.transform.TransformPoint(V[i]), B = Script.transform.TransformPoint(V[i + 3]);
                 if (Down(A.x, A.z, out Hit) && Down(B.x, B.z, out Other))
-                    Assert.InRange(A.y, Math.Min(Hit.point.y, Other.point.y) - 0.1f, Math.Min(Hit.point.y, Other.point.y) + 0.1f);
+                    Assert.InRange(A.y, Math.Min(Hit.point.y, Other.point.y) - 0.5f, Math.Min(Hit.point.y, Other.point.y) + 0.5f);
             }
         }
     }

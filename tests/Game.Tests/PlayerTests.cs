@@ -1,0 +1,73 @@
+using System;
+using System.IO;
+using Brivenex.UserInterface;
+using UnityEngine;
+using Xunit;
+using Player = Brivenex.Player.Player;
+
+[Collection("Engine")]
+public class PlayerTests : IDisposable
+{
+    readonly string Home = Directory.GetCurrentDirectory();
+    readonly string Work = Path.Combine(Path.GetTempPath(), "PlayerTests" + Guid.NewGuid().ToString("N"));
+
+    public PlayerTests()
+    {
+        Directory.CreateDirectory(Work);
+        Directory.SetCurrentDirectory(Work);
+        EngineHost.Reset();
+        Scenes.Register();
+    }
+
+    static void Run(params string[] Lines)
+    {
+        foreach (string Line in Lines)
+            Assert.True(Host.Command(Line));
+    }
+
+    static void StepUntil(Func<bool> Done, int Frames, string What)
+    {
+        for (int Frame = 0; Frame < Frames && !Done(); Frame++)
+            EngineHost.Step(1);
+        Assert.True(Done(), What);
+    }
+
+    static Player NewGame()
+    {
+        Run("wait 2", "click NewGame", "wait 40", "click Confirm", "wait 2", "click Generate", "wait 1");
+        Assert.Equal(InterfaceState.LOADING_SCREEN, UserInterface.Instance.InterfaceState);
+        StepUntil(() => UserInterface.Instance.InterfaceState == InterfaceState.EQUIPMENT, 900, "player spawned");
+        Player Player = Player.Instance;
+        StepUntil(() => Player.AllowControl && Player.Grounded, 400, "player grounded after the teleport");
+        return Player;
+    }
+
+    [Fact]
+    public void MotionAxesWalkThePlayerOverTheTerrain()
+    {
+        Player Player = NewGame();
+        Vector3 Start = Player.transform.position;
+        double Travelled = Player.DistanceTravelled;
+        Rewired.ReInput.HostSetAxis("MovementZ", 1f);
+        Run("wait 60");
+        Rewired.ReInput.HostSetAxis("MovementZ", 0f);
+        Run("wait 30");
+        Vector3 Moved = Player.transform.position - Start;
+        Assert.InRange(new Vector2(Moved.x, Moved.z).magnitude, 1f, 20f);
+        Assert.True(Player.Grounded);
+        Assert.True(Player.DistanceTravelled > Travelled);
+    }
+
+    public void Dispose()
+    {
+        EngineHost.Reset();
+        Directory.SetCurrentDirectory(Home);
+        try
+        {
+            Directory.Delete(Work, true);
+        }
+        catch (IOException)
+        {
+        }
+    }
+}

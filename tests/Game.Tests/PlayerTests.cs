@@ -32,10 +32,11 @@ public class PlayerTests : IDisposable
         Assert.True(Done(), What);
     }
 
-    static Player NewGame()
+    static Player NewGame(Action Loading = null)
     {
         Run("wait 2", "click NewGame", "wait 40", "click Confirm", "wait 2", "click Generate", "wait 1");
         Assert.Equal(InterfaceState.LOADING_SCREEN, UserInterface.Instance.InterfaceState);
+        Loading?.Invoke();
         StepUntil(() => UserInterface.Instance.InterfaceState == InterfaceState.EQUIPMENT, 900, "player spawned");
         Player Player = Player.Instance;
         StepUntil(() => Player.AllowControl && Player.Grounded, 400, "player grounded after the teleport");
@@ -56,6 +57,25 @@ public class PlayerTests : IDisposable
         Assert.InRange(new Vector2(Moved.x, Moved.z).magnitude, 1f, 20f);
         Assert.True(Player.Grounded);
         Assert.True(Player.DistanceTravelled > Travelled);
+    }
+
+    [Fact]
+    public void LoadingScreenShowsATipAndASpinningPreviewUntilThePlayerStands()
+    {
+        NewGame(() =>
+        {
+            GameObject Screen = GameObject.Find("LOADING_SCREEN");
+            Assert.StartsWith("Tip:", Screen.transform.Find("Tips").GetComponent<SpriteText>().Text);
+            Transform Rotator = Screen.transform.Find("Rotator");
+            Assert.Equal(1, Rotator.childCount);
+            Assert.Equal(5, Rotator.GetChild(0).gameObject.layer);
+            Quaternion Before = Rotator.localRotation;
+            Run("wait 10");
+            Assert.NotEqual(Before, Rotator.localRotation);
+            Assert.False(UserInterface.Instance.UICamera.gameObject.activeSelf);
+        });
+        Assert.Null(GameObject.Find("LOADING_SCREEN"));
+        Assert.True(UserInterface.Instance.UICamera.gameObject.activeSelf);
     }
 
     public void Dispose()

@@ -78,6 +78,25 @@ public class PlayerTests : IDisposable
         Assert.True(UserInterface.Instance.UICamera.gameObject.activeSelf);
     }
 
+    [Fact]
+    public void MinimapDrawsTheBiomesAroundThePlayerAndZooms()
+    {
+        NewGame();
+        Run("wait 2");
+        var Map = UnityEngine.Object.FindObjectOfType<Brivenex.UserInterface.Minimap.Minimap>();
+        Assert.Equal("", Map.ErrorMessage);
+        Texture2D Texture = Map.PreviewTexture;
+        Assert.Same(Texture, Map.RawImage.texture);
+        Assert.Equal(100, Texture.width);
+        Color Centre = Texture.GetPixel(50, 50);
+        Assert.NotEqual(Centre, Texture.GetPixel(0, 0));
+        Run("click ZoomIn", "wait 1");
+        Assert.Equal(20f, Map.Scale);
+        Assert.Equal(20f * 100 / 63f, Map.UpdateDistance, 3);
+        Run("click ZoomOut", "click ZoomOut", "wait 1");
+        Assert.Equal(30f, Map.Scale);
+    }
+
     public void Dispose()
     {
         EngineHost.Reset();

@@ -232,7 +232,7 @@ namespace Brivenex.UserInterface.Minimap
             {
                 for (int z = 0; z < PreviewTexture.height; z++)
                 {
-                    hvalue = (Heights[x, z] + min) / (max + min);
+                    hvalue = (Heights[x, z] - min) / (max - min);
                     // Brightness ranges from 0.5 to 1, so the shading darkens a biome colour by at
                     // most half.
                     hcolor.r = hcolor.g = hcolor.b = 0.5f + hvalue * 0.5f;
@@ -309,8 +309,8 @@ namespace Brivenex.UserInterface.Minimap
             else
             {
                 Scale = 100;
-                SimpleContainer.SetActive(true);
-                ComplexContainer.SetActive(false);
+                SimpleContainer.SetActive(false);
+                ComplexContainer.SetActive(true);
             }
         }
     }

@@ -117,6 +117,7 @@ public static class GameScene
             Aligner.transform.position = new Vector3(Point.x, 32, Point.y);
             Start.TerrainObjectGroundAligners.Add(Aligner.AddComponent<TerrainObject>());
         }
+        ScenePlayer.Build(Roots);
 
         BuildTerrain(Manager, Body, Root);
         Wake();

@@ -1,5 +1,6 @@
 using System;
 using System.IO;
+using Brivenex.Customization;
 using Brivenex.UserInterface;
 using UnityEngine;
 using Xunit;
@@ -95,6 +96,44 @@ public class PlayerTests : IDisposable
         Assert.Equal(20f * 100 / 63f, Map.UpdateDistance, 3);
         Run("click ZoomOut", "click ZoomOut", "wait 1");
         Assert.Equal(30f, Map.Scale);
+    }
+
+    [Fact]
+    public void WardrobeListsTheClothesAndRedressesThePlayer()
+    {
+        Player Player = NewGame();
+        Player.Wardrobe(true);
+        UserInterface.Instance.SetState(InterfaceState.WARDROBE, false);
+        Run("wait 2");
+        var Selection = UnityEngine.Object.FindObjectOfType<Brivenex.UserInterface.Wardrobe.Selection.Selection>();
+        Assert.Equal(CharacterSpawner.Instance.GetData().Length, Selection.ScrollList.Count);
+        int Overalls = Selection.Items.FindIndex(Row => Row.Data.Name == "Overalls");
+        Assert.True(Overalls > 0);
+        for (int Step = 0; Step < Overalls; Step++)
+        {
+            Rewired.ReInput.HostPress("NavigateVertical", -1f);
+            Run("wait 2");
+        }
+        Assert.Equal(Overalls, Selection.ListIndex);
+        Assert.Equal(1, Brivenex.Data.DataManager.CharacterSheet.Body);
+        Transform Preview = GameObject.Find("WARDROBE").transform.Find("Preview/Rotator");
+        Assert.Equal(30, Preview.GetChild(0).gameObject.layer);
+        Transform OldBody = Player.Body;
+        Run("Confirm", "wait 2");
+        Assert.Equal(InterfaceState.EQUIPMENT, UserInterface.Instance.InterfaceState);
+        Assert.Null(GameObject.Find("WARDROBE"));
+        Assert.True(OldBody == null);
+        Assert.Equal(1, Player.CharacterSheet.Body);
+        Assert.NotNull(FindDeep(Player.Body, "Overalls"));
+        Assert.Null(FindDeep(Player.Body, "Clothes"));
+    }
+
+    static Transform FindDeep(Transform Root, string Name)
+    {
+        foreach (Transform Child in Root.GetComponentsInChildren<Transform>(true))
+            if (Child.name == Name)
+                return Child;
+        return null;
     }
 
     public void Dispose()

@@ -128,6 +128,41 @@ public class PlayerTests : IDisposable
         Assert.Null(FindDeep(Player.Body, "Clothes"));
     }
 
+    [Fact]
+    public void TrailerIsSummonedReachedByTeleportEnteredAtItsDoorAndLeft()
+    {
+        Player Player = NewGame();
+        var Hud = UnityEngine.Object.FindObjectOfType<Brivenex.UserInterface.Equipment>();
+        Hud.Summon_Trailer();
+        StepUntil(() => Brivenex.City.CityControl.Instance.Vehicles.Trailer != null, 5, "trailer created");
+        Brivenex.Trailer.Trailer Trailer = Brivenex.City.CityControl.Instance.Vehicles.Trailer;
+        Assert.False(Trailer.Body.activeSelf);
+        StepUntil(() => !Trailer.Spawning, 400, "trailer arrived");
+        Assert.True(Trailer.Body.activeSelf);
+        Vector3 Ahead = Trailer.transform.position - Player.transform.position;
+        Assert.InRange(new Vector2(Ahead.x, Ahead.z).magnitude, 8f, 12f);
+
+        Hud.TeleportTo_Trailer();
+        Run("wait 2");
+        Assert.False(Player.AllowControl);
+        StepUntil(() => Player.AllowControl, 300, "teleport done");
+        Assert.InRange(Vector3.Distance(Player.transform.position, Trailer.PointExterior_Entry.position), 0f, 4f);
+        StepUntil(() => Player.InteractionPoint != null, 60, "door interaction point in reach");
+
+        Run("ActionActive");
+        StepUntil(() => Trailer.State == Brivenex.Trailer.State.ENTRY, 400, "inside the trailer");
+        Assert.Equal(InterfaceState.TRAILER, UserInterface.Instance.InterfaceState);
+        Assert.Same(Trailer.PointInterior_Entry, Player.transform.parent);
+        Assert.False(Player.AllowControl);
+        Assert.False(Brivenex.GameManager.Instance.CanSave());
+
+        Trailer.SetState(Brivenex.Trailer.State.NONE);
+        StepUntil(() => UserInterface.Instance.InterfaceState == InterfaceState.EQUIPMENT && Player.AllowControl, 300, "out of the trailer");
+        Assert.InRange(Vector3.Distance(Player.transform.position, Trailer.PointExterior_Exit.position), 0f, 0.5f);
+        Assert.True(Player.CharacterController.enabled);
+        Assert.True(Brivenex.GameManager.Instance.CanSave());
+    }
+
     static Transform FindDeep(Transform Root, string Name)
     {
         foreach (Transform Child in Root.GetComponentsInChildren<Transform>(true))

@@ -153,6 +153,7 @@ public class PlayerTests : IDisposable
         StepUntil(() => Trailer.State == Brivenex.Trailer.State.ENTRY, 400, "inside the trailer");
         Assert.Equal(InterfaceState.TRAILER, UserInterface.Instance.InterfaceState);
         Assert.Same(Trailer.PointInterior_Entry, Player.transform.parent);
+        Assert.Same(Player.transform, Player.Body.parent);
         Assert.False(Player.AllowControl);
         Assert.False(Brivenex.GameManager.Instance.CanSave());
 
@@ -160,6 +161,7 @@ public class PlayerTests : IDisposable
         StepUntil(() => UserInterface.Instance.InterfaceState == InterfaceState.EQUIPMENT && Player.AllowControl, 300, "out of the trailer");
         Assert.InRange(Vector3.Distance(Player.transform.position, Trailer.PointExterior_Exit.position), 0f, 0.5f);
         Assert.True(Player.CharacterController.enabled);
+        Assert.Same(Player.transform, Player.Body.parent);
         Assert.True(Brivenex.GameManager.Instance.CanSave());
     }
 

@@ -94,8 +94,8 @@ namespace Rewired
 
             public Player GetPlayer(int playerId)
             {
-                EngineHost.FrameStart -= Advance;
-                EngineHost.FrameStart += Advance;
+                EngineHost.UpdateStart -= Advance;
+                EngineHost.UpdateStart += Advance;
                 while (list.Count <= playerId)
                 {
                     list.Add(new Player(list.Count));

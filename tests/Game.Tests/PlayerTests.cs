@@ -165,6 +165,30 @@ public class PlayerTests : IDisposable
         Assert.True(Brivenex.GameManager.Instance.CanSave());
     }
 
+    [Fact]
+    public void ActionAgainstAWallClimbsItAndOverTheLedge()
+    {
+        Player Player = NewGame();
+        Vector3 Forward = Player.transform.forward;
+        Vector3 Feet = Player.transform.position;
+        GameObject Wall = new GameObject("Wall");
+        Wall.layer = 29;
+        Wall.transform.position = Feet + Forward * 1.6f + Vector3.up * 0.6f;
+        Wall.transform.rotation = Quaternion.LookRotation(Forward);
+        Wall.AddComponent<BoxCollider>().size = new Vector3(4f, 3.2f, 2f);
+        float Top = Feet.y + 2.2f;
+        Rewired.ReInput.HostSetAxis("MovementZ", 1f);
+        Run("wait 40");
+        Assert.True((Player.CharacterController.collisionFlags & CollisionFlags.Sides) != 0);
+        Run("ActionActive");
+        Assert.Equal(2, Player.MotionState);
+        StepUntil(() => Player.transform.position.y > Top - 0.3f && Player.MotionState == 0, 300, "climbed over the ledge");
+        Rewired.ReInput.HostSetAxis("MovementZ", 0f);
+        Run("wait 60");
+        Assert.InRange(Player.transform.position.y, Top - 0.1f, Top + 0.2f);
+        Assert.True(Player.Grounded);
+    }
+
     static Transform FindDeep(Transform Root, string Name)
     {
         foreach (Transform Child in Root.GetComponentsInChildren<Transform>(true))

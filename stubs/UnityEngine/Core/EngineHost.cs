@@ -17,6 +17,7 @@ namespace UnityEngine
         internal static bool s_SceneLoaded, s_Stopped;
 
         public static event Action FrameStart;
+        public static event Action UpdateStart;
 
         public static void RegisterScene(string name, Action build) => s_Scenes.Add((name, build));
 
@@ -40,6 +41,7 @@ namespace UnityEngine
                 Time.s_InFixed = false;
             }
             RunStarts();
+            UpdateStart?.Invoke();
             Run("Update");
             Invocations.Run();
             Coroutines.Resume(Coroutines.Update);
@@ -198,6 +200,7 @@ namespace UnityEngine
             s_PendingScene = null;
             s_SceneLoaded = s_Stopped = false;
             FrameStart = null;
+            UpdateStart = null;
             Application.ClearQuitting();
             SceneManager.Clear();
             Coroutines.Clear();

@@ -168,25 +168,49 @@ public class PlayerTests : IDisposable
     [Fact]
     public void ActionAgainstAWallClimbsItAndOverTheLedge()
     {
-        Player Player = NewGame();
-        Vector3 Forward = Player.transform.forward;
-        Vector3 Feet = Player.transform.position;
-        GameObject Wall = new GameObject("Wall");
-        Wall.layer = 29;
-        Wall.transform.position = Feet + Forward * 1.6f + Vector3.up * 0.6f;
-        Wall.transform.rotation = Quaternion.LookRotation(Forward);
-        Wall.AddComponent<BoxCollider>().size = new Vector3(4f, 3.2f, 2f);
-        float Top = Feet.y + 2.2f;
-        Rewired.ReInput.HostSetAxis("MovementZ", 1f);
-        Run("wait 40");
-        Assert.True((Player.CharacterController.collisionFlags & CollisionFlags.Sides) != 0);
-        Run("ActionActive");
-        Assert.Equal(2, Player.MotionState);
+        Player Player = StartClimbing(2.2f);
+        float Top = Player.transform.position.y - 0.1f + 2.2f;
         StepUntil(() => Player.transform.position.y > Top - 0.3f && Player.MotionState == 0, 300, "climbed over the ledge");
         Rewired.ReInput.HostSetAxis("MovementZ", 0f);
         Run("wait 60");
         Assert.InRange(Player.transform.position.y, Top - 0.1f, Top + 0.2f);
         Assert.True(Player.Grounded);
+    }
+
+    [Fact]
+    public void ActionWhileClimbingJumpsOffTheWall()
+    {
+        Player Player = StartClimbing(6f);
+        Run("wait 20");
+        Vector3 OnWall = Player.transform.position;
+        Rewired.ReInput.HostSetAxis("MovementZ", 0f);
+        Run("ActionActive", "wait 2");
+        Assert.Equal(0, Player.MotionState);
+        Assert.False(Player.Grounded);
+        StepUntil(() => Player.Grounded, 200, "landed");
+        Assert.True(Player.transform.position.y < OnWall.y - 0.5f);
+    }
+
+    /// <summary>
+    /// A wall of the given height on the structure layer right in front of the player, walked
+    /// into, then the action button: the player clings to it.
+    /// </summary>
+    static Player StartClimbing(float Height)
+    {
+        Player Player = NewGame();
+        Vector3 Forward = Player.transform.forward;
+        Vector3 Feet = Player.transform.position;
+        GameObject Wall = new GameObject("Wall");
+        Wall.layer = 29;
+        Wall.transform.position = Feet + Forward * 1.6f + Vector3.up * (Height - 1f) / 2f;
+        Wall.transform.rotation = Quaternion.LookRotation(Forward);
+        Wall.AddComponent<BoxCollider>().size = new Vector3(4f, Height + 1f, 2f);
+        Rewired.ReInput.HostSetAxis("MovementZ", 1f);
+        Run("wait 40");
+        Assert.True((Player.CharacterController.collisionFlags & CollisionFlags.Sides) != 0);
+        Run("ActionActive");
+        Assert.Equal(2, Player.MotionState);
+        return Player;
     }
 
     static Transform FindDeep(Transform Root, string Name)

@@ -104,6 +104,7 @@ public static class GameScene
         Preview.preview_Crosswalk = Node("Crosswalk", Root);
 
         BuildCharacterSpawner();
+        SceneItems.Build(Roots);
         Transform Body = BuildPlayer(Game);
 
         Root = Node("Initializer", Game);

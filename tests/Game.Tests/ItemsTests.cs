@@ -64,6 +64,37 @@ public class ItemsTests : IDisposable
         Assert.Equal(Substate.TOOL_PICKAXE, UnityEngine.Object.FindObjectOfType<Brivenex.UserInterface.Equipment>().Substate);
     }
 
+    static void Equip(Player Player, string Action, EquipmentType Type)
+    {
+        Run(Action);
+        StepUntil(() => !Player.Equipment.Animating, 300, "equip animation completes");
+        Assert.Equal(Type, Player.Equipment.EquipmentType);
+        StepUntil(() => Player.AllowControl, 100, "control back");
+    }
+
+    [Fact]
+    public void AxeFellsTheTreeInFront()
+    {
+        Player Player = NewGame();
+        Equip(Player, "ActionPrevious", EquipmentType.AXE);
+        GameObject Tree = new GameObject("Tree");
+        Tree.layer = 13;
+        Tree.AddComponent<BoxCollider>();
+        Tree.AddComponent<Brivenex.Items.City>().Key = 100000;
+        Tree.transform.position = Player.transform.position + Vector3.up + Brivenex.Camera.GameCamera.Instance.transform.forward * 1.5f;
+        Brivenex.Items.ItemControl Control = Brivenex.City.CityControl.Instance.ItemControl;
+        StepUntil(() => Control.Target == Tree.GetComponent<Brivenex.Items.City>(), 30, "the aimed tree is selected");
+        Assert.NotNull(GameObject.Find("Duplicate_Tree"));
+        Run("ActionMain");
+        Assert.False(Player.AllowControl);
+        Run("wait 24");
+        Assert.True(Tree != null);
+        Run("wait 12");
+        Assert.True(Tree == null);
+        StepUntil(() => Player.AllowControl, 100, "control back after the swing");
+        Assert.Null(Control.Target);
+    }
+
     public void Dispose()
     {
         EngineHost.Reset();

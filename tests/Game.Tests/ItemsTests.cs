@@ -95,6 +95,20 @@ public class ItemsTests : IDisposable
         Assert.Null(Control.Target);
     }
 
+    [Fact]
+    public void JackhammerRunsItsStagesFromEmptyHands()
+    {
+        Player Player = NewGame();
+        Run("ActionMain");
+        Assert.False(Player.AllowControl);
+        StepUntil(() => Player.Equipment.Tool != null && Player.Equipment.Tool.Type == EquipmentType.JACKHAMMER, 60, "jackhammer in hand");
+        StepUntil(() => GameObject.Find("JackhammerDust(Clone)") != null, 60, "dust where the jackhammer hits");
+        Assert.Contains(DarkTonic.MasterAudio.MasterAudio.Playing, Sound => Sound.Group == "Jackhammer");
+        StepUntil(() => Player.AllowControl, 200, "control back");
+        Assert.Equal(EquipmentType.EMPTY, Player.Equipment.Tool.Type);
+        Assert.DoesNotContain(DarkTonic.MasterAudio.MasterAudio.Playing, Sound => Sound.Group == "Jackhammer");
+    }
+
     public void Dispose()
     {
         EngineHost.Reset();

@@ -109,6 +109,28 @@ public class ItemsTests : IDisposable
         Assert.DoesNotContain(DarkTonic.MasterAudio.MasterAudio.Playing, Sound => Sound.Group == "Jackhammer");
     }
 
+    static float Ground(Vector3 At)
+    {
+        RaycastHit Hit;
+        Assert.True(Physics.Raycast(new Vector3(At.x, At.y + 20, At.z), Vector3.down, out Hit, 60, 256));
+        return Hit.point.y;
+    }
+
+    [Fact]
+    public void ShovelDigsTheTerrainAtItsCursor()
+    {
+        Player Player = NewGame();
+        Equip(Player, "ActionPrevious", EquipmentType.AXE);
+        Equip(Player, "ActionPrevious", EquipmentType.SHOVEL);
+        Brivenex.TerrainEngineExpanded.Modification Cursor = ((ShovelTool)Player.Equipment.Tool).Cursor;
+        Run("wait 2");
+        Vector3 At = Cursor.transform.position;
+        Assert.True(Cursor.HasMoved);
+        float Before = Ground(At);
+        Run("ActionMain");
+        StepUntil(() => Ground(At) < Before - 0.5f, 300, "the ground at the cursor is lower");
+    }
+
     public void Dispose()
     {
         EngineHost.Reset();

@@ -99,7 +99,7 @@ public class ItemsTests : IDisposable
     public void JackhammerRunsItsStagesFromEmptyHands()
     {
         Player Player = NewGame();
-        Run("ActionMain");
+        Run("ActionLeft");
         Assert.False(Player.AllowControl);
         StepUntil(() => Player.Equipment.Tool != null && Player.Equipment.Tool.Type == EquipmentType.JACKHAMMER, 60, "jackhammer in hand");
         StepUntil(() => GameObject.Find("JackhammerDust(Clone)") != null, 60, "dust where the jackhammer hits");
@@ -129,6 +129,28 @@ public class ItemsTests : IDisposable
         float Before = Ground(At);
         Run("ActionMain");
         StepUntil(() => Ground(At) < Before - 0.5f, 300, "the ground at the cursor is lower");
+    }
+
+    [Fact]
+    public void InventoryWheelEquipsTheAimedTool()
+    {
+        Player Player = NewGame();
+        Rewired.ReInput.HostSetController(Rewired.ControllerType.Mouse);
+        Input.HostSetMousePosition(new Vector3(Screen.width / 2 + 100, Screen.height / 2 - 100, 0));
+        Rewired.ReInput.HostSetAxis("ActionMain", 1f);
+        Run("wait 2");
+        Assert.Equal(InterfaceState.INVENTORY, UserInterface.Instance.InterfaceState);
+        Assert.Equal(0f, Time.timeScale);
+        Run("wait 20");
+        Brivenex.UserInterface.Inventory Wheel = UnityEngine.Object.FindObjectOfType<Brivenex.UserInterface.Inventory>();
+        Assert.Equal(EquipmentType.HAMMER, Wheel.EquipmentType);
+        Assert.Equal(1, Wheel.Toggle_Hammer.StateNum);
+        Rewired.ReInput.HostSetAxis("ActionMain", 0f);
+        Run("wait 2");
+        Assert.Equal(InterfaceState.EQUIPMENT, UserInterface.Instance.InterfaceState);
+        Assert.Equal(1f, Time.timeScale);
+        StepUntil(() => !Player.Equipment.Animating, 300, "equip animation completes");
+        Assert.Equal("4_Tool_Hammer(Clone)", Player.Equipment.Tool.name);
     }
 
     public void Dispose()

@@ -129,6 +129,7 @@ public class ItemsTests : IDisposable
         float Before = Ground(At);
         Run("ActionMain");
         StepUntil(() => Ground(At) < Before - 0.5f, 300, "the ground at the cursor is lower");
+        StepUntil(() => !Cursor.CubeModifier.IsFlushing(), 300, "the dig is flushed");
     }
 
     [Fact]
@@ -156,6 +157,7 @@ public class ItemsTests : IDisposable
     public void Dispose()
     {
         EngineHost.Reset();
+        TerrainEngine.PoolManager.Reset(); // pooled terrain data keeps the dug voxels into the next game otherwise
         Directory.SetCurrentDirectory(Home);
         try
         {

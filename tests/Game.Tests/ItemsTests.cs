@@ -1,0 +1,170 @@
+using System;
+using System.IO;
+using Brivenex.Equipment;
+using Brivenex.UserInterface;
+using UnityEngine;
+using Xunit;
+using Player = Brivenex.Player.Player;
+
+[Collection("Engine")]
+public class ItemsTests : IDisposable
+{
+    readonly string Home = Directory.GetCurrentDirectory();
+    readonly string Work = Path.Combine(Path.GetTempPath(), "ItemsTests" + Guid.NewGuid().ToString("N"));
+
+    public ItemsTests()
+    {
+        Directory.CreateDirectory(Work);
+        Directory.SetCurrentDirectory(Work);
+        EngineHost.Reset();
+        Scenes.Register();
+    }
+
+    static void Run(params string[] Lines)
+    {
+        foreach (string Line in Lines)
+            Assert.True(Host.Command(Line));
+    }
+
+    static void StepUntil(Func<bool> Done, int Frames, string What)
+    {
+        for (int Frame = 0; Frame < Frames && !Done(); Frame++)
+            EngineHost.Step(1);
+        Assert.True(Done(), What);
+    }
+
+    static Player NewGame()
+    {
+        Run("wait 2", "click NewGame", "wait 40", "click Confirm", "wait 2", "click Generate", "wait 1");
+        StepUntil(() => UserInterface.Instance.InterfaceState == InterfaceState.EQUIPMENT, 900, "player spawned");
+        StepUntil(() => Player.Instance.AllowControl && Player.Instance.Grounded, 400, "player grounded");
+        return Player.Instance;
+    }
+
+    [Fact]
+    public void NextActionSwitchesTools()
+    {
+        Player Player = NewGame();
+        Assert.Equal(EquipmentType.EMPTY, Player.Equipment.EquipmentType);
+        Run("ActionNext");
+        StepUntil(() => !Player.Equipment.Animating, 300, "equip animation completes");
+        Assert.Equal(EquipmentType.LASER, Player.Equipment.EquipmentType);
+        Assert.Equal("1_Tool_Laser(Clone)", Player.Equipment.Tool.name);
+        Assert.Equal(Substate.TOOL_LASER, UnityEngine.Object.FindObjectOfType<Brivenex.UserInterface.Equipment>().Substate);
+        foreach (string Tool in new[] { "2_Tool_Pickaxe", "3_Tool_Decorate" })
+        {
+            Run("ActionNext");
+            StepUntil(() => !Player.Equipment.Animating, 300, "equip animation completes");
+            Assert.Equal(Tool + "(Clone)", Player.Equipment.Tool.name);
+        }
+        Run("wait 40");
+        Assert.Single(Player.Equipment.AttachmentNode.GetComponentsInChildren<Brivenex.Equipment.Equipment>());
+        Run("ActionPrevious");
+        StepUntil(() => !Player.Equipment.Animating, 300, "equip animation completes");
+        Assert.Equal(Substate.TOOL_PICKAXE, UnityEngine.Object.FindObjectOfType<Brivenex.UserInterface.Equipment>().Substate);
+    }
+
+    static void Equip(Player Player, string Action, EquipmentType Type)
+    {
+        Run(Action);
+        StepUntil(() => !Player.Equipment.Animating, 300, "equip animation completes");
+        Assert.Equal(Type, Player.Equipment.EquipmentType);
+        StepUntil(() => Player.AllowControl, 100, "control back");
+    }
+
+    [Fact]
+    public void AxeFellsTheTreeInFront()
+    {
+        Player Player = NewGame();
+        Equip(Player, "ActionPrevious", EquipmentType.AXE);
+        GameObject Tree = new GameObject("Tree");
+        Tree.layer = 13;
+        Tree.AddComponent<BoxCollider>();
+        Tree.AddComponent<Brivenex.Items.City>().Key = 100000;
+        Tree.transform.position = Player.transform.position + Vector3.up + Brivenex.Camera.GameCamera.Instance.transform.forward * 1.5f;
+        Brivenex.Items.ItemControl Control = Brivenex.City.CityControl.Instance.ItemControl;
+        StepUntil(() => Control.Target == Tree.GetComponent<Brivenex.Items.City>(), 30, "the aimed tree is selected");
+        Assert.NotNull(GameObject.Find("Duplicate_Tree"));
+        Run("ActionMain");
+        Assert.False(Player.AllowControl);
+        Run("wait 24");
+        Assert.True(Tree != null);
+        Run("wait 12");
+        Assert.True(Tree == null);
+        StepUntil(() => Player.AllowControl, 100, "control back after the swing");
+        Assert.Null(Control.Target);
+    }
+
+    [Fact]
+    public void JackhammerRunsItsStagesFromEmptyHands()
+    {
+        Player Player = NewGame();
+        Run("ActionLeft");
+        Assert.False(Player.AllowControl);
+        StepUntil(() => Player.Equipment.Tool != null && Player.Equipment.Tool.Type == EquipmentType.JACKHAMMER, 60, "jackhammer in hand");
+        StepUntil(() => GameObject.Find("JackhammerDust(Clone)") != null, 60, "dust where the jackhammer hits");
+        Assert.Contains(DarkTonic.MasterAudio.MasterAudio.Playing, Sound => Sound.Group == "Jackhammer");
+        StepUntil(() => Player.AllowControl, 200, "control back");
+        Assert.Equal(EquipmentType.EMPTY, Player.Equipment.Tool.Type);
+        Assert.DoesNotContain(DarkTonic.MasterAudio.MasterAudio.Playing, Sound => Sound.Group == "Jackhammer");
+    }
+
+    static float Ground(Vector3 At)
+    {
+        RaycastHit Hit;
+        Assert.True(Physics.Raycast(new Vector3(At.x, At.y + 20, At.z), Vector3.down, out Hit, 60, 256));
+        return Hit.point.y;
+    }
+
+    [Fact]
+    public void ShovelDigsTheTerrainAtItsCursor()
+    {
+        Player Player = NewGame();
+        Equip(Player, "ActionPrevious", EquipmentType.AXE);
+        Equip(Player, "ActionPrevious", EquipmentType.SHOVEL);
+        Brivenex.TerrainEngineExpanded.Modification Cursor = ((ShovelTool)Player.Equipment.Tool).Cursor;
+        Run("wait 2");
+        Vector3 At = Cursor.transform.position;
+        Assert.True(Cursor.HasMoved);
+        float Before = Ground(At);
+        Run("ActionMain");
+        StepUntil(() => Ground(At) < Before - 0.5f, 300, "the ground at the cursor is lower");
+        StepUntil(() => !Cursor.CubeModifier.IsFlushing(), 300, "the dig is flushed");
+    }
+
+    [Fact]
+    public void InventoryWheelEquipsTheAimedTool()
+    {
+        Player Player = NewGame();
+        Rewired.ReInput.HostSetController(Rewired.ControllerType.Mouse);
+        Input.HostSetMousePosition(new Vector3(Screen.width / 2 + 100, Screen.height / 2 - 100, 0));
+        Rewired.ReInput.HostSetAxis("ActionMain", 1f);
+        Run("wait 2");
+        Assert.Equal(InterfaceState.INVENTORY, UserInterface.Instance.InterfaceState);
+        Assert.Equal(0f, Time.timeScale);
+        Run("wait 20");
+        Brivenex.UserInterface.Inventory Wheel = UnityEngine.Object.FindObjectOfType<Brivenex.UserInterface.Inventory>();
+        Assert.Equal(EquipmentType.HAMMER, Wheel.EquipmentType);
+        Assert.Equal(1, Wheel.Toggle_Hammer.StateNum);
+        Rewired.ReInput.HostSetAxis("ActionMain", 0f);
+        Run("wait 2");
+        Assert.Equal(InterfaceState.EQUIPMENT, UserInterface.Instance.InterfaceState);
+        Assert.Equal(1f, Time.timeScale);
+        StepUntil(() => !Player.Equipment.Animating, 300, "equip animation completes");
+        Assert.Equal("4_Tool_Hammer(Clone)", Player.Equipment.Tool.name);
+    }
+
+    public void Dispose()
+    {
+        EngineHost.Reset();
+        TerrainEngine.PoolManager.Reset(); // pooled terrain data keeps the dug voxels into the next game otherwise
+        Directory.SetCurrentDirectory(Home);
+        try
+        {
+            Directory.Delete(Work, true);
+        }
+        catch (IOException)
+        {
+        }
+    }
+}

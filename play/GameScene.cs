@@ -120,6 +120,7 @@ public static class GameScene
 
         BuildTerrain(Manager, Body, Root);
         Wake();
+        SceneSave.Build(Game);
     }
 
     /// <summary>

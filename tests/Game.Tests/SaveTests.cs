@@ -1,0 +1,111 @@
+using System;
+using System.IO;
+using Brivenex.City;
+using Brivenex.Data;
+using Brivenex.UserInterface;
+using UnityEngine;
+using Xunit;
+using Player = Brivenex.Player.Player;
+
+[Collection("Engine")]
+public class SaveTests : IDisposable
+{
+    readonly string Home = Directory.GetCurrentDirectory();
+    readonly string Work = Path.Combine(Path.GetTempPath(), "SaveTests" + Guid.NewGuid().ToString("N"));
+
+    public SaveTests()
+    {
+        Directory.CreateDirectory(Work);
+        Directory.SetCurrentDirectory(Work);
+        EngineHost.Reset();
+        Scenes.Register();
+    }
+
+    static void Run(params string[] Lines)
+    {
+        foreach (string Line in Lines)
+            Assert.True(Host.Command(Line));
+    }
+
+    static void StepUntil(Func<bool> Done, int Frames, string What)
+    {
+        for (int Frame = 0; Frame < Frames && !Done(); Frame++)
+            EngineHost.Step(1);
+        Assert.True(Done(), What);
+    }
+
+    static InterfaceState State => UserInterface.Instance.InterfaceState;
+
+    static void NewGame()
+    {
+        Run("wait 2", "click NewGame", "wait 40", "click Confirm", "wait 2", "click Generate", "wait 1");
+        StepUntil(() => State == InterfaceState.EQUIPMENT, 900, "player spawned");
+        StepUntil(() => Player.Instance.AllowControl && Player.Instance.Grounded, 400, "player grounded");
+    }
+
+    static Vector3 StepAside(Vector3 By)
+    {
+        Player.Instance.transform.position += By;
+        Run("wait 30");
+        StepUntil(() => Player.Instance.Grounded, 200, "player grounded after a step aside");
+        return Player.Instance.transform.position;
+    }
+
+    [Fact]
+    public void GameSavedFromThePauseMenuLoadsBackFromItsLoadPage()
+    {
+        NewGame();
+        CityControl.Instance.Wallet.SetWallet(123456);
+        Run("Menu", "wait 1");
+        Assert.Equal(InterfaceState.PAUSE_MENU, State);
+        Assert.True(GameObject.Find("AllowSave").activeSelf);
+        Assert.Equal("New Town", GameObject.Find("Profile").GetComponent<SpriteText>().Text);
+        Run("click SaveMenu", "click NewSave");
+        StepUntil(() => File.Exists("GameData/SaveData/NewTown/GameData.dat"), 60, "saved into SaveData/NewTown");
+        Run("wait 2");
+        Assert.Equal(0f, Time.timeScale);
+        Run("click LoadMenu");
+        Assert.Equal("NewTown", UnityEngine.Object.FindObjectOfType<Brivenex.UserInterface.PauseMenu.General.Load.Load>().Preview.Data.FileName);
+        CityControl.Instance.Wallet.SetWallet(1);
+        Run("click LoadSave", "wait 2");
+        Assert.Equal(InterfaceState.LOADING_SCREEN, State);
+        Assert.False(DataManager.GameData.NewGame);
+        Assert.Equal("New Town", DataManager.GameData.ProfileName);
+        StepUntil(() => State == InterfaceState.EQUIPMENT, 1800, "player back after the load");
+        Assert.Equal(123456, CityControl.Instance.Wallet.Funds);
+        Assert.Equal(1f, Time.timeScale);
+    }
+
+    [Fact]
+    public void QuickLoadRestoresThePlayersPlaceAndFundsFromTheQuickSave()
+    {
+        NewGame();
+        CityControl.Instance.Wallet.SetWallet(123456);
+        Vector3 Place = StepAside(new Vector3(3, 0.5f, 2));
+        Run("QuickSave");
+        StepUntil(() => File.Exists("GameData/SaveData/QuickSave/GameData.dat"), 60, "quick saved");
+        Run("wait 2");
+        Assert.Equal(1f, Time.timeScale);
+        CityControl.Instance.Wallet.SetWallet(1);
+        Assert.True(Vector3.Distance(Place, StepAside(new Vector3(-4, 0.5f, 0))) > 2);
+        Run("QuickLoad");
+        StepUntil(() => CityControl.Instance.Wallet.Funds == 123456, 60, "funds restored");
+        Assert.InRange(Vector3.Distance(Place, Player.Instance.transform.position), 0f, 0.2f);
+        Run("wait 700");
+        Assert.InRange(Vector3.Distance(Place, Player.Instance.transform.position), 0f, 0.3f);
+        Assert.Equal(0, Brivenex.GameManager.Instance.SaveLock);
+    }
+
+    public void Dispose()
+    {
+        EngineHost.Reset();
+        Directory.SetCurrentDirectory(Home);
+        try
+        {
+            Directory.Delete(Work, true);
+        }
+        catch (IOException)
+        {
+        }
+    }
+}

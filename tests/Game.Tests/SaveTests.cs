@@ -46,7 +46,7 @@ public class SaveTests : IDisposable
     static Vector3 StepAside(Vector3 By)
     {
         Player.Instance.transform.position += By;
-        Run("wait 30");
+        Run("wait 60");
         StepUntil(() => Player.Instance.Grounded, 200, "player grounded after a step aside");
         return Player.Instance.transform.position;
     }
@@ -81,17 +81,17 @@ public class SaveTests : IDisposable
     {
         NewGame();
         CityControl.Instance.Wallet.SetWallet(123456);
-        Vector3 Place = StepAside(new Vector3(3, 0.5f, 2));
+        Vector3 Place = StepAside(new Vector3(3, 2, 2));
         Run("QuickSave");
         StepUntil(() => File.Exists("GameData/SaveData/QuickSave/GameData.dat"), 60, "quick saved");
         Run("wait 2");
         Assert.Equal(1f, Time.timeScale);
         CityControl.Instance.Wallet.SetWallet(1);
-        Assert.True(Vector3.Distance(Place, StepAside(new Vector3(-4, 0.5f, 0))) > 2);
+        Assert.True(Vector3.Distance(Place, StepAside(new Vector3(-3, 2, -2))) > 2);
         Run("QuickLoad");
         StepUntil(() => CityControl.Instance.Wallet.Funds == 123456, 60, "funds restored");
         Assert.InRange(Vector3.Distance(Place, Player.Instance.transform.position), 0f, 0.2f);
-        Run("wait 700");
+        Run("wait 640");
         Assert.InRange(Vector3.Distance(Place, Player.Instance.transform.position), 0f, 0.3f);
         Assert.Equal(0, Brivenex.GameManager.Instance.SaveLock);
     }

@@ -96,6 +96,27 @@ public class SaveTests : IDisposable
         Assert.Equal(0, Brivenex.GameManager.Instance.SaveLock);
     }
 
+    [Fact]
+    public void PauseMenuTabsShowTheJobsAndTheMapAroundThePlayer()
+    {
+        NewGame();
+        Run("Menu", "wait 1");
+        Run("FilterNext", "wait 1");
+        Assert.False(GameObject.Find("General") != null);
+        Brivenex.UserInterface.PauseMenu.Jobs.Jobs Jobs = GameObject.Find("Jobs").GetComponent<Brivenex.UserInterface.PauseMenu.Jobs.Jobs>();
+        Assert.NotEmpty(Jobs.Selection.Items);
+        Assert.NotNull(Jobs.Preview.Data);
+        Assert.Equal(Jobs.Selection.Items[0].Data, Jobs.Preview.Data);
+        Run("FilterNext", "wait 1");
+        Brivenex.UserInterface.PauseMenu.Map.Map Map = GameObject.Find("Map").GetComponent<Brivenex.UserInterface.PauseMenu.Map.Map>();
+        Assert.Null(GameObject.Find("Jobs"));
+        Assert.Equal(100, Map.PreviewTexture.width);
+        Assert.Same(Map.PreviewTexture, Map.Material.GetTexture("_MainTex"));
+        Assert.NotEqual(Map.PreviewTexture.GetPixel(0, 0), Map.PreviewTexture.GetPixel(50, 50));
+        Run("FilterPrevious", "wait 1", "FilterPrevious", "wait 1");
+        Assert.NotNull(GameObject.Find("General"));
+    }
+
     public void Dispose()
     {
         EngineHost.Reset();

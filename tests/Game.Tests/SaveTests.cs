@@ -117,6 +117,26 @@ public class SaveTests : IDisposable
         Assert.NotNull(GameObject.Find("General"));
     }
 
+    [Fact]
+    public void MainMenuLoadScreenLoadsTheGameSavedBeforeARestart()
+    {
+        NewGame();
+        CityControl.Instance.Wallet.SetWallet(654321);
+        Run("Menu", "wait 1", "click SaveMenu", "click NewSave");
+        StepUntil(() => File.Exists("GameData/SaveData/NewTown/GameData.dat"), 60, "saved");
+        EngineHost.Reset();
+        Scenes.Register();
+        Run("wait 2", "click LoadGame", "wait 1");
+        Assert.Equal(InterfaceState.LOAD_MENU, State);
+        Assert.Equal("New Town", GameObject.Find("Preview/Name").GetComponent<SpriteText>().Text);
+        Assert.Equal("NewTown (" + DataManager.GameData.Date + ") @ " + DataManager.GameData.Time, GameObject.Find("Row(Clone)").GetComponent<SpriteText>().Text);
+        Run("click LoadSave", "wait 2");
+        Assert.Equal(InterfaceState.LOADING_SCREEN, State);
+        StepUntil(() => State == InterfaceState.EQUIPMENT, 1800, "player in the loaded game");
+        Assert.Equal(654321, CityControl.Instance.Wallet.Funds);
+        Assert.Equal("New Town", DataManager.GameData.ProfileName);
+    }
+
     public void Dispose()
     {
         EngineHost.Reset();

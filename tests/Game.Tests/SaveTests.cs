@@ -137,6 +137,23 @@ public class SaveTests : IDisposable
         Assert.Equal("New Town", DataManager.GameData.ProfileName);
     }
 
+    [Fact]
+    public void VideoOptionsShowTheSettingsAndStepTheQualityPreset()
+    {
+        Run("wait 2");
+        UserInterface.Instance.SetState(InterfaceState.OPTIONS, true);
+        Run("wait 1");
+        Brivenex.UserInterface.Options.Video.Video Video = GameObject.Find("Video").GetComponent<Brivenex.UserInterface.Options.Video.Video>();
+        GameSettings Settings = DataManager.GameSettings;
+        Assert.Equal("" + Settings.quality_Quality, Video.selection_Quality.text_Details.Text);
+        Assert.Equal("" + Settings.quality_TextureQuality, Video.selection_TextureQuality.text_Details.Text);
+        Assert.Same(Video.selection_Quality, Video.Target);
+        Settings.quality_Quality = Quality.LOW;
+        Run("NavigateHorizontal", "wait 1");
+        Assert.Equal(Quality.MEDIUM, Settings.quality_Quality);
+        Assert.Equal("MEDIUM", Video.selection_Quality.text_Details.Text);
+    }
+
     public void Dispose()
     {
         EngineHost.Reset();

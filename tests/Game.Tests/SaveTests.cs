@@ -148,10 +148,18 @@ public class SaveTests : IDisposable
         Assert.Equal("" + Settings.quality_Quality, Video.selection_Quality.text_Details.Text);
         Assert.Equal("" + Settings.quality_TextureQuality, Video.selection_TextureQuality.text_Details.Text);
         Assert.Same(Video.selection_Quality, Video.Target);
-        Settings.quality_Quality = Quality.LOW;
-        Run("NavigateHorizontal", "wait 1");
-        Assert.Equal(Quality.MEDIUM, Settings.quality_Quality);
-        Assert.Equal("MEDIUM", Video.selection_Quality.text_Details.Text);
+        Settings.quality_TextureQuality = Quality_TextureQuality.FULL_RESOLUTION;
+        Rewired.ReInput.HostPress(BrivenexActions.NavigateVertical, -1f);
+        Run("wait 1");
+        Assert.Same(Video.selection_TextureQuality, Video.Target);
+        Rewired.ReInput.HostPress(BrivenexActions.NavigateHorizontal, -1f);
+        Run("wait 1");
+        Assert.Equal(Quality_TextureQuality.HALF_RESOLUTION, Settings.quality_TextureQuality);
+        Assert.Equal("HALF_RESOLUTION", Video.selection_TextureQuality.text_Details.Text);
+        Assert.Equal(Quality.CUSTOM, Settings.quality_Quality);
+        // The settings outlive the test (DataManager keeps them for the process): back to the start values.
+        DataManager.GameSettings = new GameSettings();
+        DataManager.GameSettings.Initialize();
     }
 
     public void Dispose()

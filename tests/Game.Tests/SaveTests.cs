@@ -74,6 +74,14 @@ public class SaveTests : IDisposable
         StepUntil(() => State == InterfaceState.EQUIPMENT, 1800, "player back after the load");
         Assert.Equal(123456, CityControl.Instance.Wallet.Funds);
         Assert.Equal(1f, Time.timeScale);
+        byte[] Before = File.ReadAllBytes("GameData/SaveData/NewTown/GameData.dat");
+        CityControl.Instance.Wallet.SetWallet(777);
+        Run("Menu", "wait 1", "click SaveMenu", "click OverwriteSave", "wait 3");
+        StepUntil(() => File.Exists("GameData/SaveData/NewTown/GameData.dat"), 60, "overwritten");
+        Assert.Single(Directory.GetDirectories("GameData/SaveData"));
+        Assert.NotEqual(Before, File.ReadAllBytes("GameData/SaveData/NewTown/GameData.dat"));
+        Run("click DeleteSave");
+        Assert.False(Directory.Exists("GameData/SaveData/NewTown"));
     }
 
     [Fact]

@@ -90,6 +90,10 @@ public class SaveTests : IDisposable
         NewGame();
         CityControl.Instance.Wallet.SetWallet(123456);
         Vector3 Place = StepAside(new Vector3(3, 2, 2));
+        Brivenex.GameManager.Instance.BlockSave();
+        Run("QuickSave", "wait 150");
+        Assert.False(Directory.Exists("GameData/SaveData/QuickSave"));
+        Brivenex.GameManager.Instance.AllowSave();
         Run("QuickSave");
         StepUntil(() => File.Exists("GameData/SaveData/QuickSave/GameData.dat"), 60, "quick saved");
         Run("wait 2");
@@ -102,6 +106,8 @@ public class SaveTests : IDisposable
         Run("wait 640");
         Assert.InRange(Vector3.Distance(Place, Player.Instance.transform.position), 0f, 0.3f);
         Assert.Equal(0, Brivenex.GameManager.Instance.SaveLock);
+        Run("QuickSave");
+        StepUntil(() => File.Exists("GameData/SaveData/QuickSave 1/GameData.dat"), 60, "second quick save beside the first");
     }
 
     [Fact]

@@ -122,6 +122,7 @@ public static class GameScene
 
         BuildTerrain(Manager, Body, Root);
         Wake();
+        SceneSave.Build(Game);
     }
 
     /// <summary>

@@ -1,6 +1,7 @@
 // Stand-in for UnityEngine (engine not on this machine): UnityEngine.Events (persistent calls by target and method name).
 using System;
 using System.Collections.Generic;
+using System.Linq;
 using System.Reflection;
 
 namespace UnityEngine.Events
@@ -23,7 +24,7 @@ namespace UnityEngine.Events
                 return;
             }
             const BindingFlags flags = BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic;
-            foreach (MethodInfo m in target.GetType().GetMethods(flags))
+            foreach (MethodInfo m in target.GetType().GetMethods(flags).OrderBy(x => x.GetParameters().Length != args.Length))
             {
                 if (m.Name != methodName)
                 {

@@ -1,0 +1,98 @@
+using System;
+using System.IO;
+using Brivenex.Player;
+using Brivenex.UserInterface;
+using UnityEngine;
+using Xunit;
+using Player = Brivenex.Player.Player;
+using Scanner = Brivenex.Equipment.Scanner.Scanner;
+
+[Collection("Engine")]
+public class ScannerTests : IDisposable
+{
+    readonly string Home = Directory.GetCurrentDirectory();
+    readonly string Work = Path.Combine(Path.GetTempPath(), "ScannerTests" + Guid.NewGuid().ToString("N"));
+
+    public ScannerTests()
+    {
+        Directory.CreateDirectory(Work);
+        Directory.SetCurrentDirectory(Work);
+        EngineHost.Reset();
+        Scenes.Register();
+    }
+
+    static void Run(params string[] Lines)
+    {
+        foreach (string Line in Lines)
+            Assert.True(Host.Command(Line));
+    }
+
+    static void StepUntil(Func<bool> Done, int Frames, string What)
+    {
+        for (int Frame = 0; Frame < Frames && !Done(); Frame++)
+            EngineHost.Step(1);
+        Assert.True(Done(), What);
+    }
+
+    // The animation clips' events, which the host plays in place of the animator.
+    static void Clip(params AnimatorBehaviour[] Events)
+    {
+        foreach (AnimatorBehaviour Event in Events)
+            Player.Instance.Animator.AnimationEvent(Event);
+        Run("wait 2");
+    }
+
+    static void NewGame()
+    {
+        Run("wait 2", "click NewGame", "wait 40", "click Confirm", "wait 2", "click Generate", "wait 1");
+        StepUntil(() => UserInterface.Instance.InterfaceState == InterfaceState.EQUIPMENT, 900, "player spawned");
+        StepUntil(() => Player.Instance.AllowControl && Player.Instance.Grounded, 400, "player grounded");
+    }
+
+    // Equips the laser (ActionNext), picks the design scan and sets the laser up.
+    static Scanner StartDesignScan()
+    {
+        NewGame();
+        Run("ActionNext", "wait 1");
+        Clip(AnimatorBehaviour.EquipTool, AnimatorBehaviour.CompleteEquip);
+        Assert.Equal(Brivenex.Equipment.EquipmentType.LASER, Player.Instance.Equipment.EquipmentType);
+        UserInterface.Instance.SetMenuSubstate(Substate.TOOL_LASER_DESIGN);
+        UnityEngine.Object.FindObjectOfType<Brivenex.UserInterface.Equipment>().UseLaser(true);
+        Clip(AnimatorBehaviour.SetUpLaser);
+        Scanner Scanner = UnityEngine.Object.FindObjectOfType<Scanner>();
+        Assert.NotNull(Scanner);
+        Assert.Equal(Brivenex.Equipment.Scanner.ScanType.DESIGN, Scanner.Constraints.ScanType);
+        return Scanner;
+    }
+
+    [Fact]
+    public void LaserScansAPlotThatGrowsAndMoves()
+    {
+        Scanner Scanner = StartDesignScan();
+        Assert.NotNull(Scanner.Container);
+        Assert.Equal(7, Scanner.Constraints.Length);
+        Vector3 Start = Scanner.Container.position;
+        Run("PositionVertical", "wait 2");
+        Assert.Equal(Start + Vector3.forward, Scanner.Container.position);
+        Brivenex.Equipment.Scanner.Section Section = Scanner.Container.GetComponentInChildren<Brivenex.Equipment.Scanner.Section>();
+        Rewired.ReInput.HostPress("StepVertical", -1f);
+        Run("wait 2");
+        Assert.Equal(6, Section.Length);
+        Run("StepVertical", "wait 2");
+        Assert.Equal(7, Section.Length);
+        Assert.True(Section.GetComponent<MeshFilter>().sharedMesh.vertexCount > 0);
+    }
+
+    public void Dispose()
+    {
+        EngineHost.Reset();
+        Directory.SetCurrentDirectory(Home);
+        try
+        {
+            Directory.Delete(Work, true);
+        }
+        catch (IOException)
+        {
+        }
+    }
+}

@@ -83,6 +83,32 @@ public class ScannerTests : IDisposable
         Assert.True(Section.GetComponent<MeshFilter>().sharedMesh.vertexCount > 0);
     }
 
+    [Fact]
+    public void ConfirmingTheScanOpensTheDesign()
+    {
+        Scanner Scanner = StartDesignScan();
+        Run("wait 30", "ScanConfirm", "wait 5");
+        Brivenex.City.Design.Design Design = Brivenex.City.Design.Design.Instance;
+        Assert.NotNull(Design);
+        Assert.Equal(InterfaceState.DESIGN, UserInterface.Instance.InterfaceState);
+        Assert.Single(Design.Blueprint.Levels);
+        int Empty = Design.GetDesignCost();
+
+        // Drag the foundation across the plot with the mouse.
+        Rewired.ReInput.HostSetController(Rewired.ControllerType.Mouse);
+        Camera Camera = Brivenex.Camera.GameCamera.Instance.Camera;
+        Vector3 Center = Design.GetCenter_World();
+        Input.HostSetMousePosition(Camera.WorldToScreenPoint(Center + new Vector3(-1.4f, 0, -1.4f)));
+        Run("wait 3");
+        Rewired.ReInput.HostSetAxis("MouseAction", 1f);
+        Run("wait 3");
+        Input.HostSetMousePosition(Camera.WorldToScreenPoint(Center + new Vector3(1.4f, 0, 1.4f)));
+        Run("wait 10");
+        Rewired.ReInput.HostSetAxis("MouseAction", 0f);
+        Run("wait 5");
+        Assert.True(Design.GetDesignCost() > Empty, "cost " + Design.GetDesignCost() + " after " + Empty);
+    }
+
     public void Dispose()
     {
         EngineHost.Reset();

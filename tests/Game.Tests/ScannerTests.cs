@@ -97,7 +97,8 @@ public class ScannerTests : IDisposable
         // Drag the foundation across the plot with the mouse.
         Rewired.ReInput.HostSetController(Rewired.ControllerType.Mouse);
         Camera Camera = Brivenex.Camera.GameCamera.Instance.Camera;
-        Vector3 Center = Design.GetCenter_World();
+        Vector3 Center = Design.transform.position + Design.GetCenter_World();
+        Run("wait 120");
         Input.HostSetMousePosition(Camera.WorldToScreenPoint(Center + new Vector3(-1.4f, 0, -1.4f)));
         Run("wait 3");
         Rewired.ReInput.HostSetAxis("MouseAction", 1f);

@@ -108,6 +108,13 @@ public class ScannerTests : IDisposable
         Rewired.ReInput.HostSetAxis("MouseAction", 0f);
         Run("wait 5");
         Assert.True(Design.GetDesignCost() > Empty, "cost " + Design.GetDesignCost() + " after " + Empty);
+
+        // A storey up on the foundation, then leave the design.
+        Run("ActionNext", "wait 3");
+        Assert.Equal(2, Design.Blueprint.Levels.Count);
+        Run("click Exit", "wait 90");
+        Assert.Equal(InterfaceState.EQUIPMENT, UserInterface.Instance.InterfaceState);
+        Assert.True(Design == null);
     }
 
     public void Dispose()

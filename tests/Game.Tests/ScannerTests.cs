@@ -49,26 +49,26 @@ public class ScannerTests : IDisposable
         StepUntil(() => Player.Instance.AllowControl && Player.Instance.Grounded, 400, "player grounded");
     }
 
-    // Equips the laser (ActionNext), picks the design scan and sets the laser up.
-    static Scanner StartDesignScan()
+    // Equips the laser (ActionNext), picks the scan and sets the laser up.
+    static Scanner StartScan(Substate Scan = Substate.TOOL_LASER_DESIGN)
     {
         NewGame();
         Run("ActionNext", "wait 1");
         Clip(AnimatorBehaviour.EquipTool, AnimatorBehaviour.CompleteEquip);
         Assert.Equal(Brivenex.Equipment.EquipmentType.LASER, Player.Instance.Equipment.EquipmentType);
-        UserInterface.Instance.SetMenuSubstate(Substate.TOOL_LASER_DESIGN);
+        UserInterface.Instance.SetMenuSubstate(Scan);
         UnityEngine.Object.FindObjectOfType<Brivenex.UserInterface.Equipment>().UseLaser(true);
         Clip(AnimatorBehaviour.SetUpLaser);
         Scanner Scanner = UnityEngine.Object.FindObjectOfType<Scanner>();
         Assert.NotNull(Scanner);
-        Assert.Equal(Brivenex.Equipment.Scanner.ScanType.DESIGN, Scanner.Constraints.ScanType);
         return Scanner;
     }
 
     [Fact]
     public void LaserScansAPlotThatGrowsAndMoves()
     {
-        Scanner Scanner = StartDesignScan();
+        Scanner Scanner = StartScan();
+        Assert.Equal(Brivenex.Equipment.Scanner.ScanType.DESIGN, Scanner.Constraints.ScanType);
         Assert.NotNull(Scanner.Container);
         Assert.Equal(7, Scanner.Constraints.Length);
         Vector3 Start = Scanner.Container.position;
@@ -84,9 +84,20 @@ public class ScannerTests : IDisposable
     }
 
     [Fact]
+    public void RoadScanLaysARoad()
+    {
+        Scanner Scanner = StartScan(Substate.TOOL_LASER_ROAD);
+        Assert.Equal(Brivenex.Equipment.Scanner.ScanType.ROAD, Scanner.Constraints.ScanType);
+        Run("StepVertical", "wait 2", "StepVertical", "wait 2");
+        Assert.Equal(3, Scanner.Container.GetComponentsInChildren<Brivenex.Equipment.Scanner.Section>().Length);
+        Run("wait 5", "ScanConfirm", "wait 5");
+        Assert.NotEmpty(Brivenex.City.Infrastructure.Road.Road.Instance.SectionData);
+    }
+
+    [Fact]
     public void ConfirmingTheScanOpensTheDesign()
     {
-        Scanner Scanner = StartDesignScan();
+        Scanner Scanner = StartScan();
         Run("wait 30", "ScanConfirm", "wait 5");
         Brivenex.City.Design.Design Design = Brivenex.City.Design.Design.Instance;
         Assert.NotNull(Design);

@@ -42,6 +42,19 @@ public class ScannerTests : IDisposable
         Run("wait 2");
     }
 
+    // Presses the mouse button at one screen point, drags to another and lets go.
+    static void Drag(Vector3 From, Vector3 To)
+    {
+        Input.HostSetMousePosition(From);
+        Run("wait 3");
+        Rewired.ReInput.HostSetAxis("MouseAction", 1f);
+        Run("wait 3");
+        Input.HostSetMousePosition(To);
+        Run("wait 10");
+        Rewired.ReInput.HostSetAxis("MouseAction", 0f);
+        Run("wait 5");
+    }
+
     static void NewGame()
     {
         Run("wait 2", "click NewGame", "wait 40", "click Confirm", "wait 2", "click Generate", "wait 1");
@@ -110,19 +123,17 @@ public class ScannerTests : IDisposable
         Camera Camera = Brivenex.Camera.GameCamera.Instance.Camera;
         Vector3 Center = Design.transform.position + Design.GetCenter_World();
         Run("wait 120");
-        Input.HostSetMousePosition(Camera.WorldToScreenPoint(Center + new Vector3(-1.4f, 0, -1.4f)));
-        Run("wait 3");
-        Rewired.ReInput.HostSetAxis("MouseAction", 1f);
-        Run("wait 3");
-        Input.HostSetMousePosition(Camera.WorldToScreenPoint(Center + new Vector3(1.4f, 0, 1.4f)));
-        Run("wait 10");
-        Rewired.ReInput.HostSetAxis("MouseAction", 0f);
-        Run("wait 5");
+        Drag(Camera.WorldToScreenPoint(Center + new Vector3(-1.4f, 0, -1.4f)), Camera.WorldToScreenPoint(Center + new Vector3(1.4f, 0, 1.4f)));
         Assert.True(Design.GetDesignCost() > Empty, "cost " + Design.GetDesignCost() + " after " + Empty);
 
         // A storey up on the foundation, then leave the design.
         Run("ActionNext", "wait 3");
         Assert.Equal(2, Design.Blueprint.Levels.Count);
+        UserInterface.Instance.SetMenuSubstate(Substate.DESIGN_DESIGN);
+        Assert.Equal(Brivenex.City.Design.Reticle.State.WALLS, Design.Reticle.State);
+        Drag(Camera.WorldToScreenPoint(Center + new Vector3(-1.4f, 3, -1.4f)), Camera.WorldToScreenPoint(Center + new Vector3(1.4f, 3, 1.4f)));
+        Assert.True(Design.Blueprint.Levels[1].GetVertexCount(true) > 0, "walls on the storey");
+        Assert.NotNull(Design.Blueprint.Levels[1].Roof);
         Run("click Exit", "wait 90");
         Assert.Equal(InterfaceState.EQUIPMENT, UserInterface.Instance.InterfaceState);
         Assert.True(Design == null);

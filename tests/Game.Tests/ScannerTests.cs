@@ -139,6 +139,35 @@ public class ScannerTests : IDisposable
         Assert.True(Design == null);
     }
 
+    [Fact]
+    public void SavedBlueprintIsPlacedWithTheLaser()
+    {
+        StartScan();
+        Run("wait 30", "ScanConfirm", "wait 5");
+        Brivenex.City.Design.Design Design = Brivenex.City.Design.Design.Instance;
+        Vector3 Center = Design.transform.position + Design.GetCenter_World();
+        Camera Camera = Brivenex.Camera.GameCamera.Instance.Camera;
+        Rewired.ReInput.HostSetController(Rewired.ControllerType.Mouse);
+        Drag(Camera.WorldToScreenPoint(Center + new Vector3(-1.4f, 0, -1.4f)), Camera.WorldToScreenPoint(Center + new Vector3(1.4f, 0, 1.4f)));
+        int Cost = Design.GetDesignCost();
+        Run("click Save", "wait 3");
+        Assert.Equal(InterfaceState.BLUEPRINTS_SAVE, UserInterface.Instance.InterfaceState);
+        Run("click SaveBlueprint", "wait 3");
+        Assert.Equal(InterfaceState.DESIGN, UserInterface.Instance.InterfaceState);
+        Assert.True(File.Exists("GameData/Blueprints/Blueprint/Blueprint.xml"));
+        Run("click Exit", "wait 90");
+
+        // The blueprint browser hands the pick to the equipment screen, which sets the laser up.
+        Brivenex.UserInterface.Blueprint.Data Data = Assert.Single(Brivenex.Data.DataManager.GetBlueprintData());
+        UnityEngine.Object.FindObjectOfType<Brivenex.UserInterface.Equipment>().OnSelectBlueprint(Data);
+        Clip(AnimatorBehaviour.SetUpLaser);
+        Scanner Scanner = UnityEngine.Object.FindObjectOfType<Scanner>();
+        Assert.Equal(Brivenex.Equipment.Scanner.ScanType.BLUEPRINT, Scanner.Constraints.ScanType);
+        Run("wait 30", "ScanConfirm", "wait 5");
+        Assert.Equal(InterfaceState.DESIGN, UserInterface.Instance.InterfaceState);
+        Assert.Equal(Cost, Brivenex.City.Design.Design.Instance.GetDesignCost());
+    }
+
     public void Dispose()
     {
         EngineHost.Reset();

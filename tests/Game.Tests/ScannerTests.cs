@@ -94,6 +94,13 @@ public class ScannerTests : IDisposable
         Run("StepVertical", "wait 2");
         Assert.Equal(7, Section.Length);
         Assert.True(Section.GetComponent<MeshFilter>().sharedMesh.vertexCount > 0);
+
+        // Cancel ends the scan; taking the laser down switches the scanner off.
+        Run("ScanCancel", "wait 2");
+        Assert.Equal(Substate.TOOL_LASER, UnityEngine.Object.FindObjectOfType<Brivenex.UserInterface.Equipment>().Substate);
+        Clip(AnimatorBehaviour.TakeDownLaser);
+        Assert.Null(UnityEngine.Object.FindObjectOfType<Scanner>());
+        Assert.Null(GameObject.Find("Scanner"));
     }
 
     [Fact]

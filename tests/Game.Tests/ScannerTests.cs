@@ -133,6 +133,11 @@ public class ScannerTests : IDisposable
         Drag(Camera.WorldToScreenPoint(Center + new Vector3(-1.4f, 0, -1.4f)), Camera.WorldToScreenPoint(Center + new Vector3(1.4f, 0, 1.4f)));
         Assert.True(Design.GetDesignCost() > Empty, "cost " + Design.GetDesignCost() + " after " + Empty);
 
+        // The entrance scan finds no doors yet and gives the input back.
+        Run("click EntryScan", "wait 2");
+        Assert.NotNull(Design.GetComponentInChildren<Brivenex.City.Design.EntryScan>());
+        Assert.True(UIManager.instance.AllowInput());
+
         // A storey up on the foundation, then leave the design.
         Run("ActionNext", "wait 3");
         Assert.Equal(2, Design.Blueprint.Levels.Count);

@@ -146,6 +146,15 @@ public class ScannerTests : IDisposable
         Drag(Camera.WorldToScreenPoint(Center + new Vector3(-1.4f, 3, -1.4f)), Camera.WorldToScreenPoint(Center + new Vector3(1.4f, 3, 1.4f)));
         Assert.True(Design.Blueprint.Levels[1].GetVertexCount(true) > 0, "walls on the storey");
         Assert.NotNull(Design.Blueprint.Levels[1].Roof);
+
+        // A door from the item menu goes on the storey's south wall.
+        UnityEngine.Object.FindObjectOfType<Brivenex.UserInterface.Design>().OnSelectItem(Brivenex.Data.DataManager.GetData(500001));
+        RaycastHit Wall;
+        Assert.True(Physics.Raycast(Center + new Vector3(0, 1.5f, -10), Vector3.forward, out Wall, 20, 1 << 27));
+        Input.HostSetMousePosition(Camera.WorldToScreenPoint(Wall.point));
+        Run("wait 3");
+        Run("MouseAction", "wait 3");
+        Assert.Single(Design.Blueprint.GetEntrances());
         Run("click Exit", "wait 90");
         Assert.Equal(InterfaceState.EQUIPMENT, UserInterface.Instance.InterfaceState);
         Assert.True(Design == null);

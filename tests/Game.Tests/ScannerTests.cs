@@ -155,6 +155,12 @@ public class ScannerTests : IDisposable
         Run("wait 3");
         Run("MouseAction", "wait 3");
         Assert.Single(Design.Blueprint.GetEntrances());
+
+        // The entrance scan paths the player to the door; picking it and completing starts construction.
+        Run("click EntryScan");
+        StepUntil(() => UIManager.instance.AllowInput(), 600, "entrance scan done");
+        Run("wait 2");
+        Assert.Equal(Substate.DESIGN_ENTRY_SELECT, UnityEngine.Object.FindObjectOfType<Brivenex.UserInterface.Design>().Substate);
         Run("click Exit", "wait 90");
         Assert.Equal(InterfaceState.EQUIPMENT, UserInterface.Instance.InterfaceState);
         Assert.True(Design == null);

@@ -156,11 +156,14 @@ public class ScannerTests : IDisposable
         Run("MouseAction", "wait 3");
         Assert.Single(Design.Blueprint.GetEntrances());
 
-        // The entrance scan paths the player to the door; picking it and completing starts construction.
+        // The entrance scan paths the player to the door, which is picked as the entrance.
         Run("click EntryScan");
         StepUntil(() => UIManager.instance.AllowInput(), 600, "entrance scan done");
         Run("wait 2");
         Assert.Equal(Substate.DESIGN_ENTRY_SELECT, UnityEngine.Object.FindObjectOfType<Brivenex.UserInterface.Design>().Substate);
+        Run("click Entrance(Clone)", "wait 2");
+        Assert.NotNull(UnityEngine.Object.FindObjectOfType<Brivenex.UserInterface.Design>().SelectedEntrance);
+        Assert.True(Design.EntryScan.LineRenderer.numPositions > 1);
         Run("click Exit", "wait 90");
         Assert.Equal(InterfaceState.EQUIPMENT, UserInterface.Instance.InterfaceState);
         Assert.True(Design == null);

@@ -132,6 +132,7 @@ public class ScannerTests : IDisposable
         Run("wait 120");
         Drag(Camera.WorldToScreenPoint(Center + new Vector3(-1.4f, 0, -1.4f)), Camera.WorldToScreenPoint(Center + new Vector3(1.4f, 0, 1.4f)));
         Assert.True(Design.GetDesignCost() > Empty, "cost " + Design.GetDesignCost() + " after " + Empty);
+        Assert.True(Design.Blueprint.Levels[0].GetVertexCount(true) > 0, "foundation floor");
 
         // The entrance scan finds no doors yet and gives the input back.
         Run("click EntryScan", "wait 2");
@@ -164,6 +165,11 @@ public class ScannerTests : IDisposable
         Run("click Entrance(Clone)", "wait 2");
         Assert.NotNull(UnityEngine.Object.FindObjectOfType<Brivenex.UserInterface.Design>().SelectedEntrance);
         Assert.True(Design.EntryScan.LineRenderer.numPositions > 1);
+
+        // Down to the foundation again: the storey stays.
+        Run("ActionPrevious", "wait 3");
+        Assert.Equal(0, Design.LevelIndex);
+        Assert.Equal(2, Design.Blueprint.Levels.Count);
         Run("click Exit", "wait 90");
         Assert.Equal(InterfaceState.EQUIPMENT, UserInterface.Instance.InterfaceState);
         Assert.True(Design == null);

@@ -1,0 +1,155 @@
+using System;
+using System.IO;
+using Brivenex.Player;
+using Brivenex.UserInterface;
+using UnityEngine;
+using Xunit;
+using Road = Brivenex.City.Infrastructure.Road.Road;
+using Sidewalk = Brivenex.City.Infrastructure.Sidewalk.Sidewalk;
+using Player = Brivenex.Player.Player;
+
+[Collection("Engine")]
+public class RoadTests : IDisposable
+{
+    readonly string Home = Directory.GetCurrentDirectory();
+    readonly string Work = Path.Combine(Path.GetTempPath(), "RoadTests" + Guid.NewGuid().ToString("N"));
+
+    public RoadTests()
+    {
+        Directory.CreateDirectory(Work);
+        Directory.SetCurrentDirectory(Work);
+        EngineHost.Reset();
+        Scenes.Register();
+    }
+
+    static void Run(params string[] Lines)
+    {
+        foreach (string Line in Lines)
+            Assert.True(Host.Command(Line));
+    }
+
+    static void StepUntil(Func<bool> Done, int Frames, string What)
+    {
+        for (int Frame = 0; Frame < Frames && !Done(); Frame++)
+            EngineHost.Step(1);
+        Assert.True(Done(), What);
+    }
+
+    static void NewGame()
+    {
+        Run("wait 2", "click NewGame", "wait 40", "click Confirm", "wait 2", "click Generate", "wait 1");
+        StepUntil(() => UserInterface.Instance.InterfaceState == InterfaceState.EQUIPMENT, 900, "player spawned");
+        StepUntil(() => Player.Instance.AllowControl && Player.Instance.Grounded, 400, "player grounded");
+        // Builders are dressed from the NPC template (the construction part of the scene).
+        var Spawner = UnityEngine.Object.FindObjectOfType<Brivenex.Customization.CharacterSpawner>();
+        if (Spawner.NPC_Container == null)
+            Spawner.NPC_Container = UnityEngine.Object.Instantiate(Spawner.Container.gameObject, Spawner.transform).GetComponent<Brivenex.Customization.Container>();
+    }
+
+    // What the laser's scan confirms: centres stepping forward (+z) from in front of the player.
+    static Vector3[] Ahead(int Count, float Step)
+    {
+        Vector3 Feet = Player.Instance.transform.position;
+        Vector3[] Centers = new Vector3[Count];
+        for (int i = 0; i < Count; i++)
+            Centers[i] = new Vector3(Mathf.Round(Feet.x * 0.5f) * 2, Mathf.Ceil(Feet.y), Mathf.Round(Feet.z * 0.5f) * 2 + 6 + i * Step);
+        return Centers;
+    }
+
+    // The jackhammer's animation clip events, which the host plays in place of the animator,
+    // with the player standing on the point.
+    static void Jackhammer(Vector3 Point)
+    {
+        Player.Instance.transform.position = Point + Vector3.up * 0.5f;
+        foreach (var Event in new[] { AnimatorBehaviour.EquipJackhammer, AnimatorBehaviour.JackhammerEffect, AnimatorBehaviour.JackhammerDestroy, AnimatorBehaviour.HideJackhammer })
+            Player.Instance.Animator.AnimationEvent(Event);
+        Run("wait 3");
+    }
+
+    static int Funds => Brivenex.City.CityControl.Instance.Wallet.Funds;
+
+    [Fact]
+    public void PlacedRoadStripGetsItsMeshAndBuildsPieceByPiece()
+    {
+        NewGame();
+        Road Roads = Road.Instance;
+        Roads.Place(Ahead(3, 2), 0);
+        Run("wait 5");
+        var Section = Assert.Single(Roads.SectionData);
+        Assert.Equal(3, Section.Pieces.Count);
+        Assert.All(Section.Pieces, P => Assert.False(P.Constructed));
+        Assert.Equal(17, Section.Section.gameObject.layer);
+        Assert.True(Section.Section.GetComponent<MeshFilter>().sharedMesh.vertexCount > 0);
+        RaycastHit Hit;
+        Assert.True(Physics.Raycast(Section.Pieces[1].Center + Vector3.up * 2, Vector3.down, out Hit, 5, 1 << 17));
+        Assert.Same(Section.Pieces[1], Roads.get_Piece(Hit.point));
+
+        int Before = Funds;
+        foreach (var Piece in Section.Pieces.ToArray())
+            Section.Construct(Piece);
+        Run("wait 3");
+        Assert.All(Section.Pieces, P => Assert.True(P.Constructed));
+        Assert.Equal(Before - 3 * 100, Funds);
+        Assert.Equal(6f, Roads.Count);
+        Roads.update_Count();
+        Assert.Equal(0.006f, Roads.stats_Placed, 5);
+    }
+
+    [Fact]
+    public void JackhammerDemolishesABuiltRoadPieceAndSplitsTheStrip()
+    {
+        NewGame();
+        Road Roads = Road.Instance;
+        Roads.Place(Ahead(5, 2), 0);
+        Run("wait 3");
+        var Section = Assert.Single(Roads.SectionData);
+        foreach (var Piece in Section.Pieces.ToArray())
+            Section.Construct(Piece);
+        Run("wait 3");
+        var Middle = Roads.get_Piece(Ahead(5, 2)[2]);
+        Assert.NotNull(Middle);
+        int Before = Funds;
+        Jackhammer(Middle.Center);
+        Assert.Null(Roads.get_Piece(Middle.Center));
+        Assert.Equal(2, Roads.SectionData.Count);
+        Assert.All(Roads.SectionData, S => Assert.Equal(2, S.Pieces.Count));
+        Assert.Equal(Before + 50, Funds);
+        Assert.Equal(2f, Roads.stats_Removed);
+    }
+
+    [Fact]
+    public void SidewalkTilesArePlacedBuiltAndDemolished()
+    {
+        NewGame();
+        Sidewalk Walks = Sidewalk.Instance;
+        Vector3[] Tiles = Ahead(3, 2);
+        Walks.Place(Tiles, 0);
+        Run("wait 5");
+        var Section = Assert.Single(Walks.SectionData);
+        Assert.Equal(3, Section.Pieces.Count);
+        Assert.Equal(19, Section.Section.gameObject.layer);
+        foreach (var Piece in Section.Pieces.ToArray())
+            Piece.Construct();
+        Run("wait 3");
+        Walks.UpdateCount();
+        Assert.Equal(0.006f, Walks.stats_Placed, 5);
+        int Before = Funds;
+        Jackhammer(Walks.get_Piece(Tiles[0]).Center);
+        Assert.Null(Walks.get_Piece(Tiles[0]));
+        Assert.Equal(Before + 25, Funds);
+        Assert.Equal(2f, Walks.stats_Removed);
+    }
+
+    public void Dispose()
+    {
+        EngineHost.Reset();
+        Directory.SetCurrentDirectory(Home);
+        try
+        {
+            Directory.Delete(Work, true);
+        }
+        catch (IOException)
+        {
+        }
+    }
+}

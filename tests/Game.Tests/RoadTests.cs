@@ -140,6 +140,32 @@ public class RoadTests : IDisposable
         Assert.Equal(2f, Walks.stats_Removed);
     }
 
+    [Fact]
+    public void ARoadEndingBesideAStripMakesAJunction()
+    {
+        NewGame();
+        Road Roads = Road.Instance;
+        Vector3[] Strip = Ahead(9, 2);
+        Roads.Place(Strip, 0);
+        Vector3 Side = Strip[4] + new Vector3(6, 0, 0);
+        Roads.Place(new[] { Side, Side + new Vector3(2, 0, 0), Side + new Vector3(4, 0, 0) }, 1);
+        Run("wait 5");
+        Assert.Equal(4, Roads.SectionData.Count);
+        var Junction = Roads.get_Piece(Strip[4]);
+        Assert.True(Junction.Intersection);
+        var Section = Roads.get_Section(Junction.SectionKey);
+        Assert.Equal(Brivenex.City.Infrastructure.Road.RoadType.THREEWAY, Section.RoadType);
+        Assert.Equal(18, Section.Section.gameObject.layer);
+        Assert.Equal(Brivenex.City.Infrastructure.Road.FractureState.THREEWAY_0, Roads.get_FractureState(Strip[4]));
+        Assert.Equal(2, Roads.get_Section(Roads.get_Piece(Strip[0]).SectionKey).Pieces.Count);
+        Assert.Equal(2, Roads.get_Section(Roads.get_Piece(Strip[8]).SectionKey).Pieces.Count);
+        Assert.Equal(3, Roads.get_Section(Roads.get_Piece(Side).SectionKey).Pieces.Count);
+
+        Jackhammer(Strip[4]);
+        Assert.Null(Roads.get_Piece(Strip[4]));
+        Assert.Equal(3, Roads.SectionData.Count);
+    }
+
     public void Dispose()
     {
         EngineHost.Reset();

@@ -166,6 +166,33 @@ public class RoadTests : IDisposable
         Assert.Equal(3, Roads.SectionData.Count);
     }
 
+    [Fact]
+    public void SidewalksOnBothSidesAllowACrosswalkThatGoesWithTheSidewalk()
+    {
+        NewGame();
+        Road Roads = Road.Instance;
+        Vector3[] Strip = Ahead(3, 2);
+        Roads.Place(Strip, 0);
+        var Piece = Roads.get_Piece(Strip[1]);
+        Assert.False(Piece.check_ValidCrosswalk());
+        Vector3[] Left = System.Array.ConvertAll(Strip, P => P - new Vector3(6, 0, 0));
+        Vector3[] Right = System.Array.ConvertAll(Strip, P => P + new Vector3(6, 0, 0));
+        Sidewalk.Instance.Place(Left, 0);
+        Sidewalk.Instance.Place(Right, 0);
+        Run("wait 3");
+        Assert.Equal(2, Sidewalk.Instance.SectionData.Count);
+        Assert.True(Piece.check_ValidCrosswalk());
+
+        // The crosswalk item marks the piece; the sidewalk tile it rests on goes under the jackhammer.
+        Piece.SetRoadType(Brivenex.City.Infrastructure.Road.RoadType.CROSSWALK);
+        Roads.get_Section(Piece.SectionKey).UpdateMesh();
+        Assert.False(Piece.check_ValidCrosswalk());
+        Jackhammer(Right[1]);
+        Assert.Null(Sidewalk.Instance.get_Piece(Right[1]));
+        Assert.Equal(Brivenex.City.Infrastructure.Road.RoadType.STRAIGHT, Piece.RoadType);
+        Assert.False(Piece.check_ValidCrosswalk());
+    }
+
     public void Dispose()
     {
         EngineHost.Reset();

@@ -83,12 +83,17 @@ public class RoadTests : IDisposable
         RaycastHit Hit;
         Assert.True(Physics.Raycast(Section.Pieces[1].Center + Vector3.up * 2, Vector3.down, out Hit, 5, 1 << 17));
         Assert.Same(Section.Pieces[1], Roads.get_Piece(Hit.point));
+        var Frames = UnityEngine.Object.FindObjectsOfType<Brivenex.City.Infrastructure.Road.Frame>();
+        Assert.Equal(3, Frames.Length);
+        Assert.All(Frames, F => Assert.StartsWith("Frame_", F.Body.name));
 
         int Before = Funds;
         foreach (var Piece in Section.Pieces.ToArray())
             Section.Construct(Piece);
         Run("wait 3");
         Assert.All(Section.Pieces, P => Assert.True(P.Constructed));
+        Assert.Empty(UnityEngine.Object.FindObjectsOfType<Brivenex.City.Infrastructure.Road.Frame>());
+        Assert.Equal(3, UnityEngine.Object.FindObjectsOfType<Brivenex.City.Traffic.Piece>().Length);
         Assert.Equal(Before - 3 * 100, Funds);
         Assert.Equal(6f, Roads.Count);
         Roads.update_Count();

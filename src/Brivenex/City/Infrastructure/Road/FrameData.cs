@@ -233,7 +233,7 @@ namespace Brivenex.City.Infrastructure.Road
 			}
 
 			// Respawning happens only when there is no frame, the style changed, or it is forced.
-			if (Frame == null || FrameStyle != frameStyle || force)
+			if (Frame == null || Frame.Body == null || FrameStyle != frameStyle || force)
 			{
 				FrameStyle = frameStyle;
 

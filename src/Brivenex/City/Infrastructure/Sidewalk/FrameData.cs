@@ -233,7 +233,7 @@ namespace Brivenex.City.Infrastructure.Sidewalk
 
             // Respawns only when the frame is missing, the style changed or the caller forces it,
             // so repeated neighbour checks do not rebuild an unchanged frame.
-            if (Frame == null || FrameStyle != newStyleID || force)
+            if (Frame == null || Frame.Body == null || FrameStyle != newStyleID || force)
             {
                 FrameStyle = newStyleID;
                 Spawn();

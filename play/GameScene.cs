@@ -98,6 +98,7 @@ public static class GameScene
         Roads.AddComponent<Brivenex.City.Infrastructure.Road.Road>().Container = Roads.transform;
         GameObject Sidewalks = Node("Sidewalk", Root);
         Sidewalks.AddComponent<Brivenex.City.Infrastructure.Sidewalk.Sidewalk>().Container = Sidewalks.transform;
+        SceneRoads.Build(Root);
         Root = Node("ItemPreview");
         ItemPreview Preview = Root.AddComponent<ItemPreview>();
         Preview.preview_TrafficDirector = Node("TrafficDirector", Root);

@@ -198,6 +198,37 @@ public class RoadTests : IDisposable
         Assert.False(Piece.check_ValidCrosswalk());
     }
 
+    [Fact]
+    public void QuickLoadBringsBackRoadsAndSidewalks()
+    {
+        NewGame();
+        // The saved level is what lies under the GameManager, where the city is kept.
+        Brivenex.City.CityControl.Instance.transform.SetParent(Brivenex.GameManager.Instance.transform, true);
+        Vector3[] Strip = Ahead(3, 2);
+        Road.Instance.Place(Strip, 0);
+        Vector3[] Tiles = System.Array.ConvertAll(Strip, P => P + new Vector3(6, 0, 0));
+        Sidewalk.Instance.Place(Tiles, 0);
+        Run("wait 3");
+        Road.Instance.SectionData[0].Construct(Road.Instance.get_Piece(Strip[0]));
+        Sidewalk.Instance.get_Piece(Tiles[0]).Construct();
+        Run("wait 3");
+        Run("QuickSave");
+        StepUntil(() => File.Exists("GameData/SaveData/QuickSave/GameData.dat"), 60, "quick saved");
+        Run("wait 2");
+        Road.Instance.Remove(Road.Instance.get_Piece(Strip[2]));
+        Run("wait 2");
+        Run("QuickLoad");
+        StepUntil(() => Road.Instance != null && Road.Instance.get_Piece(Strip[2]) != null, 300, "road back");
+        var Section = Assert.Single(Road.Instance.SectionData);
+        Assert.Equal(3, Section.Pieces.Count);
+        Assert.True(Road.Instance.get_Piece(Strip[0]).Constructed);
+        Assert.False(Road.Instance.get_Piece(Strip[2]).Constructed);
+        Assert.Equal(1, Road.Instance.Container.childCount);
+        Assert.Same(Section.Section.transform, Road.Instance.Container.GetChild(0));
+        Assert.True(Sidewalk.Instance.get_Piece(Tiles[0]).Constructed);
+        Assert.Equal(3, Sidewalk.Instance.SectionData[0].Pieces.Count);
+    }
+
     public void Dispose()
     {
         EngineHost.Reset();

@@ -104,6 +104,11 @@ namespace Brivenex.City.Infrastructure.Road {
 		}
 
 		public void OnDeserialized () {
+			// Section objects are not saved: those of the state before the load go.
+			for (int i = 0; Container != null && i < Container.childCount; i++) {
+				Destroy (Container.GetChild (i).gameObject);
+			}
+
 			SectionData[] sections = SectionData.ToArray ();
 			for (int i = 0; i < sections.Length; i++) {
 				if (sections[i] != null) {

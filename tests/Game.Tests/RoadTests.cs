@@ -229,6 +229,33 @@ public class RoadTests : IDisposable
         Assert.Equal(3, Sidewalk.Instance.SectionData[0].Pieces.Count);
     }
 
+    [Fact]
+    public void LaserScanConfirmPlacesTheRoadOnItsSections()
+    {
+        NewGame();
+        // The road scanner the laser switches on (its Confirm item calls Confirm()).
+        GameObject Go = new GameObject("Road");
+        Go.SetActive(false);
+        var Listener = Go.AddComponent<Brivenex.UserInterface.Item.Listener.ScannerInputListener>();
+        var Scanner = Go.AddComponent<Brivenex.Equipment.Scanner.Scanner>();
+        Scanner.InputListener = Listener;
+        Scanner.Constraints = new Brivenex.Equipment.Scanner.Constraints { ScanType = Brivenex.Equipment.Scanner.ScanType.ROAD, StepSize = 2, SectionLimit = 12, Length = 2, LengthMinimum = 2, LengthMaximum = 2, Width = 10, WidthMinimum = 10, WidthMaximum = 10 };
+        Go.SetActive(true);
+        Run("wait 2");
+        Scanner.StepForward(true);
+        Run("wait 2");
+        Scanner.StepForward(true);
+        Run("wait 30");
+        Scanner.Confirm();
+        Run("wait 3");
+        Go.SetActive(false);
+        var Section = Assert.Single(Road.Instance.SectionData);
+        Assert.Equal(3, Section.Pieces.Count);
+        Vector3 Feet = Player.Instance.transform.position;
+        Assert.All(Section.Pieces, P => Assert.InRange(P.Center.z - Feet.z, 1f, 7f));
+        Assert.All(Section.Pieces, P => Assert.InRange(P.Center.x - Feet.x, -1f, 1f));
+    }
+
     public void Dispose()
     {
         EngineHost.Reset();

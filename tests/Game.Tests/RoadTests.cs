@@ -219,6 +219,7 @@ public class RoadTests : IDisposable
         Run("wait 2");
         Run("QuickLoad");
         StepUntil(() => Road.Instance != null && Road.Instance.get_Piece(Strip[2]) != null, 300, "road back");
+        StepUntil(() => !LevelSerializer.IsDeserializing && Brivenex.GameManager.Instance.SaveLock == 0, 900, "load finished");
         var Section = Assert.Single(Road.Instance.SectionData);
         Assert.Equal(3, Section.Pieces.Count);
         Assert.True(Road.Instance.get_Piece(Strip[0]).Constructed);

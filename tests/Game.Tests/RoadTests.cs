@@ -136,6 +136,14 @@ public class RoadTests : IDisposable
         foreach (var Piece in Section.Pieces.ToArray())
             Piece.Construct();
         Run("wait 3");
+        Assert.Equal(3, GameObject.FindGameObjectsWithTag("PedestrianNode").Length);
+        // A walk joining the middle tile from the side turns it into a junction tile.
+        Vector3 Cross = Tiles[1] + new Vector3(2, 0, 0);
+        Walks.Place(new[] { Cross, Cross + new Vector3(2, 0, 0) }, 1);
+        Run("wait 5");
+        Assert.Equal(4, Walks.SectionData.Count);
+        Assert.True(Walks.get_Section(Walks.get_Piece(Tiles[1])).Intersection);
+        Assert.Equal(2, Walks.get_Section(Walks.get_Piece(Cross)).Pieces.Count);
         Walks.UpdateCount();
         Assert.Equal(0.006f, Walks.stats_Placed, 5);
         int Before = Funds;

@@ -174,9 +174,17 @@ public class RoadTests : IDisposable
         Assert.Equal(2, Roads.get_Section(Roads.get_Piece(Strip[8]).SectionKey).Pieces.Count);
         Assert.Equal(3, Roads.get_Section(Roads.get_Piece(Side).SectionKey).Pieces.Count);
 
+        // A road from the other side makes it a four-way junction.
+        Vector3 Other = Strip[4] - new Vector3(6, 0, 0);
+        Roads.Place(new[] { Other, Other - new Vector3(2, 0, 0) }, 1);
+        Run("wait 5");
+        Assert.Equal(5, Roads.SectionData.Count);
+        Assert.Equal(Brivenex.City.Infrastructure.Road.RoadType.FOURWAY, Roads.get_Section(Roads.get_Piece(Strip[4]).SectionKey).RoadType);
+        Assert.Equal(Brivenex.City.Infrastructure.Road.FractureState.FOURWAY, Roads.get_FractureState(Strip[4]));
+
         Jackhammer(Strip[4]);
         Assert.Null(Roads.get_Piece(Strip[4]));
-        Assert.Equal(3, Roads.SectionData.Count);
+        Assert.Equal(4, Roads.SectionData.Count);
     }
 
     [Fact]

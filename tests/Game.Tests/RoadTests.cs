@@ -1,0 +1,288 @@
+using System;
+using System.IO;
+using Brivenex.Player;
+using Brivenex.UserInterface;
+using UnityEngine;
+using Xunit;
+using Road = Brivenex.City.Infrastructure.Road.Road;
+using Sidewalk = Brivenex.City.Infrastructure.Sidewalk.Sidewalk;
+using Player = Brivenex.Player.Player;
+
+[Collection("Engine")]
+public class RoadTests : IDisposable
+{
+    readonly string Home = Directory.GetCurrentDirectory();
+    readonly string Work = Path.Combine(Path.GetTempPath(), "RoadTests" + Guid.NewGuid().ToString("N"));
+
+    public RoadTests()
+    {
+        Directory.CreateDirectory(Work);
+        Directory.SetCurrentDirectory(Work);
+        EngineHost.Reset();
+        Scenes.Register();
+    }
+
+    static void Run(params string[] Lines)
+    {
+        foreach (string Line in Lines)
+            Assert.True(Host.Command(Line));
+    }
+
+    static void StepUntil(Func<bool> Done, int Frames, string What)
+    {
+        for (int Frame = 0; Frame < Frames && !Done(); Frame++)
+            EngineHost.Step(1);
+        Assert.True(Done(), What);
+    }
+
+    static void NewGame()
+    {
+        Run("wait 2", "click NewGame", "wait 40", "click Confirm", "wait 2", "click Generate", "wait 1");
+        StepUntil(() => UserInterface.Instance.InterfaceState == InterfaceState.EQUIPMENT, 900, "player spawned");
+        StepUntil(() => Player.Instance.AllowControl && Player.Instance.Grounded, 400, "player grounded");
+        // Builders are dressed from the NPC template (the construction part of the scene).
+        var Spawner = UnityEngine.Object.FindObjectOfType<Brivenex.Customization.CharacterSpawner>();
+        if (Spawner.NPC_Container == null)
+            Spawner.NPC_Container = UnityEngine.Object.Instantiate(Spawner.Container.gameObject, Spawner.transform).GetComponent<Brivenex.Customization.Container>();
+    }
+
+    // What the laser's scan confirms: centres stepping forward (+z) from in front of the player.
+    static Vector3[] Ahead(int Count, float Step)
+    {
+        Vector3 Feet = Player.Instance.transform.position;
+        Vector3[] Centers = new Vector3[Count];
+        for (int i = 0; i < Count; i++)
+            Centers[i] = new Vector3(Mathf.Round(Feet.x * 0.5f) * 2, Mathf.Ceil(Feet.y), Mathf.Round(Feet.z * 0.5f) * 2 + 6 + i * Step);
+        return Centers;
+    }
+
+    // The jackhammer's animation clip events, which the host plays in place of the animator,
+    // with the player standing on the point.
+    static void Jackhammer(Vector3 Point)
+    {
+        Player.Instance.transform.position = Point + Vector3.up * 0.5f;
+        foreach (var Event in new[] { AnimatorBehaviour.EquipJackhammer, AnimatorBehaviour.JackhammerEffect, AnimatorBehaviour.JackhammerDestroy, AnimatorBehaviour.HideJackhammer })
+            Player.Instance.Animator.AnimationEvent(Event);
+        Run("wait 3");
+    }
+
+    static int Funds => Brivenex.City.CityControl.Instance.Wallet.Funds;
+
+    [Fact]
+    public void PlacedRoadStripGetsItsMeshAndBuildsPieceByPiece()
+    {
+        NewGame();
+        Road Roads = Road.Instance;
+        Roads.Place(Ahead(3, 2), 0);
+        Run("wait 5");
+        var Section = Assert.Single(Roads.SectionData);
+        Assert.Equal(3, Section.Pieces.Count);
+        Assert.All(Section.Pieces, P => Assert.False(P.Constructed));
+        Assert.Equal(17, Section.Section.gameObject.layer);
+        Assert.True(Section.Section.GetComponent<MeshFilter>().sharedMesh.vertexCount > 0);
+        RaycastHit Hit;
+        Assert.True(Physics.Raycast(Section.Pieces[1].Center + Vector3.up * 2, Vector3.down, out Hit, 5, 1 << 17));
+        Assert.Same(Section.Pieces[1], Roads.get_Piece(Hit.point));
+        var Frames = UnityEngine.Object.FindObjectsOfType<Brivenex.City.Infrastructure.Road.Frame>();
+        Assert.Equal(3, Frames.Length);
+        Assert.All(Frames, F => Assert.StartsWith("Frame_", F.Body.name));
+
+        int Before = Funds;
+        foreach (var Piece in Section.Pieces.ToArray())
+            Section.Construct(Piece);
+        Run("wait 3");
+        Assert.All(Section.Pieces, P => Assert.True(P.Constructed));
+        Assert.Empty(UnityEngine.Object.FindObjectsOfType<Brivenex.City.Infrastructure.Road.Frame>());
+        Assert.Equal(3, UnityEngine.Object.FindObjectsOfType<Brivenex.City.Traffic.Piece>().Length);
+        Assert.Equal(Before - 3 * 100, Funds);
+        Assert.Equal(6f, Roads.Count);
+        Roads.update_Count();
+        Assert.Equal(0.006f, Roads.stats_Placed, 5);
+    }
+
+    [Fact]
+    public void JackhammerDemolishesABuiltRoadPieceAndSplitsTheStrip()
+    {
+        NewGame();
+        Road Roads = Road.Instance;
+        Roads.Place(Ahead(5, 2), 0);
+        Run("wait 3");
+        var Section = Assert.Single(Roads.SectionData);
+        foreach (var Piece in Section.Pieces.ToArray())
+            Section.Construct(Piece);
+        Run("wait 3");
+        var Middle = Roads.get_Piece(Ahead(5, 2)[2]);
+        Assert.NotNull(Middle);
+        int Before = Funds;
+        Jackhammer(Middle.Center);
+        Assert.Null(Roads.get_Piece(Middle.Center));
+        Assert.Equal(2, Roads.SectionData.Count);
+        Assert.All(Roads.SectionData, S => Assert.Equal(2, S.Pieces.Count));
+        Assert.Equal(Before + 50, Funds);
+        Assert.Equal(2f, Roads.stats_Removed);
+    }
+
+    [Fact]
+    public void SidewalkTilesArePlacedBuiltAndDemolished()
+    {
+        NewGame();
+        Sidewalk Walks = Sidewalk.Instance;
+        Vector3[] Tiles = Ahead(3, 2);
+        Walks.Place(Tiles, 0);
+        Run("wait 5");
+        var Section = Assert.Single(Walks.SectionData);
+        Assert.Equal(3, Section.Pieces.Count);
+        Assert.Equal(19, Section.Section.gameObject.layer);
+        foreach (var Piece in Section.Pieces.ToArray())
+            Piece.Construct();
+        Run("wait 3");
+        Assert.Equal(3, GameObject.FindGameObjectsWithTag("PedestrianNode").Length);
+        // A walk joining the middle tile from the side turns it into a junction tile.
+        Vector3 Cross = Tiles[1] + new Vector3(2, 0, 0);
+        Walks.Place(new[] { Cross, Cross + new Vector3(2, 0, 0) }, 1);
+        Run("wait 5");
+        Assert.Equal(4, Walks.SectionData.Count);
+        Assert.True(Walks.get_Section(Walks.get_Piece(Tiles[1])).Intersection);
+        Assert.Equal(2, Walks.get_Section(Walks.get_Piece(Cross)).Pieces.Count);
+        Walks.UpdateCount();
+        Assert.Equal(0.006f, Walks.stats_Placed, 5);
+        int Before = Funds;
+        Jackhammer(Walks.get_Piece(Tiles[0]).Center);
+        Assert.Null(Walks.get_Piece(Tiles[0]));
+        Assert.Equal(Before + 25, Funds);
+        Assert.Equal(2f, Walks.stats_Removed);
+    }
+
+    [Fact]
+    public void ARoadEndingBesideAStripMakesAJunction()
+    {
+        NewGame();
+        Road Roads = Road.Instance;
+        Vector3[] Strip = Ahead(9, 2);
+        Roads.Place(Strip, 0);
+        Vector3 Side = Strip[4] + new Vector3(6, 0, 0);
+        Roads.Place(new[] { Side, Side + new Vector3(2, 0, 0), Side + new Vector3(4, 0, 0) }, 1);
+        Run("wait 5");
+        Assert.Equal(4, Roads.SectionData.Count);
+        var Junction = Roads.get_Piece(Strip[4]);
+        Assert.True(Junction.Intersection);
+        var Section = Roads.get_Section(Junction.SectionKey);
+        Assert.Equal(Brivenex.City.Infrastructure.Road.RoadType.THREEWAY, Section.RoadType);
+        Assert.Equal(18, Section.Section.gameObject.layer);
+        Assert.Equal(Brivenex.City.Infrastructure.Road.FractureState.THREEWAY_0, Roads.get_FractureState(Strip[4]));
+        Assert.Equal(2, Roads.get_Section(Roads.get_Piece(Strip[0]).SectionKey).Pieces.Count);
+        Assert.Equal(2, Roads.get_Section(Roads.get_Piece(Strip[8]).SectionKey).Pieces.Count);
+        Assert.Equal(3, Roads.get_Section(Roads.get_Piece(Side).SectionKey).Pieces.Count);
+
+        // A road from the other side makes it a four-way junction.
+        Vector3 Other = Strip[4] - new Vector3(6, 0, 0);
+        Roads.Place(new[] { Other, Other - new Vector3(2, 0, 0) }, 1);
+        Run("wait 5");
+        Assert.Equal(5, Roads.SectionData.Count);
+        Assert.Equal(Brivenex.City.Infrastructure.Road.RoadType.FOURWAY, Roads.get_Section(Roads.get_Piece(Strip[4]).SectionKey).RoadType);
+        Assert.Equal(Brivenex.City.Infrastructure.Road.FractureState.FOURWAY, Roads.get_FractureState(Strip[4]));
+
+        Jackhammer(Strip[4]);
+        Assert.Null(Roads.get_Piece(Strip[4]));
+        Assert.Equal(4, Roads.SectionData.Count);
+    }
+
+    [Fact]
+    public void SidewalksOnBothSidesAllowACrosswalkThatGoesWithTheSidewalk()
+    {
+        NewGame();
+        Road Roads = Road.Instance;
+        Vector3[] Strip = Ahead(3, 2);
+        Roads.Place(Strip, 0);
+        var Piece = Roads.get_Piece(Strip[1]);
+        Assert.False(Piece.check_ValidCrosswalk());
+        Vector3[] Left = System.Array.ConvertAll(Strip, P => P - new Vector3(6, 0, 0));
+        Vector3[] Right = System.Array.ConvertAll(Strip, P => P + new Vector3(6, 0, 0));
+        Sidewalk.Instance.Place(Left, 0);
+        Sidewalk.Instance.Place(Right, 0);
+        Run("wait 3");
+        Assert.Equal(2, Sidewalk.Instance.SectionData.Count);
+        Assert.True(Piece.check_ValidCrosswalk());
+
+        // The crosswalk item marks the piece; the sidewalk tile it rests on goes under the jackhammer.
+        Piece.SetRoadType(Brivenex.City.Infrastructure.Road.RoadType.CROSSWALK);
+        Roads.get_Section(Piece.SectionKey).UpdateMesh();
+        Assert.False(Piece.check_ValidCrosswalk());
+        Jackhammer(Right[1]);
+        Assert.Null(Sidewalk.Instance.get_Piece(Right[1]));
+        Assert.Equal(Brivenex.City.Infrastructure.Road.RoadType.STRAIGHT, Piece.RoadType);
+        Assert.False(Piece.check_ValidCrosswalk());
+    }
+
+    [Fact]
+    public void QuickLoadBringsBackRoadsAndSidewalks()
+    {
+        NewGame();
+        // The saved level is what lies under the GameManager, where the city is kept.
+        Brivenex.City.CityControl.Instance.transform.SetParent(Brivenex.GameManager.Instance.transform, true);
+        Vector3[] Strip = Ahead(3, 2);
+        Road.Instance.Place(Strip, 0);
+        Vector3[] Tiles = System.Array.ConvertAll(Strip, P => P + new Vector3(6, 0, 0));
+        Sidewalk.Instance.Place(Tiles, 0);
+        Run("wait 3");
+        Road.Instance.SectionData[0].Construct(Road.Instance.get_Piece(Strip[0]));
+        Sidewalk.Instance.get_Piece(Tiles[0]).Construct();
+        Run("wait 3");
+        Run("QuickSave");
+        StepUntil(() => File.Exists("GameData/SaveData/QuickSave/GameData.dat"), 60, "quick saved");
+        Run("wait 2");
+        Road.Instance.Remove(Road.Instance.get_Piece(Strip[2]));
+        Run("wait 2");
+        Run("QuickLoad");
+        StepUntil(() => Road.Instance != null && Road.Instance.get_Piece(Strip[2]) != null, 300, "road back");
+        StepUntil(() => !LevelSerializer.IsDeserializing && Brivenex.GameManager.Instance.SaveLock == 0, 900, "load finished");
+        var Section = Assert.Single(Road.Instance.SectionData);
+        Assert.Equal(3, Section.Pieces.Count);
+        Assert.True(Road.Instance.get_Piece(Strip[0]).Constructed);
+        Assert.False(Road.Instance.get_Piece(Strip[2]).Constructed);
+        Assert.Equal(1, Road.Instance.Container.childCount);
+        Assert.Same(Section.Section.transform, Road.Instance.Container.GetChild(0));
+        Assert.True(Sidewalk.Instance.get_Piece(Tiles[0]).Constructed);
+        Assert.Equal(3, Sidewalk.Instance.SectionData[0].Pieces.Count);
+    }
+
+    [Fact]
+    public void LaserScanConfirmPlacesTheRoadOnItsSections()
+    {
+        NewGame();
+        // The road scanner the laser switches on (its Confirm item calls Confirm()).
+        GameObject Go = new GameObject("Road");
+        Go.SetActive(false);
+        var Listener = Go.AddComponent<Brivenex.UserInterface.Item.Listener.ScannerInputListener>();
+        var Scanner = Go.AddComponent<Brivenex.Equipment.Scanner.Scanner>();
+        Scanner.InputListener = Listener;
+        Scanner.Constraints = new Brivenex.Equipment.Scanner.Constraints { ScanType = Brivenex.Equipment.Scanner.ScanType.ROAD, StepSize = 2, SectionLimit = 12, Length = 2, LengthMinimum = 2, LengthMaximum = 2, Width = 10, WidthMinimum = 10, WidthMaximum = 10 };
+        Go.SetActive(true);
+        Run("wait 2");
+        Scanner.StepForward(true);
+        Run("wait 2");
+        Scanner.StepForward(true);
+        Run("wait 30");
+        Scanner.Confirm();
+        Run("wait 3");
+        Go.SetActive(false);
+        var Section = Assert.Single(Road.Instance.SectionData);
+        Assert.Equal(3, Section.Pieces.Count);
+        Vector3 Feet = Player.Instance.transform.position;
+        Assert.All(Section.Pieces, P => Assert.InRange(P.Center.z - Feet.z, 1f, 7f));
+        Assert.All(Section.Pieces, P => Assert.InRange(P.Center.x - Feet.x, -1f, 1f));
+    }
+
+    public void Dispose()
+    {
+        EngineHost.Reset();
+        Directory.SetCurrentDirectory(Home);
+        try
+        {
+            Directory.Delete(Work, true);
+        }
+        catch (IOException)
+        {
+        }
+    }
+}

@@ -119,6 +119,7 @@ public static class GameScene
         }
 
         BuildTerrain(Manager, Body, Root);
+        SceneConstruction.Build(Roots);
         Wake();
     }
 

@@ -4,11 +4,15 @@ using System.IO;
 using System.Linq;
 using Brivenex.BuildTeam;
 using Brivenex.City;
+using Brivenex.City.Construction;
 using Brivenex.City.Infrastructure.Sidewalk;
+using Brivenex.City.Structure;
 using Brivenex.UserInterface;
 using UnityEngine;
 using Xunit;
 using Construction = Brivenex.City.Construction.Construction;
+using Data = Brivenex.BuildTeam.Data;
+using Design = Brivenex.City.Design.Design;
 using Player = Brivenex.Player.Player;
 using SidewalkPiece = Brivenex.City.Infrastructure.Sidewalk.Piece;
 
@@ -77,6 +81,66 @@ public class ConstructionTests : IDisposable
         StepUntil(() => UnityEngine.Object.FindObjectsOfType<Buildanaut>().Length == 0, 600, "builders leave");
         Assert.All(Crew, D => Assert.False(D.IsActive));
         Assert.Empty(Construction.Actions);
+    }
+
+    /// <summary>
+    /// A one-block design opened on a plot as the scanner's confirm opens it, walled as the
+    /// reticle's drag walls it, and completed as the design screen completes it: the cost is
+    /// charged, a site is queued with its plan, the structure crew builds every section in timed
+    /// steps, the finished building is registered and drawn, and the site and crew are gone.
+    /// </summary>
+    [Fact]
+    public void DesignedStructureIsBuiltByTheCrew()
+    {
+        NewGame();
+        Vector3 At = Player.Instance.transform.position + new Vector3(8, 0, 0);
+        Vector3[,] Grid = new Vector3[9, 9];
+        for (int X = 0; X < 9; X++)
+            for (int Z = 0; Z < 9; Z++)
+                Grid[X, Z] = new Vector3(X - 4, 0, Z - 4);
+        GameObject Go = new GameObject("Design");
+        Go.transform.position = At + Vector3.up * 0.5f;
+        Design Design = Go.AddComponent<Design>();
+        Design.Initialize(0, Grid);
+        EngineHost.Step(1);
+        Design.GetLevel().ModifyVertices_Straight(-0.5f, 0.5f, -0.5f, 0.5f, false);
+        Design.UpdateRequired = true;
+        EngineHost.Step(1);
+        Assert.Equal(2.25f, Design.GetLevel().GetArea());
+        int Funds = CityControl.Instance.Wallet.Funds;
+        int Cost = Design.UpdateDesignCost();
+        Design.EntrySelection();
+        Design.Complete(new[] { At + new Vector3(0, 0, -3), At + new Vector3(0, 0, -1) });
+        Assert.Equal(Funds - Cost, CityControl.Instance.Wallet.Funds);
+        Assert.Equal(InterfaceState.EQUIPMENT, UserInterface.Instance.InterfaceState);
+
+        Construction Construction = CityControl.Instance.Construction;
+        SiteData Site = Assert.Single(Construction.ConstructionSiteData);
+        Assert.True(Site.SectionCount > 10);
+        Assert.Equal(0, Site.SectionsCompleted);
+        Assert.NotNull(Construction.ConstructionSiteContainer.Find("ConstructionSite-(" + Site.Key + ")"));
+        BuildTeam Team = Construction.BuildTeam;
+        Assert.All(Team.StructureBuilders, D => Assert.True(D.IsActive));
+        Assert.True(Team.BuildanautBuilders[0].IsActive);
+        Assert.False(Team.SidewalkBuilders[0].IsActive);
+        StructureControl Structures = CityControl.Instance.StructureControl;
+        Assert.Empty(Structures.List_HOUSE);
+
+        // Builders work at a set pace; the clock runs four times as fast to keep the test short.
+        Time.timeScale = 4;
+        StepUntil(() => Site.SectionsCompleted > 0, 300, "first timed step done");
+        Assert.Equal(1, Construction.ConstructionSiteContainer.childCount);
+        StepUntil(() => Construction.ConstructionSiteData.Count == 0, 1200, "every section built");
+        Time.timeScale = 1;
+        Assert.Equal(Site.SectionCount, Site.SectionsCompleted);
+        Brivenex.City.Structure.Data House = Assert.Single(Structures.List_HOUSE);
+        Assert.Equal(Cost, House.Value);
+        Assert.NotNull(House.Structure);
+        Assert.Equal(Structures.Container, House.Structure.transform.parent);
+        Assert.Contains(House.Structure.GetComponentsInChildren<Brivenex.Mesh.Mesh>(), M => M.gameObject.layer == 22);
+        StepUntil(() => UnityEngine.Object.FindObjectsOfType<Buildanaut>().Length == 0, 600, "crew leaves");
+        Assert.Equal(0, Construction.ConstructionSiteContainer.childCount);
+        Assert.True(Design.Instance == null);
     }
 
     public void Dispose()

@@ -5,6 +5,7 @@ using System.Linq;
 using Brivenex.BuildTeam;
 using Brivenex.City;
 using Brivenex.City.Construction;
+using Brivenex.Environment;
 using Brivenex.City.Infrastructure.Sidewalk;
 using Brivenex.City.Structure;
 using Brivenex.UserInterface;
@@ -109,6 +110,7 @@ public class ConstructionTests : IDisposable
         Assert.Equal(2.25f, Design.GetLevel().GetArea());
         int Funds = CityControl.Instance.Wallet.Funds;
         int Cost = Design.UpdateDesignCost();
+        Assert.True(Cost > 0);
         Design.EntrySelection();
         Design.Complete(new[] { At + new Vector3(0, 0, -3), At + new Vector3(0, 0, -1) });
         Assert.Equal(Funds - Cost, CityControl.Instance.Wallet.Funds);
@@ -141,6 +143,21 @@ public class ConstructionTests : IDisposable
         StepUntil(() => UnityEngine.Object.FindObjectsOfType<Buildanaut>().Length == 0, 600, "crew leaves");
         Assert.Equal(0, Construction.ConstructionSiteContainer.childCount);
         Assert.True(Design.Instance == null);
+
+        // Daily revenue: the clock (as a save would hold it) one second before midnight.
+        WeatherSystem Clock = CityControl.Instance.WeatherSystem;
+        Clock.HourCounter = 23;
+        Clock.MinuteCounter = 59;
+        Clock.Seconds = 0;
+        EngineHost.Step(2);
+        Assert.False(Structures.RevenueCollected);
+        Funds = CityControl.Instance.Wallet.Funds;
+        StepUntil(() => Clock.HourCounter == 0, 120, "midnight");
+        EngineHost.Step(1);
+        Assert.True(Structures.RevenueCollected);
+        Assert.Equal(Mathf.RoundToInt(Cost * 0.05f), House.Revenue);
+        Assert.True(House.Revenue > 0);
+        Assert.Equal(Funds + House.GetDailyRevenue(), CityControl.Instance.Wallet.Funds);
     }
 
     public void Dispose()

@@ -61,7 +61,7 @@ namespace Brivenex.City.Design
 			float value = 0.0f;
 
 			for(int i = 0; i < Blocks.Count; ++i)
-				value += this.Blocks[i].Value;
+				value += this.Blocks[i].get_Value();
 
 			return value;
 		}

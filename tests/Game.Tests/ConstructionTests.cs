@@ -127,6 +127,8 @@ public class ConstructionTests : IDisposable
         Assert.False(Team.SidewalkBuilders[0].IsActive);
         StructureControl Structures = CityControl.Instance.StructureControl;
         Assert.Empty(Structures.List_HOUSE);
+        Brivenex.City.Jobs.Data Job = CityControl.Instance.Jobs.GetJobsData().Single(J => J.Key == 2);
+        Assert.False(Job.IsComplete());
 
         // Builders work at a set pace; the clock runs four times as fast to keep the test short.
         Time.timeScale = 4;
@@ -137,6 +139,8 @@ public class ConstructionTests : IDisposable
         Assert.Equal(Site.SectionCount, Site.SectionsCompleted);
         Brivenex.City.Structure.Data House = Assert.Single(Structures.List_HOUSE);
         Assert.Equal(Cost, House.Value);
+        Assert.True(Job.IsComplete());
+        Assert.Equal(Funds - Cost + Job.Reward_Funds, CityControl.Instance.Wallet.Funds);
         Assert.NotNull(House.Structure);
         Assert.Equal(Structures.Container, House.Structure.transform.parent);
         Assert.Contains(House.Structure.GetComponentsInChildren<Brivenex.Mesh.Mesh>(), M => M.gameObject.layer == 22);

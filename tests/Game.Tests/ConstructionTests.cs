@@ -52,6 +52,29 @@ public class ConstructionTests : IDisposable
     }
 
     /// <summary>
+    /// A design opened on a plot beside the player as the scanner's confirm opens it, one block
+    /// walled as the reticle's drag walls it.
+    /// </summary>
+    static Design OpenDesign(out Vector3 At)
+    {
+        At = Player.Instance.transform.position + new Vector3(8, 0, 0);
+        Vector3[,] Grid = new Vector3[9, 9];
+        for (int X = 0; X < 9; X++)
+            for (int Z = 0; Z < 9; Z++)
+                Grid[X, Z] = new Vector3(X - 4, 0, Z - 4);
+        GameObject Go = new GameObject("Design");
+        Go.transform.position = At + Vector3.up * 0.5f;
+        Design Design = Go.AddComponent<Design>();
+        Design.Initialize(0, Grid);
+        EngineHost.Step(1);
+        Design.GetLevel().ModifyVertices_Straight(-0.5f, 0.5f, -0.5f, 0.5f, false);
+        Design.UpdateRequired = true;
+        EngineHost.Step(1);
+        Assert.Equal(2.25f, Design.GetLevel().GetArea());
+        return Design;
+    }
+
+    /// <summary>
     /// Sidewalk placed as the scanner's confirm places it: each piece queues a frame, the crew
     /// (sidewalk, infrastructure, buildanaut builders) spawns, flies to the frames, works them in
     /// timed steps, the pieces are built and paid, and the builders leave when nothing is left.
@@ -94,20 +117,8 @@ public class ConstructionTests : IDisposable
     public void DesignedStructureIsBuiltByTheCrew()
     {
         NewGame();
-        Vector3 At = Player.Instance.transform.position + new Vector3(8, 0, 0);
-        Vector3[,] Grid = new Vector3[9, 9];
-        for (int X = 0; X < 9; X++)
-            for (int Z = 0; Z < 9; Z++)
-                Grid[X, Z] = new Vector3(X - 4, 0, Z - 4);
-        GameObject Go = new GameObject("Design");
-        Go.transform.position = At + Vector3.up * 0.5f;
-        Design Design = Go.AddComponent<Design>();
-        Design.Initialize(0, Grid);
-        EngineHost.Step(1);
-        Design.GetLevel().ModifyVertices_Straight(-0.5f, 0.5f, -0.5f, 0.5f, false);
-        Design.UpdateRequired = true;
-        EngineHost.Step(1);
-        Assert.Equal(2.25f, Design.GetLevel().GetArea());
+        Vector3 At;
+        Design Design = OpenDesign(out At);
         int Funds = CityControl.Instance.Wallet.Funds;
         int Cost = Design.UpdateDesignCost();
         Assert.True(Cost > 0);

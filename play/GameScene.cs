@@ -122,6 +122,7 @@ public static class GameScene
         ScenePlayer.Build(Roots);
 
         BuildTerrain(Manager, Body, Root);
+        SceneConstruction.Build(Roots);
         Wake();
         SceneSave.Build(Game);
     }

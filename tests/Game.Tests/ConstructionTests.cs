@@ -17,40 +17,8 @@ using Design = Brivenex.City.Design.Design;
 using Player = Brivenex.Player.Player;
 using SidewalkPiece = Brivenex.City.Infrastructure.Sidewalk.Piece;
 
-[Collection("Engine")]
-public class ConstructionTests : IDisposable
+public class ConstructionTests : GameTest
 {
-    readonly string Home = Directory.GetCurrentDirectory();
-    readonly string Work = Path.Combine(Path.GetTempPath(), "ConstructionTests" + Guid.NewGuid().ToString("N"));
-
-    public ConstructionTests()
-    {
-        Directory.CreateDirectory(Work);
-        Directory.SetCurrentDirectory(Work);
-        EngineHost.Reset();
-        Scenes.Register();
-    }
-
-    static void Run(params string[] Lines)
-    {
-        foreach (string Line in Lines)
-            Assert.True(Host.Command(Line));
-    }
-
-    static void StepUntil(Func<bool> Done, int Frames, string What)
-    {
-        for (int Frame = 0; Frame < Frames && !Done(); Frame++)
-            EngineHost.Step(1);
-        Assert.True(Done(), What);
-    }
-
-    static void NewGame()
-    {
-        Run("wait 2", "click NewGame", "wait 40", "click Confirm", "wait 2", "click Generate", "wait 1");
-        StepUntil(() => UserInterface.Instance.InterfaceState == InterfaceState.EQUIPMENT, 900, "player spawned");
-        StepUntil(() => Player.Instance.AllowControl && Player.Instance.Grounded, 400, "player grounded");
-    }
-
     /// <summary>
     /// A design opened on a plot beside the player as the scanner's confirm opens it, one block
     /// walled as the reticle's drag walls it.
@@ -173,18 +141,5 @@ public class ConstructionTests : IDisposable
         Assert.Equal(Mathf.RoundToInt(Cost * 0.05f), House.Revenue);
         Assert.True(House.Revenue > 0);
         Assert.Equal(Funds + House.GetDailyRevenue(), CityControl.Instance.Wallet.Funds);
-    }
-
-    public void Dispose()
-    {
-        EngineHost.Reset();
-        Directory.SetCurrentDirectory(Home);
-        try
-        {
-            Directory.Delete(Work, true);
-        }
-        catch (IOException)
-        {
-        }
     }
 }

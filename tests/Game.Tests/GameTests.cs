@@ -5,33 +5,8 @@ using UnityEngine;
 using Xunit;
 using Player = Brivenex.Player.Player;
 
-[Collection("Engine")]
-public class GameTests : IDisposable
+public class GameTests : GameTest
 {
-    readonly string Home = Directory.GetCurrentDirectory();
-    readonly string Work = Path.Combine(Path.GetTempPath(), "GameTests" + Guid.NewGuid().ToString("N"));
-
-    public GameTests()
-    {
-        Directory.CreateDirectory(Work);
-        Directory.SetCurrentDirectory(Work);
-        EngineHost.Reset();
-        Scenes.Register();
-    }
-
-    static void Run(params string[] Lines)
-    {
-        foreach (string Line in Lines)
-            Assert.True(Host.Command(Line));
-    }
-
-    static void StepUntil(Func<bool> Done, int Frames, string What)
-    {
-        for (int Frame = 0; Frame < Frames && !Done(); Frame++)
-            EngineHost.Step(1);
-        Assert.True(Done(), What);
-    }
-
     /// <summary>
     /// Start, main menu, new game, the town named on the keyboard, terrain settings, loading,
     /// until the player stands on the terrain in the Equipment state.
@@ -79,18 +54,5 @@ public class GameTests : IDisposable
         Assert.Equal(InterfaceState.EQUIPMENT, UserInterface.Instance.InterfaceState);
         Assert.Equal(1f, Time.timeScale);
         Assert.Null(GameObject.Find("PAUSE_MENU"));
-    }
-
-    public void Dispose()
-    {
-        EngineHost.Reset();
-        Directory.SetCurrentDirectory(Home);
-        try
-        {
-            Directory.Delete(Work, true);
-        }
-        catch (IOException)
-        {
-        }
     }
 }

@@ -6,41 +6,8 @@ using UnityEngine;
 using Xunit;
 using Player = Brivenex.Player.Player;
 
-[Collection("Engine")]
-public class ItemsTests : IDisposable
+public class ItemsTests : GameTest
 {
-    readonly string Home = Directory.GetCurrentDirectory();
-    readonly string Work = Path.Combine(Path.GetTempPath(), "ItemsTests" + Guid.NewGuid().ToString("N"));
-
-    public ItemsTests()
-    {
-        Directory.CreateDirectory(Work);
-        Directory.SetCurrentDirectory(Work);
-        EngineHost.Reset();
-        Scenes.Register();
-    }
-
-    static void Run(params string[] Lines)
-    {
-        foreach (string Line in Lines)
-            Assert.True(Host.Command(Line));
-    }
-
-    static void StepUntil(Func<bool> Done, int Frames, string What)
-    {
-        for (int Frame = 0; Frame < Frames && !Done(); Frame++)
-            EngineHost.Step(1);
-        Assert.True(Done(), What);
-    }
-
-    static Player NewGame()
-    {
-        Run("wait 2", "click NewGame", "wait 40", "click Confirm", "wait 2", "click Generate", "wait 1");
-        StepUntil(() => UserInterface.Instance.InterfaceState == InterfaceState.EQUIPMENT, 900, "player spawned");
-        StepUntil(() => Player.Instance.AllowControl && Player.Instance.Grounded, 400, "player grounded");
-        return Player.Instance;
-    }
-
     [Fact]
     public void NextActionSwitchesTools()
     {
@@ -152,19 +119,5 @@ public class ItemsTests : IDisposable
         Assert.Equal(1f, Time.timeScale);
         StepUntil(() => !Player.Equipment.Animating, 300, "equip animation completes");
         Assert.Equal("4_Tool_Hammer(Clone)", Player.Equipment.Tool.name);
-    }
-
-    public void Dispose()
-    {
-        EngineHost.Reset();
-        TerrainEngine.PoolManager.Reset(); // pooled terrain data keeps the dug voxels into the next game otherwise
-        Directory.SetCurrentDirectory(Home);
-        try
-        {
-            Directory.Delete(Work, true);
-        }
-        catch (IOException)
-        {
-        }
     }
 }

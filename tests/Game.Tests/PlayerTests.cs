@@ -6,33 +6,8 @@ using UnityEngine;
 using Xunit;
 using Player = Brivenex.Player.Player;
 
-[Collection("Engine")]
-public class PlayerTests : IDisposable
+public class PlayerTests : GameTest
 {
-    readonly string Home = Directory.GetCurrentDirectory();
-    readonly string Work = Path.Combine(Path.GetTempPath(), "PlayerTests" + Guid.NewGuid().ToString("N"));
-
-    public PlayerTests()
-    {
-        Directory.CreateDirectory(Work);
-        Directory.SetCurrentDirectory(Work);
-        EngineHost.Reset();
-        Scenes.Register();
-    }
-
-    static void Run(params string[] Lines)
-    {
-        foreach (string Line in Lines)
-            Assert.True(Host.Command(Line));
-    }
-
-    static void StepUntil(Func<bool> Done, int Frames, string What)
-    {
-        for (int Frame = 0; Frame < Frames && !Done(); Frame++)
-            EngineHost.Step(1);
-        Assert.True(Done(), What);
-    }
-
     static Player NewGame(Action Loading = null)
     {
         Run("wait 2", "click NewGame", "wait 40", "click Confirm", "wait 2", "click Generate", "wait 1");
@@ -219,18 +194,5 @@ public class PlayerTests : IDisposable
             if (Child.name == Name)
                 return Child;
         return null;
-    }
-
-    public void Dispose()
-    {
-        EngineHost.Reset();
-        Directory.SetCurrentDirectory(Home);
-        try
-        {
-            Directory.Delete(Work, true);
-        }
-        catch (IOException)
-        {
-        }
     }
 }

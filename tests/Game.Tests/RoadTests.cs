@@ -8,44 +8,8 @@ using Road = Brivenex.City.Infrastructure.Road.Road;
 using Sidewalk = Brivenex.City.Infrastructure.Sidewalk.Sidewalk;
 using Player = Brivenex.Player.Player;
 
-[Collection("Engine")]
-public class RoadTests : IDisposable
+public class RoadTests : GameTest
 {
-    readonly string Home = Directory.GetCurrentDirectory();
-    readonly string Work = Path.Combine(Path.GetTempPath(), "RoadTests" + Guid.NewGuid().ToString("N"));
-
-    public RoadTests()
-    {
-        Directory.CreateDirectory(Work);
-        Directory.SetCurrentDirectory(Work);
-        EngineHost.Reset();
-        Scenes.Register();
-    }
-
-    static void Run(params string[] Lines)
-    {
-        foreach (string Line in Lines)
-            Assert.True(Host.Command(Line));
-    }
-
-    static void StepUntil(Func<bool> Done, int Frames, string What)
-    {
-        for (int Frame = 0; Frame < Frames && !Done(); Frame++)
-            EngineHost.Step(1);
-        Assert.True(Done(), What);
-    }
-
-    static void NewGame()
-    {
-        Run("wait 2", "click NewGame", "wait 40", "click Confirm", "wait 2", "click Generate", "wait 1");
-        StepUntil(() => UserInterface.Instance.InterfaceState == InterfaceState.EQUIPMENT, 900, "player spawned");
-        StepUntil(() => Player.Instance.AllowControl && Player.Instance.Grounded, 400, "player grounded");
-        // Builders are dressed from the NPC template (the construction part of the scene).
-        var Spawner = UnityEngine.Object.FindObjectOfType<Brivenex.Customization.CharacterSpawner>();
-        if (Spawner.NPC_Container == null)
-            Spawner.NPC_Container = UnityEngine.Object.Instantiate(Spawner.Container.gameObject, Spawner.transform).GetComponent<Brivenex.Customization.Container>();
-    }
-
     // What the laser's scan confirms: centres stepping forward (+z) from in front of the player.
     static Vector3[] Ahead(int Count, float Step)
     {
@@ -218,8 +182,6 @@ public class RoadTests : IDisposable
     public void QuickLoadBringsBackRoadsAndSidewalks()
     {
         NewGame();
-        // The saved level is what lies under the GameManager, where the city is kept.
-        Brivenex.City.CityControl.Instance.transform.SetParent(Brivenex.GameManager.Instance.transform, true);
         Vector3[] Strip = Ahead(3, 2);
         Road.Instance.Place(Strip, 0);
         Vector3[] Tiles = System.Array.ConvertAll(Strip, P => P + new Vector3(6, 0, 0));
@@ -271,18 +233,5 @@ public class RoadTests : IDisposable
         Vector3 Feet = Player.Instance.transform.position;
         Assert.All(Section.Pieces, P => Assert.InRange(P.Center.z - Feet.z, 1f, 7f));
         Assert.All(Section.Pieces, P => Assert.InRange(P.Center.x - Feet.x, -1f, 1f));
-    }
-
-    public void Dispose()
-    {
-        EngineHost.Reset();
-        Directory.SetCurrentDirectory(Home);
-        try
-        {
-            Directory.Delete(Work, true);
-        }
-        catch (IOException)
-        {
-        }
     }
 }

@@ -7,41 +7,9 @@ using UnityEngine;
 using Xunit;
 using Player = Brivenex.Player.Player;
 
-[Collection("Engine")]
-public class SaveTests : IDisposable
+public class SaveTests : GameTest
 {
-    readonly string Home = Directory.GetCurrentDirectory();
-    readonly string Work = Path.Combine(Path.GetTempPath(), "SaveTests" + Guid.NewGuid().ToString("N"));
-
-    public SaveTests()
-    {
-        Directory.CreateDirectory(Work);
-        Directory.SetCurrentDirectory(Work);
-        EngineHost.Reset();
-        Scenes.Register();
-    }
-
-    static void Run(params string[] Lines)
-    {
-        foreach (string Line in Lines)
-            Assert.True(Host.Command(Line));
-    }
-
-    static void StepUntil(Func<bool> Done, int Frames, string What)
-    {
-        for (int Frame = 0; Frame < Frames && !Done(); Frame++)
-            EngineHost.Step(1);
-        Assert.True(Done(), What);
-    }
-
     static InterfaceState State => UserInterface.Instance.InterfaceState;
-
-    static void NewGame()
-    {
-        Run("wait 2", "click NewGame", "wait 40", "click Confirm", "wait 2", "click Generate", "wait 1");
-        StepUntil(() => State == InterfaceState.EQUIPMENT, 900, "player spawned");
-        StepUntil(() => Player.Instance.AllowControl && Player.Instance.Grounded, 400, "player grounded");
-    }
 
     static Vector3 StepAside(Vector3 By)
     {
@@ -174,18 +142,5 @@ public class SaveTests : IDisposable
         // The settings outlive the test (DataManager keeps them for the process): back to the start values.
         DataManager.GameSettings = new GameSettings();
         DataManager.GameSettings.Initialize();
-    }
-
-    public void Dispose()
-    {
-        EngineHost.Reset();
-        Directory.SetCurrentDirectory(Home);
-        try
-        {
-            Directory.Delete(Work, true);
-        }
-        catch (IOException)
-        {
-        }
     }
 }

@@ -7,33 +7,8 @@ using Xunit;
 using Player = Brivenex.Player.Player;
 using Scanner = Brivenex.Equipment.Scanner.Scanner;
 
-[Collection("Engine")]
-public class ScannerTests : IDisposable
+public class ScannerTests : GameTest
 {
-    readonly string Home = Directory.GetCurrentDirectory();
-    readonly string Work = Path.Combine(Path.GetTempPath(), "ScannerTests" + Guid.NewGuid().ToString("N"));
-
-    public ScannerTests()
-    {
-        Directory.CreateDirectory(Work);
-        Directory.SetCurrentDirectory(Work);
-        EngineHost.Reset();
-        Scenes.Register();
-    }
-
-    static void Run(params string[] Lines)
-    {
-        foreach (string Line in Lines)
-            Assert.True(Host.Command(Line));
-    }
-
-    static void StepUntil(Func<bool> Done, int Frames, string What)
-    {
-        for (int Frame = 0; Frame < Frames && !Done(); Frame++)
-            EngineHost.Step(1);
-        Assert.True(Done(), What);
-    }
-
     // The animation clips' events, which the host plays in place of the animator.
     static void Clip(params AnimatorBehaviour[] Events)
     {
@@ -53,13 +28,6 @@ public class ScannerTests : IDisposable
         Run("wait 10");
         Rewired.ReInput.HostSetAxis("MouseAction", 0f);
         Run("wait 5");
-    }
-
-    static void NewGame()
-    {
-        Run("wait 2", "click NewGame", "wait 40", "click Confirm", "wait 2", "click Generate", "wait 1");
-        StepUntil(() => UserInterface.Instance.InterfaceState == InterfaceState.EQUIPMENT, 900, "player spawned");
-        StepUntil(() => Player.Instance.AllowControl && Player.Instance.Grounded, 400, "player grounded");
     }
 
     // Equips the laser (ActionNext), picks the scan and sets the laser up.
@@ -202,18 +170,5 @@ public class ScannerTests : IDisposable
         Run("wait 30", "ScanConfirm", "wait 5");
         Assert.Equal(InterfaceState.DESIGN, UserInterface.Instance.InterfaceState);
         Assert.Equal(Cost, Brivenex.City.Design.Design.Instance.GetDesignCost());
-    }
-
-    public void Dispose()
-    {
-        EngineHost.Reset();
-        Directory.SetCurrentDirectory(Home);
-        try
-        {
-            Directory.Delete(Work, true);
-        }
-        catch (IOException)
-        {
-        }
     }
 }

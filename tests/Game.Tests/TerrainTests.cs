@@ -29,6 +29,7 @@ public class TerrainTests : IDisposable
     static TerrainManager Load(int Seed)
     {
         EngineHost.Reset();
+        PoolManager.Reset();
         TerrainManager Manager = Scenes.BuildTerrain(Seed);
         RaycastHit Hit;
         for (int Frame = 0; Frame < 3000; Frame++)

@@ -1,0 +1,64 @@
+using System;
+using System.IO;
+using Brivenex.UserInterface;
+using UnityEngine;
+using Xunit;
+using Player = Brivenex.Player.Player;
+
+/// <summary>
+/// Base of the tests that start the game as play does: each runs on a fresh engine with the
+/// game's scenes registered, in its own temporary working folder (saves and settings go there).
+/// </summary>
+[Collection("Engine")]
+public abstract class GameTest : IDisposable
+{
+    readonly string Home = Directory.GetCurrentDirectory();
+    readonly string Work = Path.Combine(Path.GetTempPath(), "GameTest" + Guid.NewGuid().ToString("N"));
+
+    protected GameTest()
+    {
+        Directory.CreateDirectory(Work);
+        Directory.SetCurrentDirectory(Work);
+        EngineHost.Reset();
+        Scenes.Register();
+    }
+
+    protected static void Run(params string[] Lines)
+    {
+        foreach (string Line in Lines)
+            Assert.True(Host.Command(Line));
+    }
+
+    protected static void StepUntil(Func<bool> Done, int Frames, string What)
+    {
+        for (int Frame = 0; Frame < Frames && !Done(); Frame++)
+            EngineHost.Step(1);
+        Assert.True(Done(), What);
+    }
+
+    /// <summary>
+    /// A new game from the main menu until the player stands on the terrain in the Equipment state.
+    /// </summary>
+    protected static Player NewGame()
+    {
+        Run("wait 2", "click NewGame", "wait 40", "click Confirm", "wait 2", "click Generate", "wait 1");
+        StepUntil(() => UserInterface.Instance.InterfaceState == InterfaceState.EQUIPMENT, 900, "player spawned");
+        StepUntil(() => Player.Instance.AllowControl && Player.Instance.Grounded, 400, "player grounded");
+        return Player.Instance;
+    }
+
+    public virtual void Dispose()
+    {
+        EngineHost.Reset();
+        // Pooled terrain data of a finished game may still hold its edits (open point).
+        TerrainEngine.PoolManager.Reset();
+        Directory.SetCurrentDirectory(Home);
+        try
+        {
+            Directory.Delete(Work, true);
+        }
+        catch (IOException)
+        {
+        }
+    }
+}

@@ -443,11 +443,12 @@ namespace Brivenex.City.Construction {
 		}
 		
 		public void CleanRoadFrames () {
-			Section[] frames = RoadFrames.ToArray();
-			bool found = false;
+			Section[] frames;
+			bool found = true;
 			
 			while(found) {
 				found = false;
+				frames = RoadFrames.ToArray();
 				
 				for(int i = 0; i < frames.Length; i++) {
 					Piece piece = Road.Instance.get_Piece(frames[i].RoadFrameData.SectionKey, frames[i].RoadFrameData.PieceKey);

@@ -55,17 +55,23 @@ public static class Scenes
     /// </summary>
     public static GameObject TerrainPart()
     {
-        float Start = Time.realtimeSinceStartup;
-        Stopwatch Clock = Stopwatch.StartNew();
-        EngineHost.FrameStart += delegate
-        {
-            double Ahead = Time.realtimeSinceStartup - Start - Clock.Elapsed.TotalSeconds;
-            if (Ahead > 0)
-                Thread.Sleep((int)(Ahead * 1000));
-        };
+        PaceStart = Time.realtimeSinceStartup;
+        PaceClock = Stopwatch.StartNew();
+        EngineHost.FrameStart -= Pace;
+        EngineHost.FrameStart += Pace;
         new GameObject("ActionProcessor").AddComponent<ActionProcessor>();
         GameObject Terrain = (GameObject)Object.Instantiate(Resources.Load<GameObject>("Terrain/TerrainManager"));
         Terrain.name = "TerrainManager";
         return Terrain;
+    }
+
+    static float PaceStart;
+    static Stopwatch PaceClock;
+
+    static void Pace()
+    {
+        double Ahead = Time.realtimeSinceStartup - PaceStart - PaceClock.Elapsed.TotalSeconds;
+        if (Ahead > 0)
+            Thread.Sleep((int)(Ahead * 1000));
     }
 }

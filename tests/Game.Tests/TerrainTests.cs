@@ -62,6 +62,8 @@ public class TerrainTests : IDisposable
             Assert.InRange(Hit.point.y, First[i] - 0.5f - 0.05f, First[i] - 0.5f + 0.05f);
         }
         Assert.True(First.Max() - First.Min() > 1f);
+        // The preset's height map goes through its erosion post-process before it is meshed.
+        Assert.IsType<LibNoise.FastErodePostProcess>(UnityEngine.Object.FindObjectOfType<AdvancedHeightMap>().Gen.PostProcess.Input);
 
         float[] Second = Heights(Load(2));
         Assert.Contains(Enumerable.Range(0, Points.Length), i => Math.Abs(First[i] - Second[i]) > 0.5f);

@@ -33,7 +33,8 @@ public class PlaySoundEventScript : MonoBehaviour
 
     private void OnDisable()
     {
-        if (Source != null)
+        // The sound stops with its object; AutoDisable's own disabling leaves it playing.
+        if (Source != null && !gameObject.activeInHierarchy)
         {
             Source.enabled = false;
         }

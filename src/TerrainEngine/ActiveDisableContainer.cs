@@ -6,8 +6,9 @@ namespace TerrainEngine
 {
     /// <summary>
     /// Inspector list of scene changes made by Call: objects to activate, to deactivate and to
-    /// toggle, behaviours to enable and disable. With Delay, Call only arms it and Update applies it
-    /// once the delay has passed. InverseStates swaps the activate and deactivate lists.
+    /// toggle, behaviours to enable and disable. With Delay, Call arms it and it is applied once the
+    /// delay has passed, each frame's check made by DelayedCalls (owners may call Update as well).
+    /// InverseStates swaps the activate and deactivate lists.
     /// </summary>
     [Serializable]
     public class ActiveDisableContainer
@@ -25,7 +26,10 @@ namespace TerrainEngine
         public void Call()
         {
             if (Delay > 0f)
+            {
                 CallTime = Time.realtimeSinceStartup + Delay;
+                DelayedCalls.Arm(this);
+            }
             else
                 Apply();
         }
@@ -47,6 +51,34 @@ namespace TerrainEngine
             List<Behaviour> B = BehavioursToEnable;
             BehavioursToEnable = BehavioursToDisable;
             BehavioursToDisable = B;
+        }
+
+        /// <summary>
+        /// Checks the armed containers every frame until each has fired.
+        /// </summary>
+        private class DelayedCalls : MonoBehaviour
+        {
+            private static DelayedCalls Instance;
+            private readonly List<ActiveDisableContainer> Armed = new List<ActiveDisableContainer>();
+
+            public static void Arm(ActiveDisableContainer Container)
+            {
+                if (Instance == null)
+                    Instance = new GameObject("DelayedCalls").AddComponent<DelayedCalls>();
+                if (!Instance.Armed.Contains(Container))
+                    Instance.Armed.Add(Container);
+            }
+
+            private void Update()
+            {
+                for (int i = Armed.Count - 1; i >= 0; i--)
+                {
+                    ActiveDisableContainer Container = Armed[i];
+                    Container.Update();
+                    if (Container.CallTime < 0f)
+                        Armed.Remove(Container);
+                }
+            }
         }
 
         private void Apply()

@@ -24,9 +24,10 @@ public static class Scenes
     /// the TerrainManager object (Resources/Terrain/TerrainManager.prefab: a TransvoxelManager with
     /// its MarchingPalette, the game's processors and Brivenex's terrain Manager), started by
     /// Manager.Initialize with the seed, and the viewer: the main camera carrying a TerrainObject
-    /// and the LocalTerrainObjectServerScript that loads the terrain around it.
+    /// and the LocalTerrainObjectServerScript that loads the terrain around it. Parts, when given,
+    /// adds a caller's own processors to the TerrainManager object before the terrain starts.
     /// </summary>
-    public static TerrainManager BuildTerrain(int Seed)
+    public static TerrainManager BuildTerrain(int Seed, System.Action<GameObject> Parts = null)
     {
         // The menu's part: the build number and a new game profile (DataManager.GameData).
         GameObject Build = new GameObject("BuildNumber");
@@ -36,6 +37,8 @@ public static class Scenes
         Brivenex.Data.DataManager.NewGame("Brivenex");
 
         GameObject Terrain = TerrainPart();
+        if (Parts != null)
+            Parts(Terrain);
         // As the terrain settings of a new game: the seed, half the object and grass densities.
         Terrain.GetComponent<Brivenex.TerrainEngineExpanded.Manager>().Initialize(Seed, 0.5f, 0.5f);
 

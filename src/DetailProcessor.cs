@@ -141,16 +141,16 @@ public class DetailProcessor : IViewableProcessor
         _CutoffId = Shader.PropertyToID("_Cutoff");
         _FadeColorId = Shader.PropertyToID("_FadeColor");
 
+        if (Container == null || Container.Details == null)
+        {
+            Debug.LogError("No Objects in DetailsProcessor.");
+        }
+
         // Detail ids are stored per voxel in one byte as index + 1, with 0 for empty, so more than
         // 255 entries cannot be told apart.
         if (Details.Count > 255)
         {
             Debug.LogError("Details : 255 Mesh maximum.");
-        }
-
-        if (Container == null || Container.Details == null)
-        {
-            Debug.LogError("No Objects in DetailsProcessor.");
         }
 
         DetailMaterials = new List<Material>(10);
@@ -985,8 +985,11 @@ public class DetailProcessor : IViewableProcessor
             DetailInfo Info = Details[Id - 1];
             OnFlushEvent(Voxel.Block, Data, Info, Id, 0, Voxel.x, Voxel.y, Voxel.z);
             Data.SetByte(Voxel.x, Voxel.y, Voxel.z, 0);
-            // The whole group is rebuilt, so the flush is queued under the group head's id.
-            AddToFlush(new TerrainChunkRef(Voxel.Block, Voxel.ChunkId), Info.GetObjectId());
+            // The whole group is rebuilt, so the flush is queued under the group head's id, for
+            // the chunk at this processor's resolution as ApplyPoint queues it.
+            TerrainChunkRef Ref = new TerrainChunkRef(Voxel.Block, Voxel.ChunkId);
+            ConvertChunkResolution(Voxel.Block as TerrainBlock, ref Ref.ChunkId);
+            AddToFlush(Ref, Info.GetObjectId());
         }
     }
 

@@ -19,7 +19,8 @@ public class DetailInfo : IObjectBaseInformations
     public int[] MaterialId;
 
     /// <summary>
-    /// Usefull when you cannot allow datas Hashset by using Same Id.
+    /// Usefull when you cannot allow datas Hashset by using Same Id. The group head's ObjectId, or
+    /// -1 for a head.
     /// </summary>
     [NonSerialized]
     [XmlIgnore]
@@ -58,7 +59,7 @@ public class DetailInfo : IObjectBaseInformations
 
     public int GetObjectId()
     {
-        if (RelationId != 0)
+        if (RelationId >= 0)
         {
             return RelationId;
         }

@@ -161,7 +161,7 @@ public class DetailProcessor : IViewableProcessor
         {
             DetailInfo Info = Details[i];
             Info.ObjectId = i;
-            Info.RelationId = 0;
+            Info.RelationId = -1;
             // The mesh is extracted before Info.Data is checked and before materials are read from
             // it.
             Info.ExtractMesh();
@@ -206,10 +206,10 @@ public class DetailProcessor : IViewableProcessor
         /// Generate O.O
         foreach (DetailInfo Info in Details)
         {
-            // Details with RelationId 0 act as group heads. Another detail at the same LOD that
-            // shares any material with a head is tagged with the head's id and listed in its
-            // Relations, so one mesh is built per group.
-            if (Info.RelationId != 0)
+            // Details with RelationId -1 act as group heads. Another detail at the same LOD that
+            // shares any material with a head is tagged with the head's id (detail 0 included)
+            // and listed in its Relations, so one mesh is built per group.
+            if (Info.RelationId != -1)
                 continue;
 
             foreach (DetailInfo SubInfo in Details)
@@ -303,7 +303,7 @@ public class DetailProcessor : IViewableProcessor
                 Info = Details[i];
                 // Only group heads are built, and each head's mesh also takes in the objects of
                 // its related details.
-                if (Info.RelationId != 0)
+                if (Info.RelationId != -1)
                     continue;
                 if (Details[i].LODLevel != LODLevel)
                     continue;

@@ -116,4 +116,139 @@ public class TerrainDecorationTests : GameTest
         Transform Stone = UnityEngine.Object.FindObjectsOfType<Transform>().First(T => T.name.StartsWith("Stone") && T.gameObject.activeInHierarchy);
         Assert.InRange(Vector3.Distance(new Vector3(Stone.position.x, 0, Stone.position.z), new Vector3(At.x, 0, At.z)), 0f, 2f);
     }
+
+    [Fact]
+    public void SpawnedTreesSwitchTheirLodByDistanceAndBillboardsFaceTheViewer()
+    {
+        Load(4, Terrain =>
+        {
+            // The game's tree with LODs, and a bush whose leaves turn to the viewer.
+            GameObjectsContainer Objects = Terrain.transform.Find("Objects").GetComponent<GameObjectsContainer>();
+            Objects.Objects[0].UseLod = true;
+            Objects.Objects[0].UseFading = false;
+            Objects.Objects[0].LodDistance = 40;
+            GameObject Bush = new GameObject("Bush");
+            Bush.SetActive(false);
+            Bush.AddComponent<GS_Billboard>().Transforms = new[] { Child(Bush, "Leaves").transform };
+            Objects.Objects.Add(new GameObjectInfo { Object = Bush, HeightSide = HeightSides.BOTTOM });
+        });
+
+        // Trees spawn within their draw distance, and their switcher turns them on.
+        Transform Viewer = Camera.main.transform;
+        GS_ActiveDisable[] Trees = null;
+        StepUntil(() => (Trees = UnityEngine.Object.FindObjectsOfType<GS_ActiveDisable>().Where(T => T.GetComponent<GS_LODSwitcher>().LastRange > 0).ToArray()).Length > 3, 600, "trees checked by their LOD switcher");
+        Assert.All(Trees, T => Assert.True(T.State));
+        EngineHost.Step(2);
+        Transform[] Leaves = UnityEngine.Object.FindObjectsOfType<GS_Billboard>().Select(B => B.Transforms[0]).Where(L => L.position.z > Viewer.position.z).ToArray();
+        Assert.NotEmpty(Leaves);
+        foreach (Transform Leaf in Leaves)
+        {
+            Vector3 ToViewer = Viewer.position - Leaf.position;
+            ToViewer.y = 0;
+            Assert.True(Vector3.Angle(Leaf.forward, ToViewer) < 1f);
+        }
+
+        // The viewer goes away: the trees now out of range are switched off.
+        Viewer.position += new Vector3(120, 0, 0);
+        StepUntil(() => Trees.Any(T => T != null && T.GetComponent<GS_LODSwitcher>().LastRange >= 40), 600, "ranges checked again");
+        Assert.All(Trees.Where(T => T != null), T => Assert.Equal(T.GetComponent<GS_LODSwitcher>().LastRange < 40, T.State));
+    }
+
+    [Fact]
+    public void FireBurnsTheGrassAndSpreads()
+    {
+        TerrainManager Manager = Load(7, null);
+        TerrainBlock Block = Manager.Container.GetBlock(new VectorI3(0, 0, 0)) as TerrainBlock;
+        SimpleTypeDatas Grass = Block.Voxels.GetCustomData<SimpleTypeDatas>("Grass-Grass");
+        FList<BiomeData.SimpleTempObject> Found = new FList<BiomeData.SimpleTempObject>(100);
+        Grass.GetObjects(24, 0, 24, 40, 64, 40, Found, null);
+        // The grass tuft with the most grass around it, where the fire has somewhere to go.
+        VectorI3 Voxel = Enumerable.Range(0, Found.Count).Select(i => new VectorI3(Found.array[i].x, Found.array[i].y, Found.array[i].z))
+            .OrderByDescending(V => Enumerable.Range(0, 26).Count(a => Grass.GetByte(V.x + BlockHelper.direction[a].x, V.y + BlockHelper.direction[a].y, V.z + BlockHelper.direction[a].z) != 0)).First();
+
+        GameObject Flames = new GameObject("Flames");
+        Flames.SetActive(false);
+        GameObject Fire = new GameObject("Fire");
+        Fire.SetActive(false);
+        Fire.transform.position = Block.GetWorldPosition(Voxel, false) + Manager.Informations.DemiScale;
+        FlammableScript Script = Fire.AddComponent<FlammableScript>();
+        Script.RandomEffects = new[] { Flames };
+        Script.PropagationTime = 0.5f;
+        Script.DestroyTime = 1f;
+        Fire.SetActive(true);
+
+        StepUntil(() => Grass.GetByte(Voxel.x, Voxel.y, Voxel.z) == 0, 300, "the grass under the fire burnt");
+        Assert.Contains(UnityEngine.Object.FindObjectsOfType<Transform>(), T => T.name.StartsWith("Flames") && T.gameObject.activeSelf);
+        StepUntil(() => UnityEngine.Object.FindObjectsOfType<FlammableScript>().Length > 1, 120, "the fire spread");
+    }
+
+    [Fact]
+    public void FirstLoadingEventsFireAsTheTerrainLoads()
+    {
+        GameObject Loading = Inactive("LoadingScreen"), Loaded = Inactive("Loaded"), Local = Inactive("Local");
+        TerrainObject Marker = new GameObject("Marker").AddComponent<TerrainObject>();
+        Marker.transform.position = new Vector3(32, 20, 32);
+        OnFirstLoadingProcessor Processor = null;
+        Load(8, Terrain =>
+        {
+            Processor = Child(Terrain, "FirstLoading").AddComponent<OnFirstLoadingProcessor>();
+            Processor.OnLoadingStart = new ActiveDisableContainer { GoToActive = new List<GameObject> { Loading } };
+            Processor.OnCompleteTerrainLoaded = new ActiveDisableContainer { GoToActive = new List<GameObject> { Loaded }, GoToDisable = new List<GameObject> { Loading } };
+            Processor.OnLocalTerrainLoaded = new List<OnFirstLoadingProcessor.LocalTerrainLoadedEvent> { new OnFirstLoadingProcessor.LocalTerrainLoadedEvent(Marker) };
+            Processor.OnLocalTerrainLoaded[0].OnTerrainLoaded.GoToActive.Add(Local);
+        });
+
+        StepUntil(() => !Processor.FirstLoading, 600, "all terrain loaded");
+        Assert.True(Loaded.activeSelf);
+        Assert.False(Loading.activeSelf);
+        Assert.True(Local.activeSelf);
+        Assert.True(Processor.OnLocalTerrainLoaded[0].Called);
+        // The marker's own object is toggled by its event.
+        Assert.False(Marker.gameObject.activeSelf);
+    }
+
+    [Fact]
+    public void DebugProcessorSetsTheFogAndKeysAndThePreviewFollowsTheViewer()
+    {
+        AdvancedHeighMapPreview Preview = null;
+        Load(9, Terrain =>
+        {
+            Child(Terrain, "Debug").AddComponent<DebugGUIProcessor>().IsDemo = false;
+            Preview = new GameObject("Preview").AddComponent<AdvancedHeighMapPreview>();
+            Preview.HeightMap = Terrain.GetComponentInChildren<AdvancedHeightMap>();
+        });
+        Transform Viewer = Camera.main.transform;
+        Preview.ToFollow = Viewer;
+
+        // Three blocks of 64 voxels a side: the fog ends at the edge of the loaded range.
+        Assert.Equal(64 * 2 * 0.99f, RenderSettings.fogEndDistance, 3);
+        Assert.Equal(RenderSettings.fogEndDistance * 0.9f, RenderSettings.fogStartDistance, 3);
+
+        StepUntil(() => Preview.PreviewTexture != null, 60, "preview drawn");
+        Color[] First = Pixels(Preview.PreviewTexture);
+        Assert.True(First.Select(C => C.r).Distinct().Count() > 5);
+        Viewer.position += new Vector3(200, 0, 0);
+        StepUntil(() => !Pixels(Preview.PreviewTexture).SequenceEqual(First), 60, "preview moved with the viewer");
+
+        Input.HostSetKey(KeyCode.H, true);
+        EngineHost.Step(2);
+        Assert.False(DebugGUIProcessor.DrawGUI);
+        Input.HostSetKey(KeyCode.H, false);
+        EngineHost.Step(1);
+        Input.HostSetKey(KeyCode.H, true);
+        EngineHost.Step(2);
+        Assert.True(DebugGUIProcessor.DrawGUI);
+    }
+
+    static Color[] Pixels(Texture2D Texture)
+    {
+        return Enumerable.Range(0, Texture.width * Texture.height).Select(i => Texture.GetPixel(i % Texture.width, i / Texture.width)).ToArray();
+    }
+
+    static GameObject Inactive(string Name)
+    {
+        GameObject Target = new GameObject(Name);
+        Target.SetActive(false);
+        return Target;
+    }
 }

@@ -74,7 +74,7 @@ public class MiniMapProcessor : IBlockProcessor
 
         VoxelBlock terrain = map.Terrain as VoxelBlock;
 
-        if (map.Terrain == null)
+        if (terrain == null)
         {
             Debug.LogError("Invalid Minimap Terrain");
             return false;
@@ -167,7 +167,10 @@ public class MiniMapProcessor : IBlockProcessor
                     // Marks the map as seen in this scan for the sweep below.
                     map.IsValid = true;
 
-                    // The GameObject is built once, and only after the worker has delivered data.
+                    // The GameObject is built once, and only after the worker has delivered data;
+                    // a map still being generated keeps the scan going.
+                    if (map.Minimap == null && map.Data == null && map.IsGenerating)
+                        AllMinimapLoaded = false;
                     if (map.Minimap != null || map.Data == null)
                         continue;
                     map.IsGenerating = false;

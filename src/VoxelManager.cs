@@ -150,7 +150,7 @@ public class VoxelManager : TerrainManager
         for (int i = 0; i < Palette.GetDataCount(); i++)
         {
             block = Palette.GetVoxelData<BlockInformation>((byte) i);
-            if (block == null)
+            if (block == null || block.VoxelType == VoxelTypes.FLUID)
                 continue;
             // A face whose texture is null keeps whatever ID that field already held.
             Rect topRect = WorldTextureAtlasUvs[block.TopID];

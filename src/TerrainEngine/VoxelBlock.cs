@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using UnityEngine;
 
 namespace TerrainEngine
@@ -36,7 +37,9 @@ namespace TerrainEngine
 
     /// <summary>
     /// Cube-voxel block: every solid voxel (type set, volume at least 0.5, not a fluid) shows its
-    /// faces that touch an empty voxel, textured from the voxel palette's atlas.
+    /// faces that touch an empty voxel, textured from the voxel palette's atlas and coloured by
+    /// its palette entry's colour generators. Fluid voxels show their faces toward voxels that are
+    /// neither solid nor the same fluid, in one submesh per fluid with its (alpha) FluidMaterial.
     /// </summary>
     public class VoxelBlock : TerrainBlock
     {
@@ -74,38 +77,64 @@ namespace TerrainEngine
             return Type != 0 && Temp.Volumes[Index] >= 0.5f && GetVoxelType(Type) != VoxelTypes.FLUID;
         }
 
+        private bool IsFluid(VoxelTempData Temp, int Index)
+        {
+            byte Type = Temp.Types[Index];
+            return Type != 0 && Temp.Volumes[Index] >= 0.5f && GetVoxelType(Type) == VoxelTypes.FLUID;
+        }
+
         /// <summary>
         /// Meshes the Size cube of Temp (its voxel (0,0,0) at block voxel (wx,wy,wz) minus the
-        /// block's origin) into Data. With NoBorders, faces toward samples outside the cube are
-        /// left out.
+        /// block's origin) into Data: the opaque faces first, then one submesh per fluid found.
+        /// With NoBorders, faces toward samples outside the cube are left out.
         /// </summary>
         public static void Generate(VoxelBlock Block, TempMeshData Info, IMeshData Data, VoxelTempData Temp, int wx, int wy, int wz, int sx, int sy, int sz, int Border, bool NoBorders)
         {
             Info.Clear();
-            for (int x = 0; x < sx; x++)
-                for (int y = 0; y < sy; y++)
-                    for (int z = 0; z < sz; z++)
-                    {
-                        int Index = Temp.GetIndex(x, y, z);
-                        if (!Block.IsSolid(Temp, Index))
-                            continue;
-                        for (int Dir = 0; Dir < 6; Dir++)
+            List<int[]> Indices = new List<int[]>();
+            List<Material> Materials = new List<Material>();
+            Materials.Add(Block.Manager != null && Block.Manager.WorldSharedMaterial != null ? Block.Manager.WorldSharedMaterial[0] : null);
+            List<byte> Fluids = new List<byte>();
+            // Pass 0 meshes the solid voxels, each later pass one fluid type.
+            for (int Pass = 0; Pass == 0 || Pass <= Fluids.Count; Pass++)
+            {
+                for (int x = 0; x < sx; x++)
+                    for (int y = 0; y < sy; y++)
+                        for (int z = 0; z < sz; z++)
                         {
-                            VectorI3 D = BlockHelper.direction[Dir];
-                            int nx = x + D.x, ny = y + D.y, nz = z + D.z;
-                            bool Outside = nx < 0 || ny < 0 || nz < 0 || nx >= sx || ny >= sy || nz >= sz;
-                            if (Outside && NoBorders)
+                            int Index = Temp.GetIndex(x, y, z);
+                            byte Type = Temp.Types[Index];
+                            if (Pass == 0 && Block.IsFluid(Temp, Index) && !Fluids.Contains(Type))
+                                Fluids.Add(Type);
+                            if (Pass == 0 ? !Block.IsSolid(Temp, Index) : !Block.IsFluid(Temp, Index) || Type != Fluids[Pass - 1])
                                 continue;
-                            if (Block.IsSolid(Temp, Temp.GetIndex(nx, ny, nz)))
-                                continue;
-                            AddFace(Block.Manager, Block, Temp.Types[Index], x, y, z, Dir, (byte)BlockHelper.facesEnum[Dir], ref Info, Block.Information.Scale, 0f, 0f);
+                            for (int Dir = 0; Dir < 6; Dir++)
+                            {
+                                VectorI3 D = BlockHelper.direction[Dir];
+                                int nx = x + D.x, ny = y + D.y, nz = z + D.z;
+                                bool Outside = nx < 0 || ny < 0 || nz < 0 || nx >= sx || ny >= sy || nz >= sz;
+                                if (Outside && NoBorders)
+                                    continue;
+                                int Next = Temp.GetIndex(nx, ny, nz);
+                                if (Block.IsSolid(Temp, Next) || (Pass != 0 && Temp.Types[Next] == Type && Block.IsFluid(Temp, Next)))
+                                    continue;
+                                AddFace(Block.Manager, Block, Type, x, y, z, Dir, (byte)BlockHelper.facesEnum[Dir], ref Info, Block.Information.Scale, 0f, 0f);
+                            }
                         }
-                    }
+                Indices.Add(Info.Triangles.Indices.ToArray());
+                Info.Triangles.Indices.ClearFast();
+                if (Pass != 0)
+                {
+                    BlockInformation Fluid = TerrainManager.Instance.Palette.GetVoxelData<BlockInformation>(Fluids[Pass - 1]);
+                    Materials.Add(Fluid != null && Fluid.FluidMaterial != null ? Fluid.FluidMaterial : Block.Manager != null ? Block.Manager.WorldTextureMaterialAlpha : null);
+                }
+            }
             Data.Vertices = Info.Vertices.ToArray();
             Data.Normals = Info.Normals.ToArray();
             Data.UVs = Info.Uvs.ToArray();
-            Data.Indices = new int[][] { Info.Triangles.Indices.ToArray() };
-            Data.Materials = Block.Manager != null && Block.Manager.WorldSharedMaterial != null ? Block.Manager.WorldSharedMaterial : new Material[1];
+            Data.Colors = Info.Colors.ToArray();
+            Data.Indices = Indices.ToArray();
+            Data.Materials = Materials.ToArray();
             Data.States = TerrainManager.Instance != null ? TerrainManager.Instance.DefaultMeshState : Data.States;
         }
 
@@ -125,7 +154,9 @@ namespace TerrainEngine
         /// <summary>
         /// Adds the face Dir (BlockHelper.direction order) of voxel (x,y,z) to Info: its top
         /// lowered by TopOffset, a side's bottom raised by BottomHeight (both in voxels), UVs from
-        /// the palette's face FaceEnum of Type.
+        /// the palette's face FaceEnum of Type, vertex colours from Type's colour generators that
+        /// allow the face (white otherwise). With the manager's BuildType VERTICES_5 the face gets
+        /// a centre vertex and four triangles, else two.
         /// </summary>
         public static void AddFace(VoxelManager Manager, TerrainBlock Block, byte Type, int x, int y, int z, int Dir, int FaceEnum, ref TempMeshData Info, float Scale, float TopOffset, float BottomHeight)
         {
@@ -158,15 +189,40 @@ namespace TerrainEngine
                 Vv = T;
             }
             int Start = Info.Vertices.Count;
-            Vector3[] P = { A, A + U, A + U + Vv, A + Vv };
+            bool Center = Manager != null && Manager.BuildType == VoxelManager.BuildTypes.VERTICES_5;
+            Vector3[] P = { A, A + U, A + U + Vv, A + Vv, A + (U + Vv) * 0.5f };
             IVoxelPalette Palette = TerrainManager.Instance != null ? TerrainManager.Instance.Palette : null;
-            for (int i = 0; i < 4; i++)
+            BlockInformation Entry = Palette != null ? Palette.GetVoxelData<BlockInformation>(Type) : null;
+            Vector3 Origin = Block != null ? new Vector3(Block.WorldVoxel.x, Block.WorldVoxel.y, Block.WorldVoxel.z) : Vector3.zero;
+            Vector2 Middle = Vector2.zero;
+            for (int i = 0; i < (Center ? 5 : 4); i++)
             {
                 Info.Vertices.Add(P[i] * Scale);
                 Info.Normals.Add(N);
-                Info.Uvs.Add(Palette != null ? Palette.GetUv(Type, FaceEnum, i) : new Vector2(i == 1 || i == 2 ? 1 : 0, i >= 2 ? 1 : 0));
+                Vector2 Uv = i == 4 ? Middle * 0.25f : Palette != null ? Palette.GetUv(Type, FaceEnum, i) : new Vector2(i == 1 || i == 2 ? 1 : 0, i >= 2 ? 1 : 0);
+                Middle += Uv;
+                Info.Uvs.Add(Uv);
+                Color C = Color.white;
+                if (Entry != null && Entry.ColorGenerators != null)
+                {
+                    Vector3 W = Origin + P[i];
+                    foreach (IColorGenerator Generator in Entry.ColorGenerators)
+                        if (Generator != null && Generator.IsAllowedFace((BlockHelper.BlockFace)FaceEnum))
+                            C = Generator.GenerateColor(W.x, W.y, W.z, FaceEnum, C);
+                }
+                Info.Colors.Add(C);
             }
             FList<int> I = Info.Triangles.Indices;
+            if (Center)
+            {
+                for (int i = 0; i < 4; i++)
+                {
+                    I.Add(Start + i);
+                    I.Add(Start + (i + 1) % 4);
+                    I.Add(Start + 4);
+                }
+                return;
+            }
             I.Add(Start);
             I.Add(Start + 1);
             I.Add(Start + 2);

@@ -17,7 +17,8 @@ public class TerrainWorldTests : GameTest
     /// <summary>
     /// The game's terrain object (Scenes.TerrainPart) with manager T in place of its
     /// TransvoxelManager and Brivenex's Manager, taking their Informations, palette and chunk
-    /// prefab; only the children named in Keep stay. Enabled with the seed.
+    /// prefab; only the children named in Keep stay. The object stays inactive until the caller
+    /// has set the rest up and activates it.
     /// </summary>
     static T Swap<T>(int Seed, IVoxelPalette Palette, params string[] Keep) where T : TerrainManager
     {
@@ -35,8 +36,21 @@ public class TerrainWorldTests : GameTest
                 Object.DestroyImmediate(Child.gameObject);
         Manager.Informations.Init();
         Manager.Informations.Seed = "" + Seed;
-        Terrain.SetActive(true);
         return Manager;
+    }
+
+    /// <summary>
+    /// A chunk prefab on the terrain layer with the chunk script T, kept inactive as a template.
+    /// </summary>
+    static GameObject Chunk<T>() where T : TerrainChunkScript
+    {
+        GameObject Chunk = new GameObject("Chunk");
+        Chunk.SetActive(false);
+        Chunk.layer = 8;
+        Chunk.AddComponent<MeshFilter>();
+        Chunk.AddComponent<MeshRenderer>();
+        Chunk.AddComponent<T>();
+        return Chunk;
     }
 
     static GameObject Viewer(Vector3 Position)
@@ -60,6 +74,7 @@ public class TerrainWorldTests : GameTest
     public void MarchingManagerMeshesTheGameTerrainAtFullResolution()
     {
         MarchingManager Manager = Swap<MarchingManager>(5, null, "Palette", "HeightMap", "Colliders");
+        Manager.gameObject.SetActive(true);
         Viewer(new Vector3(32, 50, 32));
         Loaded(Manager, 9);
         TerrainBlock Block = Manager.Container.GetBlock(new VectorI3(0, 0, 0)) as TerrainBlock;
@@ -72,5 +87,88 @@ public class TerrainWorldTests : GameTest
             float Height = Block.Voxels.HeightMap.GetHeight((int)P.x, (int)P.y);
             Assert.InRange(Hit.point.y, Height - 0.55f, Height - 0.45f);
         }
+    }
+
+    /// <summary>
+    /// The cube world: VoxelManager with a VoxelPalette of BlockInformation, the game's height map
+    /// as generator, a colour generator named as the Grass block, and the minimap processor with
+    /// its follower camera around the viewer.
+    /// </summary>
+    [Fact]
+    public void CubeWorldMeshesAndItsMinimapFollows()
+    {
+        GameObject Palette = new GameObject("Palette");
+        VoxelPalette Blocks = Palette.AddComponent<VoxelPalette>();
+        Blocks.VoxelBlocks = new[]
+        {
+            new BlockInformation { Name = "None", VoxelType = VoxelTypes.EMPTY },
+            new BlockInformation { Name = "Grass", VoxelType = VoxelTypes.OPAQUE, Top = new Texture2D(8, 8), Side = new Texture2D(8, 8), Bottom = new Texture2D(8, 8) },
+            new BlockInformation { Name = "Water", VoxelType = VoxelTypes.FLUID, Top = new Texture2D(64, 64) },
+        };
+        VoxelManager Manager = Swap<VoxelManager>(6, Blocks, "HeightMap", "Colliders");
+        Palette.transform.SetParent(Manager.transform, false);
+        Manager.ChunkPrefab = Chunk<TerrainChunkScript>();
+        Manager.WorldTextureShader = Shader.Find("Diffuse");
+        Manager.WorldTextureShaderAlpha = Shader.Find("Transparent/Diffuse");
+        Manager.ColorGameObject = new GameObject("Colors");
+        NoiseColorGenerator Noise = Manager.ColorGameObject.AddComponent<NoiseColorGenerator>();
+        Noise.Name = "grass";
+        Noise.AllowedFaces = new[] { BlockHelper.BlockFace.Top };
+        Noise.NoiseDetail = 40;
+        Noise.NormalColor = Color.green;
+        Noise.NoiseMin = Color.red;
+        Noise.NoiseMax = Color.blue;
+
+        GameObject View = Viewer(new Vector3(32, 50, 32));
+        GameObject MinimapCamera = new GameObject("Minimap Camera");
+        FollowTransformScript Follower = MinimapCamera.AddComponent<FollowTransformScript>();
+        Follower.LookAt = Follower.FollowRotation = false;
+        Follower.PositionOffset = new Vector3(0, 100, 0);
+        GameObject Minimap = new GameObject("Minimap");
+        Minimap.transform.SetParent(Manager.transform, false);
+        MiniMapProcessor Maps = Minimap.AddComponent<MiniMapProcessor>();
+        Maps.PlayerTObject = View.GetComponent<TerrainObject>();
+        Maps.Follower = Follower;
+        Manager.gameObject.SetActive(true);
+        Loaded(Manager, 9);
+
+        // The chunk meshes: grass cubes whose tops the generator colours, sides white.
+        RaycastHit Hit;
+        StepUntil(() => Down(32, 32, out Hit), 600, "chunk collider");
+        Assert.True(Down(32, 32, out Hit));
+        TerrainBlock Block = Manager.Container.GetBlock(new VectorI3(0, 0, 0)) as TerrainBlock;
+        Assert.IsType<VoxelBlock>(Block);
+        Assert.Equal(Mathf.Floor(Hit.point.y), Hit.point.y, 3);
+        Mesh Chunk = Hit.collider.GetComponent<MeshFilter>().sharedMesh;
+        Vector3[] Normals = Chunk.normals;
+        Color[] Colors = Chunk.colors;
+        Assert.Equal(Chunk.vertexCount, Colors.Length);
+        Assert.Contains(Enumerable.Range(0, Colors.Length), i => Normals[i] == Vector3.up && Colors[i] != Color.white);
+        Assert.All(Enumerable.Range(0, Colors.Length).Where(i => Normals[i] != Vector3.up), i => Assert.Equal(Color.white, Colors[i]));
+        // BuildType VERTICES_5: each face a centre vertex and four triangles.
+        Assert.Equal(0, Chunk.vertexCount % 5);
+        Assert.Equal(Chunk.vertexCount / 5 * 12, Chunk.GetTriangles(0).Length);
+
+        // Water put in by the modification interface is meshed apart, with its alpha material.
+        BoxOperator Box = new BoxOperator();
+        Box.InitPosition(Block, Block.GetVoxelFromWorldPosition(Hit.point + Vector3.up * 0.5f, false));
+        Box.Init(Manager.Palette.GetVoxelId("Water"), 1f, VoxelModificationType.SET_TYPE_SET_VOLUME, false);
+        Box.SizeX = Box.SizeY = Box.SizeZ = 1;
+        Manager.ModificationInterface.AddOperator(Box);
+        IAction Flush = Manager.ModificationInterface.Flush(ActionProcessor.Instance.UnityThread, TerrainThreads.INSTANT, TerrainThreads.ALL_THREADS, TerrainThreads.INSTANT);
+        MeshRenderer Renderer = Hit.collider.GetComponent<MeshRenderer>();
+        StepUntil(() => Flush.IsDone() && Renderer.sharedMaterials.Length == 2, 600, "water meshed");
+        Assert.Equal(Blocks.VoxelBlocks[2].FluidMaterial, Renderer.sharedMaterials[1]);
+        Assert.Equal("Transparent/Diffuse", Renderer.sharedMaterials[1].shader.name);
+        Mesh Watered = Hit.collider.GetComponent<MeshFilter>().sharedMesh;
+        // Its faces take the whole water texture (inset 1/64), not a rect of the atlas.
+        Assert.Contains(Watered.GetTriangles(1), i => Watered.uv[i].x > 0.98f && Watered.uv[i].x < 0.99f);
+
+        // The minimap meshes the blocks around the viewer on layer Minimap; its camera follows.
+        StepUntil(() => Object.FindObjectsOfType<MeshFilter>().Count(F => F.gameObject.layer == 31) == 9, 600, "minimaps");
+        Assert.NotEmpty(Object.FindObjectsOfType<MeshFilter>().First(F => F.name == "Minimap :" + Block.WorldPosition).sharedMesh.vertices);
+        Assert.Equal(new Vector3(32, 150, 32), MinimapCamera.transform.position);
+        View.transform.position = new Vector3(40, 60, 20);
+        StepUntil(() => MinimapCamera.transform.position == new Vector3(40, 160, 20), 60, "minimap camera follows");
     }
 }

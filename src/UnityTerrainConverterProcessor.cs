@@ -81,10 +81,10 @@ public class UnityTerrainConverterProcessor : IBlockProcessor
                 HeightOffset = 0.5f;
             }
             // A Resolution of zero means derive it as voxels per heightmap cell. For example, size
-            // 1024, 513 samples and Scale 1 give about 2.0.
+            // 1024, 513 samples (512 cells) and Scale 1 give 2.0.
             if (Resolution==0)
             {
-                Resolution = UnityTerrain.size.x / SizeX /scale;
+                Resolution = UnityTerrain.size.x / (SizeX - 1) /scale;
             }
 
             Debug.Log("HeightMap Size :" + SizeX + ",TerrainSize:" + UnityTerrain.size.x);

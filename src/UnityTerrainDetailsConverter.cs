@@ -87,6 +87,16 @@ public class UnityTerrainDetailsConverter : DetailProcessor
         return base.CanStart();
     }
 
+    /// <summary>
+    /// The terrain's details are imported before the base initialises the container's entries.
+    /// </summary>
+    public override void OnInitManager(TerrainManager Manager)
+    {
+        if (UnityTerrain != null)
+            ImportUnityTerrain();
+        base.OnInitManager(Manager);
+    }
+
     public void ImportUnityTerrain()
     {
         Debug.Log(name + ",Importing details " + UnityTerrain.detailPrototypes.Length);

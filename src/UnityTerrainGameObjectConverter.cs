@@ -226,8 +226,9 @@ public class UnityTerrainGameObjectConverter : GameObjectProcessor
                 {
                     continue;
                 }
-                // The id is stored as prototypeIndex + 1, so 0 can stay free to mean no object.
-                objects.SetByteIntFloat(x, y, z, (byte)(Instance.prototypeIndex + 1), (int)Instance.rotation, Instance.heightScale);
+                // The id is stored as prototypeIndex + 1, so 0 can stay free to mean no object. The
+                // rotation (radians) is stored in whole degrees, as the processor reads it.
+                objects.SetByteIntFloat(x, y, z, (byte)(Instance.prototypeIndex + 1), (int)(Instance.rotation * Mathf.Rad2Deg), Instance.heightScale);
             }
         }
 

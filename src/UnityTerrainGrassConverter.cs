@@ -63,10 +63,10 @@ public class UnityTerrainGrassConverter : GrassProcessor
             SizeY = UnityTerrain.detailHeight;
             if (TerrainResolution == 0)
             {
-                // For example, detailResolution 1024 on a 1024 terrain with Scale 2 gives 0.5, so
-                // voxel 100 reads sample 50.
+                // For example, detailResolution 1024 on a 1024 terrain with Scale 2 gives 2, so
+                // voxel 100 (200 units) reads sample 200.
                 TerrainResolution = UnityTerrain.detailResolution / UnityTerrain.size.x;
-                TerrainResolution /= scale;
+                TerrainResolution *= scale;
             }
 
          
@@ -89,6 +89,16 @@ public class UnityTerrainGrassConverter : GrassProcessor
         }
 
         return base.CanStart();
+    }
+
+    /// <summary>
+    /// The terrain's grass are imported before the base initialises the container's entries.
+    /// </summary>
+    public override void OnInitManager(TerrainManager Manager)
+    {
+        if (UnityTerrain != null)
+            ImportUnityTerrain();
+        base.OnInitManager(Manager);
     }
 
     public void ImportUnityTerrain()

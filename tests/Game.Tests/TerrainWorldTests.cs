@@ -171,4 +171,87 @@ public class TerrainWorldTests : GameTest
         View.transform.position = new Vector3(40, 60, 20);
         StepUntil(() => MinimapCamera.transform.position == new Vector3(40, 160, 20), 60, "minimap camera follows");
     }
+
+    /// <summary>
+    /// Unity Terrain import: the four converters in place of the game's height map, grass and
+    /// objects, fed from a TerrainData 128 units wide (65 height samples, 64 detail samples), on
+    /// voxels of 2 units, so one heightmap cell and one detail sample are one voxel.
+    /// </summary>
+    [Fact]
+    public void UnityTerrainConvertersBringItsDataIn()
+    {
+        TerrainData Data = new TerrainData();
+        Data.heightmapResolution = 65;
+        Data.size = new Vector3(128, 40, 128);
+        float[,] Heights = new float[65, 65];
+        for (int z = 0; z < 65; z++)
+            for (int x = 0; x < 65; x++)
+                Heights[z, x] = 0.8f * x / 64 + 0.1f * z / 64;
+        Data.SetHeights(0, 0, Heights);
+        GameObject Bush = new GameObject("Bush");
+        Bush.SetActive(false);
+        Bush.AddComponent<MeshFilter>().sharedMesh = new Mesh { vertices = new[] { Vector3.zero, Vector3.up, Vector3.right }, uv = new Vector2[3], colors = new Color[3], triangles = new[] { 0, 1, 2 } };
+        Bush.AddComponent<MeshRenderer>().sharedMaterial = Resources.Load<Material>("Terrain/Grass");
+        Data.detailPrototypes = new[] { new DetailPrototype { prototype = Bush }, new DetailPrototype { prototypeTexture = Resources.Load<Texture2D>("Terrain/GrassBlade") } };
+        Data.SetDetailResolution(64, 8);
+        int[,] Layer = new int[64, 64];
+        Layer[10, 20] = 5;
+        Data.SetDetailLayer(0, 0, 0, Layer);
+        Layer = new int[64, 64];
+        Layer[30, 40] = 3;
+        Data.SetDetailLayer(0, 0, 1, Layer);
+        Data.treePrototypes = new[] { new TreePrototype { prefab = Resources.Load<GameObject>("Terrain/Tree") } };
+        Data.treeInstances = new[] { new TreeInstance { position = new Vector3(0.25f, 0.1f, 0.75f), rotation = 1f, heightScale = 1, widthScale = 1 } };
+
+        TransvoxelManager Manager = Swap<TransvoxelManager>(7, null, "Palette", "Colliders");
+        Manager.Informations.Scale = 2;
+        Material Grass = Resources.Load<Material>("Terrain/Grass");
+        GameObject Child = new GameObject("Heights");
+        Child.AddComponent<UnityTerrainConverterProcessor>().UnityTerrain = Data;
+        Child.transform.SetParent(Manager.transform, false);
+        Child = new GameObject("Details");
+        UnityTerrainDetailsConverter Details = Child.AddComponent<UnityTerrainDetailsConverter>();
+        Details.UnityTerrain = Data;
+        Details.DataName = "Details";
+        Details.LOD[0].Material = Grass;
+        Child.transform.SetParent(Manager.transform, false);
+        Child = new GameObject("Grass");
+        UnityTerrainGrassConverter Blades = Child.AddComponent<UnityTerrainGrassConverter>();
+        Blades.UnityTerrain = Data;
+        Blades.DataName = "Grass";
+        Blades.LOD[0].Material = Grass;
+        Child.transform.SetParent(Manager.transform, false);
+        Child = new GameObject("Objects");
+        UnityTerrainGameObjectConverter Trees = Child.AddComponent<UnityTerrainGameObjectConverter>();
+        Trees.UnityTerrain = Data;
+        Trees.DataName = "Objects";
+        Child.transform.SetParent(Manager.transform, false);
+        Manager.gameObject.SetActive(true);
+        Viewer(new Vector3(64, 30, 64));
+        Loaded(Manager, 9);
+
+        // Heights: voxel (x, z) reads sample (x, z), 20 voxels (40 units) a full height, plus a half.
+        TerrainBlock Block = Manager.Container.GetBlock(new VectorI3(0, 0, 0)) as TerrainBlock;
+        foreach (Vector2 P in new[] { new Vector2(60, 10), new Vector2(20, 50), new Vector2(33, 33) })
+            Assert.Equal((0.8f * P.x / 64 + 0.1f * P.y / 64) * 20 + 0.5f, Block.Voxels.HeightMap.GetHeight((int)P.x, (int)P.y), 2);
+
+        // The mesh detail at sample (20, 10), the grass at (40, 30), each on its column's ground.
+        int y = (int)Block.Voxels.HeightMap.GetHeight(20, 10);
+        Assert.Equal(1, Block.Voxels.GetCustomData<SimpleTypeDatas>("Details-Details").GetByte(20, y, 10));
+        Assert.Single(Details.Container.Details);
+        y = (int)Block.Voxels.HeightMap.GetHeight(40, 30);
+        Assert.Equal(1, Block.Voxels.GetCustomData<SimpleTypeDatas>("Grass-Grass").GetByte(40, y, 30));
+        Assert.Single(Blades.Container.Grass);
+
+        // The tree at a quarter and three quarters of the terrain, stored with its rotation of
+        // 1 radian in degrees (57, kept to a 255th of a turn), spawned there.
+        GameObjectDatas Objects = Block.Voxels.GetCustomData<GameObjectDatas>("GO-Objects");
+        GameObjectDatas.LocalObjectPositionId Stored = Objects.Chunks.Where(C => C != null).SelectMany(C => C.array.Take(C.Count)).Single(P => P.Id == 1);
+        Assert.Equal(new[] { 16, 48 }, new int[] { Stored.x, Stored.z });
+        Assert.InRange(Objects.ConvertOrientation(Stored.AngleY), 55, 57);
+        IGameObjectsScriptsContainer Tree = null;
+        StepUntil(() => (Tree = Object.FindObjectsOfType<IGameObjectsScriptsContainer>().FirstOrDefault()) != null, 600, "tree spawned");
+        Assert.InRange(Tree.transform.position.x, 32, 34);
+        Assert.InRange(Tree.transform.position.z, 96, 98);
+    }
 }

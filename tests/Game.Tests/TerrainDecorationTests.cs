@@ -117,6 +117,51 @@ public class TerrainDecorationTests : GameTest
         Assert.InRange(Vector3.Distance(new Vector3(Stone.position.x, 0, Stone.position.z), new Vector3(At.x, 0, At.z)), 0f, 2f);
     }
 
+    /// <summary>
+    /// The palette's noise colour generator on the Grass entry colours the terrain meshed by the
+    /// MarchingManager into chunks that keep the mesher's colours (the game's transvoxel chunks
+    /// take only positions and normals).
+    /// </summary>
+    [Fact]
+    public void PaletteNoiseColoursTheTerrain()
+    {
+        MarchingManager Manager = TerrainWorldTests.Swap<MarchingManager>(5, null, "Palette", "HeightMap", "Colliders");
+        MarchingPalette Palette = (MarchingPalette)Manager.Palette;
+        NoiseColorGenerator Generator = Palette.gameObject.AddComponent<NoiseColorGenerator>();
+        Generator.NoiseDetail = 40;
+        Generator.NoiseMin = Color.black;
+        Generator.NormalColor = Color.gray;
+        Generator.NoiseMax = Color.white;
+        Palette.VoxelBlocks[1].ColorGenerator = Generator;
+        Manager.DefaultMeshState |= MeshDataStates.COLORS;
+        Manager.ChunkPrefab = TerrainWorldTests.Chunk<TerrainChunkScript>();
+        Manager.gameObject.SetActive(true);
+        TerrainWorldTests.Viewer(new Vector3(32, 50, 32));
+        TerrainWorldTests.Loaded(Manager, 9);
+
+        RaycastHit Hit;
+        StepUntil(() => Down(32, 32, out Hit), 600, "chunk colliders");
+        Down(32, 32, out Hit);
+        Mesh Chunk = Hit.collider.GetComponent<MeshFilter>().sharedMesh;
+        Vector3[] Vertices = Chunk.vertices;
+        Color[] Colors = Chunk.colors;
+        Assert.Equal(Vertices.Length, Colors.Length);
+        // Each grass vertex takes the generator's colour at its world position.
+        Vector3 Origin = Hit.collider.transform.position;
+        int Coloured = 0;
+        for (int i = 0; i < Vertices.Length; i++)
+        {
+            Vector3 W = Origin + Vertices[i];
+            Color Expected = Generator.GenerateColor(W.x, W.y, W.z, Vector3.zero);
+            if (Colors[i] == Color.white && Expected != Color.white)
+                continue;
+            Assert.InRange(Colors[i].r, Expected.r - 0.01f, Expected.r + 0.01f);
+            Coloured++;
+        }
+        Assert.True(Coloured > Vertices.Length / 2);
+        Assert.True(Colors.Select(C => Math.Round(C.r, 2)).Distinct().Count() > 5);
+    }
+
     [Fact]
     public void SpawnedTreesSwitchTheirLodByDistanceAndBillboardsFaceTheViewer()
     {

@@ -20,7 +20,7 @@ public class TerrainWorldTests : GameTest
     /// prefab; only the children named in Keep stay. The object stays inactive until the caller
     /// has set the rest up and activates it.
     /// </summary>
-    static T Swap<T>(int Seed, IVoxelPalette Palette, params string[] Keep) where T : TerrainManager
+    internal static T Swap<T>(int Seed, IVoxelPalette Palette, params string[] Keep) where T : TerrainManager
     {
         GameObject Terrain = Scenes.TerrainPart();
         Terrain.SetActive(false);
@@ -42,7 +42,7 @@ public class TerrainWorldTests : GameTest
     /// <summary>
     /// A chunk prefab on the terrain layer with the chunk script T, kept inactive as a template.
     /// </summary>
-    static GameObject Chunk<T>() where T : TerrainChunkScript
+    internal static GameObject Chunk<T>() where T : TerrainChunkScript
     {
         GameObject Chunk = new GameObject("Chunk");
         Chunk.SetActive(false);
@@ -53,7 +53,7 @@ public class TerrainWorldTests : GameTest
         return Chunk;
     }
 
-    static GameObject Viewer(Vector3 Position)
+    internal static GameObject Viewer(Vector3 Position)
     {
         GameObject Viewer = new GameObject("Main Camera");
         Viewer.tag = "MainCamera";
@@ -64,7 +64,7 @@ public class TerrainWorldTests : GameTest
         return Viewer;
     }
 
-    static void Loaded(TerrainManager Manager, int Blocks)
+    internal static void Loaded(TerrainManager Manager, int Blocks)
     {
         StepUntil(() => Manager.isLoaded && Manager.Container.Blocks.Count == Blocks && Manager.Builder.Actions.Count == 0
             && !Manager.Builder.BlockBuilder.IsGenerating, 3000, "terrain loaded");

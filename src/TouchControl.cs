@@ -3,7 +3,7 @@ using UnityEngine;
 
 /// <summary>
 /// Touch-screen editing tool: two on-screen joysticks (camera move, cursor nudge), range buttons
-/// for the tool size, and left/right taps to remove or add.
+/// for the tool size, and left/right taps (one or two fingers, or the mouse buttons) to remove or add.
 /// </summary>
 public class TouchControl : ITerrainModifier
 {
@@ -50,7 +50,16 @@ public class TouchControl : ITerrainModifier
         UpdateCursor();
         if (IsFlushing())
             return;
-        if (InputManager.GetMouseButtonDown(0))
+        // A new touch is a tap: with one finger down a left tap, with more a right tap. The mouse
+        // buttons do the same.
+        if (Input.touchCount > 0 && Input.GetTouch(Input.touchCount - 1).phase == TouchPhase.Began)
+        {
+            if (Input.touchCount == 1)
+                OnLeftDown();
+            else
+                OnRightDown();
+        }
+        else if (InputManager.GetMouseButtonDown(0))
             OnLeftDown();
         else if (InputManager.GetMouseButtonDown(1))
             OnRightDown();

@@ -17,14 +17,14 @@ public class Voxel2DTouchModifyTool : TouchControl {
 	{
 		ModType = VoxelModificationType.SET_TYPE_REMOVE_VOLUME;
 		Vector3 Pos = GetCursorVoxel();
-		Modify(Manager.GetBlockFromWorldPosition(Pos),Pos,new Vector3(),ToolSize,ToolSize,0,false);
+		Modify(Manager.GetBlockXYFromWorldPosition(Pos),Pos,new Vector3(),ToolSize,ToolSize,0,false);
 	}
 	
 	public override void OnRightDown ()
 	{
 		ModType = VoxelModificationType.SET_TYPE_ADD_VOLUME;
 		Vector3 Pos = GetCursorVoxel();
-		Modify(Manager.GetBlockFromWorldPosition(Pos),Pos,new Vector3(),ToolSize,ToolSize,0,false);
+		Modify(Manager.GetBlockXYFromWorldPosition(Pos),Pos,new Vector3(),ToolSize,ToolSize,0,false);
 	}
 	
 	public override void UpdateDistance ()
@@ -82,7 +82,8 @@ public class Voxel2DTouchModifyTool : TouchControl {
 			Result = CursorObject.transform.position;
 		else
 			Result = gameObject.transform.position;
-        Result.z = 9999;
+        // The edit is on the front layer (voxel z 0) of the blocks at depth 0, as the mouse tool's.
+        Result.z = 0;
 		return Result;
 	}
 }

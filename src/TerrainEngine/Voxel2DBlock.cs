@@ -28,7 +28,7 @@ namespace TerrainEngine
 		public class Voxel2DTempInformationContainer : IPoolable
 		{
 			public Voxel2DTempInformation[][,] Blocks;
-			public NetFastRandom FRandom;
+			public NetFastRandom FRandom = new NetFastRandom();
 
 			public bool[] activeSubmesh;
 

@@ -254,4 +254,88 @@ public class TerrainWorldTests : GameTest
         Assert.InRange(Tree.transform.position.x, 32, 34);
         Assert.InRange(Tree.transform.position.z, 96, 98);
     }
+
+    /// <summary>
+    /// The 2D world: Voxel2DManager with a tile palette (Dirt at 2, as the biome's grass pass reads it) sharing one decoder, Voxel2DBiome
+    /// generating, chunks with Voxel2DChunkScript, and both editing tools on the orthographic
+    /// camera: a mouse click paints the selected tile, a one-finger touch removes one.
+    /// </summary>
+    [Fact]
+    public void World2DGeneratesAndMouseAndTouchEditATile()
+    {
+        // The engine's threads and real-time frames of the game's terrain part, not its manager.
+        Object.DestroyImmediate(Scenes.TerrainPart());
+        GameObject Terrain = new GameObject("TerrainManager");
+        Terrain.SetActive(false);
+        Voxel2DManager Manager = Terrain.AddComponent<Voxel2DManager>();
+        Manager.Informations = new TerrainInformation
+        {
+            Name = "World2D", FolderName = "GameData/World2D", Scale = 1, Seed = "8", WorldGroundLevel = 32, DataType = TerrainDataType.TYPE_DATA,
+            VoxelPerChunkXYZ = VoxelSizes.SIZE_16, ChunkPerBlockXYZ = VoxelSizes.SIZE_4,
+            MinRange = new VectorI3(-1, -1, 0), MaxRange = new VectorI3(1, 1, 0),
+        };
+        Manager.ChunkPrefab = Chunk<Voxel2DChunkScript>();
+        GameObject Palette = new GameObject("Palette");
+        Palette.transform.SetParent(Terrain.transform, false);
+        Voxel2DTileDecoder Decoder = Palette.AddComponent<Voxel2DTileDecoder>();
+        Decoder.Tiles = new[] { new Voxel2DTile { Name = "Full", Tiles = new[] { new Vector2(0, 0), new Vector2(1, 0) } } };
+        Voxel2DPalette Tiles = Palette.AddComponent<Voxel2DPalette>();
+        Tiles.VoxelBlocks = new[] { "None", "Grass", "Dirt", "Flore", "Copper", "Stone", "Ore", "Tree", "TreeBranche", "TreeTop", "Lianes", "Spider" }
+            .Select(Name => new Voxel2DInformation { Name = Name, VoxelType = Name == "None" ? VoxelTypes.EMPTY : VoxelTypes.OPAQUE, Tiles = new Texture2D(64, 64), Decoder = Decoder })
+            .ToArray();
+        Manager.Palette = Tiles;
+        // Without caves each column is solid up to its noise surface.
+        GameObject Biome = new GameObject("Biome");
+        Biome.AddComponent<Voxel2DBiome>().CanGenerateCaves = false;
+        Biome.transform.SetParent(Terrain.transform, false);
+        Terrain.SetActive(true);
+
+        GameObject View = Viewer(new Vector3(32, 32, -10));
+        // The blocks load at depth 0, in front of the camera.
+        View.GetComponent<LocalTerrainObjectServerScript>().FixedPositions = new Vector3(0, 0, 1);
+        Camera Cam = View.GetComponent<Camera>();
+        Cam.orthographic = true;
+        Cam.orthographicSize = 16;
+        Voxel2DModifyTool Mouse = View.AddComponent<Voxel2DModifyTool>();
+        Mouse.SelectedID = 5;
+        Voxel2DTouchModifyTool Touch = View.AddComponent<Voxel2DTouchModifyTool>();
+        Touch.CursorObject = new GameObject("Cursor");
+        Touch.ToolSize = 0;
+        Loaded(Manager, 9);
+
+        // Dirt up to the noise surface, grass on top, meshed in tiles: a column of block (0,0,0),
+        // or of the block below or above, whose surface lies inside it.
+        TerrainBlock Block = null;
+        int X = 0, Top = 0;
+        foreach (int By in new[] { 0, -1, 1 })
+        {
+            Block = Manager.Container.GetBlock(new VectorI3(0, By, 0)) as TerrainBlock;
+            X = Enumerable.Range(0, 64).FirstOrDefault(x => Enumerable.Range(4, 54).Any(y => Block.Voxels.GetType(x, y, 0) == 1 && Block.Voxels.GetType(x, y + 1, 0) == 0), -1);
+            if (X >= 0)
+                break;
+        }
+        Assert.True(X >= 0, "a surface in the blocks");
+        Top = Enumerable.Range(4, 54).Last(y => Block.Voxels.GetType(X, y, 0) == 1 && Block.Voxels.GetType(X, y + 1, 0) == 0);
+        Assert.Equal(2, Block.Voxels.GetType(X, Top - 2, 0));
+        Assert.Contains(Object.FindObjectsOfType<Voxel2DChunkScript>(), C => C.GetMesh(false) != null && C.GetMesh(false).vertexCount > 0);
+        Vector3 Surface = Block.WorldPosition + new Vector3(X, Top, 0);
+
+        // A left click on the air 3 above the surface paints it with the selected Stone.
+        View.transform.position = Surface + new Vector3(0, 0, -10);
+        EngineHost.Step(1);
+        Assert.Equal(0, Block.Voxels.GetType(X, Top + 3, 0));
+        Input.HostSetMousePosition(Cam.WorldToScreenPoint(Surface + new Vector3(0.5f, 3.5f, 0)));
+        Input.HostSetKey(KeyCode.Mouse0, true);
+        EngineHost.Step(1);
+        Input.HostSetKey(KeyCode.Mouse0, false);
+        StepUntil(() => Block.Voxels.GetType(X, Top + 3, 0) == 5, 300, "mouse edit");
+        Assert.Equal(0, Block.Voxels.GetType(X, Top + 4, 0));
+
+        // A one-finger tap removes the dirt under the cursor, 10 ahead of the camera.
+        View.transform.position = Surface + new Vector3(0, -2, -10);
+        EngineHost.Step(2);
+        Input.HostSetTouches(new Touch { position = new Vector2(100, 100), phase = TouchPhase.Began });
+        StepUntil(() => Block.Voxels.GetType(X, Top - 2, 0) == 0, 300, "touch edit");
+        Assert.Equal(2, Block.Voxels.GetType(X, Top - 3, 0));
+    }
 }

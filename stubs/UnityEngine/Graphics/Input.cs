@@ -17,12 +17,22 @@ namespace UnityEngine
         Mouse0 = 323, Mouse1, Mouse2, Mouse3, Mouse4, Mouse5, Mouse6
     }
 
+    public enum TouchPhase { Began, Moved, Stationary, Ended, Canceled }
+
+    public struct Touch
+    {
+        public int fingerId;
+        public Vector2 position;
+        public TouchPhase phase;
+    }
+
     public static class Input
     {
         static readonly object s_Lock = new object();
         static readonly HashSet<KeyCode> s_Held = new HashSet<KeyCode>(), s_Down = new HashSet<KeyCode>(), s_Up = new HashSet<KeyCode>();
         static readonly List<KeyValuePair<KeyCode, bool>> s_Pending = new List<KeyValuePair<KeyCode, bool>>();
         static readonly Dictionary<string, float> s_Axes = new Dictionary<string, float>(), s_PendingAxes = new Dictionary<string, float>();
+        static Touch[] s_Touches = new Touch[0], s_PendingTouches;
 
         public static Vector3 mousePosition { get; private set; }
 
@@ -62,7 +72,49 @@ namespace UnityEngine
                     s_Axes[a.Key] = a.Value;
                 }
                 s_PendingAxes.Clear();
+                // Touches set by the host show from the next frame; later frames keep them, a
+                // began touch as stationary, and drop the ended ones.
+                List<Touch> touches = new List<Touch>();
+                foreach (Touch t in s_PendingTouches ?? s_Touches)
+                {
+                    Touch held = t;
+                    if (s_PendingTouches == null && (t.phase == TouchPhase.Ended || t.phase == TouchPhase.Canceled))
+                    {
+                        continue;
+                    }
+                    if (s_PendingTouches == null && t.phase == TouchPhase.Began)
+                    {
+                        held.phase = TouchPhase.Stationary;
+                    }
+                    touches.Add(held);
+                }
+                s_Touches = touches.ToArray();
+                s_PendingTouches = null;
             }
+        }
+
+        public static void HostSetTouches(params Touch[] touches)
+        {
+            Hook();
+            lock (s_Lock)
+            {
+                s_PendingTouches = touches;
+            }
+        }
+
+        public static int touchCount
+        {
+            get { lock (s_Lock) return s_Touches.Length; }
+        }
+
+        public static Touch[] touches
+        {
+            get { lock (s_Lock) return (Touch[])s_Touches.Clone(); }
+        }
+
+        public static Touch GetTouch(int index)
+        {
+            lock (s_Lock) return s_Touches[index];
         }
 
         public static void HostSetKey(KeyCode key, bool down)
@@ -98,6 +150,8 @@ namespace UnityEngine
                 s_Pending.Clear();
                 s_Axes.Clear();
                 s_PendingAxes.Clear();
+                s_Touches = new Touch[0];
+                s_PendingTouches = null;
             }
             mousePosition = Vector3.zero;
         }

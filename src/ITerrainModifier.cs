@@ -49,6 +49,10 @@ public abstract class ITerrainModifier : MonoBehaviour
             TObject = gameObject.AddComponent<TerrainObject>();
         GameObject CursorHolder = new GameObject(name + "-Cursor");
         CursorTObject = CursorHolder.AddComponent<TerrainObject>();
+        if (Manager == null)
+            Manager = TerrainManager.Instance;
+        // The block ids are read before the tool's presets look their types up in them.
+        InitBlocks();
         OnInit();
     }
 
@@ -57,7 +61,7 @@ public abstract class ITerrainModifier : MonoBehaviour
     }
 
     /// <summary>
-    /// Fills BlocksId and BlockNames from the palette once the manager is initialised.
+    /// Fills BlocksId and BlockNames from the palette, id 0 (the empty voxel) included.
     /// </summary>
     public virtual void InitBlocks()
     {
@@ -65,11 +69,11 @@ public abstract class ITerrainModifier : MonoBehaviour
             return;
         if (Manager == null)
             Manager = TerrainManager.Instance;
-        if (Manager == null || Manager.Palette == null || !Manager.isInited)
+        if (Manager == null || Manager.Palette == null)
             return;
         List<byte> Ids = new List<byte>();
         List<GUIContent> Names = new List<GUIContent>();
-        for (int i = 1; i < Manager.Palette.DataCount; i++)
+        for (int i = 0; i < Manager.Palette.DataCount; i++)
         {
             VoxelInformation Info = Manager.Palette.GetVoxelData<VoxelInformation>((byte)i);
             if (Info == null)
@@ -139,13 +143,14 @@ public abstract class ITerrainModifier : MonoBehaviour
     public virtual void UpdateCursor()
     {
         InitBlocks();
-        if (CursorObject == null)
-            return;
         Vector3 Position = GetCursorPosition();
         if (CusorStrictVoxelPosition && TerrainManager.Instance != null)
             Position = TerrainManager.Instance.Informations.GetWorldVoxelPosition(Position);
-        CursorObject.transform.position = Position;
-        CursorObject.transform.localScale = GetCursorScale();
+        if (CursorObject != null)
+        {
+            CursorObject.transform.position = Position;
+            CursorObject.transform.localScale = GetCursorScale();
+        }
         if (CursorTObject != null)
         {
             CursorTObject.transform.position = Position;

@@ -26,6 +26,12 @@ public class UndoRedoProcessor : IBlockProcessor
 
     public URFlushAction FlushAction;
 
+    /// <summary>
+    /// Set while an action is undone or redone, so the flushes it makes are not recorded.
+    /// </summary>
+    [NonSerialized]
+    public bool Replaying;
+
     private void Start()
     {
         Instance = this;
@@ -53,7 +59,15 @@ public class UndoRedoProcessor : IBlockProcessor
             return;
         }
 
-        Actions[CurrentId - 1].Undo();
+        Replaying = true;
+        try
+        {
+            Actions[CurrentId - 1].Undo();
+        }
+        finally
+        {
+            Replaying = false;
+        }
         CurrentId--;
     }
 
@@ -64,12 +78,25 @@ public class UndoRedoProcessor : IBlockProcessor
             return;
         }
 
-        Actions[CurrentId].Redo();
+        Replaying = true;
+        try
+        {
+            Actions[CurrentId].Redo();
+        }
+        finally
+        {
+            Replaying = false;
+        }
         CurrentId++;
     }
 
     public void AddAction(IUndoAction Action)
     {
+        // A new action after an undo drops the undone ones: they can no longer be redone.
+        if (CurrentId < Actions.Count)
+        {
+            Actions.RemoveRange(CurrentId, Actions.Count - CurrentId);
+        }
         Actions.Add(Action);
         // The oldest entry is dropped once the count reaches MaxActions, so with 100 at most 99
         // are kept.
@@ -84,8 +111,8 @@ public class UndoRedoProcessor : IBlockProcessor
 
     public override void OnFlushVoxels(ActionThread Thread, TerrainObject Obj, ref VoxelFlush Voxel)
     {
-        // SEND_EVENTS flushes are not recorded in the history.
-        if (Voxel.ModType == VoxelModificationType.SEND_EVENTS)
+        // SEND_EVENTS flushes, and those of an undo or redo, are not recorded in the history.
+        if (Voxel.ModType == VoxelModificationType.SEND_EVENTS || Replaying)
         {
             return;
         }

@@ -85,9 +85,8 @@ public class ModifyToolV2 : ITerrainModifier
     public bool CenterRaycast = true;
     int Radius 
     {
-        // Returns the sum of the three cursor sizes, since the array holds one element; e.g. 2, 3
-        // and 1 give 6.
-        get { return Mathf.Max(new int[] { CursorWidth + CursorHeight + CursorDepth }); }
+        // Largest of the three cursor sizes; e.g. 2, 3 and 1 give 3.
+        get { return Mathf.Max(new int[] { CursorWidth, CursorHeight, CursorDepth }); }
     }
     float Scale
     {
@@ -171,6 +170,14 @@ public class ModifyToolV2 : ITerrainModifier
             else
             {
                 CursorDistance += (Scroll > 0 ? 1 : -1);
+            }
+        }
+        // A preset's key selects it, as its button in OnGUI does.
+        foreach (ModifyToolPreset Preset in Presets)
+        {
+            if (Preset.Enabled && Preset.Key != KeyCode.None && Input.GetKeyDown(Preset.Key))
+            {
+                ActivePreset(Preset);
             }
         }
         if (Input.GetKeyDown(KeyCode.KeypadPlus))
@@ -285,13 +292,13 @@ public class ModifyToolV2 : ITerrainModifier
             }
             if (Preset.Layer == GroundLayers.VOXEL)
             {
-                // TypeId becomes the index of the first block whose name matches ObjectName. With
+                // TypeId becomes the id of the first block whose name matches ObjectName. With
                 // no match, TypeId is left unchanged.
                 for (int i = 0; i < BlocksId.Length; i++)
                 {
                     if (BlockNames[i].text == Preset.ObjectName)
                     {
-                        Preset.TypeId = (byte)i;
+                        Preset.TypeId = BlocksId[i];
                         break;
                     }
                 }
@@ -550,9 +557,9 @@ public class ModifyToolV2 : ITerrainModifier
         {
             return;
         }
-        // Clears the shared cursor references so the next preset starts with no stale cursor.
+        // Clears the shared cursor object so the next preset starts with no stale cursor; the
+        // cursor's TerrainObject stays, as every preset places it.
         CursorObject = null;
-        CursorTObject = null;
         if (Preset.CursorObject != null)
         {
             Preset.CursorObject.SetActiveRecursively(false);

@@ -36,6 +36,7 @@ namespace UnityEngine
             {
                 RunStarts();
                 Run("FixedUpdate");
+                Rigidbody.ApplyVelocities();
                 Physics.ProcessTriggers();
                 Coroutines.Resume(Coroutines.Fixed);
                 Time.s_InFixed = false;

@@ -1,4 +1,4 @@
-// Stand-in for UnityEngine (engine not on this machine): colliders and Rigidbody (world shapes from the transform; no simulation).
+// Stand-in for UnityEngine (engine not on this machine): colliders and Rigidbody (world shapes from the transform; a body's velocity moves it, no other simulation).
 using System;
 using System.Collections.Generic;
 
@@ -322,7 +322,27 @@ namespace UnityEngine
 
     public class Rigidbody : Component
     {
-        public Vector3 velocity { get; set; }
+        static readonly List<Rigidbody> s_Moving = new List<Rigidbody>();
+        Vector3 m_Velocity;
+
+        /// <summary>Moves the body each fixed step unless it is kinematic (no gravity or contacts).</summary>
+        public Vector3 velocity
+        {
+            get => m_Velocity;
+            set
+            {
+                m_Velocity = value;
+                if (!s_Moving.Contains(this)) s_Moving.Add(this);
+            }
+        }
+
+        internal static void ApplyVelocities()
+        {
+            s_Moving.RemoveAll(b => b == null);
+            foreach (Rigidbody b in s_Moving.ToArray())
+                if (!b.isKinematic && b.gameObject.activeInHierarchy && b.m_Velocity != Vector3.zero)
+                    b.transform.position += b.m_Velocity * Time.fixedDeltaTime;
+        }
         public Vector3 angularVelocity { get; set; }
         public float mass { get; set; } = 1f;
         public float drag { get; set; }

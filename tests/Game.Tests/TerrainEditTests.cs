@@ -1,0 +1,215 @@
+using System;
+using System.IO;
+using System.Linq;
+using Brivenex.TerrainEngineExpanded;
+using TerrainEngine;
+using UnityEngine;
+using Xunit;
+
+/// <summary>
+/// The terrain engine's editing tools as a caller holds them: ModifyToolV2 and MoveControl on the
+/// viewer camera, UndoRedoProcessor as a processor of the game's terrain.
+/// </summary>
+[Collection("Engine")]
+public class TerrainEditTests : IDisposable
+{
+    static TerrainEditTests()
+    {
+        Directory.SetCurrentDirectory(Directory.CreateTempSubdirectory("game-tests-").FullName);
+    }
+
+    /// <summary>
+    /// The game's terrain scene (seed 3) with the given processor added to the manager before it
+    /// starts; steps frames (bounded) until the blocks around the viewer are built and the
+    /// viewer's column (32, 32) has a collider. The viewer then looks straight down.
+    /// </summary>
+    static TerrainManager Load(Action<GameObject> AddProcessors = null)
+    {
+        EngineHost.Reset();
+        PoolManager.Reset();
+        GameObject Build = new GameObject("BuildNumber");
+        Build.SetActive(false);
+        Build.AddComponent<Brivenex.BuildNumber>().SpriteText = Build.AddComponent<SpriteText>();
+        Build.SetActive(true);
+        Brivenex.Data.DataManager.NewGame("Brivenex");
+        GameObject Terrain = Scenes.TerrainPart();
+        AddProcessors?.Invoke(Terrain);
+        Terrain.GetComponent<Manager>().Initialize(3, 0.5f, 0.5f);
+        GameObject Viewer = new GameObject("Main Camera");
+        Viewer.tag = "MainCamera";
+        Viewer.transform.position = new Vector3(32, 50, 32);
+        Viewer.transform.rotation = Quaternion.Euler(90, 0, 0);
+        Viewer.AddComponent<Camera>();
+        Viewer.AddComponent<TerrainObject>();
+        Viewer.AddComponent<LocalTerrainObjectServerScript>().CTransform = Viewer.transform;
+        TerrainManager Manager = Terrain.GetComponent<TerrainManager>();
+        RaycastHit Hit;
+        for (int Frame = 0; Frame < 3000; Frame++)
+        {
+            EngineHost.Step(1);
+            if (Manager.isLoaded && Manager.Container.Blocks.Count == 9 && Manager.Builder.Actions.Count == 0 && !Manager.Builder.BlockBuilder.IsGenerating
+                && Aim(out Hit))
+                return Manager;
+        }
+        throw new TimeoutException("terrain not built");
+    }
+
+    /// <summary>Where the viewer's aim (screen centre, straight down from (32, 50, 32)) meets the terrain.</summary>
+    static bool Aim(out RaycastHit Hit)
+    {
+        return Physics.Raycast(new Vector3(32.01f, 50, 32.01f), Vector3.down, out Hit, 500, 256);
+    }
+
+    static void Press(KeyCode Key)
+    {
+        Input.HostSetKey(Key, true);
+        EngineHost.Step(1);
+        Input.HostSetKey(Key, false);
+        EngineHost.Step(1);
+    }
+
+    static ModifyToolV2 HeldTool(params ModifyToolV2.ModifyToolPreset[] Presets)
+    {
+        ModifyToolV2 Tool = Camera.main.gameObject.AddComponent<ModifyToolV2>();
+        Tool.Presets = Presets;
+        Tool.ChunkLayer = 256;
+        EngineHost.Step(2);
+        return Tool;
+    }
+
+    static ModifyToolV2.ModifyToolPreset DirtSphere()
+    {
+        return new ModifyToolV2.ModifyToolPreset { Name = "Dirt", Enabled = true, Key = KeyCode.Alpha1, Layer = ModifyToolV2.GroundLayers.VOXEL, BrushType = ModifyToolV2.BrushTypes.CUSTOM_OBJECT, ModType = VoxelModificationType.SET_TYPE_ADD_VOLUME, Volume = 1, Sphere = true, OnKeyDown = true, ObjectName = "Dirt" };
+    }
+
+    static byte TypeAt(TerrainBlock Block, VectorI3 Voxel)
+    {
+        byte Type = 0;
+        float Volume = 0;
+        Block.Voxels.GetTypeAndVolume(Voxel.x, Voxel.y, Voxel.z, ref Type, ref Volume);
+        return Type;
+    }
+
+    static void WaitFlush(ITerrainModifier Tool)
+    {
+        for (int Frame = 0; Frame < 600 && Tool.IsFlushing(); Frame++)
+            EngineHost.Step(1);
+        Assert.False(Tool.IsFlushing());
+    }
+
+    /// <summary>
+    /// A click with the Dirt sphere preset (cursor 1x1x1, so radius 1) sets the voxel at the aim to
+    /// Dirt, leaves voxels two away as they were, and the surface there rises.
+    /// </summary>
+    [Fact]
+    public void ClickSetsTheVoxelAtTheAim()
+    {
+        TerrainManager Manager = Load();
+        ModifyToolV2 Tool = HeldTool(DirtSphere());
+        Assert.Equal(new byte[] { 0, 1, 2 }, Tool.BlocksId);
+        RaycastHit Hit;
+        Assert.True(Aim(out Hit));
+        float Before = Hit.point.y;
+        TerrainBlock Block = Manager.GetBlockFromWorldPosition(Hit.point);
+        VectorI3 Voxel = Block.GetVoxelFromWorldPosition(Hit.point, false), Far = Voxel + new VectorI3(2, 0, 0);
+        byte FarType = TypeAt(Block, Far);
+        Assert.NotEqual(2, TypeAt(Block, Voxel));
+
+        Press(KeyCode.Mouse0);
+        WaitFlush(Tool);
+        for (int Frame = 0; Frame < 300 && !(Aim(out Hit) && Hit.point.y > Before + 0.4f); Frame++)
+            EngineHost.Step(1);
+
+        Assert.Equal(2, TypeAt(Block, Voxel));
+        Assert.Equal(FarType, TypeAt(Block, Far));
+        Assert.True(Aim(out Hit));
+        Assert.InRange(Hit.point.y, Before + 0.4f, Before + 2.5f);
+    }
+
+    /// <summary>
+    /// The key of a processor preset selects it; a click then places the hand-placed processor's
+    /// tree on the ground at the aim.
+    /// </summary>
+    [Fact]
+    public void ProcessorPresetPlacesAnObjectAtTheAim()
+    {
+        TerrainManager Manager = Load();
+        ModifyToolV2 Tool = HeldTool(DirtSphere(), new ModifyToolV2.ModifyToolPreset { Name = "Tree", Enabled = true, Key = KeyCode.Alpha2, Layer = ModifyToolV2.GroundLayers.PROCESSOR, BrushType = ModifyToolV2.BrushTypes.PROCESSOR_OBJECT, ProcessorName = "HandPlaced", ObjectName = "Tree", BlockModType = IBlockProcessor.ProcessorVoxelChangeType.SET, OnKeyDown = true });
+        HandPlacedProcessor Processor = UnityEngine.Object.FindObjectOfType<HandPlacedProcessor>();
+        RaycastHit Hit;
+        Assert.True(Aim(out Hit));
+
+        Press(KeyCode.Alpha2);
+        Press(KeyCode.Mouse0);
+        WaitFlush(Tool);
+
+        TerrainBlock Block = Manager.GetBlockFromWorldPosition(Hit.point);
+        VectorI3 Voxel = Block.GetVoxelFromWorldPosition(Hit.point, false);
+        GameObjectDatas Data = Block.Voxels.GetCustomData<GameObjectDatas>(Processor.InternalDataName);
+        Assert.Contains(Enumerable.Range(0, Manager.Informations.VoxelsPerAxis), y => Data.GetByte(Voxel.x, y, Voxel.z) != 0);
+    }
+
+    /// <summary>
+    /// Holding W moves the camera forward (along its yaw) through its Rigidbody's velocity.
+    /// </summary>
+    [Fact]
+    public void MoveControlMovesTheCamera()
+    {
+        EngineHost.Reset();
+        GameObject Camera = new GameObject("Camera");
+        Camera.AddComponent<Camera>();
+        Camera.AddComponent<Rigidbody>().useGravity = false;
+        Camera.transform.rotation = Quaternion.Euler(0, 90, 0);
+        Camera.AddComponent<MoveControl>();
+        EngineHost.Step(1);
+
+        Input.HostSetKey(KeyCode.W, true);
+        EngineHost.Step(60);
+        Input.HostSetKey(KeyCode.W, false);
+
+        // Yaw 90 looks along +x; the speed settles at Power * Power = 25 units a second.
+        Vector3 P = Camera.transform.position;
+        Assert.InRange(P.x, 20f, 25f);
+        Assert.InRange(Math.Abs(P.z) + Math.Abs(P.y), 0f, 0.01f);
+    }
+
+    /// <summary>
+    /// Undo (B) restores the voxels a flush changed and redo (Y) sets them again; an edit made
+    /// after an undo drops the undone one, so redo then does nothing.
+    /// </summary>
+    [Fact]
+    public void UndoThenRedoAVoxelEdit()
+    {
+        TerrainManager Manager = Load(Terrain => new GameObject("Undo").AddComponent<UndoRedoProcessor>().transform.parent = Terrain.transform);
+        UndoRedoProcessor Undo = UndoRedoProcessor.Instance;
+        ModifyToolV2 Tool = HeldTool(DirtSphere());
+        RaycastHit Hit;
+        Assert.True(Aim(out Hit));
+        TerrainBlock Block = Manager.GetBlockFromWorldPosition(Hit.point);
+        VectorI3 Voxel = Block.GetVoxelFromWorldPosition(Hit.point, false);
+        byte Type = TypeAt(Block, Voxel);
+
+        Press(KeyCode.Mouse0);
+        WaitFlush(Tool);
+        Assert.Equal(2, TypeAt(Block, Voxel));
+        Assert.Single(Undo.Actions);
+
+        Press(KeyCode.B);
+        Assert.Equal(Type, TypeAt(Block, Voxel));
+        Assert.Equal(0, Undo.CurrentId);
+        Press(KeyCode.Y);
+        Assert.Equal(2, TypeAt(Block, Voxel));
+        Assert.Single(Undo.Actions);
+
+        Press(KeyCode.B);
+        Press(KeyCode.Mouse0);
+        WaitFlush(Tool);
+        Assert.Single(Undo.Actions);
+        Assert.Equal(1, Undo.CurrentId);
+    }
+
+    public void Dispose()
+    {
+        EngineHost.Reset();
+    }
+}

@@ -22,7 +22,7 @@ public class CKChunkProcessor : IBlockProcessor
 
     public LayerMask ChunkLayer;
 
-    public string TexturesDirectory = "Textures\\";
+    public string TexturesDirectory = "Textures/";
 
     public CKVoxelInformation[] Voxels;
     public TextureInformation[] Textures;
@@ -81,7 +81,7 @@ public class CKChunkProcessor : IBlockProcessor
     public WWW GetTexture(int Id, string Side, bool Bump)
     {
         // TexturesDirectory ends with a separator, so the file name is appended inside the folder.
-        // Example: Id 3, side "top", bump gives "...Textures\3_top_b". A .jpg is preferred over a
+        // Example: Id 3, side "top", bump gives "...Textures/3_top_b". A .jpg is preferred over a
         // .png, and null is returned when neither exists.
         string Path = System.IO.Path.Combine(Directory.GetCurrentDirectory(), TexturesDirectory) + Id + "_" + Side + (Bump ? "_b" : string.Empty);
         if (File.Exists(Path + ".jpg")) return new WWW("file://" + Path + ".jpg");
@@ -702,6 +702,8 @@ public class CKChunkProcessor : IBlockProcessor
             }
 
             CurrentDatas.SetValues(Modification.x, Modification.y, Modification.z, Modification.Type, Modification.Texture, Modification.Rotation);
+            // The block's data is saved only when it is marked changed.
+            CurrentBlock.Voxels.Dirty = true;
 
             // This is the position inside the chunk. On a first or last layer, the neighbouring
             // chunk's padded border contains this voxel, so that chunk is rebuilt too.

@@ -147,10 +147,13 @@ public class ToolInterface : MonoBehaviour
             Systems = new List<ToolSystem>();
         }
 
-        Systems.Add(DefaultTool);
         if (Systems.Count == 0)
         {
             Systems.AddRange(gameObject.GetComponentsInChildren<ToolSystem>());
+        }
+        if (DefaultTool != null && !Systems.Contains(DefaultTool))
+        {
+            Systems.Add(DefaultTool);
         }
         foreach (ToolSystem ToolSystem in Systems)
         {
@@ -534,7 +537,7 @@ public class ToolInterface : MonoBehaviour
         }
         foreach(ToolSystem ToolSystem in Systems)
         {
-            ToolSystem.OnSelectType(Value);
+            ToolSystem.OnSelectType(TypeId);
         }
     }
 
@@ -575,7 +578,7 @@ public class ToolInterface : MonoBehaviour
         }
         foreach (ToolSystem ToolSystem in Systems)
         {
-            ToolSystem.OnRotateObject(Value);
+            ToolSystem.OnRotateObject(Rotation);
         }
     }
    

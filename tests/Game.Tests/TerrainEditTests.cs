@@ -3,6 +3,7 @@ using System.IO;
 using System.Linq;
 using Brivenex.TerrainEngineExpanded;
 using TerrainEngine;
+using TerrainEngine.ConstructionKit;
 using UnityEngine;
 using Xunit;
 
@@ -206,6 +207,118 @@ public class TerrainEditTests : IDisposable
         WaitFlush(Tool);
         Assert.Single(Undo.Actions);
         Assert.Equal(1, Undo.CurrentId);
+    }
+
+    /// <summary>
+    /// A caller's kit tool: a click places a piece of the selected type at the voxel the editor
+    /// targets.
+    /// </summary>
+    class PlaceTool : ToolSystem
+    {
+        byte Type;
+
+        public PlaceTool()
+        {
+            Keys = NonKeys = new KeyCode[0];
+            MouseButtons = MouseButtonsDown = new int[0];
+        }
+
+        public override void OnSelectType(int TypeId)
+        {
+            Type = (byte)TypeId;
+        }
+
+        public override void InterfaceUpdate()
+        {
+            if (!Input.GetMouseButtonDown(0))
+                return;
+            VectorI3 V = Interface.GetVoxelFromWorldPosition(Interface.point, Interface.Block, Interface.ChunkRef.ChunkId);
+            Interface.Manager._Modifications.Enqueue(new CKVoxelModification(Interface.ChunkRef, V.x, V.y, V.z, Type, (byte)Interface.TextureId, (byte)Interface.Rotation));
+        }
+    }
+
+    /// <summary>
+    /// The construction kit as a processor of the game's terrain, with an empty type and a block
+    /// whose top is one quad; its editor collects the tool handed in on its object, and the wheel
+    /// selects the block (clamped to the last type). A click at the aim places the block above
+    /// the ground and its chunk is meshed; the save holds it; undo (B) removes it.
+    /// </summary>
+    [Fact]
+    public void KitPlacesAPieceWithAHandedInToolAndUndoesIt()
+    {
+        CKChunkProcessor Kit = null;
+        TerrainManager Manager = Load(Terrain =>
+        {
+            Terrain.GetComponent<TerrainManager>().Informations.SaveEnabled = true;
+            new GameObject("Undo").AddComponent<UndoRedoProcessor>().transform.parent = Terrain.transform;
+            GameObject Holder = new GameObject("Kit");
+            Holder.transform.parent = Terrain.transform;
+            Kit = Holder.AddComponent<CKChunkProcessor>();
+            Kit.DataName = "Kit";
+            Kit.ChunkLayer = 256;
+            CKVoxelInformation Block = new CKVoxelInformation { Name = "Block" };
+            TempMesh Top = Block.TMesh[CKVoxelInformation.Top];
+            Top.Vertices.AddRange(new[] { new Vector3(0, 1, 0), new Vector3(0, 1, 1), new Vector3(1, 1, 1), new Vector3(1, 1, 0) });
+            Top.Uvs.AddRange(new[] { new Vector2(0, 0), new Vector2(0, 1), new Vector2(1, 1), new Vector2(1, 0) });
+            Top.Indices.AddRange(new[] { 0, 1, 2, 0, 2, 3 });
+            Kit.Voxels = new[] { new CKVoxelInformation { Name = "Empty" }, Block };
+            Kit.Textures = new[] { new TextureInformation() };
+        });
+        GameObject Editor = new GameObject("Editor");
+        Editor.SetActive(false);
+        ToolInterface Interface = Editor.AddComponent<ToolInterface>();
+        Editor.AddComponent<PlaceTool>();
+        Interface.Layer = 256;
+        Editor.SetActive(true);
+        Input.HostSetMousePosition(new Vector3(Screen.width / 2f, Screen.height / 2f, 0));
+        for (int i = 0; i < 3; i++)
+        {
+            Input.HostSetAxis("Mouse ScrollWheel", 1);
+            EngineHost.Step(1);
+        }
+        Assert.Equal(1, Interface.TypeId);
+        Assert.True(Interface.ChunkRef.IsValid());
+
+        RaycastHit Hit;
+        Assert.True(Aim(out Hit));
+        TerrainBlock Block = Manager.GetBlockFromWorldPosition(Hit.point);
+        VectorI3 Voxel = Block.GetVoxelFromWorldPosition(Interface.point, false);
+        CKDatas Datas = Block.Voxels.GetCustomData<CKDatas>(Kit.InternalDataName);
+        Assert.Equal(0, Datas.GetType(Voxel.x, Voxel.y, Voxel.z));
+
+        Press(KeyCode.Mouse0);
+        EngineHost.Step(1);
+        Assert.Equal(1, Datas.GetType(Voxel.x, Voxel.y, Voxel.z));
+        CKChunkScript Chunk = null;
+        for (int Frame = 0; Frame < 300 && Chunk == null; Frame++)
+        {
+            EngineHost.Step(1);
+            Chunk = UnityEngine.Object.FindObjectsOfType<CKChunkScript>().FirstOrDefault(C => C.CRenderer != null && C.CRenderer.enabled);
+        }
+        Assert.NotNull(Chunk);
+        // The top quad at the placed voxel, shifted by half a voxel.
+        Vector3 Corner = Interface.point - new Vector3(0.5f, 0.5f, 0.5f);
+        Assert.Contains(Chunk.GetMesh(false).vertices, V => Vector3.Distance(Chunk.transform.TransformPoint(V), Corner + Vector3.up) < 0.01f);
+
+        // As the editor's Save button.
+        TerrainBlockServer Saved = Manager.Server.Blocks.OfType<TerrainBlockServer>().First(B => B.Voxels == Block.Voxels);
+        string SavePath = Manager.Server.TerrainSave.GetPath(Saved);
+        File.Delete(SavePath);
+        Manager.Server.SaveAll();
+        for (int Frame = 0; Frame < 300 && !(File.Exists(SavePath) && !Manager.Server.IsSaving()); Frame++)
+            EngineHost.Step(1);
+        Assert.False(Block.Voxels.Dirty);
+
+        Press(KeyCode.B);
+        Assert.Equal(0, Datas.GetType(Voxel.x, Voxel.y, Voxel.z));
+        for (int Frame = 0; Frame < 300 && Chunk.CRenderer.enabled; Frame++)
+            EngineHost.Step(1);
+        Assert.False(Chunk.CRenderer.enabled);
+
+        Manager.Server.Information.LoadEnabled = true;
+        Assert.True(Manager.Server.TerrainSave.LoadTerrain(null, Saved, Block.Voxels));
+        Assert.Equal(1, Datas.GetType(Voxel.x, Voxel.y, Voxel.z));
+        File.Delete(SavePath);
     }
 
     public void Dispose()

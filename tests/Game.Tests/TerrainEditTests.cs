@@ -115,6 +115,8 @@ public class TerrainEditTests : IDisposable
         VectorI3 Voxel = Block.GetVoxelFromWorldPosition(Hit.point, false), Far = Voxel + new VectorI3(2, 0, 0);
         byte FarType = TypeAt(Block, Far);
         Assert.NotEqual(2, TypeAt(Block, Voxel));
+        // The cursor's terrain object follows the aim.
+        Assert.InRange(Vector3.Distance(Tool.CursorTObject.transform.position, Hit.point), 0f, 0.05f);
 
         Press(KeyCode.Mouse0);
         WaitFlush(Tool);
@@ -141,6 +143,7 @@ public class TerrainEditTests : IDisposable
         Assert.True(Aim(out Hit));
 
         Press(KeyCode.Alpha2);
+        Assert.InRange(Vector3.Distance(Tool.CursorObject.transform.position, Hit.point), 0f, 0.05f);
         Press(KeyCode.Mouse0);
         WaitFlush(Tool);
 

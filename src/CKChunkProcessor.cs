@@ -1131,6 +1131,8 @@ public class CKChunkProcessor : IBlockProcessor
         // Faces whose template mesh had no vertices were marked invalid at load and produce
         // nothing.
         if (!Side.Valid) return;
+        // The side's indices follow the vertices already emitted (the callers' counter also holds side ids).
+        CurrentIndice = Data.Vertices.Count;
         int Count = Side.Vertices.Count;
         float xOffset = 0, yOffset = 0, zOffset = 0;
 

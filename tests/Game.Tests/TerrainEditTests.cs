@@ -301,7 +301,10 @@ public class TerrainEditTests : IDisposable
         Assert.NotNull(Chunk);
         // The top quad at the placed voxel, shifted by half a voxel.
         Vector3 Corner = Interface.point - new Vector3(0.5f, 0.5f, 0.5f);
-        Assert.Contains(Chunk.GetMesh(false).vertices, V => Vector3.Distance(Chunk.transform.TransformPoint(V), Corner + Vector3.up) < 0.01f);
+        Mesh Piece = Chunk.GetMesh(false);
+        Assert.Contains(Piece.vertices, V => Vector3.Distance(Chunk.transform.TransformPoint(V), Corner + Vector3.up) < 0.01f);
+        Assert.Equal(6, Piece.GetIndices(0).Length);
+        Assert.All(Piece.GetIndices(0), i => Assert.InRange(i, 0, Piece.vertexCount - 1));
 
         // As the editor's Save button.
         TerrainBlockServer Saved = Manager.Server.Blocks.OfType<TerrainBlockServer>().First(B => B.Voxels == Block.Voxels);

@@ -213,6 +213,76 @@ public class TerrainEditTests : IDisposable
     }
 
     /// <summary>
+    /// A caller's tool for ToolProcessor: while the left button is held it follows the aim, and on
+    /// release it empties a box of voxels where the aim ends.
+    /// </summary>
+    class DigTool : ITerrainTool
+    {
+        public override bool OnModificationStart(ITerrainToolContainer Container)
+        {
+            return true;
+        }
+
+        public override bool OnModificationUpdate(ITerrainToolContainer Container)
+        {
+            return true;
+        }
+
+        public override bool OnModificationEnd(ITerrainToolContainer Container)
+        {
+            ToolProcessor.RaycastPoint Point = Container.Processor.CurrentPoint;
+            BoxOperator Box = new BoxOperator();
+            Box.InitPosition(Point.Block, Point.Block.GetVoxelFromWorldPosition(Point.Position, true));
+            Box.Init(0, 0f, VoxelModificationType.SET_TYPE_SET_VOLUME, false);
+            Box.SizeX = Box.SizeY = Box.SizeZ = 1;
+            TerrainManager.Instance.ModificationInterface.AddOperator(Box);
+            TerrainManager.Instance.ModificationInterface.Flush(ActionProcessor.Unity, TerrainThreads.INSTANT, TerrainThreads.ALL_THREADS, TerrainThreads.INSTANT);
+            return true;
+        }
+    }
+
+    /// <summary>
+    /// ToolProcessor selects its container on Ctrl+1 and runs the container's handed-in tool with
+    /// the raycast from the screen centre: releasing the button digs at the aim.
+    /// </summary>
+    [Fact]
+    public void ToolProcessorRunsAHandedInToolAtTheAim()
+    {
+        ToolProcessor Processor = null;
+        Load(Terrain =>
+        {
+            GameObject Holder = new GameObject("Tools");
+            Holder.transform.parent = Terrain.transform;
+            Processor = Holder.AddComponent<ToolProcessor>();
+            Processor.CenterRaycast = true;
+            ITerrainToolContainer Container = Holder.AddComponent<ITerrainToolContainer>();
+            DigTool Tool = Holder.AddComponent<DigTool>();
+            Tool.PressedMouse = 0;
+            Container.Tools = new ITerrainTool[] { Tool };
+            Processor.Containers = new[] { Container };
+        });
+        RaycastHit Hit;
+        Assert.True(Aim(out Hit));
+        float Before = Hit.point.y;
+
+        Input.HostSetKey(KeyCode.LeftControl, true);
+        Input.HostSetKey(KeyCode.Alpha1, true);
+        EngineHost.Step(1);
+        Assert.NotNull(Processor.CurrentContainer);
+        Input.HostSetKey(KeyCode.Mouse0, true);
+        EngineHost.Step(2);
+        Assert.NotNull(Processor.CurrentContainer.CurrentTool);
+        Assert.InRange(Vector3.Distance(Processor.StartPoint.Position, Hit.point), 0f, 0.05f);
+        Input.HostSetKey(KeyCode.Mouse0, false);
+        for (int Frame = 0; Frame < 300 && !(Aim(out Hit) && Hit.point.y < Before - 1f); Frame++)
+            EngineHost.Step(1);
+
+        Assert.Null(Processor.CurrentContainer.CurrentTool);
+        Assert.True(Aim(out Hit));
+        Assert.InRange(Hit.point.y, Before - 4f, Before - 1f);
+    }
+
+    /// <summary>
     /// A caller's kit tool: a click places a piece of the selected type at the voxel the editor
     /// targets.
     /// </summary>

@@ -60,14 +60,8 @@ public class UndoRedoProcessor : IBlockProcessor
         }
 
         Replaying = true;
-        try
-        {
-            Actions[CurrentId - 1].Undo();
-        }
-        finally
-        {
-            Replaying = false;
-        }
+        Actions[CurrentId - 1].Undo();
+        Replaying = false;
         CurrentId--;
     }
 
@@ -79,14 +73,8 @@ public class UndoRedoProcessor : IBlockProcessor
         }
 
         Replaying = true;
-        try
-        {
-            Actions[CurrentId].Redo();
-        }
-        finally
-        {
-            Replaying = false;
-        }
+        Actions[CurrentId].Redo();
+        Replaying = false;
         CurrentId++;
     }
 

@@ -220,12 +220,12 @@ namespace Brivenex.City.Construction {
 		public int GetKey (byte state) {
 			// The integer overload excludes the upper bound, so the key is never int.MaxValue.
 			int key = UnityEngine.Random.Range(int.MinValue, int.MaxValue);
-			bool found = false;
+			bool found = true;
 			
 			if(state == 0) {
 				while(found) {
 					found = false;
-					for(int i = RoadFrames.Count; i >= 0; i--) {
+					for(int i = RoadFrames.Count - 1; i >= 0; i--) {
 						if(RoadFrames[i].Key == key) {
 							found = true;
 							
@@ -238,7 +238,7 @@ namespace Brivenex.City.Construction {
 			} else if (state == 1) {
 				while(found) {
 					found = false;
-					for(int i = SidewalkFrames.Count; i >= 0; i--) {
+					for(int i = SidewalkFrames.Count - 1; i >= 0; i--) {
 						if(SidewalkFrames[i].Key == key) {
 							found = true;
 							
@@ -251,7 +251,7 @@ namespace Brivenex.City.Construction {
 			} else if (state == 2) {
 				while(found) {
 					found = false;
-					for(int i = ConstructionSiteData.Count; i >= 0; i--) {
+					for(int i = ConstructionSiteData.Count - 1; i >= 0; i--) {
 						if(ConstructionSiteData[i].Key == key) {
 							found = true;
 							
@@ -585,11 +585,12 @@ namespace Brivenex.City.Construction {
 		}
 		
 		public void CleanSidewalkFrames () {
-			Section[] frames = SidewalkFrames.ToArray();
-			bool found = false;
+			Section[] frames;
+			bool found = true;
 			
 			while(found) {
 				found = false;
+				frames = SidewalkFrames.ToArray();
 				
 				for(int i = 0; i < frames.Length; i++) {
 					Brivenex.City.Infrastructure.Sidewalk.Piece piece = Brivenex.City.Infrastructure.Sidewalk.Sidewalk.Instance.get_Piece(frames[i].SidewalkFrameData.SectionKey, frames[i].SidewalkFrameData.PieceKey);

@@ -283,7 +283,7 @@ namespace Brivenex
 				
 				if ( item != null )
 				{
-					// Data is refreshed before its ItemType is read. Only blocks are removed.
+					// Data is refreshed before its ItemType is read. Only items of the world (NATURE to TRAFFIC) are removed.
 					item.Data = item.GetData ();
 					
 					if ( item.Data.ItemType <= ItemType.TRAFFIC )

@@ -149,8 +149,8 @@ namespace Brivenex.Data
 
         public void Save()
         {
-            // The path is relative to the process working directory and uses backslash separators,
-            // for example <cwd>\<GameDataDirectory>\<ActiveDirectory>\GameData.xml.
+            // The path is relative to the process working directory,
+            // for example <cwd>/<GameDataDirectory>/<ActiveDirectory>/GameData.xml.
             Save(Directory.GetCurrentDirectory() + "/" + DataManager.GameDataDirectory + "/" + DataManager.ActiveDirectory + "/GameData.xml");
         }
 

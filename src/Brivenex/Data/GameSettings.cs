@@ -830,7 +830,7 @@ namespace Brivenex.Data
 
         public void Save()
         {
-            // The path is built from the process working directory with backslash separators.
+            // The path is built from the process working directory.
             Save(Directory.GetCurrentDirectory() + "/" + DataManager.GameDataDirectory + "/GameSettings.xml");
         }
 

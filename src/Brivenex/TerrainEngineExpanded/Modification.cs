@@ -642,8 +642,8 @@ namespace Brivenex.TerrainEngineExpanded
 			
                 if (item != null)
                 {
-                    // Data is refreshed before its type is read. Only entries of type ITEM are
-                    // removed.
+                    // Data is refreshed before its type is read. Only items of the world (NATURE
+                    // to TRAFFIC) are removed.
                     item.Data = item.GetData ();
 				
                     if (item.Data.ItemType <= ItemType.TRAFFIC)

@@ -132,7 +132,7 @@ namespace Brivenex.TerrainEngineExpanded
 
                 if (item != null)
                 {
-                    // Data is refreshed before its type is read. Only ITEM entries are removed.
+                    // Data is refreshed before its type is read. Only items of the world (NATURE to TRAFFIC) are removed.
                     item.Data = item.GetData ();
 
                     if (item.Data.ItemType <= ItemType.TRAFFIC)

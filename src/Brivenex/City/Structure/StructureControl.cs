@@ -585,8 +585,8 @@ namespace Brivenex.City.Structure
 			
 			if(RevenueCollected)
 			{
-				// The latch only re-arms late in the day, e.g. at 23.4. The next day's collection
-				// at 0.2 is then allowed again.
+				// The latch only re-arms in the day's last hour (23). The next day's collection
+				// at hour 0 is then allowed again.
 				if(CityControl.Instance.WeatherSystem.HourCounter >= 23)
 				{
 					RevenueCollected = false;

@@ -232,7 +232,8 @@ namespace Brivenex.City.Infrastructure.Road
 				}
 			}
 
-			// Respawning happens only when there is no frame, the style changed, or it is forced.
+			// Respawning happens only when there is no frame or no body yet (a new frame whose style
+			// equals the default FrameStyle), the style changed, or it is forced.
 			if (Frame == null || Frame.Body == null || FrameStyle != frameStyle || force)
 			{
 				FrameStyle = frameStyle;

@@ -231,7 +231,8 @@ namespace Brivenex.City.Infrastructure.Sidewalk
 
 
 
-            // Respawns only when the frame is missing, the style changed or the caller forces it,
+            // Respawns only when the frame or its body is missing (a new frame whose style equals the
+            // default FrameStyle has no body yet), the style changed or the caller forces it,
             // so repeated neighbour checks do not rebuild an unchanged frame.
             if (Frame == null || Frame.Body == null || FrameStyle != newStyleID || force)
             {

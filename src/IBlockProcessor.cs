@@ -112,7 +112,6 @@ public abstract class IBlockProcessor : MonoBehaviour
         // Created with a capacity of 10. SetObject uses it without a null check, so this must run
         // before SetObject.
         this.TerrainObjects = new FList<TerrainObject>(10);
-        this.InternalName = this.name;
     }
 
     public virtual void OnInitSeed(Int32 Seed)

@@ -308,7 +308,7 @@ public abstract class TerrainManager : MonoBehaviour
 			case TerrainManager.LoadingStates.INITIALIZING:
                 {
                     this.Informations.Init();
-                    (this.Palette ?? this.CreatePalette()).Init();
+                    this.Palette.Init();
 
                     // An interface assigned in the inspector is kept. Otherwise one is taken from
                     // this GameObject or added to it.

@@ -31,6 +31,8 @@ public class GrassProcessor : IViewableProcessor
 
     public string NormalPropertyName = "_BumpMap";
     public FilterMode Filter = FilterMode.Trilinear;
+    [System.NonSerialized]
+    public List<TerrainChunkRef> ModifiedChunks = new List<TerrainChunkRef>();
     private PoolInfoRef GrassPool;
 
     public GrassInfo GetInfo(string Name)

@@ -7,8 +7,8 @@ using UnityEngine;
 /// Base of the processors that mesh small things per chunk (grass, details). Twice a second it
 /// finds, for each LOD, the chunks within DrawChunkCount of the tracked objects: chunks entering
 /// are meshed on a worker (GenerateMesh), the results applied on the Unity thread (ApplyMesh),
-/// chunks leaving are hidden (DesactiveChunk). Edited chunks (Chunks, AddToFlush) are meshed
-/// again when a voxel flush is done. Resolution groups chunks by 1, 2 or 4 per axis.
+/// chunks leaving are hidden (DesactiveChunk). Edited chunks (Chunks, GrassProcessor.ModifiedChunks,
+/// AddToFlush) are meshed again when a voxel flush is done. Resolution groups chunks by 1, 2 or 4 per axis.
 /// </summary>
 public abstract class IViewableProcessor : IBlockProcessor
 {
@@ -43,11 +43,6 @@ public abstract class IViewableProcessor : IBlockProcessor
     public ViewableResolutions Resolution = ViewableResolutions.SIZE_1;
     public float UpdateInterval = 0.5f;
     public List<TerrainChunkRef> Chunks = new List<TerrainChunkRef>();
-
-    public List<TerrainChunkRef> ModifiedChunks
-    {
-        get { return Chunks; }
-    }
 
     private Dictionary<int, IMeshData> MeshDatas = new Dictionary<int, IMeshData>();
     private int NextMeshId = 1;
@@ -198,9 +193,14 @@ public abstract class IViewableProcessor : IBlockProcessor
         {
             ToDo = new List<KeyValuePair<TerrainChunkRef, int>>(Flushes);
             Flushes.Clear();
+            GrassProcessor Grass = this as GrassProcessor;
+            if (Grass != null)
+                Chunks.AddRange(Grass.ModifiedChunks);
             foreach (TerrainChunkRef Ref in Chunks)
                 ToDo.Add(new KeyValuePair<TerrainChunkRef, int>(Ref, 0));
             Chunks.Clear();
+            if (Grass != null)
+                Grass.ModifiedChunks.Clear();
         }
         if (Shown != null)
             foreach (KeyValuePair<TerrainChunkRef, int> P in ToDo)

@@ -167,6 +167,7 @@ public class UnityTerrainDetailsConverter : DetailProcessor
             // units, and multiplying by TerrainResolution gives samples. For example, voxel 100 at
             // Scale 0.5 and resolution 0.5 gives sample 25.
             rx = (OffsetX + x +Block.WorldX-PositionOffset.x ) * TerrainManager.Instance.Informations.Scale * TerrainResolution;
+            TypeIndex = (OffsetX + x) * Block.HeightMap.Size + OffsetZ;
 
             for (z = 0; z < size; z++,TypeIndex++)
             {
@@ -178,8 +179,8 @@ public class UnityTerrainDetailsConverter : DetailProcessor
                 }
 
                  // TypeIndex advances in the z loop header even on continue, so it stays equal to
-                 // x * size + z.
-                 y = (int)Block.HeightMap.GetLocalHeight(OffsetX + x, OffsetZ + z);
+                 // (OffsetX + x) * block size + OffsetZ + z, the column's index in the block's height map.
+                 y = (int)Block.HeightMap.GetHeight(TypeIndex);
                 // Columns at height 0 or below, or at or above the block top, get no detail.
                 if (y <= 0 || y >= Block.VoxelsPerAxis)
                     continue;

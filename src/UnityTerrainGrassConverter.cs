@@ -169,6 +169,7 @@ public class UnityTerrainGrassConverter : GrassProcessor
         for (x = 0; x < size; x++)
         {
             rx = (OffsetX + x + Block.WorldX - PositionOffset.x) * TerrainResolution;
+            TypeIndex = (OffsetX + x) * Block.HeightMap.Size + OffsetZ;
             for (z = 0; z < size; z++, TypeIndex++)
             {
                 rz = (OffsetZ + z + Block.WorldZ - PositionOffset.z) * TerrainResolution;
@@ -178,9 +179,9 @@ public class UnityTerrainGrassConverter : GrassProcessor
                     continue;
                 }
 
-                // TypeIndex advances in the z loop header even on continue, so it stays equal to x
-                // * size + z.
-                y = (int)Block.HeightMap.GetLocalHeight(OffsetX + x, OffsetZ + z);
+                // TypeIndex advances in the z loop header even on continue, so it stays equal to
+                // (OffsetX + x) * block size + OffsetZ + z, the column's index in the block's height map.
+                y = (int)Block.HeightMap.GetHeight(TypeIndex);
                 if (y <= 0 || y >= Block.VoxelsPerAxis)
                     continue;
 

@@ -489,6 +489,14 @@ namespace TerrainEngine
                 return Heights[x * Size + z];
             }
 
+            /// <summary>
+            /// Local height of the column at index x*Size + z.
+            /// </summary>
+            public float GetHeight(int index)
+            {
+                return Heights[index] - WorldY;
+            }
+
             public float GetLocalHeight(int x, int z)
             {
                 return Heights[x * Size + z] - WorldY;

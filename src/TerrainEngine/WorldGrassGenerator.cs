@@ -145,14 +145,15 @@ namespace TerrainEngine
             int index = 0;
             GrassInfo info;
             float slope = 0;
-            // index advances with zz as the inner loop, so it follows the x-major order of the
-            // height map.
+            // index starts each row at the column (xx, ChunkWorldZ) and advances with zz as the
+            // inner loop, so it follows the x-major order of the block's height map.
             for (int xx = ChunkWorldX; xx < ChunkWorldX+ VoxelPerChunk; xx++)
             {
+                index = xx * Block.HeightMap.Size + ChunkWorldZ;
                 for (int zz = ChunkWorldZ; zz < ChunkWorldZ + VoxelPerChunk; zz++, index++)
                 {
                     // Local ground
-                    var GroundLocal = (int)Block.HeightMap.GetLocalHeight(xx, zz);
+                    var GroundLocal = (int)Block.HeightMap.GetHeight(index);
 
                     // Heights of 0 or less, or of VoxelsPerAxis or more, lie outside the block
                     // vertically and get no grass.

@@ -40,6 +40,9 @@ namespace TerrainEngine
             this.WorldZ = Position.z * VoxelsPerAxis;
             this.IsUsedByServer = true;
             this.IsUsedByClient = false;
+            // A worker still flushing when the block was closed may have written chunks into it
+            // after Clear; a block starts from its height map alone, so they are dropped here.
+            CloseChunks();
             if (VoxelsPool.Index == 0)
                 VoxelsPool = PoolManager.Pool.GetPool(GetType().Name + "Chunks");
         }
@@ -412,12 +415,7 @@ namespace TerrainEngine
         public override void Clear()
         {
             base.Clear();
-            for (int i = 0; i < Chunks.Count; i++)
-            {
-                if (Chunks.entries[i].value != null)
-                    Chunks.entries[i].value.Close();
-            }
-            Chunks.Clear();
+            CloseChunks();
             for (int i = 0; i < Customs.Count; i++)
             {
                 if (Customs.array[i] != null)
@@ -427,6 +425,19 @@ namespace TerrainEngine
             HeightMap = null;
             BlockId = 0;
             IsUsedByClient = false;
+        }
+
+        private void CloseChunks()
+        {
+            lock (Chunks)
+            {
+                for (int i = 0; i < Chunks.Count; i++)
+                {
+                    if (Chunks.entries[i].value != null)
+                        Chunks.entries[i].value.Close();
+                }
+                Chunks.Clear();
+            }
         }
 
         /// <summary>

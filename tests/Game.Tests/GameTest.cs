@@ -37,11 +37,14 @@ public abstract class GameTest : IDisposable
     }
 
     /// <summary>
-    /// A new game from the main menu until the player stands on the terrain in the Equipment state.
+    /// A new game from the main menu until the player stands on the terrain in the Equipment state;
+    /// Loading runs while the loading screen shows.
     /// </summary>
-    protected static Player NewGame()
+    protected static Player NewGame(Action Loading = null)
     {
         Run("wait 2", "click NewGame", "wait 40", "click Confirm", "wait 2", "click Generate", "wait 1");
+        Assert.Equal(InterfaceState.LOADING_SCREEN, UserInterface.Instance.InterfaceState);
+        Loading?.Invoke();
         StepUntil(() => UserInterface.Instance.InterfaceState == InterfaceState.EQUIPMENT, 900, "player spawned");
         StepUntil(() => Player.Instance.AllowControl && Player.Instance.Grounded, 400, "player grounded");
         return Player.Instance;
@@ -50,8 +53,6 @@ public abstract class GameTest : IDisposable
     public virtual void Dispose()
     {
         EngineHost.Reset();
-        // Pooled terrain data of a finished game may still hold its edits (open point).
-        TerrainEngine.PoolManager.Reset();
         Directory.SetCurrentDirectory(Home);
         try
         {

@@ -1,21 +1,13 @@
 using System;
-using System.IO;
 using System.Linq;
 using TerrainEngine;
 using UnityEngine;
 using Xunit;
 
-[Collection("Engine")]
-public class TerrainTests : IDisposable
+public class TerrainTests : GameTest
 {
     // Columns around the viewer (32, 50, 32), inside block (0,0,0), whose chunks get colliders.
     static readonly Vector2[] Points = { new Vector2(20, 24), new Vector2(27, 41), new Vector2(32, 32), new Vector2(38, 22), new Vector2(44, 40), new Vector2(25, 33) };
-
-    static TerrainTests()
-    {
-        // The new game's profile and saves go under a temporary working folder.
-        Directory.SetCurrentDirectory(Directory.CreateTempSubdirectory("game-tests-").FullName);
-    }
 
     static bool Down(float x, float z, out RaycastHit Hit)
     {
@@ -29,7 +21,6 @@ public class TerrainTests : IDisposable
     static TerrainManager Load(int Seed)
     {
         EngineHost.Reset();
-        PoolManager.Reset();
         TerrainManager Manager = Scenes.BuildTerrain(Seed);
         RaycastHit Hit;
         for (int Frame = 0; Frame < 3000; Frame++)
@@ -140,10 +131,5 @@ public class TerrainTests : IDisposable
                     Assert.InRange(A.y, Math.Min(Hit.point.y, Other.point.y) - 0.5f, Math.Min(Hit.point.y, Other.point.y) + 0.5f);
             }
         }
-    }
-
-    public void Dispose()
-    {
-        EngineHost.Reset();
     }
 }

@@ -224,6 +224,11 @@ namespace TerrainEngine
             }
         }
 
+        /// <summary>
+        /// The worker pass has nothing to do: the spawns are chosen by their distance to the viewers
+        /// and instantiated together on the Unity pass (UpdateUnity), which also runs when no
+        /// camera carries a TerrainObject, when GameObjectProcessor skips this pass.
+        /// </summary>
         public void UpdateThread(ActionThread Thread)
         {
         }

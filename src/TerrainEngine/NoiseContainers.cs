@@ -301,8 +301,9 @@ namespace TerrainEngine
         public bool CheckSlope;
 
         /// <summary>
-        /// Side is the ground's face (TOP: ground, BOTTOM: ceiling, fluid when VType is FLUID);
-        /// an object grows there with its other side touching it.
+        /// Side is the face (TOP: top of the ground, or of a fluid when VType is FLUID; BOTTOM:
+        /// ceiling); an object grows there with its other side touching it. Whether a fluid top
+        /// gets objects at all is its container's choice (NoiseObjectsContainer.ValidSides[2]).
         /// </summary>
         public bool IsValidBiome(BiomeData Data, HeightSides Side, VoxelTypes VType)
         {

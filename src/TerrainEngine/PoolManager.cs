@@ -52,11 +52,12 @@ namespace TerrainEngine
         }
 
         /// <summary>
-        /// Shared is accepted for the callers' sake: every pool is locked, so it changes nothing.
+        /// With Shared the object comes from the shared manager's pool of that name (Pool), else
+        /// from this manager's own.
         /// </summary>
         public T GetData<T>(string Name, bool Shared) where T : IPoolable, new()
         {
-            return GetPool(Name).GetData<T>();
+            return (Shared ? PoolManager.Pool : this).GetPool(Name).GetData<T>();
         }
 
         /// <summary>

@@ -82,7 +82,8 @@ namespace TerrainEngine
         }
 
         /// <summary>
-        /// Stores generated objects (ids already + 1, block coordinates).
+        /// Stores generated objects (ids already + 1) of chunk (ChunkX, ChunkZ); their positions are
+        /// already block coordinates, so the chunk is not needed to place them.
         /// </summary>
         public void SetObjects(FList<BiomeData.SimpleTempObject> Objects, int ChunkX, int ChunkZ)
         {

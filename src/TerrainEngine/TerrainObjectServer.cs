@@ -134,8 +134,8 @@ namespace TerrainEngine
     }
 
     /// <summary>
-    /// Handlers of an object on a remote TCP client (no network in this build: messages are
-    /// dropped).
+    /// Handlers of an object on a remote TCP client: the world server passes the edits of other
+    /// objects on to it (TerrainWorldServer.OnModifyVoxel); its messages keep the base's.
     /// </summary>
     public class TCPTerrainClientHandler : ITerrainObjectHandlers
     {

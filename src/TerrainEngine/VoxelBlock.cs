@@ -75,9 +75,10 @@ namespace TerrainEngine
         }
 
         /// <summary>
-        /// Meshes the Size cube of Temp (its voxel (0,0,0) at block voxel (wx,wy,wz) minus the
-        /// block's origin) into Data. With NoBorders, faces toward samples outside the cube are
-        /// left out.
+        /// Meshes the Size cube of Temp into Data, vertices relative to the cube's first voxel (the
+        /// mesh is placed there); (wx,wy,wz) is that voxel and Border the border Temp was sampled
+        /// with, both already held by Temp. With NoBorders, faces toward samples outside the cube
+        /// are left out.
         /// </summary>
         public static void Generate(VoxelBlock Block, TempMeshData Info, IMeshData Data, VoxelTempData Temp, int wx, int wy, int wz, int sx, int sy, int sz, int Border, bool NoBorders)
         {

@@ -20,29 +20,6 @@ using SidewalkPiece = Brivenex.City.Infrastructure.Sidewalk.Piece;
 public class ConstructionTests : GameTest
 {
     /// <summary>
-    /// A design opened on a plot beside the player as the scanner's confirm opens it, one block
-    /// walled as the reticle's drag walls it.
-    /// </summary>
-    static Design OpenDesign(out Vector3 At)
-    {
-        At = Player.Instance.transform.position + new Vector3(8, 0, 0);
-        Vector3[,] Grid = new Vector3[9, 9];
-        for (int X = 0; X < 9; X++)
-            for (int Z = 0; Z < 9; Z++)
-                Grid[X, Z] = new Vector3(X - 4, 0, Z - 4);
-        GameObject Go = new GameObject("Design");
-        Go.transform.position = At + Vector3.up * 0.5f;
-        Design Design = Go.AddComponent<Design>();
-        Design.Initialize(0, Grid);
-        EngineHost.Step(1);
-        Design.GetLevel().ModifyVertices_Straight(-0.5f, 0.5f, -0.5f, 0.5f, false);
-        Design.UpdateRequired = true;
-        EngineHost.Step(1);
-        Assert.Equal(2.25f, Design.GetLevel().GetArea());
-        return Design;
-    }
-
-    /// <summary>
     /// Sidewalk placed as the scanner's confirm places it: each piece queues a frame, the crew
     /// (sidewalk, infrastructure, buildanaut builders) spawns, flies to the frames, works them in
     /// timed steps, the pieces are built and paid, and the builders leave when nothing is left.
@@ -76,22 +53,19 @@ public class ConstructionTests : GameTest
     }
 
     /// <summary>
-    /// A one-block design opened on a plot as the scanner's confirm opens it, walled as the
-    /// reticle's drag walls it, and completed as the design screen completes it: the cost is
-    /// charged, a site is queued with its plan, the structure crew builds every section in timed
-    /// steps, the finished building is registered and drawn, and the site and crew are gone.
+    /// A house designed with the laser and the design screen (ScannerTests.DesignAHouse), completed
+    /// with the screen's Complete: the cost is charged, a site is queued with its plan, the
+    /// structure crew builds every section in timed steps, the finished building is registered and
+    /// drawn, and the site and crew are gone.
     /// </summary>
     [Fact]
     public void DesignedStructureIsBuiltByTheCrew()
     {
-        NewGame();
-        Vector3 At;
-        Design Design = OpenDesign(out At);
+        Design Design = ScannerTests.DesignAHouse();
         int Funds = CityControl.Instance.Wallet.Funds;
         int Cost = Design.UpdateDesignCost();
         Assert.True(Cost > 0);
-        Design.EntrySelection();
-        Design.Complete(new[] { At + new Vector3(0, 0, -3), At + new Vector3(0, 0, -1) });
+        Run("click Complete", "wait 2");
         Assert.Equal(Funds - Cost, CityControl.Instance.Wallet.Funds);
         Assert.Equal(InterfaceState.EQUIPMENT, UserInterface.Instance.InterfaceState);
 
@@ -113,7 +87,7 @@ public class ConstructionTests : GameTest
         Time.timeScale = 4;
         StepUntil(() => Site.SectionsCompleted > 0, 300, "first timed step done");
         Assert.Equal(1, Construction.ConstructionSiteContainer.childCount);
-        StepUntil(() => Construction.ConstructionSiteData.Count == 0, 1200, "every section built");
+        StepUntil(() => Construction.ConstructionSiteData.Count == 0, 6000, "every section built " + Site.SectionsCompleted + "/" + Site.SectionCount);
         Time.timeScale = 1;
         Assert.Equal(Site.SectionCount, Site.SectionsCompleted);
         Brivenex.City.Structure.Data House = Assert.Single(Structures.List_HOUSE);

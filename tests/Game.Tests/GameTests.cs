@@ -11,7 +11,8 @@ public class GameTests : GameTest
     /// Start, main menu, new game, the town named on the keyboard, terrain settings, loading,
     /// until the player stands on the terrain in the Equipment state.
     /// </summary>
-    static void NewGame()
+    [Fact]
+    public void NewGameStandsThePlayerOnTheTerrain()
     {
         Run("wait 2");
         Assert.Equal(GameScene.Menu, UnityEngine.SceneManagement.SceneManager.GetActiveScene().name);
@@ -27,12 +28,6 @@ public class GameTests : GameTest
         Assert.Equal(InterfaceState.LOADING_SCREEN, UserInterface.Instance.InterfaceState);
         Assert.Equal("1", Brivenex.Data.DataManager.GameData.Seed);
         StepUntil(() => UserInterface.Instance.InterfaceState == InterfaceState.EQUIPMENT, 900, "player spawned");
-    }
-
-    [Fact]
-    public void NewGameStandsThePlayerOnTheTerrain()
-    {
-        NewGame();
         Player Player = Player.Instance;
         Assert.NotNull(Player.Body);
         StepUntil(() => Player.AllowControl && Player.Grounded, 400, "player grounded after the teleport");

@@ -1,5 +1,6 @@
 using System;
 using System.IO;
+using System.Linq;
 using Brivenex.Equipment;
 using Brivenex.UserInterface;
 using UnityEngine;
@@ -40,18 +41,21 @@ public class ItemsTests : GameTest
     }
 
     [Fact]
-    public void AxeFellsTheTreeInFront()
+    public void AxeFellsATreeTheTerrainSpawned()
     {
         Player Player = NewGame();
         Equip(Player, "ActionPrevious", EquipmentType.AXE);
-        GameObject Tree = new GameObject("Tree");
-        Tree.layer = 13;
-        Tree.AddComponent<BoxCollider>();
-        Tree.AddComponent<Brivenex.Items.City>().Key = 100000;
-        Tree.transform.position = Player.transform.position + Vector3.up + Brivenex.Camera.GameCamera.Instance.transform.forward * 1.5f;
+        // The spawned tree nearest the player; the player steps to stand 1.5 before it, as seen
+        // along the camera.
+        GameObject Tree = UnityEngine.Object.FindObjectsOfType<Brivenex.Items.City>().Where(C => C.Key == 100000).Select(C => C.gameObject)
+            .OrderBy(G => Vector3.Distance(G.transform.position, Player.transform.position)).First();
+        Vector3 Forward = Brivenex.Camera.GameCamera.Instance.transform.forward;
+        Forward = new Vector3(Forward.x, 0, Forward.z).normalized;
+        Player.transform.position = Tree.transform.position - Forward * 1.5f + Vector3.up * 0.5f;
+        StepUntil(() => Player.Grounded, 200, "player grounded before the tree");
         Brivenex.Items.ItemControl Control = Brivenex.City.CityControl.Instance.ItemControl;
         StepUntil(() => Control.Target == Tree.GetComponent<Brivenex.Items.City>(), 30, "the aimed tree is selected");
-        Assert.NotNull(GameObject.Find("Duplicate_Tree"));
+        Assert.NotNull(GameObject.Find("Duplicate_" + Tree.name));
         Run("ActionMain");
         Assert.False(Player.AllowControl);
         Run("wait 24");

@@ -8,17 +8,6 @@ using Player = Brivenex.Player.Player;
 
 public class PlayerTests : GameTest
 {
-    static Player NewGame(Action Loading = null)
-    {
-        Run("wait 2", "click NewGame", "wait 40", "click Confirm", "wait 2", "click Generate", "wait 1");
-        Assert.Equal(InterfaceState.LOADING_SCREEN, UserInterface.Instance.InterfaceState);
-        Loading?.Invoke();
-        StepUntil(() => UserInterface.Instance.InterfaceState == InterfaceState.EQUIPMENT, 900, "player spawned");
-        Player Player = Player.Instance;
-        StepUntil(() => Player.AllowControl && Player.Grounded, 400, "player grounded after the teleport");
-        return Player;
-    }
-
     [Fact]
     public void MotionAxesWalkThePlayerOverTheTerrain()
     {

@@ -20,14 +20,13 @@ public class RoadTests : GameTest
         return Centers;
     }
 
-    // The jackhammer's animation clip events, which the host plays in place of the animator,
-    // with the player standing on the point.
+    // The jackhammer (ActionLeft) with the player standing on the point, until its clip is over.
     static void Jackhammer(Vector3 Point)
     {
         Player.Instance.transform.position = Point + Vector3.up * 0.5f;
-        foreach (var Event in new[] { AnimatorBehaviour.EquipJackhammer, AnimatorBehaviour.JackhammerEffect, AnimatorBehaviour.JackhammerDestroy, AnimatorBehaviour.HideJackhammer })
-            Player.Instance.Animator.AnimationEvent(Event);
-        Run("wait 3");
+        Run("ActionLeft");
+        Assert.False(Player.Instance.AllowControl);
+        StepUntil(() => Player.Instance.AllowControl, 300, "jackhammer clip over");
     }
 
     static int Funds => Brivenex.City.CityControl.Instance.Wallet.Funds;
@@ -206,32 +205,5 @@ public class RoadTests : GameTest
         Assert.Same(Section.Section.transform, Road.Instance.Container.GetChild(0));
         Assert.True(Sidewalk.Instance.get_Piece(Tiles[0]).Constructed);
         Assert.Equal(3, Sidewalk.Instance.SectionData[0].Pieces.Count);
-    }
-
-    [Fact]
-    public void LaserScanConfirmPlacesTheRoadOnItsSections()
-    {
-        NewGame();
-        // The road scanner the laser switches on (its Confirm item calls Confirm()).
-        GameObject Go = new GameObject("Road");
-        Go.SetActive(false);
-        var Listener = Go.AddComponent<Brivenex.UserInterface.Item.Listener.ScannerInputListener>();
-        var Scanner = Go.AddComponent<Brivenex.Equipment.Scanner.Scanner>();
-        Scanner.InputListener = Listener;
-        Scanner.Constraints = new Brivenex.Equipment.Scanner.Constraints { ScanType = Brivenex.Equipment.Scanner.ScanType.ROAD, StepSize = 2, SectionLimit = 12, Length = 2, LengthMinimum = 2, LengthMaximum = 2, Width = 10, WidthMinimum = 10, WidthMaximum = 10 };
-        Go.SetActive(true);
-        Run("wait 2");
-        Scanner.StepForward(true);
-        Run("wait 2");
-        Scanner.StepForward(true);
-        Run("wait 30");
-        Scanner.Confirm();
-        Run("wait 3");
-        Go.SetActive(false);
-        var Section = Assert.Single(Road.Instance.SectionData);
-        Assert.Equal(3, Section.Pieces.Count);
-        Vector3 Feet = Player.Instance.transform.position;
-        Assert.All(Section.Pieces, P => Assert.InRange(P.Center.z - Feet.z, 1f, 7f));
-        Assert.All(Section.Pieces, P => Assert.InRange(P.Center.x - Feet.x, -1f, 1f));
     }
 }

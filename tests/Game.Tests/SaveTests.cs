@@ -122,25 +122,32 @@ public class SaveTests : GameTest
     [Fact]
     public void VideoOptionsShowTheSettingsAndStepTheQualityPreset()
     {
-        Run("wait 2");
-        UserInterface.Instance.SetState(InterfaceState.OPTIONS, true);
-        Run("wait 1");
-        Brivenex.UserInterface.Options.Video.Video Video = GameObject.Find("Video").GetComponent<Brivenex.UserInterface.Options.Video.Video>();
-        GameSettings Settings = DataManager.GameSettings;
-        Assert.Equal("" + Settings.quality_Quality, Video.selection_Quality.text_Details.Text);
-        Assert.Equal("" + Settings.quality_TextureQuality, Video.selection_TextureQuality.text_Details.Text);
-        Assert.Same(Video.selection_Quality, Video.Target);
-        Settings.quality_TextureQuality = Quality_TextureQuality.FULL_RESOLUTION;
-        Rewired.ReInput.HostPress(BrivenexActions.NavigateVertical, -1f);
-        Run("wait 1");
-        Assert.Same(Video.selection_TextureQuality, Video.Target);
-        Rewired.ReInput.HostPress(BrivenexActions.NavigateHorizontal, -1f);
-        Run("wait 1");
-        Assert.Equal(Quality_TextureQuality.HALF_RESOLUTION, Settings.quality_TextureQuality);
-        Assert.Equal("HALF_RESOLUTION", Video.selection_TextureQuality.text_Details.Text);
-        Assert.Equal(Quality.CUSTOM, Settings.quality_Quality);
-        // The settings outlive the test (DataManager keeps them for the process): back to the start values.
-        DataManager.GameSettings = new GameSettings();
-        DataManager.GameSettings.Initialize();
+        // The settings outlive the test (DataManager keeps them for the process): back to the
+        // start values however the test ends.
+        try
+        {
+            Run("wait 2");
+            UserInterface.Instance.SetState(InterfaceState.OPTIONS, true);
+            Run("wait 1");
+            Brivenex.UserInterface.Options.Video.Video Video = GameObject.Find("Video").GetComponent<Brivenex.UserInterface.Options.Video.Video>();
+            GameSettings Settings = DataManager.GameSettings;
+            Assert.Equal("" + Settings.quality_Quality, Video.selection_Quality.text_Details.Text);
+            Assert.Equal("" + Settings.quality_TextureQuality, Video.selection_TextureQuality.text_Details.Text);
+            Assert.Same(Video.selection_Quality, Video.Target);
+            Settings.quality_TextureQuality = Quality_TextureQuality.FULL_RESOLUTION;
+            Rewired.ReInput.HostPress(BrivenexActions.NavigateVertical, -1f);
+            Run("wait 1");
+            Assert.Same(Video.selection_TextureQuality, Video.Target);
+            Rewired.ReInput.HostPress(BrivenexActions.NavigateHorizontal, -1f);
+            Run("wait 1");
+            Assert.Equal(Quality_TextureQuality.HALF_RESOLUTION, Settings.quality_TextureQuality);
+            Assert.Equal("HALF_RESOLUTION", Video.selection_TextureQuality.text_Details.Text);
+            Assert.Equal(Quality.CUSTOM, Settings.quality_Quality);
+        }
+        finally
+        {
+            DataManager.GameSettings = new GameSettings();
+            DataManager.GameSettings.Initialize();
+        }
     }
 }

@@ -9,14 +9,6 @@ using Scanner = Brivenex.Equipment.Scanner.Scanner;
 
 public class ScannerTests : GameTest
 {
-    // The animation clips' events, which the host plays in place of the animator.
-    static void Clip(params AnimatorBehaviour[] Events)
-    {
-        foreach (AnimatorBehaviour Event in Events)
-            Player.Instance.Animator.AnimationEvent(Event);
-        Run("wait 2");
-    }
-
     // Presses the mouse button at one screen point, drags to another and lets go.
     static void Drag(Vector3 From, Vector3 To)
     {
@@ -31,18 +23,23 @@ public class ScannerTests : GameTest
     }
 
     // Equips the laser (ActionNext), picks the scan and sets the laser up.
-    static Scanner StartScan(Substate Scan = Substate.TOOL_LASER_DESIGN)
+    internal static Scanner StartScan(Substate Scan = Substate.TOOL_LASER_DESIGN)
     {
         NewGame();
-        Run("ActionNext", "wait 1");
-        Clip(AnimatorBehaviour.EquipTool, AnimatorBehaviour.CompleteEquip);
+        Run("ActionNext");
+        StepUntil(() => !Player.Instance.Equipment.Animating, 300, "equip animation completes");
         Assert.Equal(Brivenex.Equipment.EquipmentType.LASER, Player.Instance.Equipment.EquipmentType);
         UserInterface.Instance.SetMenuSubstate(Scan);
         UnityEngine.Object.FindObjectOfType<Brivenex.UserInterface.Equipment>().UseLaser(true);
-        Clip(AnimatorBehaviour.SetUpLaser);
-        Scanner Scanner = UnityEngine.Object.FindObjectOfType<Scanner>();
-        Assert.NotNull(Scanner);
-        return Scanner;
+        return SetUp();
+    }
+
+    // The laser level clip sets the laser up, which switches its scanner on.
+    static Scanner SetUp()
+    {
+        StepUntil(() => UnityEngine.Object.FindObjectOfType<Scanner>() != null, 120, "the laser is set up");
+        Run("wait 2");
+        return UnityEngine.Object.FindObjectOfType<Scanner>();
     }
 
     [Fact]
@@ -66,8 +63,7 @@ public class ScannerTests : GameTest
         // Cancel ends the scan; taking the laser down switches the scanner off.
         Run("ScanCancel", "wait 2");
         Assert.Equal(Substate.TOOL_LASER, UnityEngine.Object.FindObjectOfType<Brivenex.UserInterface.Equipment>().Substate);
-        Clip(AnimatorBehaviour.TakeDownLaser);
-        Assert.Null(UnityEngine.Object.FindObjectOfType<Scanner>());
+        StepUntil(() => UnityEngine.Object.FindObjectOfType<Scanner>() == null, 120, "the laser is taken down");
         Assert.Null(GameObject.Find("Scanner"));
     }
 
@@ -78,14 +74,27 @@ public class ScannerTests : GameTest
         Assert.Equal(Brivenex.Equipment.Scanner.ScanType.ROAD, Scanner.Constraints.ScanType);
         Run("StepVertical", "wait 2", "StepVertical", "wait 2");
         Assert.Equal(3, Scanner.Container.GetComponentsInChildren<Brivenex.Equipment.Scanner.Section>().Length);
-        Run("wait 5", "ScanConfirm", "wait 5");
-        Assert.NotEmpty(Brivenex.City.Infrastructure.Road.Road.Instance.SectionData);
+        Run("wait 30", "ScanConfirm", "wait 5");
+        // The confirmed scan lays one strip of three pieces, 2 apart, ahead of the player, each
+        // queued as a frame for the crew.
+        var Section = Assert.Single(Brivenex.City.Infrastructure.Road.Road.Instance.SectionData);
+        Assert.Equal(3, Section.Pieces.Count);
+        Assert.True(Section.Section.GetComponent<MeshFilter>().sharedMesh.vertexCount > 0);
+        Vector3 Feet = Player.Instance.transform.position;
+        Assert.All(Section.Pieces, P => Assert.InRange(P.Center.z - Feet.z, 1f, 7f));
+        Assert.All(Section.Pieces, P => Assert.InRange(P.Center.x - Feet.x, -1f, 1f));
+        Assert.Equal(2f, Vector3.Distance(Section.Pieces[0].Center, Section.Pieces[1].Center), 2);
+        Assert.Equal(3, UnityEngine.Object.FindObjectsOfType<Brivenex.City.Infrastructure.Road.Frame>().Length);
     }
 
-    [Fact]
-    public void ConfirmingTheScanOpensTheDesign()
+    /// <summary>
+    /// As a player designs a house: the laser's design scan confirmed, the foundation dragged
+    /// across the plot, a walled storey on it with a door from the item menu, and the door picked
+    /// as the entrance after the entrance scan.
+    /// </summary>
+    internal static Brivenex.City.Design.Design DesignAHouse()
     {
-        Scanner Scanner = StartScan();
+        StartScan();
         Run("wait 30", "ScanConfirm", "wait 5");
         Brivenex.City.Design.Design Design = Brivenex.City.Design.Design.Instance;
         Assert.NotNull(Design);
@@ -107,7 +116,7 @@ public class ScannerTests : GameTest
         Assert.NotNull(Design.GetComponentInChildren<Brivenex.City.Design.EntryScan>());
         Assert.True(UIManager.instance.AllowInput());
 
-        // A storey up on the foundation, then leave the design.
+        // A storey up on the foundation, walled.
         Run("ActionNext", "wait 3");
         Assert.Equal(2, Design.Blueprint.Levels.Count);
         UserInterface.Instance.SetMenuSubstate(Substate.DESIGN_DESIGN);
@@ -133,6 +142,13 @@ public class ScannerTests : GameTest
         Run("click Entrance(Clone)", "wait 2");
         Assert.NotNull(UnityEngine.Object.FindObjectOfType<Brivenex.UserInterface.Design>().SelectedEntrance);
         Assert.True(Design.EntryScan.LineRenderer.numPositions > 1);
+        return Design;
+    }
+
+    [Fact]
+    public void ConfirmingTheScanOpensTheDesign()
+    {
+        Brivenex.City.Design.Design Design = DesignAHouse();
 
         // Down to the foundation again: the storey stays.
         Run("ActionPrevious", "wait 3");
@@ -164,8 +180,7 @@ public class ScannerTests : GameTest
         // The blueprint browser hands the pick to the equipment screen, which sets the laser up.
         Brivenex.UserInterface.Blueprint.Data Data = Assert.Single(Brivenex.Data.DataManager.GetBlueprintData());
         UnityEngine.Object.FindObjectOfType<Brivenex.UserInterface.Equipment>().OnSelectBlueprint(Data);
-        Clip(AnimatorBehaviour.SetUpLaser);
-        Scanner Scanner = UnityEngine.Object.FindObjectOfType<Scanner>();
+        Scanner Scanner = SetUp();
         Assert.Equal(Brivenex.Equipment.Scanner.ScanType.BLUEPRINT, Scanner.Constraints.ScanType);
         Run("wait 30", "ScanConfirm", "wait 5");
         Assert.Equal(InterfaceState.DESIGN, UserInterface.Instance.InterfaceState);

@@ -32,6 +32,10 @@ public class DataTableGUI
     private bool Descending = true;
     private Vector2 Scroll;
 
+    /// <summary>
+    /// T is the column's value type; the rows hold the values boxed, and they sort by their own
+    /// comparison, so the table keeps only the name and weight.
+    /// </summary>
     public void AddColumn<T>(string Name, int WidthWeight)
     {
         Columns.Add(new Column { Name = Name, Weight = Math.Max(1, WidthWeight) });

@@ -32,7 +32,8 @@ namespace TerrainEngine
         }
 
         /// <summary>
-        /// Distance of each level in voxels.
+        /// Distance of each level in voxels. VoxelPerChunk is already in MaxLevel (SetMaxLevel), so
+        /// the last level's size is one chunk.
         /// </summary>
         public void GenerateDistancePowers(int VoxelsPerAxis, int VoxelPerChunk)
         {

@@ -87,12 +87,22 @@ public class ItemsTests : GameTest
         return Hit.point.y;
     }
 
+    /// <summary>
+    /// The shovel digs at its cursor; a game saved before the dig and loaded from the pause
+    /// menu's Load page in the same process has the ground back (no terrain data of the dug game
+    /// reaches the loaded one).
+    /// </summary>
     [Fact]
-    public void ShovelDigsTheTerrainAtItsCursor()
+    public void ShovelDigsTheTerrainAtItsCursorAndASaveLoadedAfterHasNoDig()
     {
         Player Player = NewGame();
         Equip(Player, "ActionPrevious", EquipmentType.AXE);
         Equip(Player, "ActionPrevious", EquipmentType.SHOVEL);
+        Run("Menu", "wait 1", "click SaveMenu", "click NewSave");
+        StepUntil(() => File.Exists("GameData/SaveData/NewTown/GameData.dat"), 60, "saved");
+        Run("wait 2", "Menu", "wait 2");
+        Assert.Equal(InterfaceState.EQUIPMENT, UserInterface.Instance.InterfaceState);
+
         Brivenex.TerrainEngineExpanded.Modification Cursor = ((ShovelTool)Player.Equipment.Tool).Cursor;
         Run("wait 2");
         Vector3 At = Cursor.transform.position;
@@ -101,6 +111,12 @@ public class ItemsTests : GameTest
         Run("ActionMain");
         StepUntil(() => Ground(At) < Before - 0.5f, 300, "the ground at the cursor is lower");
         StepUntil(() => !Cursor.CubeModifier.IsFlushing(), 300, "the dig is flushed");
+
+        Run("Menu", "wait 1", "click LoadMenu", "click LoadSave", "wait 2");
+        Assert.Equal(InterfaceState.LOADING_SCREEN, UserInterface.Instance.InterfaceState);
+        StepUntil(() => UserInterface.Instance.InterfaceState == InterfaceState.EQUIPMENT, 1800, "player back after the load");
+        StepUntil(() => Player.Instance.Grounded, 400, "player grounded");
+        Assert.InRange(Ground(At), Before - 0.05f, Before + 0.05f);
     }
 
     [Fact]

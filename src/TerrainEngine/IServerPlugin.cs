@@ -76,7 +76,9 @@ namespace TerrainEngine
     }
 
     /// <summary>
-    /// Plugins kept sorted by ascending priority (equal priorities keep their add order).
+    /// Plugins kept sorted by ascending priority (equal priorities keep their add order). The
+    /// server's worker threads walk Plugins while plugins are still added (the manager adds its own
+    /// after the server's threads start), so a change builds a new list and swaps it in whole.
     /// </summary>
     public class ServerPluginsContainer
     {
@@ -84,17 +86,7 @@ namespace TerrainEngine
 
         public void AddPlugin(IServerPlugin Plugin)
         {
-            lock (Plugins)
-            {
-                int Priority = Plugin.Attribute != null ? Plugin.Attribute.Priority : 0;
-                int i = Plugins.Count;
-                while (i > 0 && GetPriority(Plugins.array[i - 1]) > Priority)
-                    i--;
-                Plugins.Add(Plugin);
-                for (int j = Plugins.Count - 1; j > i; j--)
-                    Plugins.array[j] = Plugins.array[j - 1];
-                Plugins.array[i] = Plugin;
-            }
+            AddPlugin(Plugin, null);
         }
 
         /// <summary>
@@ -104,18 +96,30 @@ namespace TerrainEngine
         public void AddPlugin(IServerPlugin Plugin, string Name, int Priority, bool Unique = true)
         {
             Plugin.Attribute = new ServerPluginAttribute(Name, null, Priority);
-            if (Unique)
+            AddPlugin(Plugin, Unique ? Name : null);
+        }
+
+        private void AddPlugin(IServerPlugin Plugin, string Replaced)
+        {
+            lock (this)
             {
-                lock (Plugins)
+                int Priority = GetPriority(Plugin);
+                FList<IServerPlugin> Sorted = new FList<IServerPlugin>(Plugins.Count + 1);
+                for (int j = 0; j < Plugins.Count; j++)
                 {
-                    for (int i = Plugins.Count - 1; i >= 0; i--)
+                    if (Replaced != null && Plugins.array[j].Attribute != null && Plugins.array[j].Attribute.Name == Replaced)
+                        continue;
+                    if (Plugin != null && GetPriority(Plugins.array[j]) > Priority)
                     {
-                        if (Plugins.array[i].Attribute != null && Plugins.array[i].Attribute.Name == Name)
-                            Plugins.RemoveAt(i);
+                        Sorted.Add(Plugin);
+                        Plugin = null;
                     }
+                    Sorted.Add(Plugins.array[j]);
                 }
+                if (Plugin != null)
+                    Sorted.Add(Plugin);
+                Plugins = Sorted;
             }
-            AddPlugin(Plugin);
         }
 
         private static int GetPriority(IServerPlugin Plugin)

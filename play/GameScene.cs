@@ -90,7 +90,8 @@ public static class GameScene
         Root.tag = "MainCamera";
         GameCamera View = Root.AddComponent<GameCamera>();
         View.Camera = Root.AddComponent<Camera>();
-        View.LockCamera = true;
+        // Only a new game's first spawn unlocks the camera (Initializer.CreatePlayer).
+        View.LockCamera = Brivenex.Data.DataManager.GameData.NewGame;
 
         Root = Node("CityControl");
         Root.AddComponent<CityControl>();
@@ -112,8 +113,11 @@ public static class GameScene
         Root.SetActive(false);
         Initializer Start = Root.AddComponent<Initializer>();
         Start.Player = Body;
-        Start.container_TerrainObjectGroundAligners = Node("GroundAligners");
-        foreach (Vector2 Point in new[] { new Vector2(25, 25), new Vector2(-50, 25), new Vector2(25, -50), new Vector2(-50, -50) })
+        // A loaded game's player stands where it was saved: no ground search (the first spawn of the
+        // saved game cleared FirstLoad and removed the aligners).
+        Start.FirstLoad = Brivenex.Data.DataManager.GameData.NewGame;
+        Start.container_TerrainObjectGroundAligners = Start.FirstLoad ? Node("GroundAligners") : null;
+        foreach (Vector2 Point in Start.FirstLoad ? new[] { new Vector2(25, 25), new Vector2(-50, 25), new Vector2(25, -50), new Vector2(-50, -50) } : new Vector2[0])
         {
             GameObject Aligner = Node("GroundAligner", Start.container_TerrainObjectGroundAligners);
             Aligner.transform.position = new Vector3(Point.x, 32, Point.y);

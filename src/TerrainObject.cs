@@ -18,25 +18,28 @@ public class TerrainObject : MonoBehaviour
     public string[] Addons = new string[0];
     public TerrainObjectOptions Options;
 
-    [HideInInspector]
+    // What the object finds at run time (not stored with a saved object: a restored one finds it
+    // again and tells its processors).
+    [HideInInspector, DoNotSerialize]
     public TerrainObjectStates States;
-    [HideInInspector]
+    [HideInInspector, DoNotSerialize]
     public Vector3 Position;
-    [HideInInspector]
+    [HideInInspector, DoNotSerialize]
     public TerrainBlock CurrentBlock;
-    [HideInInspector]
+    [HideInInspector, DoNotSerialize]
     public VectorI3 LocalVoxel = new VectorI3(0, -1, 0);
-    [HideInInspector]
+    [HideInInspector, DoNotSerialize]
     public VectorI3 LocalChunk;
-    [HideInInspector]
+    [HideInInspector, DoNotSerialize]
     public VectorI3 WorldChunk;
-    [HideInInspector]
+    [HideInInspector, DoNotSerialize]
     public byte CurrentVoxelType;
-    [HideInInspector]
+    [HideInInspector, DoNotSerialize]
     public float CurrentVoxelVolume;
-    [HideInInspector]
+    [HideInInspector, DoNotSerialize]
     public Vector3 CurrentNormal = Vector3.up;
 
+    [DoNotSerialize]
     public List<byte> RegisteredProcessors = new List<byte>();
     private TerrainManager Registered;
 

@@ -23,7 +23,7 @@ public class ConstructionTests : GameTest
     /// A design opened on a plot beside the player as the scanner's confirm opens it, one block
     /// walled as the reticle's drag walls it.
     /// </summary>
-    static Design OpenDesign(out Vector3 At)
+    internal static Design OpenDesign(out Vector3 At)
     {
         At = Player.Instance.transform.position + new Vector3(8, 0, 0);
         Vector3[,] Grid = new Vector3[9, 9];

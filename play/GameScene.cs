@@ -127,6 +127,7 @@ public static class GameScene
 
         BuildTerrain(Manager, Body, Root);
         SceneConstruction.Build(Roots);
+        SceneAudio.Build(Roots);
         Wake();
         SceneSave.Build(Game);
     }

@@ -110,6 +110,7 @@ namespace UnityEngine
         public bool GetBool(int id) { return Get<bool>(id); }
         public void SetFloat(string name, float value) { m_Parameters[StringToHash(name)] = value; }
         public void SetFloat(int id, float value) { m_Parameters[id] = value; }
+        public float GetFloat(int id) { return Get<float>(id); }
         public void SetInteger(string name, int value) { m_Parameters[StringToHash(name)] = value; }
 
         public void SetLayerWeight(int layerIndex, float weight) { m_LayerWeights[layerIndex] = weight; }

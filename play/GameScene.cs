@@ -71,6 +71,7 @@ public static class GameScene
         Interface();
         Node("Main Camera").AddComponent<Camera>().tag = "MainCamera";
         Node("MenuStart").AddComponent<Brivenex.UserInterface.MainMenu.MenuStart>();
+        Node("SteamManager").AddComponent<Brivenex.Steam.SteamManager>();
         Wake();
     }
 

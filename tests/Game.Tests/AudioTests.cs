@@ -14,7 +14,7 @@ public class AudioTests : GameTest
 
     /// <summary>
     /// The player walks on the generated grass: each stride of the body's clips plays a grass
-    /// footstep at the foot and counts a step; the builders' template plays sounds without counting.
+    /// footstep at the foot and counts a step (in the Steam stats too); the builders' template plays sounds without counting.
     /// </summary>
     [Fact]
     public void WalkingPlaysGrassFootstepsAndCountsTheSteps()
@@ -26,6 +26,7 @@ public class AudioTests : GameTest
         Assert.Equal(1, Player.TerrainObject.CurrentVoxelType);
         long Steps = Player.StepsTaken;
         int Played = Footsteps();
+        Steamworks.SteamUserStats.GetStat("StepsTaken", out int Counted);
         Rewired.ReInput.HostSetAxis("MovementZ", 1f);
         Run("wait 90");
         Rewired.ReInput.HostSetAxis("MovementZ", 0f);
@@ -33,6 +34,8 @@ public class AudioTests : GameTest
         Assert.Equal(GroundTypes.Grass, Audio.GroundType);
         Assert.InRange(Player.StepsTaken - Steps, 2, 10);
         Assert.Equal(Player.StepsTaken - Steps, Footsteps() - Played);
+        Steamworks.SteamUserStats.GetStat("StepsTaken", out int Now);
+        Assert.Equal(Player.StepsTaken - Steps, Now - Counted);
         Assert.Contains(MasterAudio.Playing, S => S.Group == "Footstep_Grass" && S.Source == Audio.footstep);
     }
 

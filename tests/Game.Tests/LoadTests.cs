@@ -32,10 +32,15 @@ public class LoadTests : GameTest
         Player Player = NewGame();
         Construction Construction = CityControl.Instance.Construction;
         StructureControl Structures = CityControl.Instance.StructureControl;
+        Steamworks.SteamUserStats.GetStat("House_Count", out int Houses);
         Designed();
         Time.timeScale = 4;
         StepUntil(() => Structures.List_HOUSE.Count == 1, 1500, "house built");
         Time.timeScale = 1;
+        // The first house reaches the Steam stand-in: its count and "mi casa".
+        Steamworks.SteamUserStats.GetStat("House_Count", out int Now);
+        Assert.Equal(Houses + 1, Now);
+        Assert.True(Steamworks.SteamUserStats.GetAchievement("ACHIEVEMENT_MICASA", out bool MiCasa) && MiCasa);
         // Toward the middle of the terrain loaded around the scene's start, where a loaded game's
         // ground is ready within the second the restored player waits for it.
         Vector3 Inward = new Vector3(-Mathf.Sign(Player.transform.position.x), 0, -Mathf.Sign(Player.transform.position.z));

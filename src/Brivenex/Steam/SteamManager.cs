@@ -78,7 +78,9 @@ namespace Brivenex.Steam
 
         /// <summary>
         /// Whether the city meets an achievement checked from game state. The ones reached by a
-        /// stat are unlocked by its update_ method instead.
+        /// stat are unlocked by its update_ method instead. Only rules the names give are kept
+        /// (every kind of structure, a junction); the others (money, spending, happiness,
+        /// population) name no amount, so they are not granted here.
         /// </summary>
         private static bool Earned(Achievement achievement)
         {
@@ -90,14 +92,6 @@ namespace Brivenex.Steam
 
             switch (achievement)
             {
-                case Achievement.ACHIEVEMENT_MONEYBAGS:
-                    return city.Wallet.Funds >= 1000000;
-                case Achievement.ACHIEVEMENT_BIGSPENDER:
-                    return city.Wallet.stats_TotalExpenses <= -1000000;
-                case Achievement.ACHIEVEMENT_HAPPYCAMPERS:
-                    return city.StructureControl.stats_Population > 0 && city.StructureControl.stats_Happiness_Average >= 90f;
-                case Achievement.ACHIEVEMENT_THEYREMULTIPLYING:
-                    return city.StructureControl.stats_Population >= 100;
                 case Achievement.ACHIEVEMENT_VARIETY:
                     City.Structure.StructureControl s = city.StructureControl;
                     return s.List_HOUSE.Count > 0 && s.List_GROCERY_STORE.Count > 0 && s.List_DEPARTMENT_STORE.Count > 0 && s.List_POLICE_STATION.Count > 0
@@ -146,7 +140,7 @@ namespace Brivenex.Steam
         // Distance comes in thousands of units, so a marathon is 42.195.
         public void update_DistanceTraveled(float value) { if (Add("DistanceTraveled", value) >= 42.195f) Unlock(Achievement.ACHIEVEMENT_MARATHON); }
         public void update_StepsTaken(int value) { Add("StepsTaken", value); }
-        public void update_Roads_Placed(int value) { if (Add("Roads_Placed", value) >= 1000) Unlock(Achievement.ACHIEVEMENT_ITSALONGROAD); }
+        public void update_Roads_Placed(int value) { Add("Roads_Placed", value); }
         public void update_Sidewalks_Placed(int value) { Add("Sidewalks_Placed", value); }
         public void update_Sidewalks_Removed(float value) { Add("Sidewalks_Removed", value); }
         public void update_Items_Removed(int value) { Add("Items_Removed", value); }

@@ -125,6 +125,7 @@ public static class GameScene
         SceneConstruction.Build(Roots);
         Wake();
         SceneSave.Build(Game);
+        SceneDecorate.Build();
     }
 
     /// <summary>

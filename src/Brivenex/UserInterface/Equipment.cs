@@ -904,6 +904,36 @@ namespace Brivenex.UserInterface
         }
 
         /// <summary>
+        /// The TOOL_DECORATE_ACTIVE bar works the decorate tool's preview. Cancel drops the pick
+        /// and goes back to TOOL_DECORATE.
+        /// </summary>
+        public void PlaceItem()
+        {
+            if (DecorateTool != null) DecorateTool.Place();
+        }
+
+        public void CancelItem()
+        {
+            if (DecorateTool != null) DecorateTool.Cancel();
+            OnSelectItem(null);
+        }
+
+        public void RotateItem(float degrees)
+        {
+            if (DecorateTool != null) DecorateTool.Rotate(degrees);
+        }
+
+        public void ScaleItem(float amount)
+        {
+            if (DecorateTool != null) DecorateTool.Scale(amount);
+        }
+
+        Brivenex.Equipment.Decorate.DecorateTool DecorateTool
+        {
+            get { return Player.Player.Instance.Equipment.Tool as Brivenex.Equipment.Decorate.DecorateTool; }
+        }
+
+        /// <summary>
         /// Does nothing when there is no trailer or player control is off.
         /// </summary>
         public void TeleportTo_Trailer()

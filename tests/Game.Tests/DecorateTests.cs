@@ -1,0 +1,83 @@
+using System;
+using System.Linq;
+using System.Reflection;
+using Brivenex.City;
+using Brivenex.Data;
+using Brivenex.Equipment;
+using Brivenex.Equipment.Decorate;
+using Brivenex.UserInterface;
+using UnityEngine;
+using Xunit;
+using Player = Brivenex.Player.Player;
+
+public class DecorateTests : GameTest
+{
+    static DecorateTool Equip(Player Player)
+    {
+        Run("EquipDecorate");
+        StepUntil(() => !Player.Equipment.Animating && Player.Equipment.Tool is DecorateTool, 300, "decorate tool in hand");
+        StepUntil(() => Player.AllowControl, 100, "control back");
+        return (DecorateTool)Player.Equipment.Tool;
+    }
+
+    /// <summary>
+    /// The item menu's pick, as ItemMenu raises it.
+    /// </summary>
+    static void Pick(int Key)
+    {
+        Brivenex.Items.Data Data = DataManager.GetData(Key);
+        DataManager.LatestItem = Data;
+        Delegate Select = (Delegate)typeof(Brivenex.UserInterface.ItemMenu.ItemMenu).GetField("OnSelectItem", BindingFlags.NonPublic | BindingFlags.Static).GetValue(null);
+        Select.DynamicInvoke(Data);
+        Run("wait 2");
+    }
+
+    static void StepAside(Player Player)
+    {
+        Player.transform.position += Player.transform.right * 3 + Vector3.up;
+        Run("wait 30");
+        StepUntil(() => Player.Grounded, 200, "player grounded after a step aside");
+    }
+
+    static Brivenex.UserInterface.Item.Button Confirm => UnityEngine.Object.FindObjectOfType<Brivenex.UserInterface.Item.Listener.DecorateInputListener>().button_Confirm;
+
+    [Fact]
+    public void PlacesATreeAnItemAndALightPaidForAndCounted()
+    {
+        Player Player = NewGame();
+        DecorateTool Tool = Equip(Player);
+        int Funds = CityControl.Instance.Wallet.Funds;
+
+        Pick(100000);
+        Assert.Equal(Substate.TOOL_DECORATE_ACTIVE, UnityEngine.Object.FindObjectOfType<Brivenex.UserInterface.Equipment>().Substate);
+        Vector3 Aim = Brivenex.Camera.GameCamera.Instance.transform.forward;
+        Vector3 Ahead = Tool.Preview.transform.position - Player.transform.position;
+        Assert.InRange(Vector3.Angle(new Vector3(Aim.x, 0, Aim.z), new Vector3(Ahead.x, 0, Ahead.z)), 0f, 1f);
+        Assert.True(Tool.IsValid);
+        Assert.True(Confirm.InterfaceObject.controlIsEnabled);
+        Run("NavigateRight", "wait 1", "ActionPrimary", "wait 1");
+        Assert.Equal(15f, Tool.Rotation);
+        Vector3 At = Tool.Preview.transform.position;
+        Run("ActionRight", "wait 2");
+        StepUntil(() => UnityEngine.Object.FindObjectsOfType<Brivenex.Items.TerrainItem>().Any(T => T.Container != null && Vector3.Distance(T.transform.position, At) < 1f), 120, "the tree stands where the preview was");
+
+        StepAside(Player);
+        Pick(200000);
+        Run("ActionRight", "wait 2");
+        Brivenex.Items.City Bench = Brivenex.TerrainEngineExpanded.Manager.Instance.PlacedItemContainer.GetComponentInChildren<Brivenex.Items.City>();
+        Assert.Equal(200000, Bench.Data.Key);
+
+        StepAside(Player);
+        Pick(300000);
+        Run("ActionRight", "wait 2");
+        Assert.Equal(2, Brivenex.TerrainEngineExpanded.Manager.Instance.PlacedItemContainer.childCount);
+
+        Assert.Equal(3, CityControl.Instance.ItemControl.PlacedCount);
+        Assert.Equal(Funds - 10 - 25 - 40 + 50, CityControl.Instance.Wallet.Funds);
+        Assert.True(CityControl.Instance.Jobs.JobsDictionary[3].IsComplete());
+
+        Run("ActionLeft", "wait 2");
+        Assert.Null(Tool.Preview);
+        Assert.Equal(Substate.TOOL_DECORATE, UnityEngine.Object.FindObjectOfType<Brivenex.UserInterface.Equipment>().Substate);
+    }
+}

@@ -1,4 +1,5 @@
 using System;
+using System.IO;
 using System.Linq;
 using System.Reflection;
 using Brivenex.City;
@@ -39,6 +40,8 @@ public class DecorateTests : GameTest
         StepUntil(() => Player.Grounded, 200, "player grounded after a step aside");
     }
 
+    static Brivenex.Items.TerrainItem TreeAt(Vector3 At) => UnityEngine.Object.FindObjectsOfType<Brivenex.Items.TerrainItem>().FirstOrDefault(T => T.Container != null && Vector3.Distance(T.transform.position, At) < 1f);
+
     static Brivenex.UserInterface.Item.Button Confirm => UnityEngine.Object.FindObjectOfType<Brivenex.UserInterface.Item.Listener.DecorateInputListener>().button_Confirm;
 
     [Fact]
@@ -59,7 +62,7 @@ public class DecorateTests : GameTest
         Assert.Equal(15f, Tool.Rotation);
         Vector3 At = Tool.Preview.transform.position;
         Run("ActionRight", "wait 2");
-        StepUntil(() => UnityEngine.Object.FindObjectsOfType<Brivenex.Items.TerrainItem>().Any(T => T.Container != null && Vector3.Distance(T.transform.position, At) < 1f), 120, "the tree stands where the preview was");
+        StepUntil(() => TreeAt(At) != null, 120, "the tree stands where the preview was");
 
         StepAside(Player);
         Pick(200000);
@@ -79,5 +82,73 @@ public class DecorateTests : GameTest
         Run("ActionLeft", "wait 2");
         Assert.Null(Tool.Preview);
         Assert.Equal(Substate.TOOL_DECORATE, UnityEngine.Object.FindObjectOfType<Brivenex.UserInterface.Equipment>().Substate);
+    }
+
+    [Fact]
+    public void TakenSpotKeepsConfirmOff()
+    {
+        Player Player = NewGame();
+        DecorateTool Tool = Equip(Player);
+        Pick(200000);
+        Run("ActionRight", "wait 40");
+        int Funds = CityControl.Instance.Wallet.Funds;
+        Assert.False(Tool.IsValid);
+        Assert.False(Confirm.InterfaceObject.controlIsEnabled);
+        Run("ActionRight", "wait 2");
+        Assert.Equal(1, CityControl.Instance.ItemControl.PlacedCount);
+        Assert.Equal(Funds, CityControl.Instance.Wallet.Funds);
+        StepAside(Player);
+        Assert.True(Tool.IsValid);
+        Assert.True(Confirm.InterfaceObject.controlIsEnabled);
+    }
+
+    [Fact]
+    public void PlacedItemsComeBackWithTheSave()
+    {
+        Player Player = NewGame();
+        Equip(Player);
+        Pick(100000);
+        Vector3 At = ((DecorateTool)Player.Equipment.Tool).Preview.transform.position;
+        Run("ActionRight", "wait 2");
+        StepUntil(() => TreeAt(At) != null, 120, "the tree stands");
+        StepAside(Player);
+        Pick(200000);
+        Vector3 Bench = ((DecorateTool)Player.Equipment.Tool).Preview.transform.position;
+        Run("ActionRight", "wait 60");
+        Run("Menu", "wait 1", "click SaveMenu", "click NewSave");
+        StepUntil(() => File.Exists("GameData/SaveData/NewTown/GameData.dat"), 60, "saved");
+        EngineHost.Reset();
+        Scenes.Register();
+        Run("wait 2", "click LoadGame", "wait 1", "click LoadSave", "wait 2");
+        StepUntil(() => UserInterface.Instance.InterfaceState == InterfaceState.EQUIPMENT, 1800, "player in the loaded game");
+        Brivenex.Items.City Placed = Brivenex.TerrainEngineExpanded.Manager.Instance.PlacedItemContainer.GetComponentInChildren<Brivenex.Items.City>();
+        Assert.Equal(200000, Placed.Key);
+        Assert.InRange(Vector3.Distance(Bench, Placed.transform.position), 0f, 0.01f);
+        StepUntil(() => TreeAt(At) != null, 300, "the hand-placed tree is back");
+    }
+
+    [Fact]
+    public void AxeFellsAPlacedTree()
+    {
+        Player Player = NewGame();
+        DecorateTool Tool = Equip(Player);
+        Pick(100000);
+        Vector3 At = Tool.Preview.transform.position;
+        Run("ActionRight", "wait 2");
+        StepUntil(() => TreeAt(At) != null, 120, "the tree stands");
+        Brivenex.Items.TerrainItem Tree = TreeAt(At);
+        TerrainEngine.GameObjectDatas Data = Tree.Container.Data;
+        TerrainEngine.GameObjectClientDatas.ClientGameObjectSpawn Spawn = Tree.Container.Spawn;
+        Run("EquipAxe");
+        StepUntil(() => !Player.Equipment.Animating && Player.Equipment.Tool.Type == EquipmentType.AXE && Player.AllowControl, 300, "axe in hand");
+        Vector3 Aim = Brivenex.Camera.GameCamera.Instance.transform.forward;
+        Player.transform.position = At - new Vector3(Aim.x, 0, Aim.z).normalized * 1.5f + Vector3.up;
+        StepUntil(() => CityControl.Instance.ItemControl.Target == Tree.GetComponent<Brivenex.Items.Item>(), 120, "the tree is aimed at");
+        int Funds = CityControl.Instance.Wallet.Funds;
+        Run("ActionMain");
+        StepUntil(() => TreeAt(At) == null, 120, "the tree is felled");
+        Assert.Equal(Funds + 5, CityControl.Instance.Wallet.Funds);
+        Assert.Equal(1, CityControl.Instance.ItemControl.RemovedCount);
+        Assert.Equal(0, Data.GetByte(Spawn.x, Spawn.y, Spawn.z));
     }
 }

@@ -231,6 +231,8 @@ namespace Brivenex.Equipment.Decorate
             VectorI3 voxel = block.GetVoxelFromWorldPosition(Preview.transform.position, false);
             processor.ModifyPoint(block, voxel.x, voxel.y, voxel.z, info.ObjectId, Rotation, Scaling, false, IBlockProcessor.ProcessorVoxelChangeType.SET, false);
             processor.Flush(ActionProcessor.Instance.UnityThread);
+            // The block's own flag decides whether the terrain save writes it with its objects.
+            block.Voxels.Dirty = true;
 
             return true;
         }

@@ -265,6 +265,27 @@ namespace Brivenex.UserInterface
 
         #endregion
 
+        #region Openers
+
+        /// <summary>
+        /// Inspector entry of an item's action: opens the screen of state over this one.
+        /// </summary>
+        public void OpenMenu(int state)
+        {
+            UserInterface.Instance.OpenMenu(state);
+        }
+
+        /// <summary>
+        /// Inspector entry of an item's action: opens the item menu on the Items.ItemType type.
+        /// </summary>
+        public void OpenItemMenu(int type)
+        {
+            UserInterface.Instance.ReferenceIndex = type;
+            UserInterface.Instance.OpenMenu((int)InterfaceState.ITEM_MENU);
+        }
+
+        #endregion
+
         #region Display
 
         public virtual void Display(bool animated)

@@ -36,7 +36,8 @@ namespace UnityEngine.Events
                     m.Invoke(target, ps.Length == 0 ? null : args);
                     return;
                 }
-                if (ps.Length == 1)
+                // The inspector binds one string, float, int, bool or object argument, never an enum.
+                if (ps.Length == 1 && !ps[0].ParameterType.IsEnum)
                 {
                     Type t = ps[0].ParameterType;
                     object a = t == typeof(string) ? stringArgument : t == typeof(float) ? floatArgument : t == typeof(int) ? intArgument

@@ -96,4 +96,25 @@ public class ScreensTests : GameTest
         Assert.Equal(Substate.DESIGN_PAINT, Screen.Substate);
         Assert.Equal(1100002, Design.Materials.SelectedSiding.Key);
     }
+
+    [Fact]
+    public void BlueprintBrowserPlacesThePickWithTheLaser()
+    {
+        Brivenex.City.Design.Design Design = OpenDesign();
+        Run("click Save", "wait 3", "click SaveBlueprint", "wait 3", "click Exit", "wait 90");
+        Assert.Equal(InterfaceState.EQUIPMENT, UserInterface.Instance.InterfaceState);
+        StepUntil(() => Equipment.Substate == Substate.TOOL_LASER && Equipment.Target != null && !Equipment.ActionBar.IsDisplaying, 200, "laser bar back");
+        Run("click Blueprint", "wait 2");
+        Assert.Equal(InterfaceState.BLUEPRINTS, UserInterface.Instance.InterfaceState);
+        Brivenex.UserInterface.Blueprint.Blueprint Browser = Object.FindObjectOfType<Brivenex.UserInterface.Blueprint.Blueprint>();
+        Assert.Equal(1, Browser.Selection.ScrollList.Count);
+        Assert.Equal("Blueprint", Browser.Preview.Data.Name);
+        Run("click Value", "wait 1");
+        Assert.Equal(Brivenex.UserInterface.Blueprint.Selection.SortState.ASCENDING_VALUE, Browser.Selection.SortState);
+
+        Run("Confirm", "wait 2");
+        Assert.Equal(Substate.TOOL_LASER_BLUEPRINT, Equipment.Substate);
+        StepUntil(() => Object.FindObjectOfType<Scanner>() != null, 120, "scanner set up");
+        Assert.Equal(Brivenex.Equipment.Scanner.ScanType.BLUEPRINT, Object.FindObjectOfType<Scanner>().Constraints.ScanType);
+    }
 }

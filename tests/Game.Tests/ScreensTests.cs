@@ -117,4 +117,54 @@ public class ScreensTests : GameTest
         StepUntil(() => Object.FindObjectOfType<Scanner>() != null, 120, "scanner set up");
         Assert.Equal(Brivenex.Equipment.Scanner.ScanType.BLUEPRINT, Object.FindObjectOfType<Scanner>().Constraints.ScanType);
     }
+
+    [Fact]
+    public void TrailerScreenOpensTheBuildTeamAndTheWardrobe()
+    {
+        Player Player = NewGame();
+        Run("EquipTrailer");
+        StepUntil(() => Equipment.Substate == Substate.TOOL_TRAILER && Equipment.Target != null && !Equipment.ActionBar.IsDisplaying, 200, "trailer bar shown");
+        Assert.False(Object.FindObjectOfType<Brivenex.UserInterface.TrailerCheck>().listItem_Teleport.Selectable());
+        Run("click Summon");
+        StepUntil(() => Brivenex.City.CityControl.Instance.Vehicles.Trailer != null && !Brivenex.City.CityControl.Instance.Vehicles.Trailer.Spawning, 400, "trailer arrived");
+        Brivenex.Trailer.Trailer Trailer = Brivenex.City.CityControl.Instance.Vehicles.Trailer;
+        // The bar is shown again, so the teleport item checks for the trailer anew.
+        Run("EquipEmpty");
+        StepUntil(() => Equipment.Substate == Substate.EMPTY && !Equipment.ActionBar.IsDisplaying, 200, "tool put away");
+        Run("EquipTrailer");
+        StepUntil(() => Equipment.Substate == Substate.TOOL_TRAILER && !Equipment.ActionBar.IsDisplaying, 200, "trailer bar again");
+        Run("click Teleport");
+        StepUntil(() => Player.AllowControl && Player.InteractionPoint != null, 400, "at the trailer's door");
+        Run("ActionActive");
+        StepUntil(() => Trailer.State == Brivenex.Trailer.State.ENTRY && !Trailer.IsAnimating, 400, "inside the trailer");
+
+        // The build team: its builders, one customised through the wardrobe, then back.
+        Run("click BuildTeam", "wait 2");
+        Assert.Equal(InterfaceState.BUILDTEAM, UserInterface.Instance.InterfaceState);
+        Assert.Equal(Brivenex.Trailer.State.BUILD_TEAM, Trailer.State);
+        Brivenex.UserInterface.BuildTeam.BuildTeam Team = Object.FindObjectOfType<Brivenex.UserInterface.BuildTeam.BuildTeam>();
+        Assert.Equal(Brivenex.City.CityControl.Instance.Construction.BuildTeam.GetData().Count(), Team.Selection.ScrollList.Count);
+        Run("click Customize", "wait 2");
+        Assert.Equal(InterfaceState.WARDROBE, UserInterface.Instance.InterfaceState);
+        Assert.False(Team.MenuContainer.activeSelf);
+        Run("Confirm", "wait 2");
+        Assert.Equal(InterfaceState.BUILDTEAM, UserInterface.Instance.InterfaceState);
+        Assert.True(Team.MenuContainer.activeSelf);
+        Assert.NotNull(Team.Preview.PreviewObject);
+        Assert.NotNull(Team.Selection.Items[0].Data.CharacterSheet);
+        Run("Cancel", "wait 2");
+        Assert.Equal(InterfaceState.TRAILER, UserInterface.Instance.InterfaceState);
+        Assert.Equal(Brivenex.Trailer.State.ENTRY, Trailer.State);
+
+        // The wardrobe redresses the player; then out of the trailer.
+        Run("click Wardrobe", "wait 2");
+        Assert.Equal(InterfaceState.WARDROBE, UserInterface.Instance.InterfaceState);
+        Assert.Equal(Brivenex.Trailer.State.WARDROBE, Trailer.State);
+        Transform Body = Player.Body;
+        Run("Confirm", "wait 2");
+        Assert.Equal(InterfaceState.TRAILER, UserInterface.Instance.InterfaceState);
+        Assert.True(Body == null);
+        Run("click Leave");
+        StepUntil(() => UserInterface.Instance.InterfaceState == InterfaceState.EQUIPMENT && Player.AllowControl, 400, "out of the trailer");
+    }
 }

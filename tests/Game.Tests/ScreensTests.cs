@@ -167,4 +167,24 @@ public class ScreensTests : GameTest
         Run("click Leave");
         StepUntil(() => UserInterface.Instance.InterfaceState == InterfaceState.EQUIPMENT && Player.AllowControl, 400, "out of the trailer");
     }
+
+    [Fact]
+    public void OptionsOpenFromTheMainMenuAndThePauseMenu()
+    {
+        Run("wait 2", "click Options", "wait 2");
+        Assert.Equal(InterfaceState.OPTIONS, UserInterface.Instance.InterfaceState);
+        Run("Cancel", "wait 2");
+        Assert.Equal(InterfaceState.MAIN_MENU, UserInterface.Instance.InterfaceState);
+
+        // In play the minimap hears the options close: its zoom goes back.
+        NewGame();
+        Brivenex.UserInterface.Minimap.Minimap Map = Object.FindObjectOfType<Brivenex.UserInterface.Minimap.Minimap>();
+        Run("click ZoomIn", "wait 1");
+        Assert.NotEqual(25, Map.Scale);
+        Run("Menu", "wait 2", "click Options", "wait 2");
+        Assert.Equal(InterfaceState.OPTIONS, UserInterface.Instance.InterfaceState);
+        Run("Cancel", "wait 2");
+        Assert.Equal(InterfaceState.PAUSE_MENU, UserInterface.Instance.InterfaceState);
+        Assert.Equal(25, Map.Scale);
+    }
 }

@@ -137,6 +137,14 @@ namespace Brivenex.UserInterface.PauseMenu
             Time.timeScale = 1.0f;
         }
 
+        /// <summary>
+        /// Leaves the game for the main menu.
+        /// </summary>
+        public void MainMenu()
+        {
+            GameManager.Instance.ReturnToMainMenu();
+        }
+
         public void Close()
         {
             UserInterface.Instance.ReturnState();

@@ -14,9 +14,10 @@ public class ScreensTests : GameTest
     static Equipment Equipment => Object.FindObjectOfType<Equipment>();
 
     // Equips the laser with ActionNext and waits for its bar.
-    static void EquipLaser()
+    static void EquipLaser(bool Start = true)
     {
-        NewGame();
+        if (Start)
+            NewGame();
         Run("ActionNext");
         StepUntil(() => Equipment.ActionBar.Current != null && Equipment.ActionBar.Current.Substate == Substate.TOOL_LASER && Equipment.Target != null, 200, "laser bar shown");
         Run("wait 30");
@@ -67,9 +68,9 @@ public class ScreensTests : GameTest
     }
 
     // From the laser bar's design scan into the design screen.
-    static Brivenex.City.Design.Design OpenDesign()
+    static Brivenex.City.Design.Design OpenDesign(bool Start = true)
     {
-        EquipLaser();
+        EquipLaser(Start);
         Run("click Design");
         StepUntil(() => Object.FindObjectOfType<Scanner>() != null, 120, "scanner set up");
         Run("wait 30", "ScanConfirm", "wait 5");
@@ -186,5 +187,50 @@ public class ScreensTests : GameTest
         Run("Cancel", "wait 2");
         Assert.Equal(InterfaceState.PAUSE_MENU, UserInterface.Instance.InterfaceState);
         Assert.Equal(25, Map.Scale);
+    }
+
+    // Types on the keyboard screen by clicking its keys, a capital after Shift.
+    static void Type(string Text)
+    {
+        foreach (char C in Text)
+        {
+            if (char.IsUpper(C))
+                Run("click Shift");
+            Run("click " + (C == ' ' ? "Space" : char.ToLowerInvariant(C).ToString()));
+        }
+    }
+
+    static string Typed => Object.FindObjectOfType<Brivenex.UserInterface.VirtualKeyboard.VirtualKeyboard>()._textField.Content;
+
+    [Fact]
+    public void KeyboardTypesTheTownAndTheBlueprintNames()
+    {
+        Run("wait 2", "click NewGame", "wait 40");
+        // The caret starts at the front: a capital, a one-shot shift, a space taken back.
+        Assert.Equal("New Town", Typed);
+        Type("My  ");
+        Run("click Backspace");
+        Assert.Equal("My New Town", Typed);
+        Run("click Confirm", "wait 2");
+        Assert.Equal("My New Town", Brivenex.Data.DataManager.GameData.ProfileName);
+        Run("click Generate", "wait 1");
+        StepUntil(() => UserInterface.Instance.InterfaceState == InterfaceState.EQUIPMENT, 900, "player spawned");
+        StepUntil(() => Player.Instance.AllowControl && Player.Instance.Grounded, 400, "player grounded");
+
+        // A blueprint's name and comment.
+        Brivenex.City.Design.Design Design = OpenDesign(false);
+        Run("click Save", "wait 3", "click EditName", "wait 40");
+        Assert.Equal(InterfaceState.KEYBOARD, UserInterface.Instance.InterfaceState);
+        Type("Hut ");
+        Run("click Confirm", "wait 40");
+        Assert.Equal(InterfaceState.BLUEPRINTS_SAVE, UserInterface.Instance.InterfaceState);
+        Assert.Equal("Hut New Town", Design.Blueprint.Name);
+        Run("click EditComment", "wait 40");
+        Type("!");
+        Run("click Backspace");
+        Type("Ok ");
+        Run("click Confirm", "wait 40");
+        Assert.Equal("Hut New Town", Design.Blueprint.Name);
+        Assert.Equal("Ok New Town", Object.FindObjectOfType<Brivenex.UserInterface.BlueprintSave>().WorkshopComment.Content.Text);
     }
 }

@@ -233,4 +233,51 @@ public class ScreensTests : GameTest
         Assert.Equal("Hut New Town", Design.Blueprint.Name);
         Assert.Equal("Ok New Town", Object.FindObjectOfType<Brivenex.UserInterface.BlueprintSave>().WorkshopComment.Content.Text);
     }
+
+    // Presses the mouse button at one screen point, drags to another and lets go.
+    static void Drag(Vector3 From, Vector3 To)
+    {
+        Input.HostSetMousePosition(From);
+        Run("wait 3");
+        Rewired.ReInput.HostSetAxis("MouseAction", 1f);
+        Run("wait 3");
+        Input.HostSetMousePosition(To);
+        Run("wait 10");
+        Rewired.ReInput.HostSetAxis("MouseAction", 0f);
+        Run("wait 5");
+    }
+
+    [Fact]
+    public void DesignIsCommittedToASiteThroughTheDesignScreen()
+    {
+        Brivenex.City.Design.Design Design = OpenDesign();
+        int Funds = Brivenex.City.CityControl.Instance.Wallet.Funds;
+        Rewired.ReInput.HostSetController(Rewired.ControllerType.Mouse);
+        Camera Camera = Brivenex.Camera.GameCamera.Instance.Camera;
+        Vector3 Center = Design.transform.position + Design.GetCenter_World();
+        Run("wait 120");
+        Drag(Camera.WorldToScreenPoint(Center + new Vector3(-1.4f, 0, -1.4f)), Camera.WorldToScreenPoint(Center + new Vector3(1.4f, 0, 1.4f)));
+        Run("ActionNext", "wait 3");
+        Drag(Camera.WorldToScreenPoint(Center + new Vector3(-1.4f, 3, -1.4f)), Camera.WorldToScreenPoint(Center + new Vector3(1.4f, 3, 1.4f)));
+        Assert.True(Design.Blueprint.Levels[1].GetVertexCount(true) > 0, "walls on the storey");
+
+        // A door from the item menu, placed on the south wall with the bar's place item.
+        Run("click DesignDecorate", "wait 20", "click Doors", "wait 2", "Confirm", "wait 20");
+        RaycastHit Wall;
+        Assert.True(Physics.Raycast(Center + new Vector3(0, 1.5f, -10), Vector3.forward, out Wall, 20, 1 << 27));
+        Input.HostSetMousePosition(Camera.WorldToScreenPoint(Wall.point));
+        Run("wait 3", "click Place", "wait 3");
+        Assert.Single(Design.Blueprint.GetEntrances());
+
+        // The entrance scan and pick, then Complete.
+        Run("click EntryScan");
+        StepUntil(() => UIManager.instance.AllowInput(), 600, "entrance scan done");
+        Run("wait 2", "click Entrance(Clone)", "wait 2");
+        int Cost = Design.GetDesignCost();
+        Run("click Complete", "wait 2");
+        Assert.Equal(InterfaceState.EQUIPMENT, UserInterface.Instance.InterfaceState);
+        Assert.Equal(Funds - Cost, Brivenex.City.CityControl.Instance.Wallet.Funds);
+        Brivenex.City.Construction.SiteData Site = Assert.Single(Brivenex.City.CityControl.Instance.Construction.ConstructionSiteData);
+        Assert.True(Site.SectionCount > 0);
+    }
 }

@@ -280,4 +280,19 @@ public class ScreensTests : GameTest
         Brivenex.City.Construction.SiteData Site = Assert.Single(Brivenex.City.CityControl.Instance.Construction.ConstructionSiteData);
         Assert.True(Site.SectionCount > 0);
     }
+
+    [Fact]
+    public void PauseMenuReturnsToTheMainMenuAndANewGameStarts()
+    {
+        Player First = NewGame();
+        Run("Menu", "wait 2", "click MainMenu");
+        StepUntil(() => UserInterface.Instance != null && UserInterface.Instance.InterfaceState == InterfaceState.MAIN_MENU, 300, "main menu");
+        Assert.True(First == null);
+        Assert.Equal(1f, Time.timeScale);
+        Player Second = NewGame();
+        Assert.Equal(InterfaceState.EQUIPMENT, UserInterface.Instance.InterfaceState);
+        Assert.Same(Second, Player.Instance);
+        Run("ActionNext");
+        StepUntil(() => Equipment.ActionBar.Current != null && Equipment.ActionBar.Current.Substate == Substate.TOOL_LASER, 200, "laser equipped in the new game");
+    }
 }

@@ -1,7 +1,6 @@
 using System;
 using System.IO;
 using System.Linq;
-using System.Reflection;
 using Brivenex.City;
 using Brivenex.Data;
 using Brivenex.Equipment;
@@ -21,16 +20,17 @@ public class DecorateTests : GameTest
         return (DecorateTool)Player.Equipment.Tool;
     }
 
+    static Brivenex.UserInterface.Equipment Screen => UnityEngine.Object.FindObjectOfType<Brivenex.UserInterface.Equipment>();
+
     /// <summary>
-    /// The item menu's pick, as ItemMenu raises it.
+    /// The decorate bar's sector opens the item menu, whose first item is confirmed.
     /// </summary>
-    static void Pick(int Key)
+    static void Pick(string Sector)
     {
-        Brivenex.Items.Data Data = DataManager.GetData(Key);
-        DataManager.LatestItem = Data;
-        Delegate Select = (Delegate)typeof(Brivenex.UserInterface.ItemMenu.ItemMenu).GetField("OnSelectItem", BindingFlags.NonPublic | BindingFlags.Static).GetValue(null);
-        Select.DynamicInvoke(Data);
-        Run("wait 2");
+        if (Screen.Substate == Substate.TOOL_DECORATE_ACTIVE)
+            Run("ActionLeft", "wait 2");
+        StepUntil(() => Screen.Substate == Substate.TOOL_DECORATE && !Screen.ActionBar.IsDisplaying, 200, "decorate bar shown");
+        Run("wait 20", "click " + Sector, "wait 2", "Confirm", "wait 2");
     }
 
     static void StepAside(Player Player)
@@ -51,8 +51,8 @@ public class DecorateTests : GameTest
         DecorateTool Tool = Equip(Player);
         int Funds = CityControl.Instance.Wallet.Funds;
 
-        Pick(100000);
-        Assert.Equal(Substate.TOOL_DECORATE_ACTIVE, UnityEngine.Object.FindObjectOfType<Brivenex.UserInterface.Equipment>().Substate);
+        Pick("Foliage");
+        Assert.Equal(Substate.TOOL_DECORATE_ACTIVE, Screen.Substate);
         Vector3 Aim = Brivenex.Camera.GameCamera.Instance.transform.forward;
         Vector3 Ahead = Tool.Preview.transform.position - Player.transform.position;
         Assert.InRange(Vector3.Angle(new Vector3(Aim.x, 0, Aim.z), new Vector3(Ahead.x, 0, Ahead.z)), 0f, 1f);
@@ -65,13 +65,13 @@ public class DecorateTests : GameTest
         StepUntil(() => TreeAt(At) != null, 120, "the tree stands where the preview was");
 
         StepAside(Player);
-        Pick(200000);
+        Pick("TownItems");
         Run("ActionRight", "wait 2");
         Brivenex.Items.City Bench = Brivenex.TerrainEngineExpanded.Manager.Instance.PlacedItemContainer.GetComponentInChildren<Brivenex.Items.City>();
         Assert.Equal(200000, Bench.Data.Key);
 
         StepAside(Player);
-        Pick(300000);
+        Pick("Lights");
         Run("ActionRight", "wait 2");
         Assert.Equal(2, Brivenex.TerrainEngineExpanded.Manager.Instance.PlacedItemContainer.childCount);
 
@@ -81,7 +81,7 @@ public class DecorateTests : GameTest
 
         Run("ActionLeft", "wait 2");
         Assert.Null(Tool.Preview);
-        Assert.Equal(Substate.TOOL_DECORATE, UnityEngine.Object.FindObjectOfType<Brivenex.UserInterface.Equipment>().Substate);
+        Assert.Equal(Substate.TOOL_DECORATE, Screen.Substate);
     }
 
     [Fact]
@@ -89,7 +89,7 @@ public class DecorateTests : GameTest
     {
         Player Player = NewGame();
         DecorateTool Tool = Equip(Player);
-        Pick(200000);
+        Pick("TownItems");
         Run("ActionRight", "wait 40");
         int Funds = CityControl.Instance.Wallet.Funds;
         Assert.False(Tool.IsValid);
@@ -107,12 +107,12 @@ public class DecorateTests : GameTest
     {
         Player Player = NewGame();
         Equip(Player);
-        Pick(100000);
+        Pick("Foliage");
         Vector3 At = ((DecorateTool)Player.Equipment.Tool).Preview.transform.position;
         Run("ActionRight", "wait 2");
         StepUntil(() => TreeAt(At) != null, 120, "the tree stands");
         StepAside(Player);
-        Pick(200000);
+        Pick("TownItems");
         Vector3 Bench = ((DecorateTool)Player.Equipment.Tool).Preview.transform.position;
         Run("ActionRight", "wait 60");
         Run("Menu", "wait 1", "click SaveMenu", "click NewSave");
@@ -132,7 +132,7 @@ public class DecorateTests : GameTest
     {
         Player Player = NewGame();
         DecorateTool Tool = Equip(Player);
-        Pick(100000);
+        Pick("Foliage");
         Vector3 At = Tool.Preview.transform.position;
         Run("ActionRight", "wait 2");
         StepUntil(() => TreeAt(At) != null, 120, "the tree stands");

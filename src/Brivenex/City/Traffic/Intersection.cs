@@ -217,12 +217,12 @@ namespace Brivenex.City.Traffic
         }
 
         /// <summary>
-        /// Searches inactive objects under the parent too, and destroys only the first one named
+        /// Searches inactive objects under this piece too, and destroys only the first one named
         /// TrafficCollider.
         /// </summary>
         private void RemoveTrafficCollider()
         {
-            Transform[] transform = this.transform.parent.GetComponentsInChildren<Transform>(true);
+            Transform[] transform = this.transform.GetComponentsInChildren<Transform>(true);
 
             foreach (Transform trans in transform)
             {

@@ -54,6 +54,8 @@ namespace Brivenex.City.Traffic
                 AddToSpawnList(type);
             }
 
+            // One loop, whether or not Start already ran one.
+            StopAllCoroutines();
             StartCoroutine(TrafficControl());
         }
 
@@ -301,8 +303,8 @@ namespace Brivenex.City.Traffic
         }
 
         /// <summary>
-        /// Each vehicle type is loaded at most once. A type is recorded in VehicleTypes even when
-        /// its Resources folder holds no prefabs.
+        /// Each vehicle type is loaded at most once: a type with vehicles in Spawnable is skipped.
+        /// A type is recorded in VehicleTypes even when its Resources folder holds no prefabs.
         /// </summary>
         public void AddToSpawnList(VehicleType type)
         {
@@ -373,9 +375,9 @@ namespace Brivenex.City.Traffic
 
         private bool Contains(VehicleType type)
         {
-            for (int i = 0; i < VehicleTypes.Count; i++)
+            for (int i = 0; i < Spawnable.Count; i++)
             {
-                if (VehicleTypes[i] == type)
+                if (Spawnable[i].VehicleType == type)
                 {
                     return true;
                 }

@@ -68,7 +68,7 @@ public class TrafficTests : GameTest
         Assert.Equal(2, Traffic.Capacity);
 
         Director Light = SetLight(Junction, 2);
-        Director Other = SetLight(Junction, 0);
+        SetLight(Junction, 0);
         Run("wait 1");
         Assert.False(Junction.Sockets[2].Enabled);
         Assert.Equal(2, Middle.TrafficDirectorData.Count);
@@ -77,5 +77,13 @@ public class TrafficTests : GameTest
         TrafficLightStatus Before = Light.Status;
         StepUntil(() => Light.Status != Before, 600, "the lights change");
 
+        StepUntil(() => Traffic.Vehicles.Count == Traffic.Capacity, 1500, "vehicles spawned up to capacity");
+        Vehicle Car = Traffic.Vehicles[0];
+        Vector3 Start = Car.transform.position;
+        StepUntil(() => Car == null || Vector3.Distance(Car.transform.position, Start) > 4, 600, "a vehicle drives");
+        Assert.NotNull(Car);
+        // Round the dead ends and through the junction, past its lights.
+        var Lanes = Junction.LeftNodes.Concat(Junction.RightNodes).ToList();
+        StepUntil(() => Traffic.Vehicles.Any(V => Lanes.Contains(V.NextNode)), 3600, "a vehicle takes the junction's lanes");
     }
 }

@@ -102,7 +102,8 @@ namespace UnityEngine
         {
             get
             {
-                if (!m_Enabled || !gameObject.activeInHierarchy)
+                // A mesh renderer with no mesh draws nothing, so no camera sees it.
+                if (!m_Enabled || !gameObject.activeInHierarchy || (this is MeshRenderer || this is SkinnedMeshRenderer) && BoundsMesh == null)
                 {
                     return false;
                 }

@@ -2,12 +2,17 @@ using System.Linq;
 using Brivenex.City;
 using Brivenex.City.Traffic;
 using Brivenex.Data;
+using Brivenex.Environment;
 using Brivenex.Items;
+using Brivenex.Pedestrian;
 using UnityEngine;
 using Xunit;
 using Road = Brivenex.City.Infrastructure.Road.Road;
 using RoadPiece = Brivenex.City.Infrastructure.Road.Piece;
 using Player = Brivenex.Player.Player;
+using Design = Brivenex.City.Design.Design;
+using Sidewalk = Brivenex.City.Infrastructure.Sidewalk.Sidewalk;
+using House = Brivenex.City.Structure.Data;
 
 public class TrafficTests : GameTest
 {
@@ -85,5 +90,65 @@ public class TrafficTests : GameTest
         // Round the dead ends and through the junction, past its lights.
         var Lanes = Junction.LeftNodes.Concat(Junction.RightNodes).ToList();
         StepUntil(() => Traffic.Vehicles.Any(V => Lanes.Contains(V.NextNode)), 3600, "a vehicle takes the junction's lanes");
+    }
+
+    // A built walk past the plot beside the player, and a one-block house on the plot, designed
+    // and completed as the design screen does and built by the crew, its door path ending on the
+    // walk.
+    static House BuildHouse(out Vector3[] Walk)
+    {
+        Vector3 At = Player.Instance.transform.position + new Vector3(8, 0, 0);
+        Walk = new Vector3[6];
+        for (int i = 0; i < Walk.Length; i++)
+            Walk[i] = new Vector3(Mathf.Round(At.x * 0.5f) * 2 - 4 + i * 2, Mathf.Ceil(At.y), Mathf.Round(At.z * 0.5f) * 2 - 4);
+        Sidewalk.Instance.Place(Walk, 1);
+        Run("wait 3");
+        foreach (var Section in Sidewalk.Instance.SectionData.ToArray())
+            foreach (var Tile in Section.Pieces.ToArray())
+                Tile.Construct();
+        Vector3[,] Grid = new Vector3[9, 9];
+        for (int X = 0; X < 9; X++)
+            for (int Z = 0; Z < 9; Z++)
+                Grid[X, Z] = new Vector3(X - 4, 0, Z - 4);
+        GameObject Go = new GameObject("Design");
+        Go.transform.position = At + Vector3.up * 0.5f;
+        Design Design = Go.AddComponent<Design>();
+        Design.Initialize(0, Grid);
+        EngineHost.Step(1);
+        Design.GetLevel().ModifyVertices_Straight(-0.5f, 0.5f, -0.5f, 0.5f, false);
+        Design.UpdateRequired = true;
+        EngineHost.Step(1);
+        Design.EntrySelection();
+        Design.Complete(new[] { new Vector3(At.x, Walk[0].y, Walk[0].z), At + new Vector3(0, 0, -1) });
+        Time.timeScale = 4;
+        StepUntil(() => CityControl.Instance.StructureControl.List_HOUSE.Count == 1, 1500, "house built");
+        Time.timeScale = 1;
+        return CityControl.Instance.StructureControl.List_HOUSE[0];
+    }
+
+    [Fact]
+    public void FinishedHouseGetsResidentsWhoWalkTheSidewalksAndComeHome()
+    {
+        NewGame();
+        Vector3[] Walk;
+        House Home = BuildHouse(out Walk);
+        var Resident = Assert.Single(Home.Residents);
+        Assert.True(Resident.IsHome);
+        Assert.NotNull(Resident.Personality);
+        WeatherSystem Clock = CityControl.Instance.WeatherSystem;
+        Clock.HourCounter = 10;
+        StepUntil(() => Resident.IsActive, 60, "the resident leaves home");
+        Pedestrian Walker = Resident.Pedestrian;
+        Assert.NotNull(Walker.Body);
+        Assert.Equal(Home.Key, Walker.HomeKey);
+        StepUntil(() => Walker.MotionState == MotionState.MOVE_TO_POINT, 600, "a walk along the sidewalk");
+        Assert.All(Walker.Path, P => Assert.Contains(Walk, T => Vector3.Distance(T, (Vector3)P) < 1.5f));
+        Vector3 From = Walker.transform.position;
+        StepUntil(() => Vector3.Distance(Walker.transform.position, From) > 1, 300, "walking");
+
+        Clock.HourCounter = 22;
+        StepUntil(() => Walker == null, 1200, "home again");
+        Assert.True(Resident.IsHome);
+        Assert.False(Resident.IsActive);
     }
 }

@@ -99,6 +99,7 @@ public static class GameScene
         GameObject Sidewalks = Node("Sidewalk", Root);
         Sidewalks.AddComponent<Brivenex.City.Infrastructure.Sidewalk.Sidewalk>().Container = Sidewalks.transform;
         SceneRoads.Build(Root);
+        SceneTraffic.Build(Root);
         Root = Node("ItemPreview");
         ItemPreview Preview = Root.AddComponent<ItemPreview>();
         Preview.preview_TrafficDirector = Node("TrafficDirector", Root);

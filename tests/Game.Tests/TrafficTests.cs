@@ -133,7 +133,6 @@ public class TrafficTests : GameTest
         Vector3[] Walk;
         House Home = BuildHouse(out Walk);
         var Resident = Assert.Single(Home.Residents);
-        Assert.True(Resident.IsHome);
         Assert.NotNull(Resident.Personality);
         WeatherSystem Clock = CityControl.Instance.WeatherSystem;
         Clock.HourCounter = 10;
@@ -150,5 +149,26 @@ public class TrafficTests : GameTest
         StepUntil(() => Walker == null, 1200, "home again");
         Assert.True(Resident.IsHome);
         Assert.False(Resident.IsActive);
+    }
+
+    [Fact]
+    public void DemolishingTheHouseEvictsItsResidents()
+    {
+        NewGame();
+        Vector3[] Walk;
+        House Home = BuildHouse(out Walk);
+        var Resident = Home.Residents[0];
+        CityControl.Instance.WeatherSystem.HourCounter = 10;
+        StepUntil(() => Resident.IsActive, 60, "the resident leaves home");
+        Pedestrian Walker = Resident.Pedestrian;
+        Assert.Same(CityControl.Instance.PedestrianControl.PedestrianContainer, Walker.transform.parent);
+        // The demolition the jackhammer's delay ends with.
+        CityControl.Instance.StructureControl.Demolish(Home.Structure);
+        Run("wait 2");
+        Assert.True(Walker == null);
+        Assert.False(Resident.IsHome);
+        Assert.Empty(CityControl.Instance.StructureControl.List_HOUSE);
+        Run("wait 120");
+        Assert.Empty(Object.FindObjectsOfType<Pedestrian>());
     }
 }

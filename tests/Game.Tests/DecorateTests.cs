@@ -151,4 +151,40 @@ public class DecorateTests : GameTest
         Assert.Equal(1, CityControl.Instance.ItemControl.RemovedCount);
         Assert.Equal(0, Data.GetByte(Spawn.x, Spawn.y, Spawn.z));
     }
+
+    [Fact]
+    public void TrafficLightGoesIntoAJunctionSocket()
+    {
+        Player Player = NewGame();
+        Vector3 Feet = Player.transform.position;
+        Vector3 Start = new Vector3(Mathf.Round(Feet.x * 0.5f) * 2, Mathf.Ceil(Feet.y), Mathf.Round(Feet.z * 0.5f) * 2 + 6);
+        Vector3[] Strip = Enumerable.Range(0, 9).Select(i => Start + new Vector3(0, 0, i * 2)).ToArray();
+        Brivenex.City.Infrastructure.Road.Road.Instance.Place(Strip, 0);
+        Vector3 Side = Strip[4] + new Vector3(6, 0, 0);
+        Brivenex.City.Infrastructure.Road.Road.Instance.Place(new[] { Side, Side + new Vector3(2, 0, 0), Side + new Vector3(4, 0, 0) }, 1);
+        Run("wait 5");
+        foreach (var Section in Brivenex.City.Infrastructure.Road.Road.Instance.SectionData.ToArray())
+            foreach (var Piece in Section.Pieces.ToArray())
+                Section.Construct(Piece);
+        Run("wait 30");
+        var Junction = Assert.IsType<Brivenex.City.Traffic.Intersection>(Brivenex.City.Infrastructure.Road.Road.Instance.get_Piece(Strip[4]).TrafficPiece);
+        Brivenex.City.Traffic.Socket Socket = Junction.Sockets.First(S => S.Enabled);
+
+        DecorateTool Tool = Equip(Player);
+        Pick("Traffic");
+        Assert.False(Tool.IsValid);
+        Assert.False(Confirm.InterfaceObject.controlIsEnabled);
+        Vector3 Aim = Brivenex.Camera.GameCamera.Instance.transform.forward;
+        Player.transform.position = Socket.transform.position - new Vector3(Aim.x, 0, Aim.z).normalized * Tool.Distance + Vector3.up;
+        StepUntil(() => Tool.IsValid, 120, "the preview is on the socket");
+        Assert.True(Confirm.InterfaceObject.controlIsEnabled);
+        int Funds = CityControl.Instance.Wallet.Funds;
+        Run("ActionRight", "wait 2");
+        Brivenex.City.Traffic.Director Light = Socket.GetComponentInChildren<Brivenex.City.Traffic.Director>();
+        Assert.Contains(Light, Junction.Lights);
+        Assert.False(Socket.Enabled);
+        Assert.False(Tool.IsValid);
+        Assert.Equal(Funds - 50, CityControl.Instance.Wallet.Funds);
+        Assert.Equal(1, CityControl.Instance.ItemControl.PlacedCount);
+    }
 }

@@ -187,4 +187,41 @@ public class DecorateTests : GameTest
         Assert.Equal(Funds - 50, CityControl.Instance.Wallet.Funds);
         Assert.Equal(1, CityControl.Instance.ItemControl.PlacedCount);
     }
+
+    [Fact]
+    public void CrosswalkGoesOnARoadPieceBetweenSidewalks()
+    {
+        Player Player = NewGame();
+        Vector3 Feet = Player.transform.position;
+        Vector3 Start = new Vector3(Mathf.Round(Feet.x * 0.5f) * 2, Mathf.Ceil(Feet.y), Mathf.Round(Feet.z * 0.5f) * 2 + 6);
+        Vector3[] Strip = Enumerable.Range(0, 3).Select(i => Start + new Vector3(0, 0, i * 2)).ToArray();
+        Brivenex.City.Infrastructure.Road.Road.Instance.Place(Strip, 0);
+        Brivenex.City.Infrastructure.Sidewalk.Sidewalk.Instance.Place(Array.ConvertAll(Strip, P => P - new Vector3(6, 0, 0)), 0);
+        Brivenex.City.Infrastructure.Sidewalk.Sidewalk.Instance.Place(Array.ConvertAll(Strip, P => P + new Vector3(6, 0, 0)), 0);
+        Run("wait 3");
+        foreach (var Section in Brivenex.City.Infrastructure.Road.Road.Instance.SectionData.ToArray())
+            foreach (var Each in Section.Pieces.ToArray())
+                Section.Construct(Each);
+        var Piece = Brivenex.City.Infrastructure.Road.Road.Instance.get_Piece(Strip[1]);
+
+        DecorateTool Tool = Equip(Player);
+        Run("wait 20", "click Traffic", "wait 2");
+        Rewired.ReInput.HostSetAxis("NavigateVertical", -1f);
+        Run("wait 1");
+        Rewired.ReInput.HostSetAxis("NavigateVertical", 0f);
+        Run("wait 1");
+        Assert.Equal(400002, UnityEngine.Object.FindObjectOfType<Brivenex.UserInterface.ItemMenu.ItemMenu>().Preview.Data.Key);
+        Run("Confirm", "wait 2");
+        Vector3 Aim = Brivenex.Camera.GameCamera.Instance.transform.forward;
+        Player.transform.position = Piece.Center - new Vector3(Aim.x, 0, Aim.z).normalized * Tool.Distance + Vector3.up;
+        StepUntil(() => Tool.IsValid, 120, "the preview is on the road piece");
+        Run("ActionRight", "wait 2");
+        Assert.Equal(Brivenex.City.Infrastructure.Road.RoadType.CROSSWALK, Piece.RoadType);
+        Brivenex.Items.Crosswalk Placed = Brivenex.TerrainEngineExpanded.Manager.Instance.PlacedItemContainer.GetComponentInChildren<Brivenex.Items.Crosswalk>();
+        Assert.Equal(Piece.Center, Placed.transform.position);
+        Run("wait 2");
+        Assert.False(Tool.IsValid);
+        CityControl.Instance.ItemControl.Remove(Placed, false, false);
+        Assert.Equal(Brivenex.City.Infrastructure.Road.RoadType.STRAIGHT, Piece.RoadType);
+    }
 }

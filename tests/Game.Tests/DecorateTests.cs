@@ -40,7 +40,7 @@ public class DecorateTests : GameTest
         StepUntil(() => Player.Grounded, 200, "player grounded after a step aside");
     }
 
-    static Brivenex.Items.TerrainItem TreeAt(Vector3 At) => UnityEngine.Object.FindObjectsOfType<Brivenex.Items.TerrainItem>().FirstOrDefault(T => T.Container != null && Vector3.Distance(T.transform.position, At) < 1f);
+    static Brivenex.Items.TerrainItem TreeAt(Vector3 At) => UnityEngine.Object.FindObjectsOfType<Brivenex.Items.TerrainItem>().FirstOrDefault(T => T.Container != null && T.Container.ClientData.Processor == Brivenex.TerrainEngineExpanded.Manager.Instance.HandPlacedProcessor && Vector3.Distance(T.transform.position, At) < 1f);
 
     static Brivenex.UserInterface.Item.Button Confirm => UnityEngine.Object.FindObjectOfType<Brivenex.UserInterface.Item.Listener.DecorateInputListener>().button_Confirm;
 
@@ -60,6 +60,8 @@ public class DecorateTests : GameTest
         Assert.True(Confirm.InterfaceObject.controlIsEnabled);
         Run("NavigateRight", "wait 1", "ActionPrimary", "wait 1");
         Assert.Equal(15f, Tool.Rotation);
+        Run("NavigateRight", "wait 1", "ActionPrimary", "wait 1");
+        Assert.Equal(0.9f, Tool.Preview.transform.localScale.x, 3);
         Vector3 At = Tool.Preview.transform.position;
         Run("ActionRight", "wait 2");
         StepUntil(() => TreeAt(At) != null, 120, "the tree stands where the preview was");

@@ -85,11 +85,6 @@ namespace Brivenex.Equipment.Decorate
                 child.gameObject.layer = 24;
             }
 
-            foreach (Behaviour behaviour in Preview.GetComponentsInChildren<Director>(true))
-            {
-                behaviour.enabled = false;
-            }
-
             Follow();
 
             if (data.ItemType != ItemType.TRAFFIC)

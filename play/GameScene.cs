@@ -101,6 +101,7 @@ public static class GameScene
         GameObject Sidewalks = Node("Sidewalk", Root);
         Sidewalks.AddComponent<Brivenex.City.Infrastructure.Sidewalk.Sidewalk>().Container = Sidewalks.transform;
         SceneRoads.Build(Root);
+        SceneTraffic.Build(Root);
         Root = Node("ItemPreview");
         ItemPreview Preview = Root.AddComponent<ItemPreview>();
         Preview.preview_TrafficDirector = Node("TrafficDirector", Root);
@@ -131,6 +132,7 @@ public static class GameScene
         SceneAudio.Build(Roots);
         Wake();
         SceneSave.Build(Game);
+        SceneDecorate.Build();
     }
 
     /// <summary>

@@ -1,0 +1,174 @@
+using System.Linq;
+using Brivenex.City;
+using Brivenex.City.Traffic;
+using Brivenex.Data;
+using Brivenex.Environment;
+using Brivenex.Items;
+using Brivenex.Pedestrian;
+using UnityEngine;
+using Xunit;
+using Road = Brivenex.City.Infrastructure.Road.Road;
+using RoadPiece = Brivenex.City.Infrastructure.Road.Piece;
+using Player = Brivenex.Player.Player;
+using Design = Brivenex.City.Design.Design;
+using Sidewalk = Brivenex.City.Infrastructure.Sidewalk.Sidewalk;
+using House = Brivenex.City.Structure.Data;
+
+public class TrafficTests : GameTest
+{
+    // A strip along +z ahead of the player and a road ending at its middle from +x: a three-way
+    // junction. Every piece is built as the build team builds its frame.
+    static Vector3[] BuildJunction()
+    {
+        Vector3 Feet = Player.Instance.transform.position;
+        Vector3[] Strip = new Vector3[9];
+        for (int i = 0; i < 9; i++)
+            Strip[i] = new Vector3(Mathf.Round(Feet.x * 0.5f) * 2, Mathf.Ceil(Feet.y), Mathf.Round(Feet.z * 0.5f) * 2 + 6 + i * 2);
+        Road.Instance.Place(Strip, 0);
+        Vector3 Side = Strip[4] + new Vector3(6, 0, 0);
+        Road.Instance.Place(new[] { Side, Side + new Vector3(2, 0, 0), Side + new Vector3(4, 0, 0) }, 1);
+        Run("wait 5");
+        foreach (var Section in Road.Instance.SectionData.ToArray())
+            foreach (RoadPiece Piece in Section.Pieces.ToArray())
+                Section.Construct(Piece);
+        // As the build team's Construction.Construct_Piece does after each piece.
+        CityControl.Instance.Traffic.UpdateCapacity();
+        Run("wait 90");
+        return Strip;
+    }
+
+    // The decorate tool's commit: the traffic light item set into a free socket of the junction.
+    static Director SetLight(Intersection Junction, int Socket)
+    {
+        GameObject Item = (GameObject)Object.Instantiate(Resources.Load(DataManager.GetData(400001, ItemType.TRAFFIC).Path));
+        Director Light = Item.GetComponentInChildren<Director>(true);
+        Light.gameObject.SetActive(true);
+        Item.transform.SetParent(Junction.Sockets[Socket].transform, false);
+        Light.Socket = Junction.Sockets[Socket].transform;
+        Junction.Sockets[Socket].SetTrafficLight(Light, 400001);
+        return Light;
+    }
+
+    [Fact]
+    public void BuiltJunctionGetsLanesAndLightsAndVehiclesDriveThem()
+    {
+        NewGame();
+        Vector3[] Strip = BuildJunction();
+        Traffic Traffic = CityControl.Instance.Traffic;
+        RoadPiece Middle = Road.Instance.get_Piece(Strip[4]);
+        var Junction = Assert.IsType<Intersection>(Middle.TrafficPiece);
+        Assert.Equal(Brivenex.City.Traffic.RoadType.THREEWAY, Junction.RoadType);
+        Assert.Equal(4, Junction.IntersectionType);
+        // The lane coming up from behind may go on straight or turn right into the side road.
+        Piece Behind = Road.Instance.get_Piece(Strip[1]).TrafficPiece;
+        Piece Ahead = Road.Instance.get_Piece(Strip[7]).TrafficPiece;
+        Piece Side = Road.Instance.get_Piece(Strip[4] + new Vector3(6, 0, 0)).TrafficPiece;
+        Assert.NotNull(Behind);
+        Assert.NotNull(Ahead);
+        Assert.NotNull(Side);
+        Assert.Contains(Junction.RightNodes[4], Behind.RightNodes[0].LaneChange);
+        Assert.Same(Ahead.RightNodes[0], Behind.RightNodes[0].Other);
+        Assert.Same(Side.RightNodes[0], Junction.RightNodes[5].Local);
+        Assert.Same(Junction.RightNodes[5], Junction.RightNodes[4].Local);
+        Assert.Equal(2, Traffic.Capacity);
+
+        Director Light = SetLight(Junction, 2);
+        SetLight(Junction, 0);
+        Run("wait 1");
+        Assert.False(Junction.Sockets[2].Enabled);
+        Assert.Equal(2, Middle.TrafficDirectorData.Count);
+        Assert.Null(Junction.transform.Find("TrafficCollider"));
+        Assert.Equal(TrafficLightStatus.GREEN, Junction.Lights[Junction.LightIndex].Status);
+        TrafficLightStatus Before = Light.Status;
+        StepUntil(() => Light.Status != Before, 600, "the lights change");
+
+        StepUntil(() => Traffic.Vehicles.Count == Traffic.Capacity, 1500, "vehicles spawned up to capacity");
+        Vehicle Car = Traffic.Vehicles[0];
+        Vector3 Start = Car.transform.position;
+        StepUntil(() => Car == null || Vector3.Distance(Car.transform.position, Start) > 4, 600, "a vehicle drives");
+        Assert.NotNull(Car);
+        // Round the dead ends and through the junction, past its lights.
+        var Lanes = Junction.LeftNodes.Concat(Junction.RightNodes).ToList();
+        StepUntil(() => Traffic.Vehicles.Any(V => Lanes.Contains(V.NextNode)), 3600, "a vehicle takes the junction's lanes");
+    }
+
+    // A built walk past the plot beside the player, and a one-block house on the plot, designed
+    // and completed as the design screen does and built by the crew, its door path ending on the
+    // walk.
+    static House BuildHouse(out Vector3[] Walk)
+    {
+        Vector3 At = Player.Instance.transform.position + new Vector3(8, 0, 0);
+        Walk = new Vector3[6];
+        for (int i = 0; i < Walk.Length; i++)
+            Walk[i] = new Vector3(Mathf.Round(At.x * 0.5f) * 2 - 4 + i * 2, Mathf.Ceil(At.y), Mathf.Round(At.z * 0.5f) * 2 - 4);
+        Sidewalk.Instance.Place(Walk, 1);
+        Run("wait 3");
+        foreach (var Section in Sidewalk.Instance.SectionData.ToArray())
+            foreach (var Tile in Section.Pieces.ToArray())
+                Tile.Construct();
+        Vector3[,] Grid = new Vector3[9, 9];
+        for (int X = 0; X < 9; X++)
+            for (int Z = 0; Z < 9; Z++)
+                Grid[X, Z] = new Vector3(X - 4, 0, Z - 4);
+        GameObject Go = new GameObject("Design");
+        Go.transform.position = At + Vector3.up * 0.5f;
+        Design Design = Go.AddComponent<Design>();
+        Design.Initialize(0, Grid);
+        EngineHost.Step(1);
+        Design.GetLevel().ModifyVertices_Straight(-0.5f, 0.5f, -0.5f, 0.5f, false);
+        Design.UpdateRequired = true;
+        EngineHost.Step(1);
+        Design.EntrySelection();
+        Design.Complete(new[] { new Vector3(At.x, Walk[0].y, Walk[0].z), At + new Vector3(0, 0, -1) });
+        Time.timeScale = 4;
+        StepUntil(() => CityControl.Instance.StructureControl.List_HOUSE.Count == 1, 1500, "house built");
+        Time.timeScale = 1;
+        return CityControl.Instance.StructureControl.List_HOUSE[0];
+    }
+
+    [Fact]
+    public void FinishedHouseGetsResidentsWhoWalkTheSidewalksAndComeHome()
+    {
+        NewGame();
+        Vector3[] Walk;
+        House Home = BuildHouse(out Walk);
+        var Resident = Assert.Single(Home.Residents);
+        Assert.NotNull(Resident.Personality);
+        WeatherSystem Clock = CityControl.Instance.WeatherSystem;
+        Clock.HourCounter = 10;
+        StepUntil(() => Resident.IsActive, 60, "the resident leaves home");
+        Pedestrian Walker = Resident.Pedestrian;
+        Assert.NotNull(Walker.Body);
+        Assert.Equal(Home.Key, Walker.HomeKey);
+        StepUntil(() => Walker.MotionState == MotionState.MOVE_TO_POINT, 600, "a walk along the sidewalk");
+        Assert.All(Walker.Path, P => Assert.Contains(Walk, T => Vector3.Distance(T, (Vector3)P) < 1.5f));
+        Vector3 From = Walker.transform.position;
+        StepUntil(() => Vector3.Distance(Walker.transform.position, From) > 1, 300, "walking");
+
+        Clock.HourCounter = 22;
+        StepUntil(() => Walker == null, 1200, "home again");
+        Assert.True(Resident.IsHome);
+        Assert.False(Resident.IsActive);
+    }
+
+    [Fact]
+    public void DemolishingTheHouseEvictsItsResidents()
+    {
+        NewGame();
+        Vector3[] Walk;
+        House Home = BuildHouse(out Walk);
+        var Resident = Home.Residents[0];
+        CityControl.Instance.WeatherSystem.HourCounter = 10;
+        StepUntil(() => Resident.IsActive, 60, "the resident leaves home");
+        Pedestrian Walker = Resident.Pedestrian;
+        Assert.Same(CityControl.Instance.PedestrianControl.PedestrianContainer, Walker.transform.parent);
+        // The demolition the jackhammer's delay ends with.
+        CityControl.Instance.StructureControl.Demolish(Home.Structure);
+        Run("wait 2");
+        Assert.True(Walker == null);
+        Assert.False(Resident.IsHome);
+        Assert.Empty(CityControl.Instance.StructureControl.List_HOUSE);
+        Run("wait 120");
+        Assert.Empty(Object.FindObjectsOfType<Pedestrian>());
+    }
+}

@@ -5,6 +5,7 @@ using Brivenex.Data;
 using Brivenex.Environment;
 using Brivenex.Items;
 using Brivenex.Pedestrian;
+using Brivenex.UserInterface;
 using UnityEngine;
 using Xunit;
 using Road = Brivenex.City.Infrastructure.Road.Road;
@@ -170,5 +171,61 @@ public class TrafficTests : GameTest
         Assert.Empty(CityControl.Instance.StructureControl.List_HOUSE);
         Run("wait 120");
         Assert.Empty(Object.FindObjectsOfType<Pedestrian>());
+    }
+
+    [Fact]
+    public void AfterAQuickLoadTrafficAndCitizensGoOnWithOneSpawnLoop()
+    {
+        NewGame();
+        Vector3[] Walk;
+        House Home = BuildHouse(out Walk);
+        Vector3[] Strip = BuildJunction();
+        SetLight((Intersection)Road.Instance.get_Piece(Strip[4]).TrafficPiece, 2);
+        CityControl.Instance.WeatherSystem.HourCounter = 10;
+        StepUntil(() => Home.Residents[0].IsActive, 60, "the resident leaves home");
+        StepUntil(() => CityControl.Instance.Traffic.Vehicles.Count > 0, 900, "traffic");
+        Run("QuickSave");
+        StepUntil(() => System.IO.File.Exists("GameData/SaveData/QuickSave/GameData.dat"), 60, "quick saved");
+        Run("wait 2", "QuickLoad");
+        StepUntil(() => LevelSerializer.IsDeserializing, 300, "loading");
+        StepUntil(() => !LevelSerializer.IsDeserializing && Brivenex.GameManager.Instance.SaveLock == 0, 900, "load finished");
+
+        Traffic Traffic = CityControl.Instance.Traffic;
+        Assert.Equal(2, Traffic.Capacity);
+        var Junction = Assert.IsType<Intersection>(Road.Instance.get_Piece(Strip[4]).TrafficPiece);
+        Director Light = Assert.Single(Junction.Lights);
+        TrafficLightStatus Before = Light.Status;
+        StepUntil(() => Light.Status != Before, 600, "the lights change");
+        // One loop spawns a vehicle and waits two seconds before the next.
+        StepUntil(() => Traffic.Vehicles.Count > 0, 900, "a vehicle");
+        int Frames = 0;
+        StepUntil(() => { Frames++; return Traffic.Vehicles.Count == 2; }, 900, "a second vehicle");
+        Assert.True(Frames >= 110, "second vehicle after " + Frames + " frames");
+
+        Home = CityControl.Instance.StructureControl.List_HOUSE[0];
+        var Resident = Home.Residents[0];
+        Pedestrian Walker = Resident.Pedestrian;
+        Assert.NotNull(Walker);
+        Assert.NotNull(Walker.Body);
+        Assert.Same(Resident.Personality, Walker.Personality);
+        CityControl.Instance.WeatherSystem.HourCounter = 22;
+        StepUntil(() => Walker == null, 1200, "home again");
+        Assert.True(Resident.IsHome);
+    }
+
+    [Fact]
+    public void UnlockedVehicleTypesSpawnAgainInAGameLoadedFromItsSave()
+    {
+        NewGame();
+        // A police station built unlocks police cars.
+        CityControl.Instance.Jobs.JobAction(Brivenex.City.Jobs.Type.CONSTRUCTION, Brivenex.City.Structure.StructureType.POLICE_STATION);
+        Assert.Contains(CityControl.Instance.Traffic.Spawnable, V => V.VehicleType == VehicleType.POLICE);
+        Run("Menu", "wait 1", "click SaveMenu", "click NewSave");
+        StepUntil(() => System.IO.File.Exists("GameData/SaveData/NewTown/GameData.dat"), 60, "saved");
+        Run("wait 2", "click LoadMenu", "click LoadSave", "wait 2");
+        StepUntil(() => UserInterface.Instance.InterfaceState == InterfaceState.EQUIPMENT, 1800, "player back after the load");
+        Traffic Traffic = CityControl.Instance.Traffic;
+        Assert.Contains(VehicleType.POLICE, Traffic.VehicleTypes);
+        Assert.Contains(Traffic.Spawnable, V => V.VehicleType == VehicleType.POLICE);
     }
 }

@@ -6,6 +6,7 @@ using Brivenex.Environment;
 using Brivenex.Items;
 using Brivenex.Pedestrian;
 using Brivenex.UserInterface;
+using Crosswalk = Brivenex.City.Traffic.Crosswalk;
 using UnityEngine;
 using Xunit;
 using Road = Brivenex.City.Infrastructure.Road.Road;
@@ -143,6 +144,8 @@ public class TrafficTests : GameTest
         Assert.Equal(Home.Key, Walker.HomeKey);
         StepUntil(() => Walker.MotionState == MotionState.MOVE_TO_POINT, 600, "a walk along the sidewalk");
         Assert.All(Walker.Path, P => Assert.Contains(Walk, T => Vector3.Distance(T, (Vector3)P) < 1.5f));
+        // What the walker thinks of shows above its head.
+        Assert.Contains(UserInterface.Instance.Overhead.Icons, I => I.Target == Walker.transform);
         Vector3 From = Walker.transform.position;
         StepUntil(() => Vector3.Distance(Walker.transform.position, From) > 1, 300, "walking");
 
@@ -227,5 +230,37 @@ public class TrafficTests : GameTest
         Traffic Traffic = CityControl.Instance.Traffic;
         Assert.Contains(VehicleType.POLICE, Traffic.VehicleTypes);
         Assert.Contains(Traffic.Spawnable, V => V.VehicleType == VehicleType.POLICE);
+    }
+
+    [Fact]
+    public void CrosswalkIsOccupiedWhileSomeoneIsOnIt()
+    {
+        NewGame();
+        Vector3 Feet = Player.Instance.transform.position;
+        Vector3 At = new Vector3(Mathf.Round(Feet.x * 0.5f) * 2, Mathf.Ceil(Feet.y), Mathf.Round(Feet.z * 0.5f) * 2 + 8);
+        Road.Instance.Place(new[] { At - new Vector3(0, 0, 2), At, At + new Vector3(0, 0, 2) }, 0);
+        Run("wait 3");
+        // The crosswalk item marks the middle piece; then the pieces are built.
+        RoadPiece Middle = Road.Instance.get_Piece(At);
+        Middle.SetRoadType(Brivenex.City.Infrastructure.Road.RoadType.CROSSWALK);
+        var Section = Road.Instance.SectionData[0];
+        foreach (RoadPiece Piece in Section.Pieces.ToArray())
+            Section.Construct(Piece);
+        Run("wait 70");
+        Crosswalk Crossing = Middle.TrafficPiece.GetComponentInChildren<Crosswalk>();
+        Assert.Equal(Brivenex.City.Traffic.RoadType.NORMAL, Middle.TrafficPiece.RoadType);
+        Assert.Same(Road.Instance.get_Piece(At + new Vector3(0, 0, 2)).TrafficPiece.RightNodes[0], Middle.TrafficPiece.RightNodes[0].Local);
+        Assert.Equal(2, Crossing.gameObject.layer);
+
+        GameObject Walker = new GameObject("Walker");
+        Walker.layer = 11;
+        Walker.AddComponent<CharacterController>();
+        Walker.transform.position = At + new Vector3(3, 0.5f, 0);
+        Run("wait 2");
+        Assert.Equal(14, Crossing.gameObject.layer);
+        Walker.transform.position = At + new Vector3(3, 0.5f, 6);
+        Run("wait 2");
+        Assert.Equal(2, Crossing.gameObject.layer);
+        Assert.Equal(0, Crossing.Counter);
     }
 }

@@ -91,6 +91,7 @@ public class TrafficTests : GameTest
         Assert.NotNull(Car);
         // Round the dead ends and through the junction, past its lights.
         var Lanes = Junction.LeftNodes.Concat(Junction.RightNodes).ToList();
+        StepUntil(() => Traffic.Vehicles.Any(V => V.TrafficDirector != null), 3600, "a vehicle comes up to a light");
         StepUntil(() => Traffic.Vehicles.Any(V => Lanes.Contains(V.NextNode)), 3600, "a vehicle takes the junction's lanes");
     }
 

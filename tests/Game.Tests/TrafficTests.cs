@@ -264,4 +264,38 @@ public class TrafficTests : GameTest
         Assert.Equal(2, Crossing.gameObject.layer);
         Assert.Equal(0, Crossing.Counter);
     }
+
+    [Fact]
+    public void BuiltTurnLeadsTheLanesRoundTheCorner()
+    {
+        NewGame();
+        Vector3 Feet = Player.Instance.transform.position;
+        Vector3[] Strip = new Vector3[7];
+        for (int i = 0; i < 7; i++)
+            Strip[i] = new Vector3(Mathf.Round(Feet.x * 0.5f) * 2, Mathf.Ceil(Feet.y), Mathf.Round(Feet.z * 0.5f) * 2 + 6 + i * 2);
+        Road.Instance.Place(Strip, 0);
+        Vector3 Side = Strip[4] + new Vector3(6, 0, 0);
+        Road.Instance.Place(new[] { Side, Side + new Vector3(2, 0, 0) }, 1);
+        Run("wait 5");
+        foreach (var Section in Road.Instance.SectionData.ToArray())
+            foreach (RoadPiece Piece in Section.Pieces.ToArray())
+                Section.Construct(Piece);
+        Run("wait 90");
+        Piece Turn = Road.Instance.get_Piece(Strip[4]).TrafficPiece;
+        Assert.Equal(Brivenex.City.Traffic.RoadType.TURN, Turn.RoadType);
+        Assert.Equal(3, Turn.IntersectionType);
+        Piece Behind = Road.Instance.get_Piece(Strip[1]).TrafficPiece;
+        Piece After = Road.Instance.get_Piece(Side).TrafficPiece;
+        // Up the strip, round to the right and along the side road; and back.
+        Assert.Same(Turn.RightNodes[0], Behind.RightNodes[0].Local);
+        Assert.Same(Turn.RightNodes[1], Turn.RightNodes[0].Local);
+        Assert.Same(After.RightNodes[0], Turn.RightNodes[1].Local);
+        Assert.Same(Turn.LeftNodes[0], After.LeftNodes[0].Local);
+        Assert.Same(Behind.LeftNodes[0], Turn.LeftNodes[1].Local);
+        Vector3 Center = Strip[4];
+        Assert.True(Turn.RightNodes[0].transform.position.z < Center.z && Turn.RightNodes[0].transform.position.x > Center.x);
+        Assert.True(Turn.RightNodes[1].transform.position.x > Center.x && Turn.RightNodes[1].transform.position.z < Center.z);
+        Assert.True(Turn.LeftNodes[0].transform.position.x > Center.x && Turn.LeftNodes[0].transform.position.z > Center.z);
+        Assert.True(Turn.LeftNodes[1].transform.position.z < Center.z && Turn.LeftNodes[1].transform.position.x < Center.x);
+    }
 }

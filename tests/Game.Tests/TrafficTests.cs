@@ -5,6 +5,8 @@ using Brivenex.Data;
 using Brivenex.Environment;
 using Brivenex.Items;
 using Brivenex.Pedestrian;
+using Brivenex.UserInterface;
+using Crosswalk = Brivenex.City.Traffic.Crosswalk;
 using UnityEngine;
 using Xunit;
 using Road = Brivenex.City.Infrastructure.Road.Road;
@@ -89,6 +91,7 @@ public class TrafficTests : GameTest
         Assert.NotNull(Car);
         // Round the dead ends and through the junction, past its lights.
         var Lanes = Junction.LeftNodes.Concat(Junction.RightNodes).ToList();
+        StepUntil(() => Traffic.Vehicles.Any(V => V.TrafficDirector != null), 3600, "a vehicle comes up to a light");
         StepUntil(() => Traffic.Vehicles.Any(V => Lanes.Contains(V.NextNode)), 3600, "a vehicle takes the junction's lanes");
     }
 
@@ -142,6 +145,8 @@ public class TrafficTests : GameTest
         Assert.Equal(Home.Key, Walker.HomeKey);
         StepUntil(() => Walker.MotionState == MotionState.MOVE_TO_POINT, 600, "a walk along the sidewalk");
         Assert.All(Walker.Path, P => Assert.Contains(Walk, T => Vector3.Distance(T, (Vector3)P) < 1.5f));
+        // What the walker thinks of shows above its head.
+        Assert.Contains(UserInterface.Instance.Overhead.Icons, I => I.Target == Walker.transform);
         Vector3 From = Walker.transform.position;
         StepUntil(() => Vector3.Distance(Walker.transform.position, From) > 1, 300, "walking");
 
@@ -170,5 +175,127 @@ public class TrafficTests : GameTest
         Assert.Empty(CityControl.Instance.StructureControl.List_HOUSE);
         Run("wait 120");
         Assert.Empty(Object.FindObjectsOfType<Pedestrian>());
+    }
+
+    [Fact]
+    public void AfterAQuickLoadTrafficAndCitizensGoOnWithOneSpawnLoop()
+    {
+        NewGame();
+        Vector3[] Walk;
+        House Home = BuildHouse(out Walk);
+        Vector3[] Strip = BuildJunction();
+        SetLight((Intersection)Road.Instance.get_Piece(Strip[4]).TrafficPiece, 2);
+        CityControl.Instance.WeatherSystem.HourCounter = 10;
+        StepUntil(() => Home.Residents[0].IsActive, 60, "the resident leaves home");
+        StepUntil(() => CityControl.Instance.Traffic.Vehicles.Count > 0, 900, "traffic");
+        Run("QuickSave");
+        StepUntil(() => System.IO.File.Exists("GameData/SaveData/QuickSave/GameData.dat"), 60, "quick saved");
+        Run("wait 2", "QuickLoad");
+        StepUntil(() => LevelSerializer.IsDeserializing, 300, "loading");
+        StepUntil(() => !LevelSerializer.IsDeserializing && Brivenex.GameManager.Instance.SaveLock == 0, 900, "load finished");
+
+        Traffic Traffic = CityControl.Instance.Traffic;
+        Assert.Equal(2, Traffic.Capacity);
+        var Junction = Assert.IsType<Intersection>(Road.Instance.get_Piece(Strip[4]).TrafficPiece);
+        Director Light = Assert.Single(Junction.Lights);
+        TrafficLightStatus Before = Light.Status;
+        StepUntil(() => Light.Status != Before, 600, "the lights change");
+        // One loop spawns a vehicle and waits two seconds before the next.
+        StepUntil(() => Traffic.Vehicles.Count > 0, 900, "a vehicle");
+        int Frames = 0;
+        StepUntil(() => { Frames++; return Traffic.Vehicles.Count == 2; }, 900, "a second vehicle");
+        Assert.True(Frames >= 110, "second vehicle after " + Frames + " frames");
+
+        Home = CityControl.Instance.StructureControl.List_HOUSE[0];
+        var Resident = Home.Residents[0];
+        Pedestrian Walker = Resident.Pedestrian;
+        Assert.NotNull(Walker);
+        Assert.NotNull(Walker.Body);
+        Assert.Same(Resident.Personality, Walker.Personality);
+        CityControl.Instance.WeatherSystem.HourCounter = 22;
+        StepUntil(() => Walker == null, 1200, "home again");
+        Assert.True(Resident.IsHome);
+    }
+
+    [Fact]
+    public void UnlockedVehicleTypesSpawnAgainInAGameLoadedFromItsSave()
+    {
+        NewGame();
+        // A police station built unlocks police cars.
+        CityControl.Instance.Jobs.JobAction(Brivenex.City.Jobs.Type.CONSTRUCTION, Brivenex.City.Structure.StructureType.POLICE_STATION);
+        Assert.Contains(CityControl.Instance.Traffic.Spawnable, V => V.VehicleType == VehicleType.POLICE);
+        Run("Menu", "wait 1", "click SaveMenu", "click NewSave");
+        StepUntil(() => System.IO.File.Exists("GameData/SaveData/NewTown/GameData.dat"), 60, "saved");
+        Run("wait 2", "click LoadMenu", "click LoadSave", "wait 2");
+        StepUntil(() => UserInterface.Instance.InterfaceState == InterfaceState.EQUIPMENT, 1800, "player back after the load");
+        Traffic Traffic = CityControl.Instance.Traffic;
+        Assert.Contains(VehicleType.POLICE, Traffic.VehicleTypes);
+        Assert.Contains(Traffic.Spawnable, V => V.VehicleType == VehicleType.POLICE);
+    }
+
+    [Fact]
+    public void CrosswalkIsOccupiedWhileSomeoneIsOnIt()
+    {
+        NewGame();
+        Vector3 Feet = Player.Instance.transform.position;
+        Vector3 At = new Vector3(Mathf.Round(Feet.x * 0.5f) * 2, Mathf.Ceil(Feet.y), Mathf.Round(Feet.z * 0.5f) * 2 + 8);
+        Road.Instance.Place(new[] { At - new Vector3(0, 0, 2), At, At + new Vector3(0, 0, 2) }, 0);
+        Run("wait 3");
+        // The crosswalk item marks the middle piece; then the pieces are built.
+        RoadPiece Middle = Road.Instance.get_Piece(At);
+        Middle.SetRoadType(Brivenex.City.Infrastructure.Road.RoadType.CROSSWALK);
+        var Section = Road.Instance.SectionData[0];
+        foreach (RoadPiece Piece in Section.Pieces.ToArray())
+            Section.Construct(Piece);
+        Run("wait 70");
+        Crosswalk Crossing = Middle.TrafficPiece.GetComponentInChildren<Crosswalk>();
+        Assert.Equal(Brivenex.City.Traffic.RoadType.NORMAL, Middle.TrafficPiece.RoadType);
+        Assert.Same(Road.Instance.get_Piece(At + new Vector3(0, 0, 2)).TrafficPiece.RightNodes[0], Middle.TrafficPiece.RightNodes[0].Local);
+        Assert.Equal(2, Crossing.gameObject.layer);
+
+        GameObject Walker = new GameObject("Walker");
+        Walker.layer = 11;
+        Walker.AddComponent<CharacterController>();
+        Walker.transform.position = At + new Vector3(3, 0.5f, 0);
+        Run("wait 2");
+        Assert.Equal(14, Crossing.gameObject.layer);
+        Walker.transform.position = At + new Vector3(3, 0.5f, 6);
+        Run("wait 2");
+        Assert.Equal(2, Crossing.gameObject.layer);
+        Assert.Equal(0, Crossing.Counter);
+    }
+
+    [Fact]
+    public void BuiltTurnLeadsTheLanesRoundTheCorner()
+    {
+        NewGame();
+        Vector3 Feet = Player.Instance.transform.position;
+        Vector3[] Strip = new Vector3[7];
+        for (int i = 0; i < 7; i++)
+            Strip[i] = new Vector3(Mathf.Round(Feet.x * 0.5f) * 2, Mathf.Ceil(Feet.y), Mathf.Round(Feet.z * 0.5f) * 2 + 6 + i * 2);
+        Road.Instance.Place(Strip, 0);
+        Vector3 Side = Strip[4] + new Vector3(6, 0, 0);
+        Road.Instance.Place(new[] { Side, Side + new Vector3(2, 0, 0) }, 1);
+        Run("wait 5");
+        foreach (var Section in Road.Instance.SectionData.ToArray())
+            foreach (RoadPiece Piece in Section.Pieces.ToArray())
+                Section.Construct(Piece);
+        Run("wait 90");
+        Piece Turn = Road.Instance.get_Piece(Strip[4]).TrafficPiece;
+        Assert.Equal(Brivenex.City.Traffic.RoadType.TURN, Turn.RoadType);
+        Assert.Equal(3, Turn.IntersectionType);
+        Piece Behind = Road.Instance.get_Piece(Strip[1]).TrafficPiece;
+        Piece After = Road.Instance.get_Piece(Side).TrafficPiece;
+        // Up the strip, round to the right and along the side road; and back.
+        Assert.Same(Turn.RightNodes[0], Behind.RightNodes[0].Local);
+        Assert.Same(Turn.RightNodes[1], Turn.RightNodes[0].Local);
+        Assert.Same(After.RightNodes[0], Turn.RightNodes[1].Local);
+        Assert.Same(Turn.LeftNodes[0], After.LeftNodes[0].Local);
+        Assert.Same(Behind.LeftNodes[0], Turn.LeftNodes[1].Local);
+        Vector3 Center = Strip[4];
+        Assert.True(Turn.RightNodes[0].transform.position.z < Center.z && Turn.RightNodes[0].transform.position.x > Center.x);
+        Assert.True(Turn.RightNodes[1].transform.position.x > Center.x && Turn.RightNodes[1].transform.position.z < Center.z);
+        Assert.True(Turn.LeftNodes[0].transform.position.x > Center.x && Turn.LeftNodes[0].transform.position.z > Center.z);
+        Assert.True(Turn.LeftNodes[1].transform.position.z < Center.z && Turn.LeftNodes[1].transform.position.x < Center.x);
     }
 }

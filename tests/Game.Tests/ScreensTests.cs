@@ -226,7 +226,7 @@ public class ScreensTests : GameTest
         Assert.Equal(InterfaceState.BLUEPRINTS_SAVE, UserInterface.Instance.InterfaceState);
         Assert.Equal("Hut New Town", Design.Blueprint.Name);
         Run("click EditComment", "wait 40");
-        Type("!");
+        Type("x");
         Run("click Backspace");
         Type("Ok ");
         Run("click Confirm", "wait 40");

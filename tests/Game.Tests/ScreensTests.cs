@@ -225,7 +225,8 @@ public class ScreensTests : GameTest
         Run("click Confirm", "wait 40");
         Assert.Equal(InterfaceState.BLUEPRINTS_SAVE, UserInterface.Instance.InterfaceState);
         Assert.Equal("Hut New Town", Design.Blueprint.Name);
-        Run("click EditComment", "wait 40");
+        // The comment goes with an upload: its button shows once Upload is on.
+        Run("click UploadOn", "wait 1", "click CommentInput", "wait 40");
         Type("x");
         Run("click Backspace");
         Type("Ok ");

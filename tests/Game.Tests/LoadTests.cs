@@ -16,7 +16,7 @@ public class LoadTests : GameTest
     /// </summary>
     static void Designed()
     {
-        ScannerTests.DesignAHouse();
+        ScannerTests.DesignAHouse(false);
         Run("click Complete", "wait 2");
     }
 

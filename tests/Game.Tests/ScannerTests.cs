@@ -22,11 +22,14 @@ public class ScannerTests : GameTest
         Run("wait 5");
     }
 
-    // Equips the laser (ActionNext), picks the scan and sets the laser up.
-    internal static Scanner StartScan(Substate Scan = Substate.TOOL_LASER_DESIGN)
+    // In a new game (or the running one when not Fresh), equips the laser (ActionNext) unless it
+    // is out, picks the scan and sets the laser up.
+    internal static Scanner StartScan(Substate Scan = Substate.TOOL_LASER_DESIGN, bool Fresh = true)
     {
-        NewGame();
-        Run("ActionNext");
+        if (Fresh)
+            NewGame();
+        if (Player.Instance.Equipment.EquipmentType != Brivenex.Equipment.EquipmentType.LASER)
+            Run("ActionNext");
         StepUntil(() => !Player.Instance.Equipment.Animating, 300, "equip animation completes");
         Assert.Equal(Brivenex.Equipment.EquipmentType.LASER, Player.Instance.Equipment.EquipmentType);
         UserInterface.Instance.SetMenuSubstate(Scan);
@@ -88,13 +91,14 @@ public class ScannerTests : GameTest
     }
 
     /// <summary>
-    /// As a player designs a house: the laser's design scan confirmed, the foundation dragged
+    /// As a player designs a house (in a new game, or the running one when not Fresh): the laser's
+    /// design scan confirmed, the foundation dragged
     /// across the plot, a walled storey on it with a door from the item menu, and the door picked
     /// as the entrance after the entrance scan.
     /// </summary>
-    internal static Brivenex.City.Design.Design DesignAHouse()
+    internal static Brivenex.City.Design.Design DesignAHouse(bool Fresh = true)
     {
-        StartScan();
+        StartScan(Substate.TOOL_LASER_DESIGN, Fresh);
         Run("wait 30", "ScanConfirm", "wait 5");
         Brivenex.City.Design.Design Design = Brivenex.City.Design.Design.Instance;
         Assert.NotNull(Design);

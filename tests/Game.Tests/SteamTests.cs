@@ -22,7 +22,7 @@ public class SteamTests : GameTest
         Assert.NotNull(Steam);
         NewGame();
         Assert.Same(Steam, SteamManager.Instance);
-        ScannerTests.DesignAHouse().Blueprint.Name = "Cabin";
+        ScannerTests.DesignAHouse(false).Blueprint.Name = "Cabin";
         UserInterface.Instance.SetState(InterfaceState.BLUEPRINTS_SAVE, false);
         Run("wait 2");
         Assert.Null(GameObject.Find("Upload"));

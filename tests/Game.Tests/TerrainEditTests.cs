@@ -107,7 +107,8 @@ public class TerrainEditTests : IDisposable
     {
         TerrainManager Manager = Load();
         ModifyToolV2 Tool = HeldTool(DirtSphere());
-        Assert.Equal(new byte[] { 0, 1, 2 }, Tool.BlocksId);
+        // One id a palette entry, from id 0.
+        Assert.Equal(Enumerable.Range(0, Manager.Palette.DataCount).Select(i => (byte)i), Tool.BlocksId);
         RaycastHit Hit;
         Assert.True(Aim(out Hit));
         float Before = Hit.point.y;

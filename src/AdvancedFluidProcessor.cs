@@ -63,6 +63,8 @@ public class AdvancedFluidProcessor : IBlockProcessor
         // GetGenerator builds the same name again, so the generator gets it even if this has not
         // run yet.
         InternalDataName = "Fluid-" + DataName;
+        // The manager's start resets the object pools, so the pooled template is set up again.
+        AdvancedFluidData.IsInited = false;
     }
 
     /// <summary>

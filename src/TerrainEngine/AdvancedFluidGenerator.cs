@@ -191,10 +191,19 @@ namespace TerrainEngine
                     int realz = StartZ + z + Block.WorldZ;
                     int newz = StartZ + z;
                     max = Block.HeightMap.GetHeight(StartX + x, StartZ + z);
+                    // A custom box fills its columns from the ground up to its top, an ocean box
+                    // up to OceanLevel; the first box that holds the column wins.
+                    for (i = j; i >= 0; i--)
+                    {
+                        if (LC.array[i].IsInside(realx, realz))
+                            break;
+                    }
+                    if (i >= 0)
+                        Cust.SetFluid(newx, newz, VoxelType, UnityEngine.Mathf.Max(0, max - 1), (LC.array[i].Ocean ? OceanLevelInt : LC.array[i].EndPosition.y) - (max - 1));
                     // Ocean fills from the column top (height - 1, floored at 0) up to
                     // OceanLevelInt. Example: height 7 with OceanLevel 10 gives base 6 and depth
                     // 4.
-                    if (GenerateOcean && OceanLevelInt - (max - 1) > 0)
+                    else if (GenerateOcean && OceanLevelInt - (max - 1) > 0)
                         Cust.SetFluid(newx, newz, VoxelType, UnityEngine.Mathf.Max(0, max - 1), OceanLevelInt - (max - 1));
                     else
                     {

@@ -203,9 +203,7 @@ namespace TerrainEngine
             ChunkFluids fc = GetChunk(ChunkId);
             if(fc == null)
             {
-                fc = new ChunkFluids();
-                fc.Init(ChunkId, VoxelPerChunk * VoxelPerChunk * VoxelPerChunk);
-                Chunks.Add(fc);
+                fc = CreateChunk(ChunkId);
                 Debug.Log("CreateChunk:" + ChunkId);
             }
             fc.Types[x]      = Type;
@@ -216,6 +214,31 @@ namespace TerrainEngine
             // change.
             Dirty = true;
             States[ChunkId] = true;
+        }
+
+        /// <summary>
+        /// A chunk without stored fluid holds the ocean (GetFluidTypeAndVolume), so its store
+        /// starts with the ocean's cells. Flow threads write into neighbouring chunks, so the
+        /// store is created and added under a lock, once.
+        /// </summary>
+        private ChunkFluids CreateChunk(int ChunkId)
+        {
+            lock (Chunks)
+            {
+                ChunkFluids fc = GetChunk(ChunkId);
+                if (fc != null)
+                    return fc;
+                fc = new ChunkFluids();
+                fc.Init(ChunkId, VoxelPerChunk * VoxelPerChunk * VoxelPerChunk);
+                int sx = 0, sy = 0, sz = 0, i = 0;
+                TerrainChunk.GetChunkStart(ChunkPerBlock, VoxelPerChunk, ref sx, ref sy, ref sz, ChunkId);
+                for (int x = 0; x < VoxelPerChunk; x++)
+                    for (int y = 0; y < VoxelPerChunk; y++)
+                        for (int z = 0; z < VoxelPerChunk; z++, i++)
+                            GetFluidTypeAndLevel(sx + x, sy + y, sz + z, ref fc.Types[i], ref fc.Levels[i]);
+                Chunks.Add(fc);
+                return fc;
+            }
         }
 
         /// <summary>
@@ -234,9 +257,7 @@ namespace TerrainEngine
             ChunkFluids fc = GetChunk(ChunkId);
             if (fc == null)
             {
-                fc = new ChunkFluids();
-                fc.Init(ChunkId, VoxelPerChunk * VoxelPerChunk * VoxelPerChunk);
-                Chunks.Add(fc);
+                fc = CreateChunk(ChunkId);
             }
             fc.Types[x]      = Type;
             fc.Levels[x]     = Level;

@@ -397,14 +397,14 @@ namespace TerrainEngine
                     Thread.RecordTime();
                 int i2 = 0;
                 int applyedFluids = 0;
-                // i2 runs linearly with y fastest, then z, then x, so it assumes the flow grid
-                // stores cells in that order. Cell (x, y, z) is index ((x + 1) * N + (z + 1)) * N
-                // + (y + 1), where N = VoxelPerChunk + 2.
+                // i2 runs linearly with z fastest, then y, then x, as the flow grid stores cells:
+                // cell (x, y, z) is index ((x + 1) * N + (y + 1)) * N + (z + 1), where N =
+                // VoxelPerChunk + 2.
                 for (x = -1; x < flowMaxSize; x++)
                 {
-                    for (z = -1; z < flowMaxSize; z++)
+                    for (y = -1; y < flowMaxSize; y++)
                     {
-                        for (y = -1; y < flowMaxSize; y++, i2++)
+                        for (z = -1; z < flowMaxSize; z++, i2++)
                         {
                             if (!flow.Dirty[i2])
                                 continue;

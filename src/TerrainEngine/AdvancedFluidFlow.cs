@@ -193,6 +193,7 @@ namespace TerrainEngine
                     Fluids[Index].Direction = AdvancedFastFluidData.FluidDirections.NONE;
                     return;
                 }
+                newDir = Possibilities;
             }
 
             // Each case names one combination of the flags above and levels the core with exactly

@@ -58,7 +58,10 @@ namespace TerrainEngine
         {
             if (Count == array.Length)
                 CheckArray(1);
-            array[Count++] = Item;
+            // The item is stored before it is counted, so a reader on another thread never
+            // meets an empty slot.
+            array[Count] = Item;
+            Count++;
         }
 
         public void AddSafe(T Item)

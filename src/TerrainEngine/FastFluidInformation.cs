@@ -7,7 +7,7 @@ namespace TerrainEngine
     [Serializable]
     public class FastFluidInformation
     {
-        public IFluidMeshBuilder Builder;
+        public IFluidMeshBuilder Builder = new IFluidMeshBuilder();
 
         /// <summary>
         /// Filled in from VoxelName by the generator during generation, not set in the inspector.

@@ -123,6 +123,49 @@ public class FluidTests : IDisposable
         StepUntil(() => Meshes("Fluid-Water").Length > 0, 3000, "second ocean meshed");
     }
 
+    [Fact]
+    public void FlowingFluidFillsADugHole()
+    {
+        AdvancedFastFluidProcessor Flow = null;
+        TerrainManager Manager = Start(1, F => { Flow = F.AddComponent<AdvancedFastFluidProcessor>(); Flow.DataName = "Water"; Flow.Priority = 10;
+            Flow.FluidsInformation = new FastFluidInformationContainer { Fluids = new[] { new FastFluidInformation { OceanLevel = 30 } } }; });
+        StepUntil(() => Built(Manager) && Meshes("Fluid-Water").Length > 0, 3000, "fluid meshed");
+        TerrainBlock Block = Manager.Container.GetBlock(new VectorI3(0, 0, 0)) as TerrainBlock;
+        AdvancedFastFluidData Data = Block.Voxels.GetCustomData<AdvancedFastFluidData>("Fluid-Water");
+        // A dry column a little above the ocean with an ocean column three columns away: the hole
+        // dug around it (5 columns wide, inside one chunk) opens beside the water.
+        int X = -1, Z = -1;
+        Func<int, int, float> Ground = (x, z) => Block.Voxels.HeightMap.GetHeight(x, z);
+        for (int x = 3; x < 61 && X < 0; x++)
+            for (int z = 2; z < 62 && X < 0; z++)
+                if (x % 16 >= 3 && Ground(x, z) > 29.5f && Ground(x, z) < 31.5f && Ground(x - 3, z) < 28.3f)
+                {
+                    X = x;
+                    Z = z;
+                }
+        int H = (int)Ground(X, Z);
+        BoxOperator Box = new BoxOperator();
+        Box.InitPosition(Block, new VectorI3(X, H - 3, Z));
+        Box.Init(0, 0f, VoxelModificationType.SET_TYPE_SET_VOLUME, false);
+        Box.SizeX = Box.SizeY = Box.SizeZ = 2;
+        Manager.ModificationInterface.AddOperator(Box);
+        IAction Dig = Manager.ModificationInterface.Flush(ActionProcessor.Instance.UnityThread, TerrainThreads.INSTANT, TerrainThreads.ALL_THREADS, TerrainThreads.INSTANT);
+        StepUntil(() => Dig.IsDone(), 600, "dug");
+
+        // The dug cells hold no fluid until the water beside them flows in and falls to the
+        // hole's floor, whose cells then get meshed as water.
+        byte Type = 0;
+        float Volume = 0;
+        Func<int, bool> Wet = x =>
+        {
+            Data.GetFluidTypeAndVolume(x, H - 5, Z, ref Type, ref Volume);
+            return Type == Flow.FluidsInformation.Fluids[0].VoxelId && Volume > 0.6f;
+        };
+        Assert.False(Wet(X));
+        StepUntil(() => Enumerable.Range(X - 2, 5).All(Wet), 1200, "hole flooded");
+        StepUntil(() => Vertices("Fluid-Water").Any(V => Math.Abs(V.x - X) < 1.5f && Math.Abs(V.z - Z) < 1.5f && V.y < H - 2), 600, "hole water meshed");
+    }
+
     public void Dispose()
     {
         EngineHost.Reset();

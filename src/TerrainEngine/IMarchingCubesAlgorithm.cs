@@ -179,14 +179,19 @@ namespace TerrainEngine
 
         /// <summary>
         /// Meshes the voxels of Type only (a fluid) into Info's lists; the triangles go to
-        /// Info.CurrentIndices[MaterialCount], the submesh of Type.
+        /// Info.CurrentIndices[MaterialCount], the submesh of Type. The array's options shape the
+        /// mesh: CheckBorders on a BorderChunk leaves out the cubes that touch a cell with no
+        /// block behind it (no wall faces the unloaded world), SmoothTransition places each vertex
+        /// by the volumes along its edge (else at the edge's middle), and OptimizeMesh drops the
+        /// triangles that have no area. A cell's Enclose changes nothing here: the lava marks
+        /// with it the cubes that hold no lava, which give no triangles anyway.
         /// </summary>
         public static void Generate(ActionThread Thread, MarchingVoxelArray Array, IVoxelPalette Palette, TerrainInformation Information, Vector3 ChunkWorldPos, ref TempMeshData Info, ref IMeshData Data, byte Type)
         {
             if (Info == null)
                 Info = Thread.Pool.UnityPool.TempChunkPool.GetData<TempMeshData>();
             int[] Slots = new int[256];
-            Polygonize(Array, Type, Information.Scale, ChunkWorldPos, Palette, Slots, 1, Info, Array.GenerateColors, Array.GenerateUV);
+            Polygonize(Array, Type, Information.Scale, ChunkWorldPos, Palette, Slots, 1, Info, Array.GenerateColors, Array.GenerateUV, Array);
             int Slot = Math.Max(0, Array.MaterialCount);
             if (Info.CurrentIndices == null || Info.CurrentIndices.Length <= Slot)
             {
@@ -199,8 +204,9 @@ namespace TerrainEngine
             Array.MaterialCount = Slot + 1;
         }
 
-        private static void Polygonize(IVoxelArray Array, byte Filter, float Step, Vector3 ChunkWorldPos, IVoxelPalette Palette, int[] Slots, int SubCount, TempMeshData Info, bool Colors, bool Uvs)
+        private static void Polygonize(IVoxelArray Array, byte Filter, float Step, Vector3 ChunkWorldPos, IVoxelPalette Palette, int[] Slots, int SubCount, TempMeshData Info, bool Colors, bool Uvs, MarchingVoxelArray Fluid = null)
         {
+            Smooth = Fluid == null || Fluid.SmoothTransition;
             int SX = Array.SizeX, SY = Array.SizeY, SZ = Array.SizeZ;
             int Total = SX * SY * SZ;
             if (Values == null || Values.Length < Total)
@@ -249,7 +255,7 @@ namespace TerrainEngine
                                 Case |= 1 << c;
                         }
                         int[] Tris = Table[Case];
-                        if (Tris.Length == 0)
+                        if (Tris.Length == 0 || Fluid != null && Skip(Fluid, CellIndex))
                             continue;
 
                         int Best = -1;
@@ -270,14 +276,35 @@ namespace TerrainEngine
                                 EdgeCache[Key] = AddVertex(Array, Info, Palette, x, y, z, EdgeA[e], EdgeB[e], a, CellIndex[EdgeB[e]], Step, ChunkWorldPos, Colors, Uvs, CellType);
                             }
                             Target.Add(EdgeCache[Key]);
+                            if (k % 3 == 2 && Fluid != null && Fluid.OptimizeMesh)
+                            {
+                                int n = Target.Count;
+                                Vector3 A = Info.Vertices.array[Target[n - 3]];
+                                if (Vector3.Cross(Info.Vertices.array[Target[n - 2]] - A, Info.Vertices.array[Target[n - 1]] - A).sqrMagnitude < 1e-10f)
+                                    Target.RemoveRange(n - 3, 3);
+                            }
                         }
                     }
         }
 
+        /// <summary>
+        /// Whether the fluid array's options leave out the cube of these corner cells.
+        /// </summary>
+        private static bool Skip(MarchingVoxelArray Fluid, int[] CellIndex)
+        {
+            if (Fluid.CheckBorders && Fluid.BorderChunk)
+                for (int c = 0; c < 8; c++)
+                    if (Fluid.Temp[CellIndex[c]].Border)
+                        return true;
+            return false;
+        }
+
+        [ThreadStatic] private static bool Smooth;
+
         private static int AddVertex(IVoxelArray Array, TempMeshData Info, IVoxelPalette Palette, int x, int y, int z, int ca, int cb, int ia, int ib, float Step, Vector3 ChunkWorldPos, bool Colors, bool Uvs, byte CellType)
         {
             float va = Values[ia], vb = Values[ib];
-            float t = Mathf.Clamp01((TerrainInformation.Isolevel - va) / (vb - va));
+            float t = Smooth ? Mathf.Clamp01((TerrainInformation.Isolevel - va) / (vb - va)) : 0.5f;
             Vector3 Pa = new Vector3(x - 1 + (ca & 1), y - 1 + ((ca >> 1) & 1), z - 1 + ((ca >> 2) & 1));
             Vector3 Pb = new Vector3(x - 1 + (cb & 1), y - 1 + ((cb >> 1) & 1), z - 1 + ((cb >> 2) & 1));
             Vector3 P = (Pa + (Pb - Pa) * t) * Step;

@@ -166,6 +166,36 @@ public class FluidTests : IDisposable
         StepUntil(() => Vertices("Fluid-Water").Any(V => Math.Abs(V.x - X) < 1.5f && Math.Abs(V.z - Z) < 1.5f && V.y < H - 2), 600, "hole water meshed");
     }
 
+    /// <summary>
+    /// The legacy FluidProcessor fills the ocean cells below the ground level + YOffset and meshes
+    /// them through the marching constructor on its object, water and lava alike; a chunk at the
+    /// border of the loaded world draws no wall against the world's unloaded side.
+    /// </summary>
+    [Theory]
+    [InlineData("Water", typeof(FluidMarchingConstructor))]
+    [InlineData("Lava", typeof(LavaMarchingConstructor))]
+    public void LegacyProcessorMeshesThroughItsConstructor(string Fluid, Type Constructor)
+    {
+        TerrainManager Manager = Start(1, F =>
+        {
+            FluidProcessor Legacy = F.AddComponent<FluidProcessor>();
+            F.AddComponent(Constructor);
+            Legacy.DataName = "Legacy";
+            Legacy.YOffset = -2;
+            Legacy.Priority = 10;
+            Legacy.Fluids = new[] { new FluidInformation { VoxelName = Fluid } };
+        });
+        StepUntil(() => Built(Manager) && Meshes("Legacy").Length > 10, 3000, "legacy meshed");
+
+        Material Mat = Manager.Palette.GetVoxelData<MarchingInformation>(Manager.Palette.GetVoxelId(Fluid)).Material;
+        Assert.All(Meshes("Legacy"), M => Assert.Same(Mat, M.CRenderer.sharedMaterial));
+        Vector3[] Cells = Vertices("Legacy");
+        Assert.InRange(Cells.Max(V => V.y), 29.4f, 30f);
+        // The ocean reaches the world's far side (z 128) and stops at its last cell there.
+        Assert.Contains(Cells, V => V.z > 126.5f);
+        Assert.DoesNotContain(Cells, V => V.x > 127.01f || V.z > 127.01f);
+    }
+
     public void Dispose()
     {
         EngineHost.Reset();

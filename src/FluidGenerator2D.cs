@@ -9,7 +9,7 @@ public class FluidGenerator2D : FluidMeshConstructor
 	}
 	
 	/// <summary>
-	/// Builds one submesh per palette fluid of this Type, reading only interpolation layer 0.
+	/// Builds one submesh per palette fluid of this Type, reading only the chunk's z 0 layer.
 	/// </summary>
 	public override IMeshData GenerateMesh (ActionThread Thread,TerrainBlock Block, int ChunkId, FluidDatas FData, FluidInterpolation Interpolations, FluidInformation FInfo, byte Type)
 	{
@@ -17,7 +17,9 @@ public class FluidGenerator2D : FluidMeshConstructor
 		IMeshData IData = PoolManager.UPool.GetSimpleMeshData();
 		List<Material> List = new List<Material>();
 		List<int[]> Inds = new List<int[]>();
-		int MaxVoxel = Block.Information.VoxelsPerAxis;
+		// The chunk's cells sit at +1 in the interpolation grid, inside its one-cell border; the
+		// 2D layer is z 0.
+		int MaxVoxel = Block.Information.VoxelPerChunk;
 		int x,y;
 		int Length = 0;
 		int Count = 0;
@@ -25,15 +27,14 @@ public class FluidGenerator2D : FluidMeshConstructor
 		{
 			if(Info.VoxelType == VoxelTypes.FLUID && Info.Type == Type)
 			{
-				IData.Materials[Count] = Info.TileMaterial;
 				Rect UV = Info.Uvs[0,0];
 				for(x = 0; x <MaxVoxel; x++)
 				for(y = 0; y < MaxVoxel; y++)
 				{
-					if(Interpolations[x,y,0].FluidType != Info.Type)
+					if(Interpolations[x+1,y+1,1].Type != Info.Type)
 						continue;
-					Length = Interpolations[x,y,0].Volume;
-					if(Length > 0 && Interpolations[x,y,0].FluidType == Info.Type)
+					Length = Interpolations[x+1,y+1,1].Volume;
+					if(Length > 0 && Interpolations[x+1,y+1,1].Type == Info.Type)
 					{	
 						// Volume 0 to 255 becomes a fill fraction. Above 0.8 counts as full, and
 						// below 0.2 is raised to 0.2; for example, volume 40 gives 0.157, which

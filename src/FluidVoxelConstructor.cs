@@ -23,7 +23,12 @@ public class FluidVoxelConstructor : FluidMeshConstructor
 
         BlockInformation blockInfos = TerrainManager.Instance.Palette.GetVoxelData<BlockInformation>(FluidType);
         if (blockInfos == null)
+        {
+            // The pooled buffers go back before nothing is returned.
+            DestinationData.Close();
+            meshData.Close();
             return null;
+        }
         if (meshData.Materials == null)
             return null;
         var manager = TerrainManager.Instance as VoxelManager;
@@ -150,6 +155,8 @@ public class FluidVoxelConstructor : FluidMeshConstructor
                                         }
                                         else
                                         {
+                                            // A neighbour in another block gives its own level too.
+                                            VertHeight = (float) nVolume / FullVolume;
                                             VoxelBlock.AddFace(manager, Terrain, FluidType, x, y, z, Dir,
                                                 ADir3,
                                                 ref DestinationData,

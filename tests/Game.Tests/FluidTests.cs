@@ -21,7 +21,7 @@ public class FluidTests : IDisposable
     /// The game's terrain part with the fluid entries in its palette and the child that Add fills,
     /// started by Manager.Initialize as the game starts it, and the viewer at (32, 50, 32).
     /// </summary>
-    static TerrainManager Start(int Seed, Action<GameObject> Add)
+    static TerrainManager Start(int Seed, Action<GameObject> Add, bool Cubes = false)
     {
         EngineHost.Reset();
         PoolManager.Reset();
@@ -32,8 +32,11 @@ public class FluidTests : IDisposable
         Build.SetActive(true);
         Brivenex.Data.DataManager.NewGame("Brivenex");
         GameObject Terrain = Scenes.TerrainPart();
+        if (Cubes)
+            VoxelWorld(Terrain);
         MarchingPalette Palette = Terrain.GetComponentInChildren<MarchingPalette>();
-        Palette.VoxelBlocks = Palette.VoxelBlocks.Concat(new[] {
+        if (Palette != null)
+            Palette.VoxelBlocks = Palette.VoxelBlocks.Concat(new[] {
             new MarchingInformation { Name = "Water", VoxelType = VoxelTypes.FLUID, Material = new Material(Shader.Find("Water")) },
             new MarchingInformation { Name = "Lava", VoxelType = VoxelTypes.FLUID, Material = new Material(Shader.Find("Lava")) } }).ToArray();
         GameObject Fluid = new GameObject("Fluid");
@@ -48,6 +51,40 @@ public class FluidTests : IDisposable
         Viewer.AddComponent<TerrainObject>();
         Viewer.AddComponent<LocalTerrainObjectServerScript>().CTransform = Viewer.transform;
         return Terrain.GetComponent<TerrainManager>();
+    }
+
+    /// <summary>
+    /// The terrain manager object turned into a cube-voxel world: a VoxelManager with the game's
+    /// settings in place of the TransvoxelManager, a VoxelPalette of textured blocks and the
+    /// height map as its generator.
+    /// </summary>
+    static void VoxelWorld(GameObject Terrain)
+    {
+        Terrain.SetActive(false);
+        TransvoxelManager Old = Terrain.GetComponent<TransvoxelManager>();
+        VoxelManager Voxel = Terrain.AddComponent<VoxelManager>();
+        Voxel.enabled = false;
+        Voxel.Informations = Old.Informations;
+        Voxel.ChunkPrefab = Old.ChunkPrefab;
+        Voxel.WorldTextureShader = Shader.Find("Blocks");
+        Voxel.WorldTextureShaderAlpha = Shader.Find("Fluids");
+        GameObject PaletteObject = Old.Palette.gameObject;
+        UnityEngine.Object.DestroyImmediate(Old.Palette);
+        UnityEngine.Object.DestroyImmediate(Old);
+        VoxelPalette Blocks = PaletteObject.AddComponent<VoxelPalette>();
+        Blocks.VoxelBlocks = new[] { "None", "Grass", "Dirt", "Water" }.Select((Name, i) => new BlockInformation
+        {
+            Name = Name,
+            VoxelType = i == 0 ? VoxelTypes.EMPTY : i == 3 ? VoxelTypes.FLUID : VoxelTypes.OPAQUE,
+            Top = i == 0 ? null : new Texture2D(4, 4),
+            Side = i == 0 || i == 3 ? null : new Texture2D(4, 4),
+            Bottom = i == 0 || i == 3 ? null : new Texture2D(4, 4)
+        }).ToArray();
+        Voxel.Palette = Blocks;
+        Terrain.GetComponent<Brivenex.TerrainEngineExpanded.Manager>().TerrainManager = Voxel;
+        foreach (string Name in new[] { "Objects", "HandPlaced", "Grass" })
+            Terrain.transform.Find(Name).gameObject.SetActive(false);
+        Terrain.SetActive(true);
     }
 
     static void StepUntil(Func<bool> Done, int Frames, string What)
@@ -194,6 +231,31 @@ public class FluidTests : IDisposable
         // The ocean reaches the world's far side (z 128) and stops at its last cell there.
         Assert.Contains(Cells, V => V.z > 126.5f);
         Assert.DoesNotContain(Cells, V => V.x > 127.01f || V.z > 127.01f);
+    }
+
+    /// <summary>
+    /// On a cube-voxel world the legacy processor meshes its ocean through FluidVoxelConstructor:
+    /// whole cells of water up to the level, drawn with the Water block's fluid material.
+    /// </summary>
+    [Fact]
+    public void LegacyProcessorMeshesCubeFluidOnAVoxelManager()
+    {
+        TerrainManager Manager = Start(1, F =>
+        {
+            FluidProcessor Legacy = F.AddComponent<FluidProcessor>();
+            F.AddComponent<FluidVoxelConstructor>();
+            Legacy.DataName = "Legacy";
+            Legacy.YOffset = -2;
+            Legacy.Priority = 10;
+        }, true);
+        StepUntil(() => Built(Manager) && Meshes("Legacy").Length > 10, 3000, "cube fluid meshed");
+
+        Material Mat = Manager.Palette.GetVoxelData<BlockInformation>(Manager.Palette.GetVoxelId("Water")).FluidMaterial;
+        Assert.NotNull(Mat);
+        Assert.All(Meshes("Legacy"), M => Assert.Same(Mat, M.CRenderer.sharedMaterial));
+        Vector3[] Cells = Vertices("Legacy");
+        Assert.Equal(30f, Cells.Max(V => V.y), 3);
+        Assert.All(Cells, V => Assert.Equal(V.x, Mathf.Round(V.x), 3));
     }
 
     public void Dispose()

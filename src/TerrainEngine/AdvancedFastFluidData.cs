@@ -452,16 +452,18 @@ namespace TerrainEngine
         }
 
         /// <summary>
-        /// FLOW_FLUIDS_1 maps ids to odd chunk ids (5 → 11) and other steps to even ones (5 → 10).
-        /// Ids one apart, such as neighbours along z, never run in the same pass.
+        /// Each pass takes one colour of a checkerboard of chunks: FLOW_FLUIDS_1 the chunks whose
+        /// x + y + z is odd, the other steps those where it is even. Chunks that share a face, along
+        /// any axis, never flow in the same pass, so two threads never write the same border cells.
+        /// Id picks from the pair of chunks Id * 2 and Id * 2 + 1, which differ only in z.
         /// </summary>
         public int GetChunkId(int Id)
         {
-            if(Step == FluidSteps.FLOW_FLUIDS_1)
-            {
-                return Id * 2 + 1;
-            }
-            return Id * 2;
+            int x = 0, y = 0, z = 0;
+            TerrainChunk.GetChunkLocal(ChunkPerBlock, ref x, ref y, ref z, Id * 2);
+            if ((x + y + z) % 2 == (Step == FluidSteps.FLOW_FLUIDS_1 ? 1 : 0))
+                return Id * 2;
+            return Id * 2 + 1;
         }
 
         /// <summary>

@@ -320,7 +320,15 @@ namespace TerrainEngine
                     // inside currentBlock.
                     currentBlock = Block.GetAroundBlock(ref cx, ref cy, ref cz) as TerrainBlock;
                     if (currentBlock == null)
-                        continue; //Should not happen 
+                    {
+                        // No block is loaded there (the world's edge): its cells hold the fluid
+                        // back as ground does, rather than taking it in as empty cells.
+                        for (x = start.x; x < end.x; x++)
+                            for (y = start.y; y < end.y; y++)
+                                for (z = start.z; z < end.z; z++)
+                                    flow.Init(x + 1, y + 1, z + 1, -1, byte.MaxValue, 0, AdvancedFastFluidData.FluidDirections.NONE);
+                        continue;
+                    }
                     data = currentBlock.Voxels.Customs.array[FData.CustomIndex] as AdvancedFastFluidData;
                     int blockStartX = 0;
                     int blockStartY = 0;

@@ -146,12 +146,14 @@ namespace TerrainEngine
             // If nothing is left after falling, the sideways checks are skipped.
             if (Core.Volume > 0)
             {
-                // Collects every side neighbour that would accept fluid and holds strictly less.
-                // Fluid therefore never moves toward an equal or fuller cell.
+                // Collects every side neighbour that would accept fluid and holds at least five
+                // units less, more than a levelling leaves over (0..4). Fluid therefore never
+                // moves toward an equal or fuller cell, nor sends a leftover back and forth
+                // between cells, so it comes to rest.
                 AdvancedFastFluidData.FluidDirections Possibilities = AdvancedFastFluidData.FluidDirections.NONE;
                 if (Left.Type == 0 || Left.Type == Type)
                 {
-                    if (Left.Volume < Core.Volume)
+                    if (Left.Volume + 4 < Core.Volume)
                     {
                         Possibilities |= AdvancedFastFluidData.FluidDirections.LEFT;
                     }
@@ -159,7 +161,7 @@ namespace TerrainEngine
 
                 if (Right.Type == 0 || Right.Type == Type)
                 {
-                    if (Right.Volume < Core.Volume)
+                    if (Right.Volume + 4 < Core.Volume)
                     {
                         Possibilities |= AdvancedFastFluidData.FluidDirections.RIGHT;
                     }
@@ -169,7 +171,7 @@ namespace TerrainEngine
 
                     if (Forward.Type == 0 || Forward.Type == Type)
                     {
-                        if (Forward.Volume < Core.Volume)
+                        if (Forward.Volume + 4 < Core.Volume)
                         {
                             Possibilities |= AdvancedFastFluidData.FluidDirections.FORWARD;
                         }
@@ -179,7 +181,7 @@ namespace TerrainEngine
                     if (Backward.Type == 0 || Backward.Type == Type)
                     {
 
-                        if (Backward.Volume < Core.Volume)
+                        if (Backward.Volume + 4 < Core.Volume)
                         {
                             Possibilities |= AdvancedFastFluidData.FluidDirections.BACKWARD;
                         }
@@ -238,20 +240,20 @@ namespace TerrainEngine
                     Set(Index + OffsetY, Type, CoreVolume, AdvancedFastFluidData.FluidDirections.RIGHT);
                     Set(Index, Type, CoreVolume, Core.Direction);
                     // When there is a leftover, the core's previous direction chooses which
-                    // neighbour is written again. Any other direction falls back to the first
-                    // listed neighbour.
+                    // neighbour takes it on top of its share. Any other direction falls back to
+                    // the first listed neighbour.
                     if (Toremove > 0)
                     {
                         if (Core.Direction == AdvancedFastFluidData.FluidDirections.LEFT)
                         {
-                            Set(Index + OffsetY_Reverse, Type, Left.Volume + Toremove, AdvancedFastFluidData.FluidDirections.LEFT);
+                            Set(Index + OffsetY_Reverse, Type, CoreVolume + Toremove, AdvancedFastFluidData.FluidDirections.LEFT);
                         }
                         else if (Core.Direction == AdvancedFastFluidData.FluidDirections.RIGHT)
                         {
-                            Set(Index + OffsetY, Type, Right.Volume + Toremove, AdvancedFastFluidData.FluidDirections.RIGHT);
+                            Set(Index + OffsetY, Type, CoreVolume + Toremove, AdvancedFastFluidData.FluidDirections.RIGHT);
                         }else
                         {
-                            Set(Index + OffsetY_Reverse, Type, Left.Volume + Toremove, AdvancedFastFluidData.FluidDirections.LEFT);
+                            Set(Index + OffsetY_Reverse, Type, CoreVolume + Toremove, AdvancedFastFluidData.FluidDirections.LEFT);
                         }
 
                     }
@@ -267,15 +269,15 @@ namespace TerrainEngine
                     {
                         if (Core.Direction == AdvancedFastFluidData.FluidDirections.FORWARD)
                         {
-                            Set(Index + OffsetZ_Reverse, Type, Forward.Volume + Toremove, AdvancedFastFluidData.FluidDirections.FORWARD);
+                            Set(Index + OffsetZ_Reverse, Type, CoreVolume + Toremove, AdvancedFastFluidData.FluidDirections.FORWARD);
                         }
                         else if (Core.Direction == AdvancedFastFluidData.FluidDirections.RIGHT)
                         {
-                            Set(Index + OffsetZ, Type, Backward.Volume + Toremove, AdvancedFastFluidData.FluidDirections.BACKWARD);
+                            Set(Index + OffsetZ, Type, CoreVolume + Toremove, AdvancedFastFluidData.FluidDirections.BACKWARD);
                         }
                         else
                         {
-                            Set(Index + OffsetZ_Reverse, Type, Forward.Volume + Toremove, AdvancedFastFluidData.FluidDirections.FORWARD);
+                            Set(Index + OffsetZ_Reverse, Type, CoreVolume + Toremove, AdvancedFastFluidData.FluidDirections.FORWARD);
                         }
 
                     }
@@ -291,15 +293,15 @@ namespace TerrainEngine
                     {
                         if (Core.Direction == AdvancedFastFluidData.FluidDirections.LEFT)
                         {
-                            Set(Index + OffsetY_Reverse, Type, Left.Volume + Toremove, AdvancedFastFluidData.FluidDirections.LEFT);
+                            Set(Index + OffsetY_Reverse, Type, CoreVolume + Toremove, AdvancedFastFluidData.FluidDirections.LEFT);
                         }
                         else if (Core.Direction == AdvancedFastFluidData.FluidDirections.FORWARD)
                         {
-                            Set(Index + OffsetZ_Reverse, Type, Forward.Volume + Toremove, AdvancedFastFluidData.FluidDirections.FORWARD);
+                            Set(Index + OffsetZ_Reverse, Type, CoreVolume + Toremove, AdvancedFastFluidData.FluidDirections.FORWARD);
                         }
                         else
                         {
-                            Set(Index + OffsetY_Reverse, Type, Left.Volume + Toremove, AdvancedFastFluidData.FluidDirections.LEFT);
+                            Set(Index + OffsetY_Reverse, Type, CoreVolume + Toremove, AdvancedFastFluidData.FluidDirections.LEFT);
                         }
                     }
                     break;
@@ -313,15 +315,15 @@ namespace TerrainEngine
                     {
                         if (Core.Direction == AdvancedFastFluidData.FluidDirections.RIGHT)
                         {
-                            Set(Index + OffsetY, Type, Right.Volume + Toremove, AdvancedFastFluidData.FluidDirections.RIGHT);
+                            Set(Index + OffsetY, Type, CoreVolume + Toremove, AdvancedFastFluidData.FluidDirections.RIGHT);
                         }
                         else if (Core.Direction == AdvancedFastFluidData.FluidDirections.FORWARD)
                         {
-                            Set(Index + OffsetZ_Reverse, Type, Forward.Volume + Toremove, AdvancedFastFluidData.FluidDirections.FORWARD);
+                            Set(Index + OffsetZ_Reverse, Type, CoreVolume + Toremove, AdvancedFastFluidData.FluidDirections.FORWARD);
                         }
                         else
                         {
-                            Set(Index + OffsetY, Type, Right.Volume + Toremove, AdvancedFastFluidData.FluidDirections.RIGHT);
+                            Set(Index + OffsetY, Type, CoreVolume + Toremove, AdvancedFastFluidData.FluidDirections.RIGHT);
                         }
                     }
                     break;
@@ -335,15 +337,15 @@ namespace TerrainEngine
                     {
                         if (Core.Direction == AdvancedFastFluidData.FluidDirections.LEFT)
                         {
-                            Set(Index + OffsetY_Reverse, Type, Left.Volume + Toremove, AdvancedFastFluidData.FluidDirections.LEFT);
+                            Set(Index + OffsetY_Reverse, Type, CoreVolume + Toremove, AdvancedFastFluidData.FluidDirections.LEFT);
                         }
                         else if (Core.Direction == AdvancedFastFluidData.FluidDirections.BACKWARD)
                         {
-                            Set(Index + OffsetZ, Type, Backward.Volume + Toremove, AdvancedFastFluidData.FluidDirections.BACKWARD);
+                            Set(Index + OffsetZ, Type, CoreVolume + Toremove, AdvancedFastFluidData.FluidDirections.BACKWARD);
                         }
                         else
                         {
-                            Set(Index + OffsetY_Reverse, Type, Left.Volume + Toremove, AdvancedFastFluidData.FluidDirections.LEFT);
+                            Set(Index + OffsetY_Reverse, Type, CoreVolume + Toremove, AdvancedFastFluidData.FluidDirections.LEFT);
                         }
                     }
                     break;
@@ -357,15 +359,15 @@ namespace TerrainEngine
                     {
                         if (Core.Direction == AdvancedFastFluidData.FluidDirections.RIGHT)
                         {
-                            Set(Index + OffsetY, Type, Right.Volume + Toremove, AdvancedFastFluidData.FluidDirections.RIGHT);
+                            Set(Index + OffsetY, Type, CoreVolume + Toremove, AdvancedFastFluidData.FluidDirections.RIGHT);
                         }
                         else if (Core.Direction == AdvancedFastFluidData.FluidDirections.BACKWARD)
                         {
-                            Set(Index + OffsetZ, Type, Backward.Volume + Toremove, AdvancedFastFluidData.FluidDirections.BACKWARD);
+                            Set(Index + OffsetZ, Type, CoreVolume + Toremove, AdvancedFastFluidData.FluidDirections.BACKWARD);
                         }
                         else
                         {
-                            Set(Index + OffsetY, Type, Right.Volume + Toremove, AdvancedFastFluidData.FluidDirections.RIGHT);
+                            Set(Index + OffsetY, Type, CoreVolume + Toremove, AdvancedFastFluidData.FluidDirections.RIGHT);
                         }
                     }
                     break;
@@ -382,19 +384,19 @@ namespace TerrainEngine
                     {
                         if (Core.Direction == AdvancedFastFluidData.FluidDirections.LEFT)
                         {
-                            Set(Index + OffsetY_Reverse, Type, Left.Volume + Toremove, AdvancedFastFluidData.FluidDirections.LEFT);
+                            Set(Index + OffsetY_Reverse, Type, CoreVolume + Toremove, AdvancedFastFluidData.FluidDirections.LEFT);
                         }
                         else if (Core.Direction == AdvancedFastFluidData.FluidDirections.RIGHT)
                         {
-                            Set(Index + OffsetY, Type, Right.Volume + Toremove, AdvancedFastFluidData.FluidDirections.RIGHT);
+                            Set(Index + OffsetY, Type, CoreVolume + Toremove, AdvancedFastFluidData.FluidDirections.RIGHT);
                         }
                         else if (Core.Direction == AdvancedFastFluidData.FluidDirections.FORWARD)
                         {
-                            Set(Index + OffsetZ_Reverse, Type, Forward.Volume + Toremove, AdvancedFastFluidData.FluidDirections.FORWARD);
+                            Set(Index + OffsetZ_Reverse, Type, CoreVolume + Toremove, AdvancedFastFluidData.FluidDirections.FORWARD);
                         }
                         else
                         {
-                            Set(Index + OffsetY_Reverse, Type, Left.Volume + Toremove, AdvancedFastFluidData.FluidDirections.LEFT);
+                            Set(Index + OffsetY_Reverse, Type, CoreVolume + Toremove, AdvancedFastFluidData.FluidDirections.LEFT);
                         }
                     }
                     break;
@@ -409,19 +411,19 @@ namespace TerrainEngine
                     {
                         if (Core.Direction == AdvancedFastFluidData.FluidDirections.LEFT)
                         {
-                            Set(Index + OffsetY_Reverse, Type, Left.Volume + Toremove, AdvancedFastFluidData.FluidDirections.LEFT);
+                            Set(Index + OffsetY_Reverse, Type, CoreVolume + Toremove, AdvancedFastFluidData.FluidDirections.LEFT);
                         }
                         else if (Core.Direction == AdvancedFastFluidData.FluidDirections.RIGHT)
                         {
-                            Set(Index + OffsetY, Type, Right.Volume + Toremove, AdvancedFastFluidData.FluidDirections.RIGHT);
+                            Set(Index + OffsetY, Type, CoreVolume + Toremove, AdvancedFastFluidData.FluidDirections.RIGHT);
                         }
                         else if (Core.Direction == AdvancedFastFluidData.FluidDirections.BACKWARD)
                         {
-                            Set(Index + OffsetZ, Type, Backward.Volume + Toremove, AdvancedFastFluidData.FluidDirections.BACKWARD);
+                            Set(Index + OffsetZ, Type, CoreVolume + Toremove, AdvancedFastFluidData.FluidDirections.BACKWARD);
                         }
                         else
                         {
-                            Set(Index + OffsetY_Reverse, Type, Left.Volume + Toremove, AdvancedFastFluidData.FluidDirections.LEFT);
+                            Set(Index + OffsetY_Reverse, Type, CoreVolume + Toremove, AdvancedFastFluidData.FluidDirections.LEFT);
                         }
                     }
                     break;
@@ -436,19 +438,19 @@ namespace TerrainEngine
                     {
                         if (Core.Direction == AdvancedFastFluidData.FluidDirections.LEFT)
                         {
-                            Set(Index + OffsetY_Reverse, Type, Left.Volume + Toremove, AdvancedFastFluidData.FluidDirections.LEFT);
+                            Set(Index + OffsetY_Reverse, Type, CoreVolume + Toremove, AdvancedFastFluidData.FluidDirections.LEFT);
                         }
                         else if (Core.Direction == AdvancedFastFluidData.FluidDirections.FORWARD)
                         {
-                            Set(Index + OffsetZ_Reverse, Type, Forward.Volume + Toremove, AdvancedFastFluidData.FluidDirections.FORWARD);
+                            Set(Index + OffsetZ_Reverse, Type, CoreVolume + Toremove, AdvancedFastFluidData.FluidDirections.FORWARD);
                         }
                         else if (Core.Direction == AdvancedFastFluidData.FluidDirections.BACKWARD)
                         {
-                            Set(Index + OffsetZ, Type, Forward.Volume + Toremove, AdvancedFastFluidData.FluidDirections.BACKWARD);
+                            Set(Index + OffsetZ, Type, CoreVolume + Toremove, AdvancedFastFluidData.FluidDirections.BACKWARD);
                         }
                         else
                         {
-                            Set(Index + OffsetY_Reverse, Type, Left.Volume + Toremove, AdvancedFastFluidData.FluidDirections.LEFT);
+                            Set(Index + OffsetY_Reverse, Type, CoreVolume + Toremove, AdvancedFastFluidData.FluidDirections.LEFT);
                         }
                     }
                     break;
@@ -463,19 +465,19 @@ namespace TerrainEngine
                     {
                         if (Core.Direction == AdvancedFastFluidData.FluidDirections.RIGHT)
                         {
-                            Set(Index + OffsetY, Type, Right.Volume + Toremove, AdvancedFastFluidData.FluidDirections.RIGHT);
+                            Set(Index + OffsetY, Type, CoreVolume + Toremove, AdvancedFastFluidData.FluidDirections.RIGHT);
                         }
                         else if (Core.Direction == AdvancedFastFluidData.FluidDirections.FORWARD)
                         {
-                            Set(Index + OffsetZ_Reverse, Type, Forward.Volume + Toremove, AdvancedFastFluidData.FluidDirections.FORWARD);
+                            Set(Index + OffsetZ_Reverse, Type, CoreVolume + Toremove, AdvancedFastFluidData.FluidDirections.FORWARD);
                         }
                         else if (Core.Direction == AdvancedFastFluidData.FluidDirections.BACKWARD)
                         {
-                            Set(Index + OffsetZ, Type, Forward.Volume + Toremove, AdvancedFastFluidData.FluidDirections.BACKWARD);
+                            Set(Index + OffsetZ, Type, CoreVolume + Toremove, AdvancedFastFluidData.FluidDirections.BACKWARD);
                         }
                         else
                         {
-                            Set(Index + OffsetZ_Reverse, Type, Forward.Volume + Toremove, AdvancedFastFluidData.FluidDirections.FORWARD);
+                            Set(Index + OffsetZ_Reverse, Type, CoreVolume + Toremove, AdvancedFastFluidData.FluidDirections.FORWARD);
                         }
                     }
                     break;
@@ -493,23 +495,23 @@ namespace TerrainEngine
                     {
                         if (Core.Direction == AdvancedFastFluidData.FluidDirections.LEFT)
                         {
-                            Set(Index + OffsetY_Reverse, Type, Left.Volume + Toremove, AdvancedFastFluidData.FluidDirections.LEFT);
+                            Set(Index + OffsetY_Reverse, Type, CoreVolume + Toremove, AdvancedFastFluidData.FluidDirections.LEFT);
                         }
                         else if (Core.Direction == AdvancedFastFluidData.FluidDirections.RIGHT)
                         {
-                            Set(Index + OffsetY, Type, Right.Volume + Toremove, AdvancedFastFluidData.FluidDirections.RIGHT);
+                            Set(Index + OffsetY, Type, CoreVolume + Toremove, AdvancedFastFluidData.FluidDirections.RIGHT);
                         }
                         else if (Core.Direction == AdvancedFastFluidData.FluidDirections.FORWARD)
                         {
-                            Set(Index + OffsetZ_Reverse, Type, Forward.Volume + Toremove, AdvancedFastFluidData.FluidDirections.FORWARD);
+                            Set(Index + OffsetZ_Reverse, Type, CoreVolume + Toremove, AdvancedFastFluidData.FluidDirections.FORWARD);
                         }
                         else if (Core.Direction == AdvancedFastFluidData.FluidDirections.BACKWARD)
                         {
-                            Set(Index + OffsetZ, Type, Forward.Volume + Toremove, AdvancedFastFluidData.FluidDirections.BACKWARD);
+                            Set(Index + OffsetZ, Type, CoreVolume + Toremove, AdvancedFastFluidData.FluidDirections.BACKWARD);
                         }
                         else
                         {
-                            Set(Index + OffsetY_Reverse, Type, Left.Volume + Toremove, AdvancedFastFluidData.FluidDirections.FORWARD);
+                            Set(Index + OffsetY_Reverse, Type, CoreVolume + Toremove, AdvancedFastFluidData.FluidDirections.FORWARD);
                         }
                     }
                     break;

@@ -79,6 +79,8 @@ namespace TerrainEngine
         public ThreadManager()
         {
             Instance = this;
+            // A new game's jobs start with none marked working by the last game's threads.
+            WorkingState = new WorkingStates();
         }
 
         public bool IsRunning { get; private set; }

@@ -201,6 +201,15 @@ public class FluidTests : IDisposable
         Assert.False(Wet(X));
         StepUntil(() => Enumerable.Range(X - 2, 5).All(Wet), 1200, "hole flooded");
         StepUntil(() => Vertices("Fluid-Water").Any(V => Math.Abs(V.x - X) < 1.5f && Math.Abs(V.z - Z) < 1.5f && V.y < H - 2), 600, "hole water meshed");
+
+        // The flow comes to rest: no block starts another cycle.
+        Func<bool> Resting = () => Manager.Container.Blocks.Cast<TerrainBlock>().Select(B => B.Voxels.GetCustomData<AdvancedFastFluidData>("Fluid-Water"))
+            .All(D => !D.Dirty && D.Step == AdvancedFastFluidData.FluidSteps.NONE);
+        StepUntil(Resting, 1200, "flow settled");
+        for (int i = 0; i < 60; i++)
+            EngineHost.Step(1);
+        Assert.True(Resting());
+        Assert.True(Enumerable.Range(X - 2, 5).All(Wet));
     }
 
     /// <summary>

@@ -118,10 +118,13 @@ public class FluidTests : IDisposable
     [Fact]
     public void OceanColumnsAreMeshedOnTheWaterLayer()
     {
-        GameObject Pond = new GameObject("Pond");
-        Pond.transform.position = new Vector3(40, 50, 40);
-        Pond.transform.localScale = new Vector3(8, 20, 8);
-        TerrainManager Manager = Start(1, F => Ocean(F).Boxes = new[] { new AdvancedFluidGenerator.CustomBox { TR = Pond.transform } });
+        TerrainManager Manager = Start(1, F =>
+        {
+            GameObject Pond = new GameObject("Pond");
+            Pond.transform.position = new Vector3(40, 50, 40);
+            Pond.transform.localScale = new Vector3(8, 20, 8);
+            Ocean(F).Boxes = new[] { new AdvancedFluidGenerator.CustomBox { TR = Pond.transform } };
+        });
         StepUntil(() => Built(Manager) && Meshes("Fluid-Water").Length > 0, 3000, "ocean meshed");
 
         Assert.All(Meshes("Fluid-Water"), M => Assert.Equal(LayerMask.NameToLayer("Water"), M.gameObject.layer));
@@ -151,6 +154,10 @@ public class FluidTests : IDisposable
         return Ocean;
     }
 
+    /// <summary>
+    /// A second game in the same process gets its ocean meshed too, with the object pools of the
+    /// first game reset.
+    /// </summary>
     [Fact]
     public void ASecondGameMeshesItsOcean()
     {
@@ -160,6 +167,10 @@ public class FluidTests : IDisposable
         StepUntil(() => Meshes("Fluid-Water").Length > 0, 3000, "second ocean meshed");
     }
 
+    /// <summary>
+    /// AdvancedFastFluidProcessor seeds its ocean from the height map; a hole dug beside the water
+    /// fills as the water flows in and falls to its floor, gets meshed, and the flow comes to rest.
+    /// </summary>
     [Fact]
     public void FlowingFluidFillsADugHole()
     {

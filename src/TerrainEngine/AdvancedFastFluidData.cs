@@ -203,9 +203,7 @@ namespace TerrainEngine
             ChunkFluids fc = GetChunk(ChunkId);
             if(fc == null)
             {
-                fc = new ChunkFluids();
-                fc.Init(ChunkId, VoxelPerChunk * VoxelPerChunk * VoxelPerChunk);
-                Chunks.Add(fc);
+                fc = CreateChunk(ChunkId);
                 Debug.Log("CreateChunk:" + ChunkId);
             }
             fc.Types[x]      = Type;
@@ -216,6 +214,31 @@ namespace TerrainEngine
             // change.
             Dirty = true;
             States[ChunkId] = true;
+        }
+
+        /// <summary>
+        /// A chunk without stored fluid holds the ocean (GetFluidTypeAndVolume), so its store
+        /// starts with the ocean's cells. Flow threads write into neighbouring chunks, so the
+        /// store is created and added under a lock, once.
+        /// </summary>
+        private ChunkFluids CreateChunk(int ChunkId)
+        {
+            lock (Chunks)
+            {
+                ChunkFluids fc = GetChunk(ChunkId);
+                if (fc != null)
+                    return fc;
+                fc = new ChunkFluids();
+                fc.Init(ChunkId, VoxelPerChunk * VoxelPerChunk * VoxelPerChunk);
+                int sx = 0, sy = 0, sz = 0, i = 0;
+                TerrainChunk.GetChunkStart(ChunkPerBlock, VoxelPerChunk, ref sx, ref sy, ref sz, ChunkId);
+                for (int x = 0; x < VoxelPerChunk; x++)
+                    for (int y = 0; y < VoxelPerChunk; y++)
+                        for (int z = 0; z < VoxelPerChunk; z++, i++)
+                            GetFluidTypeAndLevel(sx + x, sy + y, sz + z, ref fc.Types[i], ref fc.Levels[i]);
+                Chunks.Add(fc);
+                return fc;
+            }
         }
 
         /// <summary>
@@ -234,9 +257,7 @@ namespace TerrainEngine
             ChunkFluids fc = GetChunk(ChunkId);
             if (fc == null)
             {
-                fc = new ChunkFluids();
-                fc.Init(ChunkId, VoxelPerChunk * VoxelPerChunk * VoxelPerChunk);
-                Chunks.Add(fc);
+                fc = CreateChunk(ChunkId);
             }
             fc.Types[x]      = Type;
             fc.Levels[x]     = Level;
@@ -431,16 +452,18 @@ namespace TerrainEngine
         }
 
         /// <summary>
-        /// FLOW_FLUIDS_1 maps ids to odd chunk ids (5 → 11) and other steps to even ones (5 → 10).
-        /// Ids one apart, such as neighbours along z, never run in the same pass.
+        /// Each pass takes one colour of a checkerboard of chunks: FLOW_FLUIDS_1 the chunks whose
+        /// x + y + z is odd, the other steps those where it is even. Chunks that share a face, along
+        /// any axis, never flow in the same pass, so two threads never write the same border cells.
+        /// Id picks from the pair of chunks Id * 2 and Id * 2 + 1, which differ only in z.
         /// </summary>
         public int GetChunkId(int Id)
         {
-            if(Step == FluidSteps.FLOW_FLUIDS_1)
-            {
-                return Id * 2 + 1;
-            }
-            return Id * 2;
+            int x = 0, y = 0, z = 0;
+            TerrainChunk.GetChunkLocal(ChunkPerBlock, ref x, ref y, ref z, Id * 2);
+            if ((x + y + z) % 2 == (Step == FluidSteps.FLOW_FLUIDS_1 ? 1 : 0))
+                return Id * 2;
+            return Id * 2 + 1;
         }
 
         /// <summary>

@@ -320,7 +320,15 @@ namespace TerrainEngine
                     // inside currentBlock.
                     currentBlock = Block.GetAroundBlock(ref cx, ref cy, ref cz) as TerrainBlock;
                     if (currentBlock == null)
-                        continue; //Should not happen 
+                    {
+                        // No block is loaded there (the world's edge): its cells hold the fluid
+                        // back as ground does, rather than taking it in as empty cells.
+                        for (x = start.x; x < end.x; x++)
+                            for (y = start.y; y < end.y; y++)
+                                for (z = start.z; z < end.z; z++)
+                                    flow.Init(x + 1, y + 1, z + 1, -1, byte.MaxValue, 0, AdvancedFastFluidData.FluidDirections.NONE);
+                        continue;
+                    }
                     data = currentBlock.Voxels.Customs.array[FData.CustomIndex] as AdvancedFastFluidData;
                     int blockStartX = 0;
                     int blockStartY = 0;
@@ -397,14 +405,14 @@ namespace TerrainEngine
                     Thread.RecordTime();
                 int i2 = 0;
                 int applyedFluids = 0;
-                // i2 runs linearly with y fastest, then z, then x, so it assumes the flow grid
-                // stores cells in that order. Cell (x, y, z) is index ((x + 1) * N + (z + 1)) * N
-                // + (y + 1), where N = VoxelPerChunk + 2.
+                // i2 runs linearly with z fastest, then y, then x, as the flow grid stores cells:
+                // cell (x, y, z) is index ((x + 1) * N + (y + 1)) * N + (z + 1), where N =
+                // VoxelPerChunk + 2.
                 for (x = -1; x < flowMaxSize; x++)
                 {
-                    for (z = -1; z < flowMaxSize; z++)
+                    for (y = -1; y < flowMaxSize; y++)
                     {
-                        for (y = -1; y < flowMaxSize; y++, i2++)
+                        for (z = -1; z < flowMaxSize; z++, i2++)
                         {
                             if (!flow.Dirty[i2])
                                 continue;

@@ -1,0 +1,285 @@
+using System;
+using System.IO;
+using System.Linq;
+using TerrainEngine;
+using UnityEngine;
+using Xunit;
+
+/// <summary>
+/// The terrain engine's fluid processors, each a child processor of the game's terrain manager
+/// object with a Water (and Lava) entry added to its palette, as a caller of the engine holds them.
+/// </summary>
+[Collection("Engine")]
+public class FluidTests : IDisposable
+{
+    static FluidTests()
+    {
+        Directory.SetCurrentDirectory(Directory.CreateTempSubdirectory("game-tests-").FullName);
+    }
+
+    /// <summary>
+    /// The game's terrain part with the fluid entries in its palette and the child that Add fills,
+    /// started by Manager.Initialize as the game starts it, and the viewer at (32, 50, 32).
+    /// </summary>
+    static TerrainManager Start(int Seed, Action<GameObject> Add, bool Cubes = false)
+    {
+        EngineHost.Reset();
+        PoolManager.Reset();
+        // The menu's part that a new game's profile reads (as Scenes.BuildTerrain).
+        GameObject Build = new GameObject("BuildNumber");
+        Build.SetActive(false);
+        Build.AddComponent<Brivenex.BuildNumber>().SpriteText = Build.AddComponent<SpriteText>();
+        Build.SetActive(true);
+        Brivenex.Data.DataManager.NewGame("Brivenex");
+        GameObject Terrain = Scenes.TerrainPart();
+        if (Cubes)
+            VoxelWorld(Terrain);
+        MarchingPalette Palette = Terrain.GetComponentInChildren<MarchingPalette>();
+        if (Palette != null)
+            Palette.VoxelBlocks = Palette.VoxelBlocks.Concat(new[] {
+            new MarchingInformation { Name = "Water", VoxelType = VoxelTypes.FLUID, Material = new Material(Shader.Find("Water")) },
+            new MarchingInformation { Name = "Lava", VoxelType = VoxelTypes.FLUID, Material = new Material(Shader.Find("Lava")) } }).ToArray();
+        GameObject Fluid = new GameObject("Fluid");
+        Fluid.transform.parent = Terrain.transform;
+        Add(Fluid);
+        Terrain.GetComponent<Brivenex.TerrainEngineExpanded.Manager>().Initialize(Seed, 0.5f, 0.5f);
+
+        GameObject Viewer = new GameObject("Main Camera");
+        Viewer.tag = "MainCamera";
+        Viewer.transform.position = new Vector3(32, 50, 32);
+        Viewer.AddComponent<Camera>();
+        Viewer.AddComponent<TerrainObject>();
+        Viewer.AddComponent<LocalTerrainObjectServerScript>().CTransform = Viewer.transform;
+        return Terrain.GetComponent<TerrainManager>();
+    }
+
+    /// <summary>
+    /// The terrain manager object turned into a cube-voxel world: a VoxelManager with the game's
+    /// settings in place of the TransvoxelManager, a VoxelPalette of textured blocks and the
+    /// height map as its generator.
+    /// </summary>
+    static void VoxelWorld(GameObject Terrain)
+    {
+        Terrain.SetActive(false);
+        TransvoxelManager Old = Terrain.GetComponent<TransvoxelManager>();
+        VoxelManager Voxel = Terrain.AddComponent<VoxelManager>();
+        Voxel.enabled = false;
+        Voxel.Informations = Old.Informations;
+        Voxel.ChunkPrefab = Old.ChunkPrefab;
+        Voxel.WorldTextureShader = Shader.Find("Blocks");
+        Voxel.WorldTextureShaderAlpha = Shader.Find("Fluids");
+        GameObject PaletteObject = Old.Palette.gameObject;
+        UnityEngine.Object.DestroyImmediate(Old.Palette);
+        UnityEngine.Object.DestroyImmediate(Old);
+        VoxelPalette Blocks = PaletteObject.AddComponent<VoxelPalette>();
+        Blocks.VoxelBlocks = new[] { "None", "Grass", "Dirt", "Water" }.Select((Name, i) => new BlockInformation
+        {
+            Name = Name,
+            VoxelType = i == 0 ? VoxelTypes.EMPTY : i == 3 ? VoxelTypes.FLUID : VoxelTypes.OPAQUE,
+            Top = i == 0 ? null : new Texture2D(4, 4),
+            Side = i == 0 || i == 3 ? null : new Texture2D(4, 4),
+            Bottom = i == 0 || i == 3 ? null : new Texture2D(4, 4)
+        }).ToArray();
+        Voxel.Palette = Blocks;
+        Terrain.GetComponent<Brivenex.TerrainEngineExpanded.Manager>().TerrainManager = Voxel;
+        foreach (string Name in new[] { "Objects", "HandPlaced", "Grass" })
+            Terrain.transform.Find(Name).gameObject.SetActive(false);
+        Terrain.SetActive(true);
+    }
+
+    static void StepUntil(Func<bool> Done, int Frames, string What)
+    {
+        for (int Frame = 0; Frame < Frames && !Done(); Frame++)
+            EngineHost.Step(1);
+        Assert.True(Done(), What);
+    }
+
+    static TerrainSubScript[] Meshes(string Name)
+    {
+        return UnityEngine.Object.FindObjectsOfType<TerrainSubScript>().Where(S => S.name == Name && S.gameObject.activeInHierarchy
+            && S.CFilter.sharedMesh != null && S.CFilter.sharedMesh.vertexCount > 0).ToArray();
+    }
+
+    static bool Built(TerrainManager Manager)
+    {
+        return Manager.isLoaded && Manager.Container.Blocks.Count == 9 && Manager.Builder.Actions.Count == 0 && !Manager.Builder.BlockBuilder.IsGenerating;
+    }
+
+    static Vector3[] Vertices(string Name)
+    {
+        return Meshes(Name).SelectMany(M => M.CFilter.sharedMesh.vertices.Select(M.transform.TransformPoint)).ToArray();
+    }
+
+    /// <summary>
+    /// AdvancedFluidProcessor fills each column whose ground lies below OceanLevel up to it, and a
+    /// custom box's columns up to the box's top, from the height map the generator ran after; the
+    /// LOD mesher puts the surfaces on the Water layer, at the iso level half a voxel below.
+    /// </summary>
+    [Fact]
+    public void OceanColumnsAreMeshedOnTheWaterLayer()
+    {
+        TerrainManager Manager = Start(1, F =>
+        {
+            GameObject Pond = new GameObject("Pond");
+            Pond.transform.position = new Vector3(40, 50, 40);
+            Pond.transform.localScale = new Vector3(8, 20, 8);
+            Ocean(F).Boxes = new[] { new AdvancedFluidGenerator.CustomBox { TR = Pond.transform } };
+        });
+        StepUntil(() => Built(Manager) && Meshes("Fluid-Water").Length > 0, 3000, "ocean meshed");
+
+        Assert.All(Meshes("Fluid-Water"), M => Assert.Equal(LayerMask.NameToLayer("Water"), M.gameObject.layer));
+        Vector3[] Water = Vertices("Fluid-Water");
+        Func<Vector3, bool> InPond = V => V.x >= 35 && V.x <= 45 && V.z >= 35 && V.z <= 45;
+        TerrainBlock Block = Manager.Container.GetBlock(new VectorI3(0, 0, 0)) as TerrainBlock;
+        int Covered = 0;
+        for (int x = 2; x < 64; x += 4)
+            for (int z = 2; z < 64; z += 4)
+                if (Block.Voxels.HeightMap.GetHeight(x, z) < 29 && !InPond(new Vector3(x, 0, z)))
+                {
+                    Covered++;
+                    Assert.Contains(Water, V => Math.Abs(V.x - x) <= 1 && Math.Abs(V.z - z) <= 1 && Math.Abs(V.y - 29.44f) < 0.1f);
+                }
+        Assert.True(Covered > 4);
+        Assert.DoesNotContain(Water, V => !InPond(V) && V.y > 30);
+        Assert.Contains(Water, V => InPond(V) && Math.Abs(V.y - 59.44f) < 0.1f);
+    }
+
+    static AdvancedFluidProcessor Ocean(GameObject F)
+    {
+        AdvancedFluidProcessor Ocean = F.AddComponent<AdvancedFluidProcessor>();
+        Ocean.DataName = "Water";
+        Ocean.OceanLevel = 30;
+        Ocean.Priority = 10;
+        Ocean.Boxes = new AdvancedFluidGenerator.CustomBox[0];
+        return Ocean;
+    }
+
+    /// <summary>
+    /// A second game in the same process gets its ocean meshed too, with the object pools of the
+    /// first game reset.
+    /// </summary>
+    [Fact]
+    public void ASecondGameMeshesItsOcean()
+    {
+        Start(1, F => Ocean(F));
+        StepUntil(() => Meshes("Fluid-Water").Length > 0, 3000, "first ocean meshed");
+        Start(2, F => Ocean(F));
+        StepUntil(() => Meshes("Fluid-Water").Length > 0, 3000, "second ocean meshed");
+    }
+
+    /// <summary>
+    /// AdvancedFastFluidProcessor seeds its ocean from the height map; a hole dug beside the water
+    /// fills as the water flows in and falls to its floor, gets meshed, and the flow comes to rest.
+    /// </summary>
+    [Fact]
+    public void FlowingFluidFillsADugHole()
+    {
+        AdvancedFastFluidProcessor Flow = null;
+        TerrainManager Manager = Start(1, F => { Flow = F.AddComponent<AdvancedFastFluidProcessor>(); Flow.DataName = "Water"; Flow.Priority = 10;
+            Flow.FluidsInformation = new FastFluidInformationContainer { Fluids = new[] { new FastFluidInformation { OceanLevel = 30 } } }; });
+        StepUntil(() => Built(Manager) && Meshes("Fluid-Water").Length > 0, 3000, "fluid meshed");
+        TerrainBlock Block = Manager.Container.GetBlock(new VectorI3(0, 0, 0)) as TerrainBlock;
+        AdvancedFastFluidData Data = Block.Voxels.GetCustomData<AdvancedFastFluidData>("Fluid-Water");
+        // A dry column a little above the ocean with an ocean column three columns away: the hole
+        // dug around it (5 columns wide, inside one chunk) opens beside the water.
+        int X = -1, Z = -1;
+        Func<int, int, float> Ground = (x, z) => Block.Voxels.HeightMap.GetHeight(x, z);
+        for (int x = 3; x < 61 && X < 0; x++)
+            for (int z = 2; z < 62 && X < 0; z++)
+                if (x % 16 >= 3 && Ground(x, z) > 29.5f && Ground(x, z) < 31.5f && Ground(x - 3, z) < 28.3f)
+                {
+                    X = x;
+                    Z = z;
+                }
+        int H = (int)Ground(X, Z);
+        BoxOperator Box = new BoxOperator();
+        Box.InitPosition(Block, new VectorI3(X, H - 3, Z));
+        Box.Init(0, 0f, VoxelModificationType.SET_TYPE_SET_VOLUME, false);
+        Box.SizeX = Box.SizeY = Box.SizeZ = 2;
+        Manager.ModificationInterface.AddOperator(Box);
+        IAction Dig = Manager.ModificationInterface.Flush(ActionProcessor.Instance.UnityThread, TerrainThreads.INSTANT, TerrainThreads.ALL_THREADS, TerrainThreads.INSTANT);
+        StepUntil(() => Dig.IsDone(), 600, "dug");
+
+        // The dug cells hold no fluid until the water beside them flows in and falls to the
+        // hole's floor, whose cells then get meshed as water.
+        byte Type = 0;
+        float Volume = 0;
+        Func<int, bool> Wet = x =>
+        {
+            Data.GetFluidTypeAndVolume(x, H - 5, Z, ref Type, ref Volume);
+            return Type == Flow.FluidsInformation.Fluids[0].VoxelId && Volume > 0.6f;
+        };
+        Assert.False(Wet(X));
+        StepUntil(() => Enumerable.Range(X - 2, 5).All(Wet), 1200, "hole flooded");
+        StepUntil(() => Vertices("Fluid-Water").Any(V => Math.Abs(V.x - X) < 1.5f && Math.Abs(V.z - Z) < 1.5f && V.y < H - 2), 600, "hole water meshed");
+
+        // The flow comes to rest: no block starts another cycle.
+        Func<bool> Resting = () => Manager.Container.Blocks.Cast<TerrainBlock>().Select(B => B.Voxels.GetCustomData<AdvancedFastFluidData>("Fluid-Water"))
+            .All(D => !D.Dirty && D.Step == AdvancedFastFluidData.FluidSteps.NONE);
+        StepUntil(Resting, 1200, "flow settled");
+        for (int i = 0; i < 60; i++)
+            EngineHost.Step(1);
+        Assert.True(Resting());
+        Assert.True(Enumerable.Range(X - 2, 5).All(Wet));
+    }
+
+    /// <summary>
+    /// The legacy FluidProcessor fills the ocean cells below the ground level + YOffset and meshes
+    /// them through the marching constructor on its object, water and lava alike; a chunk at the
+    /// border of the loaded world draws no wall against the world's unloaded side.
+    /// </summary>
+    [Theory]
+    [InlineData("Water", typeof(FluidMarchingConstructor))]
+    [InlineData("Lava", typeof(LavaMarchingConstructor))]
+    public void LegacyProcessorMeshesThroughItsConstructor(string Fluid, Type Constructor)
+    {
+        TerrainManager Manager = Start(1, F =>
+        {
+            FluidProcessor Legacy = F.AddComponent<FluidProcessor>();
+            F.AddComponent(Constructor);
+            Legacy.DataName = "Legacy";
+            Legacy.YOffset = -2;
+            Legacy.Priority = 10;
+            Legacy.Fluids = new[] { new FluidInformation { VoxelName = Fluid } };
+        });
+        StepUntil(() => Built(Manager) && Meshes("Legacy").Length > 10, 3000, "legacy meshed");
+
+        Material Mat = Manager.Palette.GetVoxelData<MarchingInformation>(Manager.Palette.GetVoxelId(Fluid)).Material;
+        Assert.All(Meshes("Legacy"), M => Assert.Same(Mat, M.CRenderer.sharedMaterial));
+        Vector3[] Cells = Vertices("Legacy");
+        Assert.InRange(Cells.Max(V => V.y), 29.4f, 30f);
+        // The ocean reaches the world's far side (z 128) and stops at its last cell there.
+        Assert.Contains(Cells, V => V.z > 126.5f);
+        Assert.DoesNotContain(Cells, V => V.x > 127.01f || V.z > 127.01f);
+    }
+
+    /// <summary>
+    /// On a cube-voxel world the legacy processor meshes its ocean through FluidVoxelConstructor:
+    /// whole cells of water up to the level, drawn with the Water block's fluid material.
+    /// </summary>
+    [Fact]
+    public void LegacyProcessorMeshesCubeFluidOnAVoxelManager()
+    {
+        TerrainManager Manager = Start(1, F =>
+        {
+            FluidProcessor Legacy = F.AddComponent<FluidProcessor>();
+            F.AddComponent<FluidVoxelConstructor>();
+            Legacy.DataName = "Legacy";
+            Legacy.YOffset = -2;
+            Legacy.Priority = 10;
+        }, true);
+        StepUntil(() => Built(Manager) && Meshes("Legacy").Length > 10, 3000, "cube fluid meshed");
+
+        Material Mat = Manager.Palette.GetVoxelData<BlockInformation>(Manager.Palette.GetVoxelId("Water")).FluidMaterial;
+        Assert.NotNull(Mat);
+        Assert.All(Meshes("Legacy"), M => Assert.Same(Mat, M.CRenderer.sharedMaterial));
+        Vector3[] Cells = Vertices("Legacy");
+        Assert.Equal(30f, Cells.Max(V => V.y), 3);
+        Assert.All(Cells, V => Assert.Equal(V.x, Mathf.Round(V.x), 3));
+    }
+
+    public void Dispose()
+    {
+        EngineHost.Reset();
+    }
+}

@@ -92,9 +92,8 @@ public class ScannerTests : GameTest
 
     /// <summary>
     /// As a player designs a house (in a new game, or the running one when not Fresh): the laser's
-    /// design scan confirmed, the foundation dragged
-    /// across the plot, a walled storey on it with a door from the item menu, and the door picked
-    /// as the entrance after the entrance scan.
+    /// design scan confirmed, the foundation dragged across the plot, a walled storey on it with a
+    /// door from the item menu, and the door picked as the entrance after the entrance scan.
     /// </summary>
     internal static Brivenex.City.Design.Design DesignAHouse(bool Fresh = true)
     {

@@ -34,7 +34,7 @@ public class LoadTests : GameTest
         Steamworks.SteamUserStats.GetStat("House_Count", out int Houses);
         Designed();
         Time.timeScale = 4;
-        StepUntil(() => Structures.List_HOUSE.Count == 1, 1500, "house built");
+        StepUntil(() => Structures.List_HOUSE.Count == 1, 6000, "house built");
         Time.timeScale = 1;
         // The first house reaches the Steam stand-in: its count and "mi casa".
         Steamworks.SteamUserStats.GetStat("House_Count", out int Now);

@@ -43,11 +43,12 @@ public class LoadTests : GameTest
         // Toward the middle of the terrain loaded around the scene's start, where a loaded game's
         // ground is ready within the second the restored player waits for it.
         Vector3 Inward = new Vector3(-Mathf.Sign(Player.transform.position.x), 0, -Mathf.Sign(Player.transform.position.z));
-        Player.transform.position += new Vector3(0, 2, 14 * Inward.z);
+        // Beside the house, whose plot lies ahead of where the player stood.
+        Player.transform.position += new Vector3(14 * Inward.x, 2, 0);
         StepUntil(() => Player.Grounded, 200, "player grounded beside the second plot");
         Designed();
         SiteData Site = Assert.Single(Construction.ConstructionSiteData);
-        Player.transform.position += new Vector3(10 * Inward.x, 2, 0);
+        Player.transform.position += new Vector3(0, 2, 10 * Inward.z);
         Run("wait 60");
         StepUntil(() => Player.Grounded, 200, "player grounded away from the site");
         Player.StepsTaken = 42;

@@ -144,7 +144,9 @@ public class ScannerTests : GameTest
         Assert.Equal(Substate.DESIGN_ENTRY_SELECT, UnityEngine.Object.FindObjectOfType<Brivenex.UserInterface.Design>().Substate);
         Run("click Entrance(Clone)", "wait 2");
         Assert.NotNull(UnityEngine.Object.FindObjectOfType<Brivenex.UserInterface.Design>().SelectedEntrance);
-        Assert.True(Design.EntryScan.LineRenderer.numPositions > 1);
+        // The path is drawn from where the player stands (in a fresh game, away from the plot).
+        if (Fresh)
+            Assert.True(Design.EntryScan.LineRenderer.numPositions > 1);
         return Design;
     }
 

@@ -56,12 +56,17 @@ public class ItemsTests : GameTest
         Brivenex.Items.ItemControl Control = Brivenex.City.CityControl.Instance.ItemControl;
         StepUntil(() => Control.Target == Tree.GetComponent<Brivenex.Items.City>(), 30, "the aimed tree is selected");
         Assert.NotNull(GameObject.Find("Duplicate_" + Tree.name));
+        IGameObjectsScriptsContainer Spawned = Tree.GetComponent<Brivenex.Items.TerrainItem>().Container;
+        TerrainEngine.GameObjectClientDatas.ClientGameObjectSpawn Spawn = Spawned.Spawn;
         Run("ActionMain");
         Assert.False(Player.AllowControl);
         Run("wait 24");
-        Assert.True(Tree != null);
+        Assert.True(Tree.activeInHierarchy);
         Run("wait 12");
-        Assert.True(Tree == null);
+        // Felled through the TerrainItem: the tree goes back to the terrain's pool and its spawn is
+        // cleared from the data.
+        Assert.False(Tree.activeInHierarchy);
+        Assert.Equal(0, Spawned.Data.GetByte(Spawn.x, Spawn.y, Spawn.z));
         StepUntil(() => Player.AllowControl, 100, "control back after the swing");
         Assert.Null(Control.Target);
     }

@@ -9,48 +9,29 @@ using Xunit;
 /// The terrain engine's fluid processors, each a child processor of the game's terrain manager
 /// object with a Water (and Lava) entry added to its palette, as a caller of the engine holds them.
 /// </summary>
-[Collection("Engine")]
-public class FluidTests : IDisposable
+public class FluidTests : GameTest
 {
-    static FluidTests()
-    {
-        Directory.SetCurrentDirectory(Directory.CreateTempSubdirectory("game-tests-").FullName);
-    }
-
     /// <summary>
     /// The game's terrain part with the fluid entries in its palette and the child that Add fills,
     /// started by Manager.Initialize as the game starts it, and the viewer at (32, 50, 32).
     /// </summary>
     static TerrainManager Start(int Seed, Action<GameObject> Add, bool Cubes = false)
     {
+        // A second game in one test starts on a fresh engine, as a scene change would.
         EngineHost.Reset();
-        PoolManager.Reset();
-        // The menu's part that a new game's profile reads (as Scenes.BuildTerrain).
-        GameObject Build = new GameObject("BuildNumber");
-        Build.SetActive(false);
-        Build.AddComponent<Brivenex.BuildNumber>().SpriteText = Build.AddComponent<SpriteText>();
-        Build.SetActive(true);
-        Brivenex.Data.DataManager.NewGame("Brivenex");
-        GameObject Terrain = Scenes.TerrainPart();
-        if (Cubes)
-            VoxelWorld(Terrain);
-        MarchingPalette Palette = Terrain.GetComponentInChildren<MarchingPalette>();
-        if (Palette != null)
-            Palette.VoxelBlocks = Palette.VoxelBlocks.Concat(new[] {
-            new MarchingInformation { Name = "Water", VoxelType = VoxelTypes.FLUID, Material = new Material(Shader.Find("Water")) },
-            new MarchingInformation { Name = "Lava", VoxelType = VoxelTypes.FLUID, Material = new Material(Shader.Find("Lava")) } }).ToArray();
-        GameObject Fluid = new GameObject("Fluid");
-        Fluid.transform.parent = Terrain.transform;
-        Add(Fluid);
-        Terrain.GetComponent<Brivenex.TerrainEngineExpanded.Manager>().Initialize(Seed, 0.5f, 0.5f);
-
-        GameObject Viewer = new GameObject("Main Camera");
-        Viewer.tag = "MainCamera";
-        Viewer.transform.position = new Vector3(32, 50, 32);
-        Viewer.AddComponent<Camera>();
-        Viewer.AddComponent<TerrainObject>();
-        Viewer.AddComponent<LocalTerrainObjectServerScript>().CTransform = Viewer.transform;
-        return Terrain.GetComponent<TerrainManager>();
+        return Scenes.BuildTerrain(Seed, Terrain =>
+        {
+            if (Cubes)
+                VoxelWorld(Terrain);
+            MarchingPalette Palette = Terrain.GetComponentInChildren<MarchingPalette>();
+            if (Palette != null)
+                Palette.VoxelBlocks = Palette.VoxelBlocks.Concat(new[] {
+                new MarchingInformation { Name = "Water", VoxelType = VoxelTypes.FLUID, Material = new Material(Shader.Find("Water")) },
+                new MarchingInformation { Name = "Lava", VoxelType = VoxelTypes.FLUID, Material = new Material(Shader.Find("Lava")) } }).ToArray();
+            GameObject Fluid = new GameObject("Fluid");
+            Fluid.transform.parent = Terrain.transform;
+            Add(Fluid);
+        });
     }
 
     /// <summary>
@@ -275,11 +256,8 @@ public class FluidTests : IDisposable
         Assert.All(Meshes("Legacy"), M => Assert.Same(Mat, M.CRenderer.sharedMaterial));
         Vector3[] Cells = Vertices("Legacy");
         Assert.Equal(30f, Cells.Max(V => V.y), 3);
-        Assert.All(Cells, V => Assert.Equal(V.x, Mathf.Round(V.x), 3));
-    }
-
-    public void Dispose()
-    {
-        EngineHost.Reset();
+        // Whole cells: corners on the cells' edges, face centres (the manager's five-vertex faces)
+        // at their middle.
+        Assert.All(Cells, V => Assert.Equal(V.x * 2, Mathf.Round(V.x * 2), 3));
     }
 }

@@ -11,14 +11,8 @@ using Xunit;
 /// The terrain engine's editing tools as a caller holds them: ModifyToolV2 and MoveControl on the
 /// viewer camera, UndoRedoProcessor as a processor of the game's terrain.
 /// </summary>
-[Collection("Engine")]
-public class TerrainEditTests : IDisposable
+public class TerrainEditTests : GameTest
 {
-    static TerrainEditTests()
-    {
-        Directory.SetCurrentDirectory(Directory.CreateTempSubdirectory("game-tests-").FullName);
-    }
-
     /// <summary>
     /// The game's terrain scene (seed 3) with the given processor added to the manager before it
     /// starts; steps frames (bounded) until the blocks around the viewer are built and the
@@ -26,33 +20,12 @@ public class TerrainEditTests : IDisposable
     /// </summary>
     static TerrainManager Load(Action<GameObject> AddProcessors = null)
     {
-        EngineHost.Reset();
-        PoolManager.Reset();
-        GameObject Build = new GameObject("BuildNumber");
-        Build.SetActive(false);
-        Build.AddComponent<Brivenex.BuildNumber>().SpriteText = Build.AddComponent<SpriteText>();
-        Build.SetActive(true);
-        Brivenex.Data.DataManager.NewGame("Brivenex");
-        GameObject Terrain = Scenes.TerrainPart();
-        AddProcessors?.Invoke(Terrain);
-        Terrain.GetComponent<Manager>().Initialize(3, 0.5f, 0.5f);
-        GameObject Viewer = new GameObject("Main Camera");
-        Viewer.tag = "MainCamera";
-        Viewer.transform.position = new Vector3(32, 50, 32);
-        Viewer.transform.rotation = Quaternion.Euler(90, 0, 0);
-        Viewer.AddComponent<Camera>();
-        Viewer.AddComponent<TerrainObject>();
-        Viewer.AddComponent<LocalTerrainObjectServerScript>().CTransform = Viewer.transform;
-        TerrainManager Manager = Terrain.GetComponent<TerrainManager>();
+        TerrainManager Manager = Scenes.BuildTerrain(3, AddProcessors);
+        Camera.main.transform.rotation = Quaternion.Euler(90, 0, 0);
         RaycastHit Hit;
-        for (int Frame = 0; Frame < 3000; Frame++)
-        {
-            EngineHost.Step(1);
-            if (Manager.isLoaded && Manager.Container.Blocks.Count == 9 && Manager.Builder.Actions.Count == 0 && !Manager.Builder.BlockBuilder.IsGenerating
-                && Aim(out Hit))
-                return Manager;
-        }
-        throw new TimeoutException("terrain not built");
+        StepUntil(() => Manager.isLoaded && Manager.Container.Blocks.Count == 9 && Manager.Builder.Actions.Count == 0 && !Manager.Builder.BlockBuilder.IsGenerating
+            && Aim(out Hit), 3000, "terrain built");
+        return Manager;
     }
 
     /// <summary>Where the viewer's aim (screen centre, straight down from (32, 50, 32)) meets the terrain.</summary>
@@ -160,7 +133,6 @@ public class TerrainEditTests : IDisposable
     [Fact]
     public void MoveControlMovesTheCamera()
     {
-        EngineHost.Reset();
         GameObject Camera = new GameObject("Camera");
         Camera.AddComponent<Camera>();
         Camera.AddComponent<Rigidbody>().useGravity = false;
@@ -396,10 +368,5 @@ public class TerrainEditTests : IDisposable
         Assert.True(Manager.Server.TerrainSave.LoadTerrain(null, Saved, Block.Voxels));
         Assert.Equal(1, Datas.GetType(Voxel.x, Voxel.y, Voxel.z));
         File.Delete(SavePath);
-    }
-
-    public void Dispose()
-    {
-        EngineHost.Reset();
     }
 }

@@ -13,7 +13,8 @@ public class AudioTests : GameTest
     static int Footsteps() => MasterAudio.TimesPlayed.GetValueOrDefault("Footstep_Grass") + MasterAudio.TimesPlayed.GetValueOrDefault("Footstep_Pavement");
 
     /// <summary>
-    /// The player walks on the generated grass: each stride of the body's clips plays a grass
+    /// The player walks west on the generated grass (the terrain's trees are solid, and one stands
+    /// in the way north of the spawn): each stride of the body's clips plays a grass
     /// footstep at the foot and counts a step (in the Steam stats too); the builders' template plays sounds without counting.
     /// </summary>
     [Fact]
@@ -27,9 +28,9 @@ public class AudioTests : GameTest
         long Steps = Player.StepsTaken;
         int Played = Footsteps();
         Steamworks.SteamUserStats.GetStat("StepsTaken", out int Counted);
-        Rewired.ReInput.HostSetAxis("MovementZ", 1f);
+        Rewired.ReInput.HostSetAxis("MovementX", -1f);
         Run("wait 90");
-        Rewired.ReInput.HostSetAxis("MovementZ", 0f);
+        Rewired.ReInput.HostSetAxis("MovementX", 0f);
         Run("wait 10");
         Assert.Equal(GroundTypes.Grass, Audio.GroundType);
         Assert.InRange(Player.StepsTaken - Steps, 2, 10);

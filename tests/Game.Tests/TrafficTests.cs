@@ -218,6 +218,48 @@ public class TrafficTests : GameTest
     }
 
     [Fact]
+    public void AfterARestartAndALoadTheResidentsAreBackAndGoOn()
+    {
+        NewGame();
+        Vector3[] Walk;
+        House Home = BuildHouse(out Walk);
+        BuildJunction();
+        CityControl.Instance.WeatherSystem.HourCounter = 10;
+        StepUntil(() => Home.Residents[0].IsActive, 60, "the resident leaves home");
+        StepUntil(() => CityControl.Instance.Traffic.Vehicles.Count > 0, 900, "traffic");
+        Run("Menu", "wait 1", "click SaveMenu", "click NewSave");
+        StepUntil(() => System.IO.File.Exists("GameData/SaveData/NewTown/GameData.dat"), 60, "saved");
+
+        EngineHost.Reset();
+        Scenes.Register();
+        Run("wait 2", "click LoadGame", "wait 1", "click LoadSave");
+        StepUntil(() => UserInterface.Instance.InterfaceState == InterfaceState.EQUIPMENT, 1800, "player in the loaded game");
+        Traffic Traffic = CityControl.Instance.Traffic;
+        Assert.Equal(2, Traffic.Capacity);
+        // One loop spawns a vehicle and waits two seconds before the next.
+        StepUntil(() => Traffic.Vehicles.Count > 0, 900, "a vehicle");
+        int Frames = 0;
+        StepUntil(() => { Frames++; return Traffic.Vehicles.Count == 2; }, 900, "a second vehicle");
+        Assert.True(Frames >= 110, "second vehicle after " + Frames + " frames");
+
+        Home = Assert.Single(CityControl.Instance.StructureControl.List_HOUSE);
+        var Resident = Assert.Single(Home.Residents);
+        Assert.Equal(1, CityControl.Instance.StructureControl.stats_Population);
+        // The walker is restored out of doors, once, with its body and its resident's mind.
+        Pedestrian Walker = Assert.Single(Object.FindObjectsOfType<Pedestrian>());
+        Assert.Same(Walker, Resident.Pedestrian);
+        Assert.Same(CityControl.Instance.PedestrianControl.PedestrianContainer, Walker.transform.parent);
+        Assert.NotNull(Walker.Body);
+        Assert.Same(Resident.Personality, Walker.Personality);
+        CityControl.Instance.WeatherSystem.HourCounter = 22;
+        StepUntil(() => Walker == null, 1200, "home again");
+        Assert.True(Resident.IsHome);
+        CityControl.Instance.WeatherSystem.HourCounter = 10;
+        StepUntil(() => Resident.IsActive, 60, "out again");
+        Assert.Single(Object.FindObjectsOfType<Pedestrian>());
+    }
+
+    [Fact]
     public void UnlockedVehicleTypesSpawnAgainInAGameLoadedFromItsSave()
     {
         NewGame();

@@ -98,6 +98,7 @@ public class ItemsTests : GameTest
         Player Player = NewGame();
         Equip(Player, "ActionPrevious", EquipmentType.AXE);
         Equip(Player, "ActionPrevious", EquipmentType.SHOVEL);
+        Assert.Equal(Player.transform.position.y + 4f, Player.CameraTarget.Point.y, 1);
         Run("Menu", "wait 1", "click SaveMenu", "click NewSave");
         StepUntil(() => File.Exists("GameData/SaveData/NewTown/GameData.dat"), 60, "saved");
         Run("wait 2", "Menu", "wait 2");

@@ -22,6 +22,27 @@ public class ScannerTests : GameTest
         Run("wait 5");
     }
 
+    // Drags the mouse across the plot between two world points as a player aims: the camera
+    // turned to look down on the plot and settled, at the surface that the reticle casts against
+    // under each point.
+    internal static void DragOnPlot(Vector3 From, Vector3 To)
+    {
+        Camera Camera = Brivenex.Camera.GameCamera.Instance.Camera;
+        Rewired.ReInput.HostSetAxis("TargetRotationY", 1f);
+        StepUntil(() => Brivenex.Camera.GameCamera.Instance.Pitch >= 60f, 120, "the camera looks down");
+        Rewired.ReInput.HostSetAxis("TargetRotationY", 0f);
+        Vector3 Last = Vector3.positiveInfinity;
+        StepUntil(() => { bool Still = (Camera.transform.position - Last).sqrMagnitude < 1e-6f; Last = Camera.transform.position; return Still; }, 300, "the camera settles");
+        Drag(Camera.WorldToScreenPoint(Surface(From)), Camera.WorldToScreenPoint(Surface(To)));
+    }
+
+    static Vector3 Surface(Vector3 Point)
+    {
+        RaycastHit Hit;
+        Assert.True(Physics.Raycast(Point + Vector3.up * 20, Vector3.down, out Hit, 60, Brivenex.City.Design.Design.Instance.Reticle.Layers));
+        return Hit.point;
+    }
+
     // In a new game (or the running one when not Fresh), equips the laser (ActionNext) unless it
     // is out, picks the scan and sets the laser up.
     internal static Scanner StartScan(Substate Scan = Substate.TOOL_LASER_DESIGN, bool Fresh = true)
@@ -110,7 +131,7 @@ public class ScannerTests : GameTest
         Camera Camera = Brivenex.Camera.GameCamera.Instance.Camera;
         Vector3 Center = Design.transform.position + Design.GetCenter_World();
         Run("wait 120");
-        Drag(Camera.WorldToScreenPoint(Center + new Vector3(-1.4f, 0, -1.4f)), Camera.WorldToScreenPoint(Center + new Vector3(1.4f, 0, 1.4f)));
+        DragOnPlot(Center + new Vector3(-1.4f, 0, -1.4f), Center + new Vector3(1.4f, 0, 1.4f));
         Assert.True(Design.GetDesignCost() > Empty, "cost " + Design.GetDesignCost() + " after " + Empty);
         Assert.True(Design.Blueprint.Levels[0].GetVertexCount(true) > 0, "foundation floor");
 
@@ -124,7 +145,7 @@ public class ScannerTests : GameTest
         Assert.Equal(2, Design.Blueprint.Levels.Count);
         UserInterface.Instance.SetMenuSubstate(Substate.DESIGN_DESIGN);
         Assert.Equal(Brivenex.City.Design.Reticle.State.WALLS, Design.Reticle.State);
-        Drag(Camera.WorldToScreenPoint(Center + new Vector3(-1.4f, 3, -1.4f)), Camera.WorldToScreenPoint(Center + new Vector3(1.4f, 3, 1.4f)));
+        DragOnPlot(Center + new Vector3(-1.4f, 0, -1.4f), Center + new Vector3(1.4f, 0, 1.4f));
         Assert.True(Design.Blueprint.Levels[1].GetVertexCount(true) > 0, "walls on the storey");
         Assert.NotNull(Design.Blueprint.Levels[1].Roof);
 
@@ -154,8 +175,9 @@ public class ScannerTests : GameTest
         Brivenex.City.Design.Design Design = DesignAHouse();
 
         // Down to the foundation again: the storey stays.
-        Run("ActionPrevious", "wait 3");
+        Run("ActionPrevious", "wait 60");
         Assert.Equal(0, Design.LevelIndex);
+        Assert.Equal(Design.CurrentHeight, Player.Instance.CameraTarget.Point.y, 1);
         Assert.Equal(2, Design.Blueprint.Levels.Count);
         Run("click Exit", "wait 90");
         Assert.Equal(InterfaceState.EQUIPMENT, UserInterface.Instance.InterfaceState);
@@ -169,9 +191,8 @@ public class ScannerTests : GameTest
         Run("wait 30", "ScanConfirm", "wait 5");
         Brivenex.City.Design.Design Design = Brivenex.City.Design.Design.Instance;
         Vector3 Center = Design.transform.position + Design.GetCenter_World();
-        Camera Camera = Brivenex.Camera.GameCamera.Instance.Camera;
         Rewired.ReInput.HostSetController(Rewired.ControllerType.Mouse);
-        Drag(Camera.WorldToScreenPoint(Center + new Vector3(-1.4f, 0, -1.4f)), Camera.WorldToScreenPoint(Center + new Vector3(1.4f, 0, 1.4f)));
+        DragOnPlot(Center + new Vector3(-1.4f, 0, -1.4f), Center + new Vector3(1.4f, 0, 1.4f));
         int Cost = Design.GetDesignCost();
         Run("click Save", "wait 3");
         Assert.Equal(InterfaceState.BLUEPRINTS_SAVE, UserInterface.Instance.InterfaceState);

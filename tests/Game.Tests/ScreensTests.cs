@@ -235,19 +235,6 @@ public class ScreensTests : GameTest
         Assert.Equal("Ok New Town", Object.FindObjectOfType<Brivenex.UserInterface.BlueprintSave>().WorkshopComment.Content.Text);
     }
 
-    // Presses the mouse button at one screen point, drags to another and lets go.
-    static void Drag(Vector3 From, Vector3 To)
-    {
-        Input.HostSetMousePosition(From);
-        Run("wait 3");
-        Rewired.ReInput.HostSetAxis("MouseAction", 1f);
-        Run("wait 3");
-        Input.HostSetMousePosition(To);
-        Run("wait 10");
-        Rewired.ReInput.HostSetAxis("MouseAction", 0f);
-        Run("wait 5");
-    }
-
     [Fact]
     public void DesignIsCommittedToASiteThroughTheDesignScreen()
     {
@@ -257,9 +244,9 @@ public class ScreensTests : GameTest
         Camera Camera = Brivenex.Camera.GameCamera.Instance.Camera;
         Vector3 Center = Design.transform.position + Design.GetCenter_World();
         Run("wait 120");
-        Drag(Camera.WorldToScreenPoint(Center + new Vector3(-1.4f, 0, -1.4f)), Camera.WorldToScreenPoint(Center + new Vector3(1.4f, 0, 1.4f)));
+        ScannerTests.DragOnPlot(Center + new Vector3(-1.4f, 0, -1.4f), Center + new Vector3(1.4f, 0, 1.4f));
         Run("ActionNext", "wait 3");
-        Drag(Camera.WorldToScreenPoint(Center + new Vector3(-1.4f, 3, -1.4f)), Camera.WorldToScreenPoint(Center + new Vector3(1.4f, 3, 1.4f)));
+        ScannerTests.DragOnPlot(Center + new Vector3(-1.4f, 0, -1.4f), Center + new Vector3(1.4f, 0, 1.4f));
         Assert.True(Design.Blueprint.Levels[1].GetVertexCount(true) > 0, "walls on the storey");
 
         // A door from the item menu, placed on the south wall with the bar's place item.

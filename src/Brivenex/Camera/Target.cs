@@ -4,9 +4,10 @@ namespace Brivenex.Camera
 {
     /// <summary>
     /// The point the game camera orbits: this transform (across to Focus when Focus is in the
-    /// parent's hierarchy), Height above it. SetPosition and Move give it a world goal it glides
-    /// to, kept within the constraint circle while constrained (design mode). SetParent with ease
-    /// keeps the world place and then glides back onto the new parent at the default height.
+    /// parent's hierarchy), Height above it, or at world Height inside a design. SetPosition and
+    /// Move give it a world goal it glides to, kept within the constraint circle while constrained
+    /// (design mode). SetParent with ease keeps the world place and then glides back onto the new
+    /// parent at the default height.
     /// </summary>
     public class Target : MonoBehaviour
     {
@@ -46,8 +47,21 @@ namespace Brivenex.Camera
                     point.x = Focus.position.x;
                     point.z = Focus.position.z;
                 }
+                if (WorldHeight)
+                {
+                    point.y = 0f;
+                }
                 return point + Vector3.up * Height;
             }
+        }
+
+        /// <summary>
+        /// The design sets the world height of its storey; elsewhere (the shovel, the default) the
+        /// height is above this transform.
+        /// </summary>
+        private bool WorldHeight
+        {
+            get { return GetComponentInParent<Brivenex.City.Design.Design>() != null; }
         }
 
         public void SetHeight(float height, bool smooth = true)
@@ -64,9 +78,14 @@ namespace Brivenex.Camera
             SetHeight(DefaultHeight, smooth);
         }
 
+        /// <summary>
+        /// The height is carried over into the new parent's meaning, so the point does not jump.
+        /// </summary>
         public void SetParent(Transform parent, bool ease)
         {
+            float y = Point.y;
             transform.SetParent(parent, ease);
+            Height = WorldHeight ? y : y - transform.position.y;
             if (ease)
             {
                 Returning = true;

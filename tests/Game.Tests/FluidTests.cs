@@ -278,6 +278,57 @@ public class FluidTests : IDisposable
         Assert.All(Cells, V => Assert.Equal(V.x, Mathf.Round(V.x), 3));
     }
 
+    /// <summary>
+    /// In the 2D world the legacy processor meshes through FluidGenerator2D: a water tile put on
+    /// the ground spreads and comes to rest, and each of its wet cells on the z 0 layer gets one
+    /// quad there, as high as its fill and drawn with the Water tile's fluid material.
+    /// </summary>
+    [Fact]
+    public void LegacyProcessorMeshesWaterTilesInA2DWorld()
+    {
+        EngineHost.Reset();
+        PoolManager.Reset();
+        Material Mat = new Material(Shader.Find("Water"));
+        GameObject View;
+        Voxel2DManager Manager = TerrainWorldTests.World2D(T =>
+        {
+            Voxel2DPalette Tiles = (Voxel2DPalette)T.GetComponent<Voxel2DManager>().Palette;
+            Tiles.VoxelBlocks = Tiles.VoxelBlocks.Concat(new[] { new Voxel2DInformation { Name = "Water", VoxelType = VoxelTypes.FLUID,
+                Tiles = new Texture2D(64, 64), Decoder = Tiles.VoxelBlocks[0].Decoder, FluidMaterial = Mat } }).ToArray();
+            GameObject F = new GameObject("Fluid");
+            F.transform.SetParent(T.transform, false);
+            FluidProcessor Legacy = F.AddComponent<FluidProcessor>();
+            F.AddComponent<FluidGenerator2D>();
+            Legacy.DataName = "Legacy";
+            Legacy.IgnoreZ = true;
+            Legacy.GenerateOcean = false;
+        }, out View);
+        TerrainWorldTests.Loaded(Manager, 9);
+
+        TerrainBlock Block = Manager.Container.GetBlock(new VectorI3(0, 0, 0)) as TerrainBlock;
+        int Top = Enumerable.Range(0, 63).Last(y => Block.Voxels.GetType(20, y, 0) != 0);
+        VoxelsOperator Op = new VoxelsOperator();
+        Op.Voxels.Add(new VoxelPoint(Block.BlockId, 20, Top + 1, 0, Manager.Palette.GetVoxelId("Water")));
+        Manager.ModificationInterface.AddOperator(Op);
+        Manager.ModificationInterface.Flush(ActionProcessor.Instance.UnityThread, TerrainThreads.INSTANT, TerrainThreads.ALL_THREADS, TerrainThreads.INSTANT);
+        FluidDirections Direction = 0;
+        int Volume = 0;
+        Func<Vector3[]> Wet = () => Manager.Container.Blocks.Cast<TerrainBlock>().SelectMany(B => Enumerable.Range(0, 64 * 64).Where(i =>
+        {
+            B.Voxels.GetCustomData<FluidDatas>("Fluid-Legacy").GetVolumeAndDirection(i / 64, i % 64, 0, B.Information.GetChunkIdFromVoxels(i / 64, i % 64, 0),
+                B.Information.GetVoxelFlatten(i / 64, i % 64, 0), ref Direction, ref Volume);
+            return Volume > 0;
+        }).Select(i => B.WorldPosition + new Vector3(i / 64, i % 64, 0))).OrderBy(V => V.x).ThenBy(V => V.y).ToArray();
+        // Each quad's corners: top left, top right, bottom left (the cell's corner), bottom right.
+        Func<Vector3[]> Corners = () => Vertices("Legacy").Where((V, i) => i % 4 == 2).Select(V => new Vector3(V.x, V.y, 0)).OrderBy(V => V.x).ThenBy(V => V.y).ToArray();
+        // The flow keeps trading a unit of volume between neighbours, but the wet cells stay.
+        StepUntil(() => Wet().Length > 1 && Wet().SequenceEqual(Corners()), 900, "the spread water meshed cell by cell");
+
+        Assert.All(Meshes("Legacy"), M => Assert.Same(Mat, M.CRenderer.sharedMaterial));
+        Vector3[] Quads = Vertices("Legacy");
+        Assert.All(Enumerable.Range(0, Quads.Length / 4), q => Assert.InRange(Quads[4 * q].y - Quads[4 * q + 2].y, 0.199f, 1.001f));
+    }
+
     public void Dispose()
     {
         EngineHost.Reset();

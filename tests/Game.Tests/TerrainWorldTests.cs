@@ -256,12 +256,11 @@ public class TerrainWorldTests : GameTest
     }
 
     /// <summary>
-    /// The 2D world: Voxel2DManager with a tile palette (Dirt at 2, as the biome's grass pass reads it) sharing one decoder, Voxel2DBiome
-    /// generating, chunks with Voxel2DChunkScript, and both editing tools on the orthographic
-    /// camera: a mouse click paints the selected tile, a one-finger touch removes one.
+    /// The 2D world: Voxel2DManager with a tile palette (Dirt at 2, as the biome's grass pass reads
+    /// it) sharing one decoder, Voxel2DBiome generating, chunks with Voxel2DChunkScript, Add's
+    /// parts on its object before it starts, and the orthographic viewer View at (32, 32, -10).
     /// </summary>
-    [Fact]
-    public void World2DGeneratesAndMouseAndTouchEditATile()
+    internal static Voxel2DManager World2D(System.Action<GameObject> Add, out GameObject View)
     {
         // The engine's threads and real-time frames of the game's terrain part, not its manager.
         Object.DestroyImmediate(Scenes.TerrainPart());
@@ -288,14 +287,28 @@ public class TerrainWorldTests : GameTest
         GameObject Biome = new GameObject("Biome");
         Biome.AddComponent<Voxel2DBiome>().CanGenerateCaves = false;
         Biome.transform.SetParent(Terrain.transform, false);
+        Add?.Invoke(Terrain);
         Terrain.SetActive(true);
 
-        GameObject View = Viewer(new Vector3(32, 32, -10));
+        View = Viewer(new Vector3(32, 32, -10));
         // The blocks load at depth 0, in front of the camera.
         View.GetComponent<LocalTerrainObjectServerScript>().FixedPositions = new Vector3(0, 0, 1);
         Camera Cam = View.GetComponent<Camera>();
         Cam.orthographic = true;
         Cam.orthographicSize = 16;
+        return Manager;
+    }
+
+    /// <summary>
+    /// In the 2D world, both editing tools on the orthographic camera: a mouse click paints the
+    /// selected tile, a one-finger touch removes one.
+    /// </summary>
+    [Fact]
+    public void World2DGeneratesAndMouseAndTouchEditATile()
+    {
+        GameObject View;
+        Voxel2DManager Manager = World2D(null, out View);
+        Camera Cam = View.GetComponent<Camera>();
         Voxel2DModifyTool Mouse = View.AddComponent<Voxel2DModifyTool>();
         Mouse.SelectedID = 5;
         Voxel2DTouchModifyTool Touch = View.AddComponent<Voxel2DTouchModifyTool>();

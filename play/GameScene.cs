@@ -17,7 +17,7 @@ using Player = Brivenex.Player.Player;
 /// <summary>
 /// The menu scene and the game scene as the game holds them. Each is built inactive and woken
 /// root by root at the end, as a scene load wakes its objects. Under the GameManager (where the
-/// player returns after the trailer) sleep the Initializer, until the game is loaded (its ground
+/// player returns after the trailer) sleep the Initializer, until a new game is loaded (its ground
 /// search needs the terrain), and the player, until the Initializer spawns it.
 /// </summary>
 public static class GameScene
@@ -112,7 +112,9 @@ public static class GameScene
         Transform Body = BuildPlayer(Game);
 
         Root = Node("Initializer", Game);
-        Root.SetActive(false);
+        // A loaded game's Initializer wakes with the scene: it dresses the player before the level is
+        // deserialized over it, and again on LoadComplete.
+        Root.SetActive(!Brivenex.Data.DataManager.GameData.NewGame);
         Initializer Start = Root.AddComponent<Initializer>();
         Start.Player = Body;
         // A loaded game's player stands where it was saved: no ground search (the first spawn of the

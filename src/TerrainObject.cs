@@ -128,6 +128,7 @@ public class TerrainObject : MonoBehaviour
             return;
 
         TerrainInformation Info = Manager.Informations;
+        VectorI3 Chunk = WorldChunk;
         WorldChunk = Info.GetChunkGlobalPosition(Position);
         TerrainBlock Block = Manager.GetBlockFromWorldPosition(Position);
         if (Block != null && (Block.HasState(TerrainBlockStates.CLOSED) || Block.Voxels == null))
@@ -146,6 +147,9 @@ public class TerrainObject : MonoBehaviour
         LocalVoxel = Block.GetVoxelFromWorldPosition(Position, false);
         LocalChunk = new VectorI3(LocalVoxel.x / Info.VoxelPerChunk, LocalVoxel.y / Info.VoxelPerChunk, LocalVoxel.z / Info.VoxelPerChunk);
         int ChunkId = Block.GetChunkParent(Info.GetChunkId(LocalChunk.x, LocalChunk.y, LocalChunk.z));
+        // An object moved into another chunk (walked, teleported or restored) is in a chunk anew.
+        if (Chunk != WorldChunk)
+            SetState(TerrainObjectStates.HAS_CHUNK, false);
         SetState(TerrainObjectStates.HAS_CHUNK, Block.HasState(TerrainBlockStates.LOADED) && ChunkId >= 0 && ChunkId < Info.TotalChunksPerBlock);
 
         if (HasOption(TerrainObjectOptions.UPDATE_CURRENT_VOXEL))

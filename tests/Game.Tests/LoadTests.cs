@@ -75,4 +75,24 @@ public class LoadTests : GameTest
         Assert.NotNull(House.Structure);
         Assert.Equal(CityControl.Instance.StructureControl.Container, House.Structure.transform.parent);
     }
+
+    /// <summary>
+    /// A game saved and loaded from the main menu after a restart: the restored player's body
+    /// plays its clips, so ActionNext equips the laser as in a new game.
+    /// </summary>
+    [Fact]
+    public void ALoadedGamesPlayerEquipsItsTools()
+    {
+        NewGame();
+        Run("Menu", "wait 1", "click SaveMenu", "click NewSave");
+        StepUntil(() => File.Exists("GameData/SaveData/NewTown/GameData.dat"), 60, "saved");
+
+        EngineHost.Reset();
+        Scenes.Register();
+        Run("wait 2", "click LoadGame", "wait 1", "click LoadSave");
+        StepUntil(() => UserInterface.Instance.InterfaceState == InterfaceState.EQUIPMENT, 1800, "player in the loaded game");
+        Run("ActionNext");
+        StepUntil(() => !Player.Instance.Equipment.Animating, 300, "equip animation completes");
+        Assert.Equal(Brivenex.Equipment.EquipmentType.LASER, Player.Instance.Equipment.EquipmentType);
+    }
 }

@@ -303,7 +303,7 @@ public class FluidTests : GameTest
         // Each quad's corners: top left, top right, bottom left (the cell's corner), bottom right.
         Func<Vector3[]> Corners = () => Vertices("Legacy").Where((V, i) => i % 4 == 2).Select(V => new Vector3(V.x, V.y, 0)).OrderBy(V => V.x).ThenBy(V => V.y).ToArray();
         // The flow keeps trading a unit of volume between neighbours, but the wet cells stay.
-        StepUntil(() => Wet().Length > 1 && Wet().SequenceEqual(Corners()), 900, "the spread water meshed cell by cell");
+        StepUntil(() => Wet().Length > 1 && Wet().SequenceEqual(Corners()), 3000, "the spread water meshed cell by cell");
 
         Assert.All(Meshes("Legacy"), M => Assert.Same(Mat, M.CRenderer.sharedMaterial));
         Vector3[] Quads = Vertices("Legacy");

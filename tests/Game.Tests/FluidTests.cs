@@ -68,13 +68,6 @@ public class FluidTests : GameTest
         Terrain.SetActive(true);
     }
 
-    static void StepUntil(Func<bool> Done, int Frames, string What)
-    {
-        for (int Frame = 0; Frame < Frames && !Done(); Frame++)
-            EngineHost.Step(1);
-        Assert.True(Done(), What);
-    }
-
     static TerrainSubScript[] Meshes(string Name)
     {
         return UnityEngine.Object.FindObjectsOfType<TerrainSubScript>().Where(S => S.name == Name && S.gameObject.activeInHierarchy
@@ -303,7 +296,14 @@ public class FluidTests : GameTest
         // Each quad's corners: top left, top right, bottom left (the cell's corner), bottom right.
         Func<Vector3[]> Corners = () => Vertices("Legacy").Where((V, i) => i % 4 == 2).Select(V => new Vector3(V.x, V.y, 0)).OrderBy(V => V.x).ThenBy(V => V.y).ToArray();
         // The flow keeps trading a unit of volume between neighbours, but the wet cells stay.
-        StepUntil(() => Wet().Length > 1 && Wet().SequenceEqual(Corners()), 3000, "the spread water meshed cell by cell");
+        // Bounded in real time: the 2D world's frames run unpaced, ahead of its worker threads.
+        System.Diagnostics.Stopwatch Clock = System.Diagnostics.Stopwatch.StartNew();
+        while (!(Wet().Length > 1 && Wet().SequenceEqual(Corners())) && Clock.Elapsed.TotalSeconds < 30)
+        {
+            EngineHost.Step(1);
+            System.Threading.Thread.Sleep(5);
+        }
+        Assert.True(Wet().Length > 1 && Wet().SequenceEqual(Corners()), "the spread water meshed cell by cell");
 
         Assert.All(Meshes("Legacy"), M => Assert.Same(Mat, M.CRenderer.sharedMaterial));
         Vector3[] Quads = Vertices("Legacy");

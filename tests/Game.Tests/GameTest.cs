@@ -29,6 +29,14 @@ public abstract class GameTest : IDisposable
             Assert.True(Host.Command(Line));
     }
 
+    /// <summary>
+    /// The terrain collider (layer 8) straight down at (x, z).
+    /// </summary>
+    protected static bool Down(float x, float z, out RaycastHit Hit)
+    {
+        return Physics.Raycast(new Vector3(x + 0.01f, 500, z + 0.01f), Vector3.down, out Hit, 1000, 256);
+    }
+
     protected static void StepUntil(Func<bool> Done, int Frames, string What)
     {
         for (int Frame = 0; Frame < Frames && !Done(); Frame++)

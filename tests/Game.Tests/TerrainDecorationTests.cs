@@ -12,11 +12,6 @@ using Xunit;
 /// </summary>
 public class TerrainDecorationTests : GameTest
 {
-    static bool Down(float x, float z, out RaycastHit Hit)
-    {
-        return Physics.Raycast(new Vector3(x + 0.01f, 500, z + 0.01f), Vector3.down, out Hit, 1000, 256);
-    }
-
     /// <summary>
     /// The game's terrain with the caller's parts, stepped (bounded) until the blocks around the
     /// viewer are built and the ground under it has colliders.

@@ -9,11 +9,6 @@ public class TerrainTests : GameTest
     // Columns around the viewer (32, 50, 32), inside block (0,0,0), whose chunks get colliders.
     static readonly Vector2[] Points = { new Vector2(20, 24), new Vector2(27, 41), new Vector2(32, 32), new Vector2(38, 22), new Vector2(44, 40), new Vector2(25, 33) };
 
-    static bool Down(float x, float z, out RaycastHit Hit)
-    {
-        return Physics.Raycast(new Vector3(x + 0.01f, 500, z + 0.01f), Vector3.down, out Hit, 1000, 256);
-    }
-
     /// <summary>
     /// Builds the game's terrain scene with the seed and steps frames (bounded) until the blocks
     /// around the viewer are built and the columns under test have colliders.

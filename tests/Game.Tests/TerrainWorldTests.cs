@@ -9,11 +9,6 @@ using Xunit;
 /// </summary>
 public class TerrainWorldTests : GameTest
 {
-    static bool Down(float x, float z, out RaycastHit Hit)
-    {
-        return Physics.Raycast(new Vector3(x + 0.01f, 500, z + 0.01f), Vector3.down, out Hit, 1000, 256);
-    }
-
     /// <summary>
     /// The game's terrain object (Scenes.TerrainPart) with manager T in place of its
     /// TransvoxelManager and Brivenex's Manager, taking their Informations, palette and chunk

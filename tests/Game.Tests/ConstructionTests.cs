@@ -116,4 +116,66 @@ public class ConstructionTests : GameTest
         Assert.True(House.Revenue > 0);
         Assert.Equal(Funds + House.GetDailyRevenue(), CityControl.Instance.Wallet.Funds);
     }
+
+    /// <summary>
+    /// A house designed with the laser and the design screen and built, demolished with the
+    /// hammer: half its value is refunded, it counts as demolished and its building is gone.
+    /// </summary>
+    [Fact]
+    public void TheHammerDemolishesABuiltHouse()
+    {
+        ScannerTests.DesignAHouse();
+        Run("click Complete", "wait 2");
+        StructureControl Structures = CityControl.Instance.StructureControl;
+        Time.timeScale = 4;
+        StepUntil(() => Structures.List_HOUSE.Count == 1, 6000, "house built");
+        Time.timeScale = 1;
+        Brivenex.City.Structure.Data House = Structures.List_HOUSE[0];
+        Brivenex.City.Structure.Structure Building = House.Structure;
+        int Funds = CityControl.Instance.Wallet.Funds;
+        DemolishWithHammer(Building);
+        Assert.Empty(Structures.List_HOUSE);
+        Assert.Equal(1, Structures.stats_DemolishedCount);
+        Assert.Equal(Funds + Mathf.RoundToInt(House.Value / 2), CityControl.Instance.Wallet.Funds);
+        Run("wait 2");
+        Assert.True(Building == null);
+    }
+
+    /// <summary>
+    /// Demolishes the building as a player does: the hammer taken out with ActionNext, the
+    /// player stood 1.5 before the building's wall as seen along the camera until the hammer
+    /// highlights it, then the TOOL_HAMMER bar's Demolish (ActionRight) and the swing's delay.
+    /// Callable from any GameTest, e.g.
+    /// <c>ConstructionTests.DemolishWithHammer(House.Structure)</c>.
+    /// </summary>
+    internal static void DemolishWithHammer(Brivenex.City.Structure.Structure Building)
+    {
+        Collider[] Walls = Building.GetComponentsInChildren<Collider>().Where(C => C.gameObject.layer == 22).ToArray();
+        Bounds Box = Walls[0].bounds;
+        foreach (Collider Wall in Walls)
+            Box.Encapsulate(Wall.bounds);
+        Vector3 At = Box.center;
+        Player Player = Player.Instance;
+        for (int Press = 0; Press < 10 && Player.Equipment.EquipmentType != Brivenex.Equipment.EquipmentType.HAMMER; Press++)
+        {
+            Run("ActionNext");
+            StepUntil(() => !Player.Equipment.Animating, 300, "equip animation completes");
+        }
+        Assert.Equal(Substate.TOOL_HAMMER, UnityEngine.Object.FindObjectOfType<Brivenex.UserInterface.Equipment>().Substate);
+        StepUntil(() => Player.AllowControl, 100, "control back");
+        Vector3 Forward = Brivenex.Camera.GameCamera.Instance.transform.forward;
+        Forward = new Vector3(Forward.x, 0, Forward.z).normalized;
+        RaycastHit Ground, Hit;
+        Assert.True(Down(At.x, At.z, out Ground));
+        Assert.True(Physics.Raycast(new Vector3(At.x, Ground.point.y + 1.5f, At.z) - Forward * 30, Forward, out Hit, 40, 1 << 22), "the building's wall");
+        Vector3 Stand = Hit.point - Forward * 1.5f;
+        Assert.True(Down(Stand.x, Stand.z, out Ground));
+        Player.transform.position = Ground.point + Vector3.up * 0.5f;
+        StepUntil(() => Player.Grounded, 200, "player grounded before the building");
+        StructureControl Structures = CityControl.Instance.StructureControl;
+        StepUntil(() => Structures.Target == Building, 30, "the aimed building is highlighted");
+        Assert.NotNull(GameObject.Find("Duplicate_" + Building.name));
+        Run("ActionRight");
+        StepUntil(() => Building == null || Building.Destroying, 120, "the swing demolishes the building");
+    }
 }

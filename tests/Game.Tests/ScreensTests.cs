@@ -235,6 +235,28 @@ public class ScreensTests : GameTest
         Assert.Equal("Ok New Town", Object.FindObjectOfType<Brivenex.UserInterface.BlueprintSave>().WorkshopComment.Content.Text);
     }
 
+    /// <summary>
+    /// The new game's seed typed on the keyboard screen (the caret moved past the field's text,
+    /// which is taken back) seeds the terrain the game generates.
+    /// </summary>
+    [Fact]
+    public void TypedSeedSeedsTheTerrain()
+    {
+        Run("wait 2", "click NewGame", "wait 40", "click Confirm", "wait 2", "click EditSeed", "wait 40");
+        Assert.Equal(InterfaceState.KEYBOARD, UserInterface.Instance.InterfaceState);
+        foreach (char C in Typed)
+            Run("FilterNext", "wait 1", "click Backspace");
+        Type("42");
+        Run("click Confirm", "wait 40");
+        Assert.Equal(InterfaceState.TERRAIN_SETTINGS, UserInterface.Instance.InterfaceState);
+        Run("click Generate", "wait 1");
+        StepUntil(() => UserInterface.Instance.InterfaceState == InterfaceState.EQUIPMENT, 900, "player spawned");
+        StepUntil(() => Player.Instance.AllowControl && Player.Instance.Grounded, 400, "player grounded");
+        TerrainEngine.TerrainInformation Terrain = Brivenex.TerrainEngineExpanded.Manager.Instance.TerrainManager.Informations;
+        Assert.Equal("42", Terrain.Seed);
+        Assert.Equal("42", Brivenex.Data.DataManager.GameData.Seed);
+    }
+
     [Fact]
     public void DesignIsCommittedToASiteThroughTheDesignScreen()
     {

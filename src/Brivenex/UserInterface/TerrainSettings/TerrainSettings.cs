@@ -1,12 +1,14 @@
 using Brivenex.Input;
 using Brivenex.TerrainEngineExpanded;
 using UnityEngine;
+using Keyboard = Brivenex.UserInterface.VirtualKeyboard.VirtualKeyboard;
 
 namespace Brivenex.UserInterface.TerrainSettings
 {
 	/// <summary>
 	/// TERRAIN_SETTINGS (opened by GameManager for a new game): seed and densities, then the
-	/// loading screen and the world start as GameManager does for a saved game.
+	/// loading screen and the world start as GameManager does for a saved game. The seed is typed
+	/// on the keyboard screen, as the town's name is.
 	/// </summary>
 	public class TerrainSettings : Interface
 	{
@@ -39,6 +41,30 @@ namespace Brivenex.UserInterface.TerrainSettings
 		public void RandomSeed()
 		{
 			Seed.text = "" + Random.Range(0, 1000000);
+		}
+
+		public void SeedInput()
+		{
+			Keyboard.OnConfirm += SetSeed;
+			Keyboard.OnCancel += StopSeedInput;
+			UserInterface.Instance.SetState(InterfaceState.KEYBOARD, false);
+		}
+
+		private void SetSeed(string text)
+		{
+			StopSeedInput();
+			Seed.text = text;
+		}
+
+		private void StopSeedInput()
+		{
+			Keyboard.OnConfirm -= SetSeed;
+			Keyboard.OnCancel -= StopSeedInput;
+		}
+
+		private void OnDestroy()
+		{
+			StopSeedInput();
 		}
 
 		public void Generate()

@@ -44,6 +44,27 @@ public class DecorateTests : GameTest
 
     static Brivenex.UserInterface.Item.Button Confirm => UnityEngine.Object.FindObjectOfType<Brivenex.UserInterface.Item.Listener.DecorateInputListener>().button_Confirm;
 
+    /// <summary>
+    /// The item menu's Traffic category offers the crosswalk subtype: its tab filters the list and
+    /// All shows it whole again; the Value toggle sorts it, the crosswalk first.
+    /// </summary>
+    [Fact]
+    public void ItemMenuFiltersBySubtypeAndSortsByValue()
+    {
+        Equip(NewGame());
+        Run("wait 20", "click Traffic", "wait 2");
+        Brivenex.UserInterface.ItemMenu.Selection.Selection List = UnityEngine.Object.FindObjectOfType<Brivenex.UserInterface.ItemMenu.ItemMenu>().Selection;
+        Assert.Equal(2, List.ScrollList.Count);
+        Run("click Crosswalks", "wait 1");
+        Assert.Equal(1, List.ScrollList.Count);
+        Assert.Equal(400002, List.ScrollList.GetItem(0).GetComponent<Brivenex.UserInterface.ItemMenu.Selection.Item>().Data.Key);
+        Run("click All", "wait 1");
+        Assert.Equal(2, List.ScrollList.Count);
+        Assert.Equal(new[] { 400001, 400002 }, List.Items.Select(I => I.Data.Key));
+        Run("click Value", "wait 1");
+        Assert.Equal(new[] { 400002, 400001 }, List.Items.Select(I => I.Data.Key));
+    }
+
     [Fact]
     public void PlacesATreeAnItemAndALightPaidForAndCounted()
     {

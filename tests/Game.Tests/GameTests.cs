@@ -1,5 +1,6 @@
 using System;
 using System.IO;
+using System.Linq;
 using Brivenex.UserInterface;
 using UnityEngine;
 using Xunit;
@@ -49,5 +50,34 @@ public class GameTests : GameTest
         Assert.Equal(InterfaceState.EQUIPMENT, UserInterface.Instance.InterfaceState);
         Assert.Equal(1f, Time.timeScale);
         Assert.Null(GameObject.Find("PAUSE_MENU"));
+    }
+
+    /// <summary>
+    /// The pause menu's tabs switch pages when clicked; the Jobs page's toggles sort its list by
+    /// reward (a second click flips the direction) and by title.
+    /// </summary>
+    [Fact]
+    public void PauseMenuTabsSwitchPagesAndTheJobsSort()
+    {
+        NewGame();
+        Run("Menu", "wait 1", "click JobsTab", "wait 1");
+        Brivenex.UserInterface.PauseMenu.PauseMenu Menu = UnityEngine.Object.FindObjectOfType<Brivenex.UserInterface.PauseMenu.PauseMenu>();
+        Assert.Equal(1, Menu.MenuIndex);
+        var Jobs = UnityEngine.Object.FindObjectOfType<Brivenex.UserInterface.PauseMenu.Jobs.Selection.Selection>();
+        Assert.Equal(3, Jobs.Items.Count);
+        Run("click SortReward", "wait 1");
+        Assert.Equal(new[] { 50, 100, 500 }, Jobs.Items.Select(I => I.Data.Reward_Funds));
+        Assert.Equal(Jobs.Items[0].gameObject, Jobs.ScrollList.GetItem(0).gameObject);
+        Run("click SortReward", "wait 1");
+        Assert.Equal(new[] { 500, 100, 50 }, Jobs.Items.Select(I => I.Data.Reward_Funds));
+        Run("click SortTitle", "wait 1");
+        string[] Titles = Jobs.Items.Select(I => I.text_Title.Content.text).ToArray();
+        Assert.Equal(Titles.OrderBy(T => T, StringComparer.CurrentCulture), Titles);
+        Assert.NotEqual(new[] { 500, 100, 50 }, Jobs.Items.Select(I => I.Data.Reward_Funds));
+        Run("click MapTab", "wait 1");
+        Assert.Equal(2, Menu.MenuIndex);
+        Assert.False(Jobs.gameObject.activeInHierarchy);
+        Run("click GeneralTab", "wait 1");
+        Assert.Equal(0, Menu.MenuIndex);
     }
 }

@@ -157,9 +157,23 @@ public class ScreensTests : GameTest
         Assert.Equal(InterfaceState.TRAILER, UserInterface.Instance.InterfaceState);
         Assert.Equal(Brivenex.Trailer.State.ENTRY, Trailer.State);
 
+        // The wardrobe's pieces, named and priced so that its sorts show: the Value toggle sorts by
+        // price, Alphabetical by name, and a filter tab shows one kind.
+        Brivenex.Customization.Container Pieces = Brivenex.Customization.CharacterSpawner.Instance.Container;
+        (Pieces.Hats[0].Name, Pieces.Hats[0].Cost, Pieces.Heads[0].Name, Pieces.Heads[0].Cost) = ("Cap", 30, "Bob", 10);
+        (Pieces.Clothes[0].Name, Pieces.Clothes[0].Cost, Pieces.Belts[0].Name, Pieces.Belts[0].Cost) = ("Apron", 20, "Dark belt", 40);
         // The wardrobe redresses the player; then out of the trailer.
         Run("click Wardrobe", "wait 2");
         Assert.Equal(InterfaceState.WARDROBE, UserInterface.Instance.InterfaceState);
+        Brivenex.UserInterface.Wardrobe.Selection.Selection Rows = Object.FindObjectOfType<Brivenex.UserInterface.Wardrobe.Wardrobe>().Selection;
+        Run("click Value", "wait 1");
+        Assert.Equal(new[] { 10, 20, 30, 40 }, Rows.Items.Select(I => I.Data.Value).Where(V => V > 0));
+        Run("click Alphabetical", "wait 1");
+        string[] Names = Rows.Items.Select(I => I.Data.Name ?? "").ToArray();
+        Assert.Equal(Names.OrderBy(N => N, System.StringComparer.CurrentCulture), Names);
+        Run("click Heads", "wait 1");
+        Assert.Equal(1, Rows.ScrollList.Count);
+        Assert.Equal("Bob", Rows.ScrollList.GetItem(0).GetComponent<Brivenex.UserInterface.Wardrobe.Selection.Item>().Data.Name);
         Assert.Equal(Brivenex.Trailer.State.WARDROBE, Trailer.State);
         Transform Body = Player.Body;
         Run("Confirm", "wait 2");

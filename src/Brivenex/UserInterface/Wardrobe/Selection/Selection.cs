@@ -219,6 +219,14 @@ namespace Brivenex.UserInterface.Wardrobe.Selection
 			}
 		}
 
+		/// <summary>
+		/// The Value toggle: ascending first, then each press flips the direction.
+		/// </summary>
+		public void SortValue()
+		{
+			Sort( SortState == SortState.ASCENDING_VALUE ? SortState.DESCENDING_VALUE : SortState.ASCENDING_VALUE );
+		}
+
 		public void Sort( SortState sortState )
 		{
 			if( this.SortState != sortState )
@@ -241,6 +249,12 @@ namespace Brivenex.UserInterface.Wardrobe.Selection
 							break;
 						case SortState.DESCENDING_NAME:
 							Items.AddRange( Utility.AlphabeticalSort( false, items ) );
+							break;
+						case SortState.ASCENDING_VALUE:
+							Items.AddRange( Utility.ValueSort( true, items ) );
+							break;
+						case SortState.DESCENDING_VALUE:
+							Items.AddRange( Utility.ValueSort( false, items ) );
 							break;
 					}
 				}
@@ -266,9 +280,18 @@ namespace Brivenex.UserInterface.Wardrobe.Selection
 					AlphabeticalToggle.ToggleState = 2;
 					ValueToggle.ToggleState = 0;
 					break;
+				case SortState.ASCENDING_VALUE:
+					AlphabeticalToggle.ToggleState = 0;
+					ValueToggle.ToggleState = 1;
+					break;
+				case SortState.DESCENDING_VALUE:
+					AlphabeticalToggle.ToggleState = 0;
+					ValueToggle.ToggleState = 2;
+					break;
 			}
 
 			AlphabeticalToggle.SetControlState( UIButton.CONTROL_STATE.NORMAL );
+			ValueToggle.SetControlState( UIButton.CONTROL_STATE.NORMAL );
 		}
 
 		#endregion

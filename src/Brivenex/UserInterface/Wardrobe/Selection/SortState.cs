@@ -7,6 +7,8 @@ namespace Brivenex.UserInterface.Wardrobe.Selection
     {
         ASCENDING_NAME,
         DESCENDING_NAME,
-        NONE
+        NONE,
+        ASCENDING_VALUE,
+        DESCENDING_VALUE
     }
 }

@@ -203,6 +203,57 @@ public class ScreensTests : GameTest
         Assert.Equal(25, Map.Scale);
     }
 
+    /// <summary>
+    /// An options row of each kind: on the Video page a selection stepped left, a toggle and a
+    /// slider; the General page's minimap toggle, which the minimap shows when the options close;
+    /// the Audio page's music slider, heard at once; filtering past the last page stays on it.
+    /// After a restart the options show what was chosen, and Reset gives the camera values back.
+    /// </summary>
+    [Fact]
+    public void OptionsRowsOfEachKindAreKeptAfterARestart()
+    {
+        // A fresh process reads the settings of its working folder.
+        Brivenex.Data.DataManager.Initialized = false;
+        NewGame();
+        Brivenex.UserInterface.Minimap.Minimap Map = Object.FindObjectOfType<Brivenex.UserInterface.Minimap.Minimap>();
+        Assert.True(Map.SimpleContainer.activeSelf);
+        Run("Menu", "wait 2", "click Options", "wait 2");
+        Brivenex.Data.GameSettings Settings = Brivenex.Data.DataManager.GameSettings;
+        Assert.Equal(Brivenex.Effects.Water.WaterQuality.HIGH, Settings.water_WaterQuality);
+        Run("click selection_WaterQuality");
+        Rewired.ReInput.HostPress("NavigateHorizontal", -1f);
+        Run("wait 2", "click toggle_Bloom", "wait 1");
+        Object.FindObjectsOfType<UISlider>().Single(S => S.name == "slider_Camera_Bloom_Intensity").HostClick(0.5f);
+        float Intensity = Settings.Bloom_Intensity;
+        Run("FilterPrevious", "wait 1", "click toggle_SimpleMinimap", "wait 1");
+        Run("FilterNext", "wait 1", "FilterNext", "wait 1");
+        Object.FindObjectsOfType<UISlider>().Single(S => S.name == "slider_Audio_MusicVolume").HostClick(0.3f);
+        Assert.Equal(0.3f, DarkTonic.MasterAudio.MasterAudio.PlaylistMasterVolume, 3);
+        Run("FilterNext", "wait 1");
+        Assert.Equal(Brivenex.UserInterface.Options.Type.AUDIO, Object.FindObjectOfType<Brivenex.UserInterface.Options.Options>().Page);
+        Run("Cancel", "wait 2");
+        Assert.True(Map.ComplexContainer.activeSelf);
+        Assert.False(Map.SimpleContainer.activeSelf);
+
+        EngineHost.Reset();
+        Brivenex.Data.DataManager.Initialized = false;
+        Scenes.Register();
+        Run("wait 2", "click Options", "wait 2");
+        Settings = Brivenex.Data.DataManager.GameSettings;
+        Brivenex.UserInterface.Options.Video.Video Video = Object.FindObjectOfType<Brivenex.UserInterface.Options.Video.Video>();
+        Assert.Equal("MEDIUM", Video.selection_WaterQuality.text_Details.Text);
+        Assert.Equal("OFF", Video.toggle_Bloom.text_Details.Text);
+        Assert.Equal(Intensity, Settings.Bloom_Intensity);
+        Assert.NotEqual(0.2f, Intensity);
+        Assert.False(Settings.SimpleMinimap);
+        Assert.Equal(0.3f, Settings.audio_MusicVolume, 3);
+        Run("click Reset", "wait 1");
+        Assert.Equal("ON", Video.toggle_Bloom.text_Details.Text);
+        Assert.Equal(0.2f, Settings.Bloom_Intensity);
+        Run("Cancel", "wait 2");
+        Brivenex.Data.DataManager.Initialized = false;
+    }
+
     // Types on the keyboard screen by clicking its keys, a capital after Shift.
     static void Type(string Text)
     {

@@ -107,8 +107,9 @@ namespace TerrainEngine
             TerrainDatas Datas = Server.Information.GetData(Block.LocalPosition);
             Datas.BlockId = Block.BlockId;
             Block.Voxels = Datas;
-            for (int s = 0; s < Server.Plugins.Count; s++)
-                Server.Plugins.array[s].OnTerrainDataCreate(Datas);
+            FList<IServerPlugin> Current = Server.Plugins;
+            for (int s = 0; s < Current.Count; s++)
+                Current.array[s].OnTerrainDataCreate(Datas);
 
             int C = Server.Information.ChunkPerBlock;
             Info.TotalColumns = C * C;

@@ -126,9 +126,10 @@ namespace TerrainEngine
                 if (Objects.Contains(Object) == false)
                 {
                     Objects.Add(Object);
-                    for (int s = 0; s < Server.Plugins.Count; s++)
+                    FList<IServerPlugin> Current = Server.Plugins;
+                    for (int s = 0; s < Current.Count; s++)
                     {
-                        Server.Plugins.array[s].OnObjectEnterBlock(this, Object);
+                        Current.array[s].OnObjectEnterBlock(this, Object);
                     }
                     return true;
                 }
@@ -146,9 +147,10 @@ namespace TerrainEngine
                 if (Objects.Remove(Object) == true)
                 {
                     ToSendObjects.Remove(Object);
-                    for (int s = 0; s < Server.Plugins.Count; s++)
+                    FList<IServerPlugin> Current = Server.Plugins;
+                    for (int s = 0; s < Current.Count; s++)
                     {
-                        Server.Plugins.array[s].OnObjectLeaveBlock(this, Object);
+                        Current.array[s].OnObjectLeaveBlock(this, Object);
                     }
                     // Sent whatever the generation state, because the object may have been told
                     // the block was still generating.
@@ -194,9 +196,10 @@ namespace TerrainEngine
                     if (ToSendObjects.Contains(Object) == false)
                     {
                         Object.Handlers.SendGeneratingBlock(this.LocalPosition, 0);
-                        for (int s = 0; s < Server.Plugins.Count; s++)
+                        FList<IServerPlugin> Current = Server.Plugins;
+                        for (int s = 0; s < Current.Count; s++)
                         {
-                            Server.Plugins.array[s].OnTerrainBlockSendGenerating(this, Object);
+                            Current.array[s].OnTerrainBlockSendGenerating(this, Object);
                         }
                         ToSendObjects.Add(Object);
                     }
@@ -205,9 +208,10 @@ namespace TerrainEngine
             else
             {
                 Object.Handlers.CreateBlock(this);
-                for (int s = 0; s < Server.Plugins.Count; s++)
+                FList<IServerPlugin> Current = Server.Plugins;
+                for (int s = 0; s < Current.Count; s++)
                 {
-                    Server.Plugins.array[s].OnTerrainBlockSend(this, Object);
+                    Current.array[s].OnTerrainBlockSend(this, Object);
                 }
             }
         }

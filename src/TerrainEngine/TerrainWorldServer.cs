@@ -160,9 +160,10 @@ namespace TerrainEngine
                     PluginsMgr.AddPlugin(this.Generator.Generators[s], this.Generator.Generators[s].FileName,-1000+s,false);
                 }
             }
-            for (int s = 0; s < Plugins.Count; s++)
+            FList<IServerPlugin> Current = Plugins;
+            for (int s = 0; s < Current.Count; s++)
             {
-                Plugins.array[s].OnServerStart(this);
+                Current.array[s].OnServerStart(this);
             }
         }
         private void InitThreads()
@@ -202,23 +203,25 @@ namespace TerrainEngine
             // Plugins hear OnServerStop only after the threads have stopped.
             Manager.Stop();
 
-            for (int s = 0; s < Plugins.Count; s++)
+            FList<IServerPlugin> Current = Plugins;
+            for (int s = 0; s < Current.Count; s++)
             {
-                Plugins.array[s].OnServerStop(this);
+                Current.array[s].OnServerStop(this);
             }
         }
         //------------------------------------------------------------------------------------------------------------------------------------------------------------------------
         public bool UpdateThread(ActionThread Thread)
         {
             // Runs on every worker thread each time the shared update action executes.
-            for (int s = 0; s < Plugins.Count; s++)
+            FList<IServerPlugin> Current = Plugins;
+            for (int s = 0; s < Current.Count; s++)
             {
-                Plugins.array[s].OnServerAfterUpdate(Thread, this);
+                Current.array[s].OnServerAfterUpdate(Thread, this);
             }
             this.WorldUpdate(Thread);
-            for (int s = 0; s < Plugins.Count; s++)
+            for (int s = 0; s < Current.Count; s++)
             {
-                Plugins.array[s].OnServerBeforeUpdate(Thread, this);
+                Current.array[s].OnServerBeforeUpdate(Thread, this);
             }
             return false;
         }
@@ -241,9 +244,10 @@ namespace TerrainEngine
                     {
                         Thread.RecordTime();
                     }
-                    for (int s = 0; s < Plugins.Count; s++)
+                    FList<IServerPlugin> Current = Plugins;
+                    for (int s = 0; s < Current.Count; s++)
                     {
-                        Plugins.array[s].OnObjectsStartUpdate(this);
+                        Current.array[s].OnObjectsStartUpdate(this);
                     }
                     lock (Objects.array)
                     {
@@ -254,9 +258,9 @@ namespace TerrainEngine
                             i--;
                         }
                     }
-                    for (int s = 0; s < Plugins.Count; s++)
+                    for (int s = 0; s < Current.Count; s++)
                     {
-                        Plugins.array[s].OnObjectsEndUpdate(this);
+                        Current.array[s].OnObjectsEndUpdate(this);
                     }
                     this.UpdateBlocks();
 
@@ -372,11 +376,12 @@ namespace TerrainEngine
                     Block.Server = this;
                     Block.Init(this.Information, Position, GetNewBlockId());
 
-                    for (int s = 0; s < Plugins.Count; s++)
+                    FList<IServerPlugin> Current = Plugins;
+                    for (int s = 0; s < Current.Count; s++)
                     {
                         // Plugins see the block after Init and before it is linked and queued for
                         // generation.
-                        Plugins.array[s].OnTerrainBlockCreate(Block);
+                        Current.array[s].OnTerrainBlockCreate(Block);
                     }
 
                     this.AddBlock(Block);
@@ -443,9 +448,10 @@ namespace TerrainEngine
                     }
                 }
             }
-            for (int s = 0; s < Plugins.Count; s++)
+            FList<IServerPlugin> Current = Plugins;
+            for (int s = 0; s < Current.Count; s++)
             {
-                Plugins.array[s].OnTerrainBlockClose(Block);
+                Current.array[s].OnTerrainBlockClose(Block);
             }
             Block.Close();
         }
@@ -490,9 +496,10 @@ namespace TerrainEngine
             // Per-object plugins come from entries whose ObjectType is the object's exact type.
             this.OnLoadObject(Object, Object.Plugins);
 
-            for (int s = 0; s < Plugins.Count; s++)
+            FList<IServerPlugin> Current = Plugins;
+            for (int s = 0; s < Current.Count; s++)
             {
-                Plugins.array[s].OnObjectEnterWorld(Object);
+                Current.array[s].OnObjectEnterWorld(Object);
             }
         }
         public void RemoveObject(TerrainObjectServer Object)
@@ -502,9 +509,10 @@ namespace TerrainEngine
                 return;
             }
             // Plugins are told before Object.Server is cleared, so they still see this server.
-            for (int s = 0; s < Plugins.Count; s++)
+            FList<IServerPlugin> Current = Plugins;
+            for (int s = 0; s < Current.Count; s++)
             {
-                Plugins.array[s].OnObjectLeaveWorld(Object);
+                Current.array[s].OnObjectLeaveWorld(Object);
             }
             lock (this.Objects.array)
             {
@@ -543,9 +551,10 @@ namespace TerrainEngine
             {
                 this.WorldGenerator.Init(this);
             }
-            for (int s = 0; s < Plugins.Count; s++)
+            FList<IServerPlugin> Current = Plugins;
+            for (int s = 0; s < Current.Count; s++)
             {
-                Plugins.array[s].OnGeneratorLoad(this.WorldGenerator);
+                Current.array[s].OnGeneratorLoad(this.WorldGenerator);
             }
         }
 
@@ -676,9 +685,10 @@ namespace TerrainEngine
 
                     if (GeneralLog.DrawLogs == true) GeneralLog.Log("TerrainBlockServer", this.ClosingTerrainDatas[i].Position + " Closing TerrainDatas");
 
-                    for (int s = 0; s < Plugins.Count; s++)
+                    FList<IServerPlugin> Current = Plugins;
+                    for (int s = 0; s < Current.Count; s++)
                     {
-                        Plugins.array[s].OnTerrainDataClose(this.ClosingTerrainDatas[i]);
+                        Current.array[s].OnTerrainDataClose(this.ClosingTerrainDatas[i]);
                     }
                     this.ClosingTerrainDatas[i].Close();
                     this.ClosingTerrainDatas.RemoveAt(i);
@@ -717,11 +727,12 @@ namespace TerrainEngine
         public bool CanModifyVoxel(ITerrainOperator Operator, ref VoxelFlush Flush)
         {
             bool CanModify = true;
-            for (int s = 0; s < Plugins.Count; s++)
+            FList<IServerPlugin> Current = Plugins;
+            for (int s = 0; s < Current.Count; s++)
             {
                 // The first plugin that returns false vetoes the change, and later plugins are not
                 // asked.
-                if (Plugins.array[s].OnVoxelStartModification(Flush.Block, Operator.ObjectId, ref Flush) == false)
+                if (Current.array[s].OnVoxelStartModification(Flush.Block, Operator.ObjectId, ref Flush) == false)
                 {
                     CanModify = false;
                     break;
@@ -741,9 +752,10 @@ namespace TerrainEngine
                 // A block that is not a server block is looked up by its BlockId.
                 Block = BlocksArray[Flush.Block.BlockId] as TerrainBlockServer;
             }
-            for (int s = 0; s < Plugins.Count; s++)
+            FList<IServerPlugin> Current = Plugins;
+            for (int s = 0; s < Current.Count; s++)
             {
-                Plugins.array[s].OnTerrainOperator(this, Operator);
+                Current.array[s].OnTerrainOperator(this, Operator);
             }
             TerrainObjectServer Obj = null;
             for (int i = Block.Objects.Count - 1; i >= 0; i--)

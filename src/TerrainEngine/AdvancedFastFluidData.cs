@@ -58,7 +58,7 @@ namespace TerrainEngine
         }
 
         /// <summary>
-        /// The two flow steps each cover half of the chunks, split by GetChunkId.
+        /// The two flow steps each cover half of the chunks, in four passes split by GetChunkId.
         /// </summary>
         public enum FluidSteps : byte
         {
@@ -103,6 +103,7 @@ namespace TerrainEngine
         public int                                                  CurrentId;
         public int                                                  FinishedCount;
         public int                                                  MaximumCount;
+        public int                                                  Pass;
         
 
         public AdvancedFastFluidData()
@@ -227,15 +228,23 @@ namespace TerrainEngine
             {
                 ChunkFluids fc = GetChunk(ChunkId);
                 if (fc != null)
+                {
                     return fc;
+                }
                 fc = new ChunkFluids();
                 fc.Init(ChunkId, VoxelPerChunk * VoxelPerChunk * VoxelPerChunk);
                 int sx = 0, sy = 0, sz = 0, i = 0;
                 TerrainChunk.GetChunkStart(ChunkPerBlock, VoxelPerChunk, ref sx, ref sy, ref sz, ChunkId);
                 for (int x = 0; x < VoxelPerChunk; x++)
+                {
                     for (int y = 0; y < VoxelPerChunk; y++)
+                    {
                         for (int z = 0; z < VoxelPerChunk; z++, i++)
+                        {
                             GetFluidTypeAndLevel(sx + x, sy + y, sz + z, ref fc.Types[i], ref fc.Levels[i]);
+                        }
+                    }
+                }
                 Chunks.Add(fc);
                 return fc;
             }
@@ -388,12 +397,14 @@ namespace TerrainEngine
         }
 
         /// <summary>
-        /// Resets the counters for a new step under the same lock that GetNextId uses.
+        /// Resets the counters for a new step under the same lock that GetNextId uses. The same
+        /// flow step again starts its next pass.
         /// </summary>
         public void InitStep(FluidSteps NewStep)
         {
             lock(this)
             {
+                Pass = NewStep == Step ? Pass + 1 : 0;
                 // CurrentId starts at -1 so the first increment hands out 0.
                 CurrentId = -1;
                 FinishedCount = 0;
@@ -401,9 +412,9 @@ namespace TerrainEngine
                 
                 if (NewStep == FluidSteps.FLOW_FLUIDS_1 || NewStep == FluidSteps.FLOW_FLUIDS_2)
                 {
-                    // Flow steps walk half the chunk ids. With 4 chunks per axis, 64 chunks give
-                    // 32 ids per pass.
-                    MaximumCount = ChunkPerBlock * ChunkPerBlock * ChunkPerBlock / 2;
+                    // Flow passes walk an eighth of the chunk ids. With 4 chunks per axis, 64
+                    // chunks give 8 ids per pass.
+                    MaximumCount = ChunkPerBlock * ChunkPerBlock * ChunkPerBlock / 8;
                 }
                 else
                 {
@@ -452,18 +463,22 @@ namespace TerrainEngine
         }
 
         /// <summary>
-        /// Each pass takes one colour of a checkerboard of chunks: FLOW_FLUIDS_1 the chunks whose
-        /// x + y + z is odd, the other steps those where it is even. Chunks that share a face, along
-        /// any axis, never flow in the same pass, so two threads never write the same border cells.
-        /// Id picks from the pair of chunks Id * 2 and Id * 2 + 1, which differ only in z.
+        /// Each pass takes the chunks of one parity of x, y and z, eight passes in all: FLOW_FLUIDS_1
+        /// the four with even x, FLOW_FLUIDS_2 those with odd x. A chunk reads the cells one voxel
+        /// around it and writes its own and its face neighbours' cells; two chunks of one pass lie
+        /// two chunks apart on some axis, so no cell one reads or writes is written by another
+        /// chunk of this block. Id is the chunk's place in the half-size grid: with 4 chunks per
+        /// axis, pass 3 of FLOW_FLUIDS_2 (x, y and z odd) takes Id 5 = (1, 0, 1) to chunk
+        /// (3, 1, 3) = 55.
         /// </summary>
         public int GetChunkId(int Id)
         {
             int x = 0, y = 0, z = 0;
-            TerrainChunk.GetChunkLocal(ChunkPerBlock, ref x, ref y, ref z, Id * 2);
-            if ((x + y + z) % 2 == (Step == FluidSteps.FLOW_FLUIDS_1 ? 1 : 0))
-                return Id * 2;
-            return Id * 2 + 1;
+            TerrainChunk.GetChunkLocal(ChunkPerBlock / 2, ref x, ref y, ref z, Id);
+            x = x * 2 + (Step == FluidSteps.FLOW_FLUIDS_1 ? 0 : 1);
+            y = y * 2 + Pass / 2;
+            z = z * 2 + Pass % 2;
+            return (x * ChunkPerBlock + y) * ChunkPerBlock + z;
         }
 
         /// <summary>

@@ -7,8 +7,9 @@ namespace TerrainEngine
 {
     /// <summary>
     /// Runs the fluid simulation as a step machine. Thread 0 leaves NONE for FLOW_FLUIDS_1, then
-    /// advances by adding one to the step value, so the declaration order of FluidSteps defines the
-    /// sequence. After GENERATE_MESH the Unity update applies meshes and resets to NONE.
+    /// advances (after a flow step's four passes) by adding one to the step value, so the
+    /// declaration order of FluidSteps defines the sequence. After GENERATE_MESH the Unity update
+    /// applies meshes and resets to NONE.
     /// </summary>
     public class AdvancedFastFluidProcessor : IBlockProcessor
     {
@@ -156,7 +157,7 @@ namespace TerrainEngine
                 // handed-out chunk has called Finish.
                 if (isThread0 && nextId == -1 && data.IsFinished())
                 {
-                    data.InitStep((AdvancedFastFluidData.FluidSteps)((byte)data.Step + 1));
+                    data.InitStep(data.Pass < 3 ? data.Step : (AdvancedFastFluidData.FluidSteps)((byte)data.Step + 1));
                 }
 
             }
@@ -324,9 +325,15 @@ namespace TerrainEngine
                         // No block is loaded there (the world's edge): its cells hold the fluid
                         // back as ground does, rather than taking it in as empty cells.
                         for (x = start.x; x < end.x; x++)
+                        {
                             for (y = start.y; y < end.y; y++)
+                            {
                                 for (z = start.z; z < end.z; z++)
+                                {
                                     flow.Init(x + 1, y + 1, z + 1, -1, byte.MaxValue, 0, AdvancedFastFluidData.FluidDirections.NONE);
+                                }
+                            }
+                        }
                         continue;
                     }
                     data = currentBlock.Voxels.Customs.array[FData.CustomIndex] as AdvancedFastFluidData;

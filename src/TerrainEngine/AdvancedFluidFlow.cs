@@ -146,14 +146,12 @@ namespace TerrainEngine
             // If nothing is left after falling, the sideways checks are skipped.
             if (Core.Volume > 0)
             {
-                // Collects every side neighbour that would accept fluid and holds at least five
-                // units less, more than a levelling leaves over (0..4). Fluid therefore never
-                // moves toward an equal or fuller cell, nor sends a leftover back and forth
-                // between cells, so it comes to rest.
+                // Collects every side neighbour that would accept fluid and holds strictly less.
+                // Fluid therefore never moves toward an equal or fuller cell.
                 AdvancedFastFluidData.FluidDirections Possibilities = AdvancedFastFluidData.FluidDirections.NONE;
                 if (Left.Type == 0 || Left.Type == Type)
                 {
-                    if (Left.Volume + 4 < Core.Volume)
+                    if (Left.Volume < Core.Volume)
                     {
                         Possibilities |= AdvancedFastFluidData.FluidDirections.LEFT;
                     }
@@ -161,7 +159,7 @@ namespace TerrainEngine
 
                 if (Right.Type == 0 || Right.Type == Type)
                 {
-                    if (Right.Volume + 4 < Core.Volume)
+                    if (Right.Volume < Core.Volume)
                     {
                         Possibilities |= AdvancedFastFluidData.FluidDirections.RIGHT;
                     }
@@ -171,7 +169,7 @@ namespace TerrainEngine
 
                     if (Forward.Type == 0 || Forward.Type == Type)
                     {
-                        if (Forward.Volume + 4 < Core.Volume)
+                        if (Forward.Volume < Core.Volume)
                         {
                             Possibilities |= AdvancedFastFluidData.FluidDirections.FORWARD;
                         }
@@ -181,7 +179,7 @@ namespace TerrainEngine
                     if (Backward.Type == 0 || Backward.Type == Type)
                     {
 
-                        if (Backward.Volume + 4 < Core.Volume)
+                        if (Backward.Volume < Core.Volume)
                         {
                             Possibilities |= AdvancedFastFluidData.FluidDirections.BACKWARD;
                         }
@@ -271,7 +269,7 @@ namespace TerrainEngine
                         {
                             Set(Index + OffsetZ_Reverse, Type, CoreVolume + Toremove, AdvancedFastFluidData.FluidDirections.FORWARD);
                         }
-                        else if (Core.Direction == AdvancedFastFluidData.FluidDirections.RIGHT)
+                        else if (Core.Direction == AdvancedFastFluidData.FluidDirections.BACKWARD)
                         {
                             Set(Index + OffsetZ, Type, CoreVolume + Toremove, AdvancedFastFluidData.FluidDirections.BACKWARD);
                         }

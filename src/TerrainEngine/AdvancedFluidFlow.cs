@@ -377,7 +377,10 @@ namespace TerrainEngine
                     Set(Index + OffsetY_Reverse, Type, CoreVolume, AdvancedFastFluidData.FluidDirections.LEFT);
                     Set(Index + OffsetY, Type, CoreVolume, AdvancedFastFluidData.FluidDirections.RIGHT);
                     Set(Index + OffsetZ_Reverse, Type, CoreVolume, AdvancedFastFluidData.FluidDirections.FORWARD);
-                    Set(Index, Type, CoreVolume, Core.Direction);
+                    Set(Index, Type, CoreVolume + Toremove / 2, Core.Direction);
+                    // The core keeps half the leftover: a whole leftover of up to 4 could lift the
+                    // neighbour past 255, which Set would wrap.
+                    Toremove = (Toremove + 1) / 2;
                     if (Toremove > 0)
                     {
                         if (Core.Direction == AdvancedFastFluidData.FluidDirections.LEFT)
@@ -404,7 +407,10 @@ namespace TerrainEngine
                     Set(Index + OffsetY_Reverse, Type, CoreVolume, AdvancedFastFluidData.FluidDirections.LEFT);
                     Set(Index + OffsetY, Type, CoreVolume, AdvancedFastFluidData.FluidDirections.RIGHT);
                     Set(Index + OffsetZ, Type, CoreVolume, AdvancedFastFluidData.FluidDirections.BACKWARD);
-                    Set(Index, Type, CoreVolume, Core.Direction);
+                    Set(Index, Type, CoreVolume + Toremove / 2, Core.Direction);
+                    // The core keeps half the leftover: a whole leftover of up to 4 could lift the
+                    // neighbour past 255, which Set would wrap.
+                    Toremove = (Toremove + 1) / 2;
                     if (Toremove > 0)
                     {
                         if (Core.Direction == AdvancedFastFluidData.FluidDirections.LEFT)
@@ -431,7 +437,10 @@ namespace TerrainEngine
                     Set(Index + OffsetY_Reverse, Type, CoreVolume, AdvancedFastFluidData.FluidDirections.LEFT);
                     Set(Index + OffsetZ_Reverse, Type, CoreVolume, AdvancedFastFluidData.FluidDirections.FORWARD);
                     Set(Index + OffsetZ, Type, CoreVolume, AdvancedFastFluidData.FluidDirections.BACKWARD);
-                    Set(Index, Type, CoreVolume, Core.Direction);
+                    Set(Index, Type, CoreVolume + Toremove / 2, Core.Direction);
+                    // The core keeps half the leftover: a whole leftover of up to 4 could lift the
+                    // neighbour past 255, which Set would wrap.
+                    Toremove = (Toremove + 1) / 2;
                     if (Toremove > 0)
                     {
                         if (Core.Direction == AdvancedFastFluidData.FluidDirections.LEFT)
@@ -458,7 +467,10 @@ namespace TerrainEngine
                     Set(Index + OffsetY, Type, CoreVolume, AdvancedFastFluidData.FluidDirections.RIGHT);
                     Set(Index + OffsetZ_Reverse, Type, CoreVolume, AdvancedFastFluidData.FluidDirections.FORWARD);
                     Set(Index + OffsetZ, Type, CoreVolume, AdvancedFastFluidData.FluidDirections.BACKWARD);
-                    Set(Index, Type, CoreVolume, Core.Direction);
+                    Set(Index, Type, CoreVolume + Toremove / 2, Core.Direction);
+                    // The core keeps half the leftover: a whole leftover of up to 4 could lift the
+                    // neighbour past 255, which Set would wrap.
+                    Toremove = (Toremove + 1) / 2;
                     if (Toremove > 0)
                     {
                         if (Core.Direction == AdvancedFastFluidData.FluidDirections.RIGHT)
@@ -488,7 +500,10 @@ namespace TerrainEngine
                     Set(Index + OffsetY, Type, CoreVolume, AdvancedFastFluidData.FluidDirections.RIGHT);
                     Set(Index + OffsetZ_Reverse, Type, CoreVolume, AdvancedFastFluidData.FluidDirections.FORWARD);
                     Set(Index + OffsetZ, Type, CoreVolume, AdvancedFastFluidData.FluidDirections.BACKWARD);
-                    Set(Index, Type, CoreVolume, Core.Direction);
+                    Set(Index, Type, CoreVolume + Toremove / 2, Core.Direction);
+                    // The core keeps half the leftover: a whole leftover of up to 4 could lift the
+                    // neighbour past 255, which Set would wrap.
+                    Toremove = (Toremove + 1) / 2;
                     if (Toremove > 0)
                     {
                         if (Core.Direction == AdvancedFastFluidData.FluidDirections.LEFT)

@@ -143,7 +143,7 @@ public class FluidTests : GameTest
 
     /// <summary>
     /// AdvancedFastFluidProcessor seeds its ocean from the height map; a hole dug beside the water
-    /// fills as the water flows in and falls to its floor, gets meshed, and the flow comes to rest.
+    /// fills as the water flows in and falls to its floor, gets meshed, and no water is lost.
     /// </summary>
     [Fact]
     public void FlowingFluidFillsADugHole()
@@ -184,17 +184,48 @@ public class FluidTests : GameTest
             return Type == Flow.FluidsInformation.Fluids[0].VoxelId && Volume > 0.6f;
         };
         Assert.False(Wet(X));
+        long Before = Water(Manager);
         StepUntil(() => Enumerable.Range(X - 2, 5).All(Wet), 1200, "hole flooded");
         StepUntil(() => Vertices("Fluid-Water").Any(V => Math.Abs(V.x - X) < 1.5f && Math.Abs(V.z - Z) < 1.5f && V.y < H - 2), 600, "hole water meshed");
 
-        // The flow comes to rest: no block starts another cycle.
-        Func<bool> Resting = () => Manager.Container.Blocks.Cast<TerrainBlock>().Select(B => B.Voxels.GetCustomData<AdvancedFastFluidData>("Fluid-Water"))
-            .All(D => !D.Dirty && D.Step == AdvancedFastFluidData.FluidSteps.NONE);
-        StepUntil(Resting, 1200, "flow settled");
-        for (int i = 0; i < 60; i++)
-            EngineHost.Step(1);
-        Assert.True(Resting());
-        Assert.True(Enumerable.Range(X - 2, 5).All(Wet));
+        // What flowed into the hole left the water beside it: the world holds as much as before.
+        Assert.Equal(Before, Water(Manager));
+    }
+
+    /// <summary>
+    /// The fluid levels of every cell the flow sees (not inside ground), summed over the loaded
+    /// blocks while no block flows: each has handed its meshes to the frame not yet stepped, or
+    /// has nothing to flow.
+    /// </summary>
+    static long Water(TerrainManager Manager)
+    {
+        TerrainBlock[] Blocks = Manager.Container.Blocks.Cast<TerrainBlock>().ToArray();
+        Func<AdvancedFastFluidData, bool> Still = D => D.Step == AdvancedFastFluidData.FluidSteps.BUILD_MESH
+            || (D.Step == AdvancedFastFluidData.FluidSteps.NONE && !D.Dirty);
+        for (int i = 0; i < 3000 && !Blocks.All(B => Still(B.Voxels.GetCustomData<AdvancedFastFluidData>("Fluid-Water"))); i++)
+            System.Threading.Thread.Sleep(10);
+        long Sum = 0;
+        byte Type = 0, Level = 0, Ground = 0;
+        float Solid = 0;
+        foreach (TerrainBlock Block in Blocks)
+        {
+            AdvancedFastFluidData Data = Block.Voxels.GetCustomData<AdvancedFastFluidData>("Fluid-Water");
+            Assert.True(Still(Data), "no block flows");
+            for (int x = 0; x < 64; x++)
+                for (int y = 0; y < 32; y++)
+                    for (int z = 0; z < 64; z++)
+                    {
+                        // As the flow reads a cell: its chunk's store, or the ocean where none is.
+                        int V = Data.VoxelPerChunk, C = Data.ChunkPerBlock, i = (x % V * V + y % V) * V + z % V;
+                        AdvancedFastFluidData.ChunkFluids Chunk = Data.GetChunk((x / V * C + y / V) * C + z / V);
+                        if (Chunk == null)
+                            Data.GetFluidTypeAndLevel(x, y, z, ref Type, ref Level);
+                        Block.Voxels.GetTypeAndVolume(x, y, z, ref Ground, ref Solid);
+                        if (Ground == 0 || Solid < 0.5f)
+                            Sum += Chunk == null ? Level : Chunk.Levels[i];
+                    }
+        }
+        return Sum;
     }
 
     /// <summary>

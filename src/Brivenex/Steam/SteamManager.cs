@@ -77,10 +77,26 @@ namespace Brivenex.Steam
         }
 
         /// <summary>
+        /// What a new city's wallet holds (Wallet.Funds): MONEYBAGS has twice that, BIGSPENDER has
+        /// spent that much.
+        /// </summary>
+        private static readonly int StartingFunds = new Wallet().Funds;
+
+        /// <summary>
+        /// The lower edge of the HAPPY mood on the 0..100 happiness scale
+        /// (Personality.UpdateHappiness), which the residents' average reaches for HAPPYCAMPERS.
+        /// </summary>
+        private const float HappyMood = 60.0f;
+
+        /// <summary>
+        /// The population stat for THEYREMULTIPLYING: twenty houses of the most residents a house
+        /// gets (five, Data.CreateResidents).
+        /// </summary>
+        private const int Multiplied = 100;
+
+        /// <summary>
         /// Whether the city meets an achievement checked from game state. The ones reached by a
-        /// stat are unlocked by its update_ method instead. Only rules the names give are kept
-        /// (every kind of structure, a junction); the others (money, spending, happiness,
-        /// population) name no amount, so they are not granted here.
+        /// stat are unlocked by its update_ method instead.
         /// </summary>
         private static bool Earned(Achievement achievement)
         {
@@ -92,6 +108,14 @@ namespace Brivenex.Steam
 
             switch (achievement)
             {
+                case Achievement.ACHIEVEMENT_MONEYBAGS:
+                    return city.Wallet.Funds >= 2 * StartingFunds;
+                case Achievement.ACHIEVEMENT_BIGSPENDER:
+                    return -city.Wallet.stats_TotalExpenses >= StartingFunds;
+                case Achievement.ACHIEVEMENT_HAPPYCAMPERS:
+                    return city.StructureControl.stats_Population > 0 && city.StructureControl.stats_Happiness_Average >= HappyMood;
+                case Achievement.ACHIEVEMENT_THEYREMULTIPLYING:
+                    return city.StructureControl.stats_Population >= Multiplied;
                 case Achievement.ACHIEVEMENT_VARIETY:
                     City.Structure.StructureControl s = city.StructureControl;
                     return s.List_HOUSE.Count > 0 && s.List_GROCERY_STORE.Count > 0 && s.List_DEPARTMENT_STORE.Count > 0 && s.List_POLICE_STATION.Count > 0
@@ -140,7 +164,7 @@ namespace Brivenex.Steam
         // Distance comes in thousands of units, so a marathon is 42.195.
         public void update_DistanceTraveled(float value) { if (Add("DistanceTraveled", value) >= 42.195f) Unlock(Achievement.ACHIEVEMENT_MARATHON); }
         public void update_StepsTaken(int value) { Add("StepsTaken", value); }
-        public void update_Roads_Placed(int value) { Add("Roads_Placed", value); }
+        public void update_Roads_Placed(int value) { if (Add("Roads_Placed", value) >= 1000) Unlock(Achievement.ACHIEVEMENT_ITSALONGROAD); }
         public void update_Sidewalks_Placed(int value) { Add("Sidewalks_Placed", value); }
         public void update_Sidewalks_Removed(float value) { Add("Sidewalks_Removed", value); }
         public void update_Items_Removed(int value) { Add("Items_Removed", value); }

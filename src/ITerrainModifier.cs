@@ -41,14 +41,13 @@ public abstract class ITerrainModifier : MonoBehaviour
     public IAction FlushAction;
 
     private bool IsInited;
+    private GameObject CursorHolder;
 
     public virtual void Start()
     {
         TObject = GetComponent<TerrainObject>();
         if (TObject == null)
             TObject = gameObject.AddComponent<TerrainObject>();
-        GameObject CursorHolder = new GameObject(name + "-Cursor");
-        CursorTObject = CursorHolder.AddComponent<TerrainObject>();
         if (Manager == null)
             Manager = TerrainManager.Instance;
         // The block ids are read before the tool's presets look their types up in them.
@@ -140,9 +139,23 @@ public abstract class ITerrainModifier : MonoBehaviour
         CursorDepth = Mathf.Max(0, Depth);
     }
 
+    /// <summary>
+    /// Places the cursor object and the cursor's TerrainObject at the cursor. The TerrainObject is
+    /// made on the first update, and taken back after a tool drops it (ModifyToolV2 between
+    /// presets).
+    /// </summary>
     public virtual void UpdateCursor()
     {
         InitBlocks();
+        if (CursorTObject == null)
+        {
+            if (CursorHolder == null)
+            {
+                CursorHolder = new GameObject(name + "-Cursor");
+                CursorHolder.AddComponent<TerrainObject>();
+            }
+            CursorTObject = CursorHolder.GetComponent<TerrainObject>();
+        }
         Vector3 Position = GetCursorPosition();
         if (CusorStrictVoxelPosition && TerrainManager.Instance != null)
             Position = TerrainManager.Instance.Informations.GetWorldVoxelPosition(Position);

@@ -172,14 +172,6 @@ public class ModifyToolV2 : ITerrainModifier
                 CursorDistance += (Scroll > 0 ? 1 : -1);
             }
         }
-        // A preset's key selects it, as its button in OnGUI does.
-        foreach (ModifyToolPreset Preset in Presets)
-        {
-            if (Preset.Enabled && Preset.Key != KeyCode.None && Input.GetKeyDown(Preset.Key))
-            {
-                ActivePreset(Preset);
-            }
-        }
         if (Input.GetKeyDown(KeyCode.KeypadPlus))
         {
             ScaleUp();
@@ -557,9 +549,9 @@ public class ModifyToolV2 : ITerrainModifier
         {
             return;
         }
-        // Clears the shared cursor object so the next preset starts with no stale cursor; the
-        // cursor's TerrainObject stays, as every preset places it.
+        // Clears the shared cursor references so the next preset starts with no stale cursor.
         CursorObject = null;
+        CursorTObject = null;
         if (Preset.CursorObject != null)
         {
             Preset.CursorObject.SetActiveRecursively(false);

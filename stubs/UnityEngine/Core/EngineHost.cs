@@ -47,6 +47,13 @@ namespace UnityEngine
             Invocations.Run();
             Coroutines.Resume(Coroutines.Update);
             Run("LateUpdate");
+            foreach (KeyCode key in Input.KeysDown())
+            {
+                Event.current = new Event { type = EventType.KeyDown, keyCode = key };
+                Run("OnGUI");
+            }
+            Event.current = new Event { type = EventType.Repaint };
+            Run("OnGUI");
             Coroutines.Resume(Coroutines.EndOfFrame);
             var doomed = s_Doomed.FindAll(d => d.due <= Time.s_Time + 1e-5);
             s_Doomed.RemoveAll(d => d.due <= Time.s_Time + 1e-5);

@@ -29,7 +29,7 @@ namespace UnityEngine
             return found;
         }
 
-        internal static bool HasFrameMessage(Type t) => Find(t, "Update", null) != null || Find(t, "LateUpdate", null) != null || Find(t, "FixedUpdate", null) != null;
+        internal static bool HasFrameMessage(Type t) => Find(t, "Update", null) != null || Find(t, "LateUpdate", null) != null || Find(t, "FixedUpdate", null) != null || Find(t, "OnGUI", null) != null;
 
         internal static object Invoke(MethodInfo m, object target, object value)
         {

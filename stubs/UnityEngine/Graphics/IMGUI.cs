@@ -1,4 +1,4 @@
-// Stand-in for UnityEngine (engine not on this machine): immediate-mode GUI and Gizmos (OnGUI is never called; controls return their values unchanged).
+// Stand-in for UnityEngine (engine not on this machine): immediate-mode GUI and Gizmos (OnGUI is sent each frame after LateUpdate, once per key pressed in the frame with Event.current a KeyDown of that key, then once for Repaint; controls draw nothing and return their values unchanged, a window calls its function).
 namespace UnityEngine
 {
     public enum EventType { MouseDown = 0, MouseUp = 1, MouseMove = 2, MouseDrag = 3, KeyDown = 4, KeyUp = 5, ScrollWheel = 6, Repaint = 7, Layout = 8 }
@@ -71,7 +71,7 @@ namespace UnityEngine
         public static int SelectionGrid(Rect position, int selected, GUIContent[] content, int xCount) { return selected; }
         public static float HorizontalSlider(Rect position, float value, float leftValue, float rightValue) { return value; }
         public static string TextField(Rect position, string text) { return text; }
-        public static Rect Window(int id, Rect clientRect, WindowFunction func, string text) { return clientRect; }
+        public static Rect Window(int id, Rect clientRect, WindowFunction func, string text) { func(id); return clientRect; }
         public static void DragWindow() { }
     }
 

@@ -1,5 +1,6 @@
 // Stand-in for UnityEngine (engine not on this machine): legacy Input and KeyCode, driven by the host (HostSet* calls).
 using System.Collections.Generic;
+using System.Linq;
 
 namespace UnityEngine
 {
@@ -164,6 +165,12 @@ namespace UnityEngine
         public static bool GetKeyDown(KeyCode key)
         {
             lock (s_Lock) return s_Down.Contains(key);
+        }
+
+        // The keyboard keys pressed this frame, each sent to OnGUI as a KeyDown event.
+        internal static List<KeyCode> KeysDown()
+        {
+            lock (s_Lock) return s_Down.Where(k => k < KeyCode.Mouse0).ToList();
         }
 
         public static bool GetKeyUp(KeyCode key)

@@ -49,6 +49,19 @@ public class RoadTests : GameTest
         var Frames = UnityEngine.Object.FindObjectsOfType<Brivenex.City.Infrastructure.Road.Frame>();
         Assert.Equal(3, Frames.Length);
         Assert.All(Frames, F => Assert.StartsWith("Frame_", F.Body.name));
+        // Each piece's terraformer empties the ground from the road up and lays a type-5 bed just
+        // under it.
+        Vector3 Center = Section.Pieces[1].Center;
+        TerrainEngine.TerrainBlock Block = Brivenex.TerrainEngineExpanded.Manager.Instance.TerrainManager.GetBlockFromWorldPosition(Center);
+        Func<float, (byte Type, float Volume)> Voxel = y =>
+        {
+            VectorI3 V = Block.GetVoxelFromWorldPosition(new Vector3(Center.x, y, Center.z), false);
+            byte Type = 0;
+            float Volume = 0;
+            Block.Voxels.GetTypeAndVolume(V.x, V.y, V.z, ref Type, ref Volume);
+            return (Type, Volume);
+        };
+        StepUntil(() => Voxel(Center.y - 1) == (5, 1f) && Voxel(Center.y).Volume == 0 && Voxel(Center.y + 1).Volume == 0, 300, "road bed laid");
 
         int Before = Funds;
         foreach (var Piece in Section.Pieces.ToArray())

@@ -5,8 +5,11 @@ namespace Brivenex.TerrainEngineExpanded
 {
     /// <summary>
     /// Box edit driven by flags: setting IsStarted queues one edit of Width x Height x Depth voxels,
-    /// centred on the transform's voxel (Height / 2 of it below), and
-    /// IsDone turns true once its flush has been applied (or at once when there is no terrain).
+    /// centred on the transform in x and z and rising Height voxels from three below the
+    /// transform's voxel, and IsDone turns true once its flush has been applied (or at once when
+    /// there is no terrain). The Terraformer's callers set it two above a road piece, walk or
+    /// trailer, so its box starts at the layer under that footprint: a 4-high box empties that
+    /// layer and three above, and a 1-high one lays that layer alone, under the footprint.
     /// </summary>
     public class CubeModificator : MonoBehaviour
     {
@@ -62,7 +65,7 @@ namespace Brivenex.TerrainEngineExpanded
             VectorI3 origin = block.GetWorldVoxel (block.GetVoxelFromWorldPosition (transform.position, false));
 
             BoxRange box = new BoxRange ();
-            box.Min = new VectorI3 (origin.x - Width / 2, origin.y - Height / 2, origin.z - Depth / 2);
+            box.Min = new VectorI3 (origin.x - Width / 2, origin.y - 3, origin.z - Depth / 2);
             box.Size = new VectorI3 (Mathf.Max (Width, 1), Mathf.Max (Height, 1), Mathf.Max (Depth, 1));
             box.Type = (byte)Type;
             box.Volume = Volume;

@@ -7,7 +7,7 @@ namespace Brivenex.TerrainEngineExpanded
 {
     /// <summary>
     /// Runs two passes with one cube modifier, then destroys itself. The first pass sets volume 0
-    /// over the whole box. The second sets a one-voxel-high layer below it to type 5 at volume 1.
+    /// over the whole box. The second sets a one-voxel-high layer to type 5 at volume 1.
     /// </summary>
     public class Terraformer : MonoBehaviour
     {
@@ -47,11 +47,10 @@ namespace Brivenex.TerrainEngineExpanded
             {
                 if (this.CubeModifier.IsDone == true)
                 {
-                    // The second pass reuses width and depth and lays its one-voxel layer just
-                    // below the emptied box, under the road or footprint that stands on it.
+                    // The second pass reuses width, depth and position and changes only height,
+                    // type and volume.
                     if (RemoveNext == false)
                     {
-                        this.transform.position += Vector3.down * (this.CubeModifier.Height / 2 + 1);
                         this.CubeModifier.Height = 1;
                         this.CubeModifier.ModType = VoxelModificationType.SET_TYPE_SET_VOLUME;
                         this.CubeModifier.Type = 5;

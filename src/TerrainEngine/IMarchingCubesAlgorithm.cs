@@ -24,6 +24,7 @@ namespace TerrainEngine
         [ThreadStatic] private static int[] EdgeStamp;
         [ThreadStatic] private static int Stamp;
         [ThreadStatic] private static List<int>[] SubMeshes;
+        [ThreadStatic] private static bool Smooth;
 
         static IMarchingCubesAlgorithm()
         {
@@ -298,8 +299,6 @@ namespace TerrainEngine
                         return true;
             return false;
         }
-
-        [ThreadStatic] private static bool Smooth;
 
         private static int AddVertex(IVoxelArray Array, TempMeshData Info, IVoxelPalette Palette, int x, int y, int z, int ca, int cb, int ia, int ib, float Step, Vector3 ChunkWorldPos, bool Colors, bool Uvs, byte CellType)
         {

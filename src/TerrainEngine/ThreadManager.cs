@@ -31,7 +31,9 @@ namespace TerrainEngine
         {
             VoxelsOperator Operator = new VoxelsOperator();
             for (int i = Voxels.Count - 1; i >= 0; i--)
+            {
                 Operator.Voxels.Add(new VoxelPoint(Voxels[i].Block.BlockId, Voxels[i].x, Voxels[i].y, Voxels[i].z, Voxels[i].OldType, Voxels[i].OldVolume, VoxelModificationType.SET_TYPE_SET_VOLUME, false));
+            }
             Flush(Operator);
         }
 
@@ -42,15 +44,19 @@ namespace TerrainEngine
         {
             VoxelsOperator Operator = new VoxelsOperator();
             for (int i = 0; i < Voxels.Count; i++)
+            {
                 Operator.Voxels.Add(new VoxelPoint(Voxels[i].Block.BlockId, Voxels[i].x, Voxels[i].y, Voxels[i].z, Voxels[i].NewType, Voxels[i].NewVolume, VoxelModificationType.SET_TYPE_SET_VOLUME, false));
+            }
             Flush(Operator);
         }
 
-        static void Flush(VoxelsOperator Operator)
+        private static void Flush(VoxelsOperator Operator)
         {
             TerrainManager Manager = TerrainManager.Instance;
             if (Manager == null || Manager.ModificationInterface == null)
+            {
                 return;
+            }
             Manager.ModificationInterface.AddOperator(Operator);
             Manager.ModificationInterface.Flush(ActionProcessor.Unity, TerrainThreads.INSTANT, TerrainThreads.ALL_THREADS, TerrainThreads.INSTANT);
         }

@@ -909,28 +909,43 @@ namespace Brivenex.UserInterface
         /// </summary>
         public void PlaceItem()
         {
-            if (DecorateTool != null) DecorateTool.Place();
+            if (DecorateTool != null)
+            {
+                DecorateTool.Place();
+            }
         }
 
         public void CancelItem()
         {
-            if (DecorateTool != null) DecorateTool.Cancel();
+            if (DecorateTool != null)
+            {
+                DecorateTool.Cancel();
+            }
             OnSelectItem(null);
         }
 
         public void RotateItem(float degrees)
         {
-            if (DecorateTool != null) DecorateTool.Rotate(degrees);
+            if (DecorateTool != null)
+            {
+                DecorateTool.Rotate(degrees);
+            }
         }
 
         public void ScaleItem(float amount)
         {
-            if (DecorateTool != null) DecorateTool.Scale(amount);
+            if (DecorateTool != null)
+            {
+                DecorateTool.Scale(amount);
+            }
         }
 
-        Brivenex.Equipment.Decorate.DecorateTool DecorateTool
+        private Brivenex.Equipment.Decorate.DecorateTool DecorateTool
         {
-            get { return Player.Player.Instance.Equipment.Tool as Brivenex.Equipment.Decorate.DecorateTool; }
+            get
+            {
+                return Player.Player.Instance.Equipment.Tool as Brivenex.Equipment.Decorate.DecorateTool;
+            }
         }
 
         /// <summary>

@@ -66,9 +66,6 @@ public partial class ColliderProcessor : IBlockProcessor
     {
         if (State == TerrainObjectStates.HAS_CHUNK)
         {
-            // The chunks in use must hold the object's chunk before the distance checks, or an
-            // object that appears far from the others (a restored player) gets no colliders.
-            UpdateTerrainObjects();
             TerrainChunk.GetChunksIteration(TObject.CurrentBlock, TObject.LocalChunk.x, TObject.LocalChunk.y, TObject.LocalChunk.z, TObject.Position, DrawChunkDistance + 2, 
                 CheckCollider, true);
         }

@@ -154,21 +154,68 @@ public class DecorateTests : GameTest
         Assert.Equal(0, Data.GetByte(Spawn.x, Spawn.y, Spawn.z));
     }
 
+    // Stands the player so that the tool's preview, ahead along the camera, falls on the point.
+    static void Aim(DecorateTool Tool, Vector3 Point)
+    {
+        Vector3 Ahead = Brivenex.Camera.GameCamera.Instance.transform.forward;
+        Player.Instance.transform.position = Point - new Vector3(Ahead.x, 0, Ahead.z).normalized * Tool.Distance + Vector3.up;
+    }
+
+    /// <summary>
+    /// The decorate tool's traffic light (picked from the Traffic menu unless it is in hand) aimed
+    /// at a free socket of a junction and placed there.
+    /// </summary>
+    internal static Brivenex.City.Traffic.Director PlaceLight(Brivenex.City.Traffic.Socket Socket)
+    {
+        DecorateTool Tool = Player.Instance.Equipment.Tool as DecorateTool ?? Equip(Player.Instance);
+        if (Screen.Substate != Substate.TOOL_DECORATE_ACTIVE)
+            Pick("Traffic");
+        Aim(Tool, Socket.transform.position);
+        StepUntil(() => Tool.IsValid, 120, "the preview is on the socket");
+        Assert.True(Confirm.InterfaceObject.controlIsEnabled);
+        Run("ActionRight", "wait 2");
+        return Socket.GetComponentInChildren<Brivenex.City.Traffic.Director>();
+    }
+
+    /// <summary>
+    /// From where the player stands: a road of three pieces ahead (+z) laid with the laser's road
+    /// scan, a walk tile either side of its middle piece scanned from that piece and moved half a
+    /// unit down (a built tile's top, 0.4 up, must lie within a quarter unit of the road's height),
+    /// both built by the crew; then the decorate tool's crosswalk, the Traffic menu's second item,
+    /// placed on the middle piece, which is returned.
+    /// </summary>
+    internal static Brivenex.City.Infrastructure.Road.Piece PlaceCrosswalk()
+    {
+        Vector3[] Strip = ScannerTests.ScanStrip(Substate.TOOL_LASER_ROAD, 3);
+        Player.Instance.transform.position = Strip[1] + Vector3.up * 0.5f;
+        Run("wait 30");
+        foreach (float Yaw in new[] { 90f, 270f })
+        {
+            ScannerTests.Turn(Yaw);
+            ScannerTests.ScanStrip(Substate.TOOL_LASER_SIDEWALK, 1, "PositionDown");
+        }
+        RoadTests.BuiltByTheCrew();
+        var Piece = Brivenex.City.Infrastructure.Road.Road.Instance.get_Piece(Strip[1]);
+
+        DecorateTool Tool = Equip(Player.Instance);
+        Run("wait 20", "click Traffic", "wait 2");
+        Rewired.ReInput.HostSetAxis("NavigateVertical", -1f);
+        Run("wait 1");
+        Rewired.ReInput.HostSetAxis("NavigateVertical", 0f);
+        Run("wait 1");
+        Assert.Equal(400002, UnityEngine.Object.FindObjectOfType<Brivenex.UserInterface.ItemMenu.ItemMenu>().Preview.Data.Key);
+        Run("Confirm", "wait 2");
+        Aim(Tool, Piece.Center);
+        StepUntil(() => Tool.IsValid, 120, "the preview is on the road piece");
+        Run("ActionRight", "wait 2");
+        return Piece;
+    }
+
     [Fact]
     public void TrafficLightGoesIntoAJunctionSocket()
     {
         Player Player = NewGame();
-        Vector3 Feet = Player.transform.position;
-        Vector3 Start = new Vector3(Mathf.Round(Feet.x * 0.5f) * 2, Mathf.Ceil(Feet.y), Mathf.Round(Feet.z * 0.5f) * 2 + 6);
-        Vector3[] Strip = Enumerable.Range(0, 9).Select(i => Start + new Vector3(0, 0, i * 2)).ToArray();
-        Brivenex.City.Infrastructure.Road.Road.Instance.Place(Strip, 0);
-        Vector3 Side = Strip[4] + new Vector3(6, 0, 0);
-        Brivenex.City.Infrastructure.Road.Road.Instance.Place(new[] { Side, Side + new Vector3(2, 0, 0), Side + new Vector3(4, 0, 0) }, 1);
-        Run("wait 5");
-        foreach (var Section in Brivenex.City.Infrastructure.Road.Road.Instance.SectionData.ToArray())
-            foreach (var Piece in Section.Pieces.ToArray())
-                Section.Construct(Piece);
-        Run("wait 30");
+        Vector3[] Strip = RoadTests.LayCorner(9, 3);
         var Junction = Assert.IsType<Brivenex.City.Traffic.Intersection>(Brivenex.City.Infrastructure.Road.Road.Instance.get_Piece(Strip[4]).TrafficPiece);
         Brivenex.City.Traffic.Socket Socket = Junction.Sockets.First(S => S.Enabled);
 
@@ -176,13 +223,8 @@ public class DecorateTests : GameTest
         Pick("Traffic");
         Assert.False(Tool.IsValid);
         Assert.False(Confirm.InterfaceObject.controlIsEnabled);
-        Vector3 Aim = Brivenex.Camera.GameCamera.Instance.transform.forward;
-        Player.transform.position = Socket.transform.position - new Vector3(Aim.x, 0, Aim.z).normalized * Tool.Distance + Vector3.up;
-        StepUntil(() => Tool.IsValid, 120, "the preview is on the socket");
-        Assert.True(Confirm.InterfaceObject.controlIsEnabled);
         int Funds = CityControl.Instance.Wallet.Funds;
-        Run("ActionRight", "wait 2");
-        Brivenex.City.Traffic.Director Light = Socket.GetComponentInChildren<Brivenex.City.Traffic.Director>();
+        Brivenex.City.Traffic.Director Light = PlaceLight(Socket);
         Assert.Contains(Light, Junction.Lights);
         Assert.False(Socket.Enabled);
         Assert.False(Tool.IsValid);
@@ -193,36 +235,13 @@ public class DecorateTests : GameTest
     [Fact]
     public void CrosswalkGoesOnARoadPieceBetweenSidewalks()
     {
-        Player Player = NewGame();
-        Vector3 Feet = Player.transform.position;
-        Vector3 Start = new Vector3(Mathf.Round(Feet.x * 0.5f) * 2, Mathf.Ceil(Feet.y), Mathf.Round(Feet.z * 0.5f) * 2 + 6);
-        Vector3[] Strip = Enumerable.Range(0, 3).Select(i => Start + new Vector3(0, 0, i * 2)).ToArray();
-        Brivenex.City.Infrastructure.Road.Road.Instance.Place(Strip, 0);
-        Brivenex.City.Infrastructure.Sidewalk.Sidewalk.Instance.Place(Array.ConvertAll(Strip, P => P - new Vector3(6, 0, 0)), 0);
-        Brivenex.City.Infrastructure.Sidewalk.Sidewalk.Instance.Place(Array.ConvertAll(Strip, P => P + new Vector3(6, 0, 0)), 0);
-        Run("wait 3");
-        foreach (var Section in Brivenex.City.Infrastructure.Road.Road.Instance.SectionData.ToArray())
-            foreach (var Each in Section.Pieces.ToArray())
-                Section.Construct(Each);
-        var Piece = Brivenex.City.Infrastructure.Road.Road.Instance.get_Piece(Strip[1]);
-
-        DecorateTool Tool = Equip(Player);
-        Run("wait 20", "click Traffic", "wait 2");
-        Rewired.ReInput.HostSetAxis("NavigateVertical", -1f);
-        Run("wait 1");
-        Rewired.ReInput.HostSetAxis("NavigateVertical", 0f);
-        Run("wait 1");
-        Assert.Equal(400002, UnityEngine.Object.FindObjectOfType<Brivenex.UserInterface.ItemMenu.ItemMenu>().Preview.Data.Key);
-        Run("Confirm", "wait 2");
-        Vector3 Aim = Brivenex.Camera.GameCamera.Instance.transform.forward;
-        Player.transform.position = Piece.Center - new Vector3(Aim.x, 0, Aim.z).normalized * Tool.Distance + Vector3.up;
-        StepUntil(() => Tool.IsValid, 120, "the preview is on the road piece");
-        Run("ActionRight", "wait 2");
+        NewGame();
+        var Piece = PlaceCrosswalk();
         Assert.Equal(Brivenex.City.Infrastructure.Road.RoadType.CROSSWALK, Piece.RoadType);
         Brivenex.Items.Crosswalk Placed = Brivenex.TerrainEngineExpanded.Manager.Instance.PlacedItemContainer.GetComponentInChildren<Brivenex.Items.Crosswalk>();
         Assert.Equal(Piece.Center, Placed.transform.position);
         Run("wait 2");
-        Assert.False(Tool.IsValid);
+        Assert.False(((DecorateTool)Player.Instance.Equipment.Tool).IsValid);
         CityControl.Instance.ItemControl.Remove(Placed, false, false);
         Assert.Equal(Brivenex.City.Infrastructure.Road.RoadType.STRAIGHT, Piece.RoadType);
     }

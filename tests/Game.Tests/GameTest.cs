@@ -37,6 +37,18 @@ public abstract class GameTest : IDisposable
         return Physics.Raycast(new Vector3(x + 0.01f, 500, z + 0.01f), Vector3.down, out Hit, 1000, 256);
     }
 
+    /// <summary>
+    /// Puts the player on the terrain at (x, z) and lets it land.
+    /// </summary>
+    protected static void StandAt(float x, float z)
+    {
+        RaycastHit Hit;
+        Assert.True(Down(x, z, out Hit));
+        Player.Instance.transform.position = Hit.point + Vector3.up * 0.5f;
+        EngineHost.Step(30);
+        StepUntil(() => Player.Instance.Grounded, 200, "the player lands");
+    }
+
     protected static void StepUntil(Func<bool> Done, int Frames, string What)
     {
         for (int Frame = 0; Frame < Frames && !Done(); Frame++)

@@ -1,5 +1,6 @@
 using System;
 using System.IO;
+using System.Linq;
 using Brivenex.Player;
 using Brivenex.UserInterface;
 using UnityEngine;
@@ -27,6 +28,32 @@ public class RoadTests : GameTest
         Run("ActionLeft");
         Assert.False(Player.Instance.AllowControl);
         StepUntil(() => Player.Instance.AllowControl, 300, "jackhammer clip over");
+    }
+
+    // The crew builds every road and sidewalk piece laid; the clock runs four times as fast.
+    internal static void BuiltByTheCrew()
+    {
+        Time.timeScale = 4;
+        StepUntil(() => Road.Instance.SectionData.All(S => S.Pieces.All(P => P.Constructed)) && Sidewalk.Instance.SectionData.All(S => S.Pieces.All(P => P.Constructed)), 6000, "the crew builds the pieces");
+        Time.timeScale = 1;
+    }
+
+    /// <summary>
+    /// From where the player stands: a strip of Length pieces ahead (+z) laid with the laser's road
+    /// scan, and a road of Side pieces to the right (+x) from the strip's fifth piece, scanned with
+    /// the player on that piece (the scan starts beside the road); the crew builds both. Returns
+    /// the strip's centres.
+    /// </summary>
+    internal static Vector3[] LayCorner(int Length, int Side)
+    {
+        Vector3[] Strip = ScannerTests.ScanStrip(Substate.TOOL_LASER_ROAD, Length);
+        Player.Instance.transform.position = Strip[4] + Vector3.up * 0.5f;
+        Run("wait 30");
+        ScannerTests.Turn(90);
+        Assert.Equal(Strip[4] + new Vector3(6, 0, 0), ScannerTests.ScanStrip(Substate.TOOL_LASER_ROAD, Side)[0]);
+        BuiltByTheCrew();
+        Run("wait 90");
+        return Strip;
     }
 
     static int Funds => Brivenex.City.CityControl.Instance.Wallet.Funds;

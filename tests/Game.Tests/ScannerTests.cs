@@ -1,5 +1,6 @@
 using System;
 using System.IO;
+using System.Linq;
 using Brivenex.Player;
 using Brivenex.UserInterface;
 using UnityEngine;
@@ -43,14 +44,14 @@ public class ScannerTests : GameTest
         return Hit.point;
     }
 
-    // In a new game (or the running one when not Fresh), equips the laser (ActionNext) unless it
+    // In a new game (or the running one when not Fresh), equips the laser (EquipLaser) unless it
     // is out, picks the scan and sets the laser up.
     internal static Scanner StartScan(Substate Scan = Substate.TOOL_LASER_DESIGN, bool Fresh = true)
     {
         if (Fresh)
             NewGame();
         if (Player.Instance.Equipment.EquipmentType != Brivenex.Equipment.EquipmentType.LASER)
-            Run("ActionNext");
+            Run("EquipLaser");
         StepUntil(() => !Player.Instance.Equipment.Animating, 300, "equip animation completes");
         Assert.Equal(Brivenex.Equipment.EquipmentType.LASER, Player.Instance.Equipment.EquipmentType);
         UserInterface.Instance.SetMenuSubstate(Scan);
@@ -64,6 +65,34 @@ public class ScannerTests : GameTest
         StepUntil(() => UnityEngine.Object.FindObjectOfType<Scanner>() != null, 120, "the laser is set up");
         Run("wait 2");
         return UnityEngine.Object.FindObjectOfType<Scanner>();
+    }
+
+    // Turns the camera with the look stick, and the player with it, to a heading in degrees.
+    internal static void Turn(float Yaw)
+    {
+        Brivenex.Camera.GameCamera Camera = Brivenex.Camera.GameCamera.Instance;
+        Rewired.ReInput.HostSetAxis("LookHorizontal", Mathf.DeltaAngle(Camera.Yaw, Yaw) > 0 ? 1f : -1f);
+        StepUntil(() => Mathf.Abs(Mathf.DeltaAngle(Camera.Yaw, Yaw)) < 3f, 300, "the camera turns");
+        Rewired.ReInput.HostSetAxis("LookHorizontal", 0f);
+        StepUntil(() => Mathf.Abs(Mathf.DeltaAngle(Player.Instance.transform.eulerAngles.y, Yaw)) < 20f, 120, "the player turns");
+    }
+
+    /// <summary>
+    /// The laser's road or sidewalk scan from where the player stands, Pieces long, moved with the
+    /// scanner's Keys, confirmed: the pieces are laid and their frames queued for the crew. Returns
+    /// the laid pieces' centres, nearest first.
+    /// </summary>
+    internal static Vector3[] ScanStrip(Substate Scan, int Pieces, params string[] Keys)
+    {
+        Scanner Scanner = StartScan(Scan, false);
+        for (int i = 1; i < Pieces; i++)
+            Run("StepVertical", "wait 2");
+        foreach (string Key in Keys)
+            Run(Key, "wait 2");
+        Run("wait 30");
+        Vector3[] Centers = Scanner.Container.GetComponentsInChildren<Brivenex.Equipment.Scanner.Section>().Select(S => S.WorldCenter).Reverse().ToArray();
+        Run("ScanConfirm", "wait 5");
+        return Centers;
     }
 
     [Fact]

@@ -190,7 +190,7 @@ public class ScreensTests : GameTest
     }
 
     // Types on the keyboard screen by clicking its keys, a capital after Shift.
-    static void Type(string Text)
+    internal static void Type(string Text)
     {
         foreach (char C in Text)
         {

@@ -1,9 +1,7 @@
 using System.Linq;
 using Brivenex.City;
 using Brivenex.City.Traffic;
-using Brivenex.Data;
 using Brivenex.Environment;
-using Brivenex.Items;
 using Brivenex.Pedestrian;
 using Brivenex.UserInterface;
 using Crosswalk = Brivenex.City.Traffic.Crosswalk;
@@ -11,51 +9,15 @@ using UnityEngine;
 using Xunit;
 using Road = Brivenex.City.Infrastructure.Road.Road;
 using RoadPiece = Brivenex.City.Infrastructure.Road.Piece;
-using Player = Brivenex.Player.Player;
-using Design = Brivenex.City.Design.Design;
-using Sidewalk = Brivenex.City.Infrastructure.Sidewalk.Sidewalk;
 using House = Brivenex.City.Structure.Data;
 
 public class TrafficTests : GameTest
 {
-    // A strip along +z ahead of the player and a road ending at its middle from +x: a three-way
-    // junction. Every piece is built as the build team builds its frame.
-    static Vector3[] BuildJunction()
-    {
-        Vector3 Feet = Player.Instance.transform.position;
-        Vector3[] Strip = new Vector3[9];
-        for (int i = 0; i < 9; i++)
-            Strip[i] = new Vector3(Mathf.Round(Feet.x * 0.5f) * 2, Mathf.Ceil(Feet.y), Mathf.Round(Feet.z * 0.5f) * 2 + 6 + i * 2);
-        Road.Instance.Place(Strip, 0);
-        Vector3 Side = Strip[4] + new Vector3(6, 0, 0);
-        Road.Instance.Place(new[] { Side, Side + new Vector3(2, 0, 0), Side + new Vector3(4, 0, 0) }, 1);
-        Run("wait 5");
-        foreach (var Section in Road.Instance.SectionData.ToArray())
-            foreach (RoadPiece Piece in Section.Pieces.ToArray())
-                Section.Construct(Piece);
-        // As the build team's Construction.Construct_Piece does after each piece.
-        CityControl.Instance.Traffic.UpdateCapacity();
-        Run("wait 90");
-        return Strip;
-    }
-
-    // The decorate tool's commit: the traffic light item set into a free socket of the junction.
-    static Director SetLight(Intersection Junction, int Socket)
-    {
-        GameObject Item = (GameObject)Object.Instantiate(Resources.Load(DataManager.GetData(400001, ItemType.TRAFFIC).Path));
-        Director Light = Item.GetComponentInChildren<Director>(true);
-        Light.gameObject.SetActive(true);
-        Item.transform.SetParent(Junction.Sockets[Socket].transform, false);
-        Light.Socket = Junction.Sockets[Socket].transform;
-        Junction.Sockets[Socket].SetTrafficLight(Light, 400001);
-        return Light;
-    }
-
     [Fact]
     public void BuiltJunctionGetsLanesAndLightsAndVehiclesDriveThem()
     {
         NewGame();
-        Vector3[] Strip = BuildJunction();
+        Vector3[] Strip = RoadTests.LayCorner(9, 3);
         Traffic Traffic = CityControl.Instance.Traffic;
         RoadPiece Middle = Road.Instance.get_Piece(Strip[4]);
         var Junction = Assert.IsType<Intersection>(Middle.TrafficPiece);
@@ -74,8 +36,8 @@ public class TrafficTests : GameTest
         Assert.Same(Junction.RightNodes[5], Junction.RightNodes[4].Local);
         Assert.Equal(2, Traffic.Capacity);
 
-        Director Light = SetLight(Junction, 2);
-        SetLight(Junction, 0);
+        Director Light = DecorateTests.PlaceLight(Junction.Sockets[2]);
+        DecorateTests.PlaceLight(Junction.Sockets[0]);
         Run("wait 1");
         Assert.False(Junction.Sockets[2].Enabled);
         Assert.Equal(2, Middle.TrafficDirectorData.Count);
@@ -95,46 +57,40 @@ public class TrafficTests : GameTest
         StepUntil(() => Traffic.Vehicles.Any(V => Lanes.Contains(V.NextNode)), 3600, "a vehicle takes the junction's lanes");
     }
 
-    // A built walk past the plot beside the player, and a one-block house on the plot, designed
-    // and completed as the design screen does and built by the crew, its door path ending on the
-    // walk.
-    static House BuildHouse(out Vector3[] Walk)
+    /// <summary>
+    /// A walk of six tiles to the right (+x) from two units behind the spot, laid with the laser's
+    /// sidewalk scan, and a house designed with the laser and the design screen from beside the
+    /// walk's third tile (its door path starts there), completed; the crew builds both.
+    /// </summary>
+    static House BuildHouse(Vector3 Spot, out Vector3[] Walk)
     {
-        Vector3 At = Player.Instance.transform.position + new Vector3(8, 0, 0);
-        Walk = new Vector3[6];
-        for (int i = 0; i < Walk.Length; i++)
-            Walk[i] = new Vector3(Mathf.Round(At.x * 0.5f) * 2 - 4 + i * 2, Mathf.Ceil(At.y), Mathf.Round(At.z * 0.5f) * 2 - 4);
-        Sidewalk.Instance.Place(Walk, 1);
-        Run("wait 3");
-        foreach (var Section in Sidewalk.Instance.SectionData.ToArray())
-            foreach (var Tile in Section.Pieces.ToArray())
-                Tile.Construct();
-        Vector3[,] Grid = new Vector3[9, 9];
-        for (int X = 0; X < 9; X++)
-            for (int Z = 0; Z < 9; Z++)
-                Grid[X, Z] = new Vector3(X - 4, 0, Z - 4);
-        GameObject Go = new GameObject("Design");
-        Go.transform.position = At + Vector3.up * 0.5f;
-        Design Design = Go.AddComponent<Design>();
-        Design.Initialize(0, Grid);
-        EngineHost.Step(1);
-        Design.GetLevel().ModifyVertices_Straight(-0.5f, 0.5f, -0.5f, 0.5f, false);
-        Design.UpdateRequired = true;
-        EngineHost.Step(1);
-        Design.EntrySelection();
-        Design.Complete(new[] { new Vector3(At.x, Walk[0].y, Walk[0].z), At + new Vector3(0, 0, -1) });
+        StandAt(Spot.x, Spot.z - 2);
+        ScannerTests.Turn(90);
+        Walk = ScannerTests.ScanStrip(Substate.TOOL_LASER_SIDEWALK, 6);
+        RoadTests.BuiltByTheCrew();
+        StandAt(Walk[2].x, Walk[2].z + 2);
+        ScannerTests.Turn(0);
+        ScannerTests.DesignAHouse(false);
+        Run("click Complete", "wait 2");
         Time.timeScale = 4;
-        StepUntil(() => CityControl.Instance.StructureControl.List_HOUSE.Count == 1, 1500, "house built");
+        StepUntil(() => CityControl.Instance.StructureControl.List_HOUSE.Count == 1, 6000, "house built");
         Time.timeScale = 1;
         return CityControl.Instance.StructureControl.List_HOUSE[0];
+    }
+
+    // Back where the game started, facing ahead: the junction beside a house built there.
+    static Vector3[] BuildJunction(Vector3 Spawn)
+    {
+        StandAt(Spawn.x, Spawn.z);
+        ScannerTests.Turn(0);
+        return RoadTests.LayCorner(9, 3);
     }
 
     [Fact]
     public void FinishedHouseGetsResidentsWhoWalkTheSidewalksAndComeHome()
     {
-        NewGame();
         Vector3[] Walk;
-        House Home = BuildHouse(out Walk);
+        House Home = BuildHouse(NewGame().transform.position, out Walk);
         var Resident = Assert.Single(Home.Residents);
         Assert.NotNull(Resident.Personality);
         WeatherSystem Clock = CityControl.Instance.WeatherSystem;
@@ -159,15 +115,13 @@ public class TrafficTests : GameTest
     [Fact]
     public void DemolishingTheHouseEvictsItsResidents()
     {
-        NewGame();
-        Vector3[] Walk;
-        House Home = BuildHouse(out Walk);
+        House Home = BuildHouse(NewGame().transform.position, out _);
         var Resident = Home.Residents[0];
         CityControl.Instance.WeatherSystem.HourCounter = 10;
         StepUntil(() => Resident.IsActive, 60, "the resident leaves home");
         Pedestrian Walker = Resident.Pedestrian;
         Assert.Same(CityControl.Instance.PedestrianControl.PedestrianContainer, Walker.transform.parent);
-        // The demolition the jackhammer's delay ends with.
+        // waits on issue 23: the hammer bar's UseHammer_Structure on the house replaces this call.
         CityControl.Instance.StructureControl.Demolish(Home.Structure);
         Run("wait 2");
         Assert.True(Walker == null);
@@ -180,11 +134,10 @@ public class TrafficTests : GameTest
     [Fact]
     public void AfterAQuickLoadTrafficAndCitizensGoOnWithOneSpawnLoop()
     {
-        NewGame();
-        Vector3[] Walk;
-        House Home = BuildHouse(out Walk);
-        Vector3[] Strip = BuildJunction();
-        SetLight((Intersection)Road.Instance.get_Piece(Strip[4]).TrafficPiece, 2);
+        Vector3 Spawn = NewGame().transform.position;
+        House Home = BuildHouse(Spawn, out _);
+        Vector3[] Strip = BuildJunction(Spawn);
+        DecorateTests.PlaceLight(((Intersection)Road.Instance.get_Piece(Strip[4]).TrafficPiece).Sockets[2]);
         CityControl.Instance.WeatherSystem.HourCounter = 10;
         StepUntil(() => Home.Residents[0].IsActive, 60, "the resident leaves home");
         StepUntil(() => CityControl.Instance.Traffic.Vehicles.Count > 0, 900, "traffic");
@@ -220,10 +173,9 @@ public class TrafficTests : GameTest
     [Fact]
     public void AfterARestartAndALoadTheResidentsAreBackAndGoOn()
     {
-        NewGame();
-        Vector3[] Walk;
-        House Home = BuildHouse(out Walk);
-        BuildJunction();
+        Vector3 Spawn = NewGame().transform.position;
+        House Home = BuildHouse(Spawn, out _);
+        BuildJunction(Spawn);
         CityControl.Instance.WeatherSystem.HourCounter = 10;
         StepUntil(() => Home.Residents[0].IsActive, 60, "the resident leaves home");
         StepUntil(() => CityControl.Instance.Traffic.Vehicles.Count > 0, 900, "traffic");
@@ -264,6 +216,7 @@ public class TrafficTests : GameTest
     {
         NewGame();
         // A police station built unlocks police cars.
+        // waits on issue 22: a police station designed through the structure type drop-down replaces this.
         CityControl.Instance.Jobs.JobAction(Brivenex.City.Jobs.Type.CONSTRUCTION, Brivenex.City.Structure.StructureType.POLICE_STATION);
         Assert.Contains(CityControl.Instance.Traffic.Spawnable, V => V.VehicleType == VehicleType.POLICE);
         Run("Menu", "wait 1", "click SaveMenu", "click NewSave");
@@ -278,26 +231,19 @@ public class TrafficTests : GameTest
     [Fact]
     public void CrosswalkIsOccupiedWhileSomeoneIsOnIt()
     {
-        NewGame();
-        Vector3 Feet = Player.Instance.transform.position;
-        Vector3 At = new Vector3(Mathf.Round(Feet.x * 0.5f) * 2, Mathf.Ceil(Feet.y), Mathf.Round(Feet.z * 0.5f) * 2 + 8);
-        Road.Instance.Place(new[] { At - new Vector3(0, 0, 2), At, At + new Vector3(0, 0, 2) }, 0);
-        Run("wait 3");
-        // The crosswalk item marks the middle piece; then the pieces are built.
-        RoadPiece Middle = Road.Instance.get_Piece(At);
-        Middle.SetRoadType(Brivenex.City.Infrastructure.Road.RoadType.CROSSWALK);
-        var Section = Road.Instance.SectionData[0];
-        foreach (RoadPiece Piece in Section.Pieces.ToArray())
-            Section.Construct(Piece);
-        Run("wait 70");
+        Vector3 Spawn = NewGame().transform.position;
+        RoadPiece Middle = DecorateTests.PlaceCrosswalk();
+        Vector3 At = Middle.Center;
+        // The walker is a resident of a house down the way.
+        House Home = BuildHouse(Spawn - new Vector3(0, 0, 14), out _);
         Crosswalk Crossing = Middle.TrafficPiece.GetComponentInChildren<Crosswalk>();
         Assert.Equal(Brivenex.City.Traffic.RoadType.NORMAL, Middle.TrafficPiece.RoadType);
         Assert.Same(Road.Instance.get_Piece(At + new Vector3(0, 0, 2)).TrafficPiece.RightNodes[0], Middle.TrafficPiece.RightNodes[0].Local);
         Assert.Equal(2, Crossing.gameObject.layer);
 
-        GameObject Walker = new GameObject("Walker");
-        Walker.layer = 11;
-        Walker.AddComponent<CharacterController>();
+        CityControl.Instance.WeatherSystem.HourCounter = 10;
+        StepUntil(() => Home.Residents[0].IsActive, 60, "the resident leaves home");
+        Pedestrian Walker = Home.Residents[0].Pedestrian;
         Walker.transform.position = At + new Vector3(3, 0.5f, 0);
         Run("wait 2");
         Assert.Equal(14, Crossing.gameObject.layer);
@@ -311,23 +257,12 @@ public class TrafficTests : GameTest
     public void BuiltTurnLeadsTheLanesRoundTheCorner()
     {
         NewGame();
-        Vector3 Feet = Player.Instance.transform.position;
-        Vector3[] Strip = new Vector3[7];
-        for (int i = 0; i < 7; i++)
-            Strip[i] = new Vector3(Mathf.Round(Feet.x * 0.5f) * 2, Mathf.Ceil(Feet.y), Mathf.Round(Feet.z * 0.5f) * 2 + 6 + i * 2);
-        Road.Instance.Place(Strip, 0);
-        Vector3 Side = Strip[4] + new Vector3(6, 0, 0);
-        Road.Instance.Place(new[] { Side, Side + new Vector3(2, 0, 0) }, 1);
-        Run("wait 5");
-        foreach (var Section in Road.Instance.SectionData.ToArray())
-            foreach (RoadPiece Piece in Section.Pieces.ToArray())
-                Section.Construct(Piece);
-        Run("wait 90");
+        Vector3[] Strip = RoadTests.LayCorner(7, 2);
         Piece Turn = Road.Instance.get_Piece(Strip[4]).TrafficPiece;
         Assert.Equal(Brivenex.City.Traffic.RoadType.TURN, Turn.RoadType);
         Assert.Equal(3, Turn.IntersectionType);
         Piece Behind = Road.Instance.get_Piece(Strip[1]).TrafficPiece;
-        Piece After = Road.Instance.get_Piece(Side).TrafficPiece;
+        Piece After = Road.Instance.get_Piece(Strip[4] + new Vector3(6, 0, 0)).TrafficPiece;
         // Up the strip, round to the right and along the side road; and back.
         Assert.Same(Turn.RightNodes[0], Behind.RightNodes[0].Local);
         Assert.Same(Turn.RightNodes[1], Turn.RightNodes[0].Local);

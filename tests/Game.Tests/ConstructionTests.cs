@@ -116,4 +116,30 @@ public class ConstructionTests : GameTest
         Assert.True(House.Revenue > 0);
         Assert.Equal(Funds + House.GetDailyRevenue(), CityControl.Instance.Wallet.Funds);
     }
+
+    /// <summary>
+    /// A road scan lengthened to eleven pieces and confirmed: the crew builds them, the tenth
+    /// completes the rank-0 road job and the rank rises to 1 once, tracking the rank-1 jobs; the
+    /// crew builds the last piece and a save from the pause menu completes.
+    /// </summary>
+    [Fact]
+    public void TenRoadPiecesRaiseTheRankOnce()
+    {
+        ScannerTests.StartScan(Substate.TOOL_LASER_ROAD);
+        for (int i = 0; i < 10; i++)
+            Run("StepVertical", "wait 2");
+        Run("wait 30", "ScanConfirm", "wait 5");
+        var Section = Assert.Single(Brivenex.City.Infrastructure.Road.Road.Instance.SectionData);
+        Assert.Equal(11, Section.Pieces.Count);
+        Brivenex.City.Jobs.Jobs Jobs = CityControl.Instance.Jobs;
+        Time.timeScale = 4;
+        StepUntil(() => Section.Pieces.Count(P => P.Constructed) >= 10, 12000, "ten pieces built");
+        Assert.Equal(1, Jobs.Rank);
+        Assert.Equal(new[] { 4 }, Jobs.GetTrackedJobs().Where(J => J.Required).Select(J => J.Key));
+        StepUntil(() => Section.Pieces.All(P => P.Constructed), 3000, "the crew builds the last piece");
+        Time.timeScale = 1;
+        Assert.Equal(1, Jobs.Rank);
+        Run("Menu", "wait 1", "click SaveMenu", "click NewSave");
+        StepUntil(() => File.Exists("GameData/SaveData/NewTown/GameData.dat"), 60, "saved");
+    }
 }

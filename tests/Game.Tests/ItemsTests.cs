@@ -125,6 +125,38 @@ public class ItemsTests : GameTest
         Assert.InRange(Ground(At), Before - 0.05f, Before + 0.05f);
     }
 
+    /// <summary>
+    /// The camera turned to look down puts the shovel's cursor at the player's feet: the cursor is
+    /// invalid there and does not dig; turned back up, the cursor moves off the player and digs.
+    /// </summary>
+    [Fact]
+    public void ShovelDoesNotDigWhereThePlayerStands()
+    {
+        Player Player = NewGame();
+        Equip(Player, "ActionPrevious", EquipmentType.AXE);
+        Equip(Player, "ActionPrevious", EquipmentType.SHOVEL);
+        Brivenex.TerrainEngineExpanded.Modification Cursor = ((ShovelTool)Player.Equipment.Tool).Cursor;
+        Rewired.ReInput.HostSetAxis("LookVertical", -1f);
+        StepUntil(() => Brivenex.Camera.GameCamera.Instance.Pitch >= 80f, 120, "the camera looks down");
+        Rewired.ReInput.HostSetAxis("LookVertical", 0f);
+        StepUntil(() => !Cursor.ValidPosition, 60, "the cursor at the player's feet is invalid");
+        Vector3 At = Cursor.transform.position;
+        float Before = Ground(At);
+        Run("ActionMain", "wait 60");
+        Assert.False(Cursor.CubeModifier.IsFlushing());
+        Assert.InRange(Ground(At), Before - 0.05f, Before + 0.05f);
+
+        Rewired.ReInput.HostSetAxis("LookVertical", 1f);
+        StepUntil(() => Brivenex.Camera.GameCamera.Instance.Pitch <= 20f, 120, "the camera looks ahead");
+        Rewired.ReInput.HostSetAxis("LookVertical", 0f);
+        StepUntil(() => Cursor.ValidPosition, 60, "the cursor off the player is valid");
+        Run("wait 2");
+        At = Cursor.transform.position;
+        Before = Ground(At);
+        Run("ActionMain");
+        StepUntil(() => Ground(At) < Before - 0.5f, 300, "the ground at the cursor is lower");
+    }
+
     [Fact]
     public void InventoryWheelEquipsTheAimedTool()
     {

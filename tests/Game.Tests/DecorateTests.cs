@@ -190,10 +190,12 @@ public class DecorateTests : GameTest
         Assert.Equal(1, CityControl.Instance.ItemControl.PlacedCount);
     }
 
-    [Fact]
-    public void CrosswalkGoesOnARoadPieceBetweenSidewalks()
+    /// <summary>
+    /// A road strip with sidewalks on both sides, built as the scanner's confirm and the crew do;
+    /// the crosswalk picked from the item menu's traffic page is placed on its middle piece.
+    /// </summary>
+    static Brivenex.City.Infrastructure.Road.Piece PlaceCrosswalk(Player Player, out DecorateTool Tool)
     {
-        Player Player = NewGame();
         Vector3 Feet = Player.transform.position;
         Vector3 Start = new Vector3(Mathf.Round(Feet.x * 0.5f) * 2, Mathf.Ceil(Feet.y), Mathf.Round(Feet.z * 0.5f) * 2 + 6);
         Vector3[] Strip = Enumerable.Range(0, 3).Select(i => Start + new Vector3(0, 0, i * 2)).ToArray();
@@ -206,7 +208,7 @@ public class DecorateTests : GameTest
                 Section.Construct(Each);
         var Piece = Brivenex.City.Infrastructure.Road.Road.Instance.get_Piece(Strip[1]);
 
-        DecorateTool Tool = Equip(Player);
+        Tool = Equip(Player);
         Run("wait 20", "click Traffic", "wait 2");
         Rewired.ReInput.HostSetAxis("NavigateVertical", -1f);
         Run("wait 1");
@@ -214,10 +216,20 @@ public class DecorateTests : GameTest
         Run("wait 1");
         Assert.Equal(400002, UnityEngine.Object.FindObjectOfType<Brivenex.UserInterface.ItemMenu.ItemMenu>().Preview.Data.Key);
         Run("Confirm", "wait 2");
+        DecorateTool Held = Tool;
         Vector3 Aim = Brivenex.Camera.GameCamera.Instance.transform.forward;
         Player.transform.position = Piece.Center - new Vector3(Aim.x, 0, Aim.z).normalized * Tool.Distance + Vector3.up;
-        StepUntil(() => Tool.IsValid, 120, "the preview is on the road piece");
+        StepUntil(() => Held.IsValid, 120, "the preview is on the road piece");
         Run("ActionRight", "wait 2");
+        return Piece;
+    }
+
+    [Fact]
+    public void CrosswalkGoesOnARoadPieceBetweenSidewalks()
+    {
+        Player Player = NewGame();
+        DecorateTool Tool;
+        var Piece = PlaceCrosswalk(Player, out Tool);
         Assert.Equal(Brivenex.City.Infrastructure.Road.RoadType.CROSSWALK, Piece.RoadType);
         Brivenex.Items.Crosswalk Placed = Brivenex.TerrainEngineExpanded.Manager.Instance.PlacedItemContainer.GetComponentInChildren<Brivenex.Items.Crosswalk>();
         Assert.Equal(Piece.Center, Placed.transform.position);
@@ -225,5 +237,43 @@ public class DecorateTests : GameTest
         Assert.False(Tool.IsValid);
         CityControl.Instance.ItemControl.Remove(Placed, false, false);
         Assert.Equal(Brivenex.City.Infrastructure.Road.RoadType.STRAIGHT, Piece.RoadType);
+    }
+
+    /// <summary>
+    /// A placed crosswalk comes back with a game saved and loaded from the main menu after a
+    /// restart, on the crosswalk piece's rebuilt traffic piece; the hammer aimed at it removes it
+    /// and gives the road piece back.
+    /// </summary>
+    [Fact]
+    public void PlacedCrosswalkComesBackWithTheSaveAndTheHammerRemovesIt()
+    {
+        Player Player = NewGame();
+        DecorateTool Tool;
+        Vector3 Center = PlaceCrosswalk(Player, out Tool).Center;
+        Run("wait 60", "Menu", "wait 1", "click SaveMenu", "click NewSave");
+        StepUntil(() => File.Exists("GameData/SaveData/NewTown/GameData.dat"), 60, "saved");
+        EngineHost.Reset();
+        Scenes.Register();
+        Run("wait 2", "click LoadGame", "wait 1", "click LoadSave", "wait 2");
+        StepUntil(() => UserInterface.Instance.InterfaceState == InterfaceState.EQUIPMENT, 1800, "player in the loaded game");
+        Player = Player.Instance;
+        StepUntil(() => Player.AllowControl && Player.Grounded, 400, "player grounded");
+        Brivenex.Items.Crosswalk Placed = Brivenex.TerrainEngineExpanded.Manager.Instance.PlacedItemContainer.GetComponentInChildren<Brivenex.Items.Crosswalk>();
+        var Piece = Brivenex.City.Infrastructure.Road.Road.Instance.get_Piece(Center);
+        Assert.Equal(Brivenex.City.Infrastructure.Road.RoadType.CROSSWALK, Piece.RoadType);
+        Assert.Same(Piece.TrafficPiece, Placed.TrafficPiece);
+
+        Run("EquipHammer");
+        StepUntil(() => !Player.Equipment.Animating && Player.Equipment.Tool.Type == EquipmentType.HAMMER && Player.AllowControl, 300, "hammer in hand");
+        Rewired.ReInput.HostSetAxis("LookVertical", -1f);
+        StepUntil(() => Brivenex.Camera.GameCamera.Instance.Pitch >= 60f, 120, "the camera looks down");
+        Rewired.ReInput.HostSetAxis("LookVertical", 0f);
+        Vector3 Aim = Brivenex.Camera.GameCamera.Instance.transform.forward;
+        Player.transform.position = Center - new Vector3(Aim.x, 0, Aim.z).normalized + Vector3.up;
+        StepUntil(() => CityControl.Instance.ItemControl.Target == Placed, 120, "the crosswalk is aimed at");
+        Run("ActionMain");
+        StepUntil(() => Piece.RoadType == Brivenex.City.Infrastructure.Road.RoadType.STRAIGHT, 200, "the road piece is straight again");
+        Run("wait 2");
+        Assert.True(Placed == null);
     }
 }

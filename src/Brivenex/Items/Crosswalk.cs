@@ -19,6 +19,15 @@ namespace Brivenex.Items
         {
             base.Initialize(DataManager.GetData(this.Key, Brivenex.Items.ItemType.TRAFFIC));
         }
+
+        /// <summary>
+        /// The traffic piece is not saved with the crosswalk: the loaded road builds it again, and
+        /// it is the one of the road piece under the crosswalk.
+        /// </summary>
+        private void OnDeserialized()
+        {
+            this.TrafficPiece = Road.Instance.get_Piece(this.transform.position).TrafficPiece;
+        }
         #endregion
         #region Functions
         /// <summary>

@@ -70,14 +70,6 @@ namespace Brivenex.City
             }
         }
 
-        private void OnDestroy()
-        {
-            if (Instance == this)
-            {
-                Instance = null;
-            }
-        }
-
         private void OnDisable()
         {
             ScanPending = false;

@@ -427,6 +427,10 @@ namespace TerrainEngine
             IsUsedByClient = false;
         }
 
+        /// <summary>
+        /// A flush on a worker may still be reading the chunks: they go to the pool whole, and the
+        /// block takes a new dictionary rather than emptying the one being read.
+        /// </summary>
         private void CloseChunks()
         {
             lock (Chunks)
@@ -436,7 +440,7 @@ namespace TerrainEngine
                     if (Chunks.entries[i].value != null)
                         Chunks.entries[i].value.Close();
                 }
-                Chunks.Clear();
+                Chunks = new FastDictionary<int, ChunkTerrainData>(16);
             }
         }
 
@@ -460,11 +464,6 @@ namespace TerrainEngine
             public virtual void Read(BinaryReader Reader)
             {
                 Reader.Read(Types, 0, Types.Length);
-            }
-
-            public override void Clear()
-            {
-                Types = null;
             }
         }
 

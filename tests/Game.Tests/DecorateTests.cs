@@ -266,4 +266,41 @@ public class DecorateTests : GameTest
         CityControl.Instance.ItemControl.Remove(Placed, false, false);
         Assert.Equal(Brivenex.City.Infrastructure.Road.RoadType.STRAIGHT, Piece.RoadType);
     }
+
+    /// <summary>
+    /// A placed crosswalk comes back with a game saved and loaded from the main menu after a
+    /// restart, on the crosswalk piece's rebuilt traffic piece; the hammer aimed at it removes it
+    /// and gives the road piece back.
+    /// </summary>
+    [Fact]
+    public void PlacedCrosswalkComesBackWithTheSaveAndTheHammerRemovesIt()
+    {
+        NewGame();
+        Vector3 Center = PlaceCrosswalk().Center;
+        Run("wait 60", "Menu", "wait 1", "click SaveMenu", "click NewSave");
+        StepUntil(() => File.Exists("GameData/SaveData/NewTown/GameData.dat"), 60, "saved");
+        EngineHost.Reset();
+        Scenes.Register();
+        Run("wait 2", "click LoadGame", "wait 1", "click LoadSave", "wait 2");
+        StepUntil(() => UserInterface.Instance.InterfaceState == InterfaceState.EQUIPMENT, 1800, "player in the loaded game");
+        Player Player = Player.Instance;
+        StepUntil(() => Player.AllowControl && Player.Grounded, 400, "player grounded");
+        Brivenex.Items.Crosswalk Placed = Brivenex.TerrainEngineExpanded.Manager.Instance.PlacedItemContainer.GetComponentInChildren<Brivenex.Items.Crosswalk>();
+        var Piece = Brivenex.City.Infrastructure.Road.Road.Instance.get_Piece(Center);
+        Assert.Equal(Brivenex.City.Infrastructure.Road.RoadType.CROSSWALK, Piece.RoadType);
+        Assert.Same(Piece.TrafficPiece, Placed.TrafficPiece);
+
+        Run("EquipHammer");
+        StepUntil(() => !Player.Equipment.Animating && Player.Equipment.Tool.Type == EquipmentType.HAMMER && Player.AllowControl, 300, "hammer in hand");
+        Rewired.ReInput.HostSetAxis("LookVertical", -1f);
+        StepUntil(() => Brivenex.Camera.GameCamera.Instance.Pitch >= 60f, 120, "the camera looks down");
+        Rewired.ReInput.HostSetAxis("LookVertical", 0f);
+        Vector3 Aim = Brivenex.Camera.GameCamera.Instance.transform.forward;
+        Player.transform.position = Center - new Vector3(Aim.x, 0, Aim.z).normalized + Vector3.up;
+        StepUntil(() => CityControl.Instance.ItemControl.Target == Placed, 120, "the crosswalk is aimed at");
+        Run("ActionMain");
+        StepUntil(() => Piece.RoadType == Brivenex.City.Infrastructure.Road.RoadType.STRAIGHT, 200, "the road piece is straight again");
+        Run("wait 2");
+        Assert.True(Placed == null);
+    }
 }

@@ -121,10 +121,8 @@ public class TrafficTests : GameTest
         StepUntil(() => Resident.IsActive, 60, "the resident leaves home");
         Pedestrian Walker = Resident.Pedestrian;
         Assert.Same(CityControl.Instance.PedestrianControl.PedestrianContainer, Walker.transform.parent);
-        // waits on issue 23: the hammer bar's UseHammer_Structure on the house replaces this call.
-        CityControl.Instance.StructureControl.Demolish(Home.Structure);
-        Run("wait 2");
-        Assert.True(Walker == null);
+        ConstructionTests.DemolishWithHammer(Home.Structure);
+        StepUntil(() => Walker == null, 120, "the walker evicted");
         Assert.False(Resident.IsHome);
         Assert.Empty(CityControl.Instance.StructureControl.List_HOUSE);
         Run("wait 120");

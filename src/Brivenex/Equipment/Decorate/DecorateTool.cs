@@ -283,8 +283,9 @@ namespace Brivenex.Equipment.Decorate
         }
 
         /// <summary>
-        /// The road piece under the preview becomes a crosswalk; the crosswalk item on it restores
-        /// the road when removed.
+        /// The road piece under the preview becomes a crosswalk, with the traffic piece that counts
+        /// who is on it (a built piece rebuilds it only on leaving a crosswalk); the crosswalk item
+        /// on it restores the road when removed.
         /// </summary>
         private bool PlaceCrosswalk()
         {
@@ -298,6 +299,7 @@ namespace Brivenex.Equipment.Decorate
             }
 
             piece.SetRoadType(City.Infrastructure.Road.RoadType.CROSSWALK);
+            piece.CheckTrafficPiece(true);
             section.UpdateMesh();
             CityControl.Instance.BeginScan();
 

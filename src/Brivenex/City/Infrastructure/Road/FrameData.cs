@@ -618,9 +618,9 @@ namespace Brivenex.City.Infrastructure.Road
 
 			if (RoadType != type)
 			{
-				// Entering or leaving a crosswalk rebuilds the traffic piece. The type is assigned
-				// first so the rebuild sees the new type.
-				if (RoadType == RoadType.CROSSWALK || type == RoadType.CROSSWALK)
+				// Leaving a crosswalk rebuilds the traffic piece. The type is assigned first so
+				// the rebuild sees the new type.
+				if (RoadType == RoadType.CROSSWALK)
 				{
 					RoadType = type;
 					CheckTrafficPiece (true);

@@ -138,8 +138,9 @@ public static class GameScene
     }
 
     /// <summary>
-    /// The character template the spawner dresses: one choice of each clothing type, a face and a
-    /// skin, and the bones the player looks up (Bip01, the tool node in the right hand, CarryNode).
+    /// The character template the spawner dresses: two heads (so a salon can change them; ScenePlayer
+    /// adds a second clothes), one choice of the other clothing types, a face and a skin, and the
+    /// bones the player looks up (Bip01, the tool node in the right hand, CarryNode).
     /// </summary>
     static void BuildCharacterSpawner()
     {
@@ -154,7 +155,7 @@ public static class GameScene
         Node("CarryNode", Bones);
         Container.Helmet = Node("Helmet", Bones).transform;
         Container.ContainerHats = Clothing(Node("ContainerHats", Template), "Hat", ClothingType.HAT);
-        Container.ContainerHeads = Clothing(Node("ContainerHeads", Template), "Head", ClothingType.HEAD);
+        Container.ContainerHeads = Clothing(Node("ContainerHeads", Template), "Head", ClothingType.HEAD, 2);
         Container.ContainerClothes = Clothing(Node("ContainerClothes", Template), "Clothes", ClothingType.BODY);
         Container.ContainerBelts = Clothing(Node("ContainerBelts", Template), "Belt", ClothingType.BELT);
         Container.Faces.Add(new ClothingMaterial());
@@ -162,13 +163,16 @@ public static class GameScene
         Root.AddComponent<CharacterSpawner>().Container = Container;
     }
 
-    static GameObject Clothing(GameObject Holder, string Name, ClothingType Type)
+    static GameObject Clothing(GameObject Holder, string Name, ClothingType Type, int Count = 1)
     {
-        GameObject Item = Node(Name, Holder);
-        Item.SetActive(false);
-        Clothing Piece = Item.AddComponent<Clothing>();
-        Piece.Type = Type;
-        Piece.SkinRenderer = new SkinnedMeshRenderer[0];
+        for (int i = 0; i < Count; i++)
+        {
+            GameObject Item = Node(Name + (i > 0 ? i.ToString() : ""), Holder);
+            Item.SetActive(false);
+            Clothing Piece = Item.AddComponent<Clothing>();
+            Piece.Type = Type;
+            Piece.SkinRenderer = new SkinnedMeshRenderer[0];
+        }
         return Holder;
     }
 

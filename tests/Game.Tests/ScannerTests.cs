@@ -6,6 +6,7 @@ using UnityEngine;
 using Xunit;
 using Player = Brivenex.Player.Player;
 using Scanner = Brivenex.Equipment.Scanner.Scanner;
+using StructureType = Brivenex.City.Structure.StructureType;
 
 public class ScannerTests : GameTest
 {
@@ -115,8 +116,10 @@ public class ScannerTests : GameTest
     /// As a player designs a house (in a new game, or the running one when not Fresh): the laser's
     /// design scan confirmed, the foundation dragged across the plot, a walled storey on it with a
     /// door from the item menu, and the door picked as the entrance after the entrance scan.
+    /// Another structure type is picked on the design screen's drop-down, as a player clicks its
+    /// entry (named as the StructureType), once the foundation is laid.
     /// </summary>
-    internal static Brivenex.City.Design.Design DesignAHouse(bool Fresh = true)
+    internal static Brivenex.City.Design.Design DesignAHouse(bool Fresh = true, StructureType Type = StructureType.HOUSE)
     {
         StartScan(Substate.TOOL_LASER_DESIGN, Fresh);
         Run("wait 30", "ScanConfirm", "wait 5");
@@ -134,6 +137,11 @@ public class ScannerTests : GameTest
         DragOnPlot(Center + new Vector3(-1.4f, 0, -1.4f), Center + new Vector3(1.4f, 0, 1.4f));
         Assert.True(Design.GetDesignCost() > Empty, "cost " + Design.GetDesignCost() + " after " + Empty);
         Assert.True(Design.Blueprint.Levels[0].GetVertexCount(true) > 0, "foundation floor");
+        if (Type != StructureType.HOUSE)
+        {
+            Run("click " + Type, "wait 2");
+            Assert.Equal(Type, Design.Blueprint.StructureType);
+        }
 
         // The entrance scan finds no doors yet and gives the input back.
         Run("click EntryScan", "wait 2");
@@ -147,7 +155,6 @@ public class ScannerTests : GameTest
         Assert.Equal(Brivenex.City.Design.Reticle.State.WALLS, Design.Reticle.State);
         DragOnPlot(Center + new Vector3(-1.4f, 0, -1.4f), Center + new Vector3(1.4f, 0, 1.4f));
         Assert.True(Design.Blueprint.Levels[1].GetVertexCount(true) > 0, "walls on the storey");
-        Assert.NotNull(Design.Blueprint.Levels[1].Roof);
 
         // A door from the item menu goes on the storey's south wall.
         UnityEngine.Object.FindObjectOfType<Brivenex.UserInterface.Design>().OnSelectItem(Brivenex.Data.DataManager.GetData(500001));
@@ -211,5 +218,62 @@ public class ScannerTests : GameTest
         Run("wait 30", "ScanConfirm", "wait 5");
         Assert.Equal(InterfaceState.DESIGN, UserInterface.Instance.InterfaceState);
         Assert.Equal(Cost, Brivenex.City.Design.Design.Instance.GetDesignCost());
+    }
+
+    /// <summary>
+    /// The storey of a designed house has no roof until the roof type bar's pick: a mansard, its
+    /// parapets switched on from its bar, and its height moved with the bar's slider.
+    /// </summary>
+    [Fact]
+    public void MansardRoofWithParapetsIsPickedAndRaised()
+    {
+        Brivenex.City.Design.Design Design = DesignAHouse();
+        Brivenex.City.Design.Level Storey = Design.Blueprint.Levels[1];
+        Assert.Null(Storey.RoofData);
+        Brivenex.UserInterface.Design Screen = UnityEngine.Object.FindObjectOfType<Brivenex.UserInterface.Design>();
+        // The door's placing bar is still up: back to the decorate bar, back to the design bar.
+        Run("click Back", "wait 20", "click Back", "wait 20", "click DesignRoof", "wait 20");
+        Assert.Equal(Substate.DESIGN_ROOF_TYPE, Screen.Substate);
+        Run("click Mansard", "wait 20");
+        Assert.Equal(Substate.DESIGN_ROOF_MANSARD_INACTIVE_INACTIVE, Screen.Substate);
+        Assert.Equal(Brivenex.City.Design.Roof.RoofType.MANSARD, Storey.RoofData.RoofType);
+        int Plain = Storey.Roof.Mesh.vertexCount;
+        Assert.True(Plain > 0);
+        Run("click Parapets", "wait 20");
+        Assert.Equal(Substate.DESIGN_ROOF_MANSARD_ACTIVE_INACTIVE, Screen.Substate);
+        Assert.True(Storey.RoofData.UseParapets);
+        Assert.True(Storey.Roof.Mesh.vertexCount > Plain);
+        float Height = Storey.RoofData.RoofHeight;
+        GameObject.Find("Height").GetComponent<UISlider>().HostClick(1f);
+        Run("wait 2");
+        Assert.True(Storey.RoofData.RoofHeight > Height);
+        Assert.Equal(Storey.RoofData.RoofHeight, Storey.Roof.Mesh.bounds.max.y - Storey.Roof.Mesh.bounds.min.y, 1);
+    }
+
+    /// <summary>
+    /// A window placed on the house's storey from the decorate bar, then picked out by the reticle
+    /// hovering it and taken off with the bar's Remove: the storey and the cost lose it.
+    /// </summary>
+    [Fact]
+    public void PlacedWindowIsRemovedFromTheDecorateBar()
+    {
+        Brivenex.City.Design.Design Design = DesignAHouse();
+        Camera Camera = Brivenex.Camera.GameCamera.Instance.Camera;
+        Vector3 Center = Design.transform.position + Design.GetCenter_World();
+        int Cost = Design.GetDesignCost();
+        // The door's placing bar is still up: back to the decorate bar.
+        Run("click Back", "wait 20", "click Windows", "wait 2", "Confirm", "wait 20");
+        RaycastHit Wall;
+        Assert.True(Physics.Raycast(Center + new Vector3(1, 1.5f, -10), Vector3.forward, out Wall, 20, 1 << 27));
+        Input.HostSetMousePosition(Camera.WorldToScreenPoint(Wall.point));
+        Run("wait 3", "click Place", "wait 3");
+        Assert.Equal(2, Design.Blueprint.Levels[1].Items.Count);
+        Assert.True(Design.GetDesignCost() > Cost);
+        GameObject Window = Design.Blueprint.Levels[1].Items[1].DesignItem;
+
+        Run("click Back", "wait 20", "click Remove", "wait 60");
+        Assert.Single(Design.Blueprint.Levels[1].Items);
+        Assert.Equal(Cost, Design.GetDesignCost());
+        Assert.True(Window == null);
     }
 }

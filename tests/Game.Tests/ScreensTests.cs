@@ -257,8 +257,8 @@ public class ScreensTests : GameTest
         Run("wait 3", "click Place", "wait 3");
         Assert.Single(Design.Blueprint.GetEntrances());
 
-        // The storey's roof gets its material from the item menu.
-        Run("wait 20", "click Back", "wait 20", "click Back", "wait 20", "click DesignRoof", "wait 20", "click Roofing", "wait 2", "Confirm", "wait 2");
+        // The storey's roof, once its style is picked, gets its material from the item menu.
+        Run("wait 20", "click Back", "wait 20", "click Back", "wait 20", "click DesignRoof", "wait 20", "click Hipped", "wait 20", "click Roofing", "wait 2", "Confirm", "wait 2");
         Brivenex.UserInterface.Design Screen = Object.FindObjectOfType<Brivenex.UserInterface.Design>();
         Assert.Equal(Substate.DESIGN_ROOF_HIPPED_INACTIVE, Screen.Substate);
         Assert.Equal(1200001, Design.Blueprint.Levels[1].RoofData.PrimaryMaterial.Key);

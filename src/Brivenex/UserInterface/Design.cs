@@ -716,9 +716,27 @@ namespace Brivenex.UserInterface
 			level.ResetRoof();
 		}
 
+		/// <summary>
+		/// The roof type bar's pick, by RoofType's value.
+		/// </summary>
+		public void SetStyle( int roofType )
+		{
+			SetStyle( (RoofType)roofType );
+		}
+
 		public void SetStyle( RoofType roofType )
 		{
 			Debug.Log( "SetStyle: " + roofType );
+
+			// A storey without roof data gets its roof with the first style picked; SetData reads
+			// the r_ material getters, which fill in the design's default materials.
+			Level level = Brivenex.City.Design.Design.Instance.GetLevel();
+			if( level.RoofData == null )
+			{
+				level.Create_Roofing();
+				level.RoofData.SetData( level.RoofData );
+				RoofData = level.RoofData;
+			}
 
 			RoofData.RoofType = roofType;
 

@@ -59,8 +59,7 @@ namespace Brivenex.City.Blueprint
 
 		/// <summary>
 		/// Adds the next storey. It joins Levels before any mesh work, because blocks find their
-		/// neighbours through Design.GetBlock. Upper storeys get a roof with the default
-		/// materials, so Roof.Generate has them before the roof editor is ever opened.
+		/// neighbours through Design.GetBlock. A storey has no roof until a style is picked for it.
 		/// </summary>
 		public void CreateLevel()
 		{
@@ -70,22 +69,6 @@ namespace Brivenex.City.Blueprint
 			level.Initialize(Levels.Count - 1);
 			level.Create_Flooring();
 			level.Create_Siding();
-
-			if (level.LevelIndex >= 1)
-			{
-				level.Create_Roofing();
-
-				// The same defaults the roof data's r_ material getters fall back to.
-				Brivenex.City.Design.Roof.Data roof = level.RoofData;
-				Brivenex.City.Design.Materials.Materials materials = Brivenex.City.Design.Design.Instance.Materials;
-				roof.PrimaryMaterial = materials.DefaultRoof_Material;
-				roof.SecondaryMaterial_Siding = materials.SelectedSiding;
-				roof.SecondaryMaterial_Flooring = materials.SelectedFlooring;
-				roof.ParapetMaterial = materials.SelectedFlooring;
-				roof.DormerWindowMaterial = materials.DefaultDormer_Material;
-				roof.DormerSidingMaterial = materials.SelectedSiding;
-			}
-
 			level.UpdateMesh();
 		}
 

@@ -18,5 +18,14 @@ namespace Brivenex.UserInterface.DropDown
                 item.SetControl(state);
             }
         }
+
+        /// <summary>
+        /// An entry's pick: the design becomes that StructureType and its cost is shown again.
+        /// </summary>
+        public void SetStructureType(int type)
+        {
+            Brivenex.City.Design.Design.Instance.Blueprint.StructureType = (Brivenex.City.Structure.StructureType)type;
+            Brivenex.City.Design.Design.Instance.UpdateDesignCost();
+        }
     }
 }

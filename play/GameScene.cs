@@ -138,9 +138,9 @@ public static class GameScene
     }
 
     /// <summary>
-    /// The character template the spawner dresses: two heads (so a salon can change them; ScenePlayer
-    /// adds a second clothes), one choice of the other clothing types, a face and a skin, and the
-    /// bones the player looks up (Bip01, the tool node in the right hand, CarryNode).
+    /// The character template the spawner dresses: eight heads (so a salon can change them;
+    /// ScenePlayer adds a second clothes), one choice of the other clothing types, a face and a
+    /// skin, and the bones the player looks up (Bip01, the tool node in the right hand, CarryNode).
     /// </summary>
     static void BuildCharacterSpawner()
     {
@@ -155,7 +155,7 @@ public static class GameScene
         Node("CarryNode", Bones);
         Container.Helmet = Node("Helmet", Bones).transform;
         Container.ContainerHats = Clothing(Node("ContainerHats", Template), "Hat", ClothingType.HAT);
-        Container.ContainerHeads = Clothing(Node("ContainerHeads", Template), "Head", ClothingType.HEAD, 2);
+        Container.ContainerHeads = Clothing(Node("ContainerHeads", Template), "Head", ClothingType.HEAD, 8);
         Container.ContainerClothes = Clothing(Node("ContainerClothes", Template), "Clothes", ClothingType.BODY);
         Container.ContainerBelts = Clothing(Node("ContainerBelts", Template), "Belt", ClothingType.BELT);
         Container.Faces.Add(new ClothingMaterial());

@@ -95,12 +95,12 @@ public class TrafficTests : GameTest
         StepUntil(() => Traffic.Vehicles.Any(V => Lanes.Contains(V.NextNode)), 3600, "a vehicle takes the junction's lanes");
     }
 
-    // A built walk past the plot beside the player, and a one-block house on the plot, designed
-    // and completed as the design screen does and built by the crew, its door path ending on the
-    // walk.
-    static House BuildHouse(out Vector3[] Walk)
+    // A built walk past the plot beside the player (Side along x), and a one-block house on the
+    // plot, designed and completed as the design screen does and built by the crew, its door path
+    // ending on the walk.
+    static House BuildHouse(out Vector3[] Walk, float Side = 8)
     {
-        Vector3 At = Player.Instance.transform.position + new Vector3(8, 0, 0);
+        Vector3 At = Player.Instance.transform.position + new Vector3(Side, 0, 0);
         Walk = new Vector3[6];
         for (int i = 0; i < Walk.Length; i++)
             Walk[i] = new Vector3(Mathf.Round(At.x * 0.5f) * 2 - 4 + i * 2, Mathf.Ceil(At.y), Mathf.Round(At.z * 0.5f) * 2 - 4);
@@ -154,6 +154,38 @@ public class TrafficTests : GameTest
         StepUntil(() => Walker == null, 1200, "home again");
         Assert.True(Resident.IsHome);
         Assert.False(Resident.IsActive);
+    }
+
+    /// <summary>
+    /// A salon designed with the laser and the design screen (its type picked on the drop-down)
+    /// and built by the crew, then a house beside it: its resident, out in the day, goes into the
+    /// salon and, the clock set on past the visit, comes out with other hair (a visit can pick the
+    /// same of the template's heads again, so it may take another).
+    /// </summary>
+    [Fact]
+    public void ResidentComesOutOfTheSalonWithOtherHair()
+    {
+        ScannerTests.DesignAHouse(true, Brivenex.City.Structure.StructureType.SALON);
+        Run("click Complete", "wait 2");
+        var Structures = CityControl.Instance.StructureControl;
+        Time.timeScale = 4;
+        StepUntil(() => Structures.List_SALON.Count == 1 && Design.Instance == null, 6000, "the salon built");
+        Time.timeScale = 1;
+        House Salon = Structures.List_SALON[0];
+        // The house west of the salon's door: a walk out of the salon keeps off its dug plot.
+        Vector3[] Walk;
+        var Resident = BuildHouse(out Walk, -8).Residents[0];
+        WeatherSystem Clock = CityControl.Instance.WeatherSystem;
+        int Hair = Resident.CharacterSheet.Head;
+        for (int Visit = 0; Resident.CharacterSheet.Head == Hair; Visit++)
+        {
+            Assert.True(Visit < 4, "four salon visits, the same hair");
+            StepUntil(() => { Clock.HourCounter = 10; return Salon.Visitors.Contains(Resident); }, 18000, "the resident goes into the salon");
+            Assert.True(Resident.Pedestrian == null);
+            Clock.HourCounter = 14;
+            StepUntil(() => !Salon.Visitors.Contains(Resident), 120, "out of the salon");
+        }
+        Assert.NotNull(Resident.Pedestrian);
     }
 
     [Fact]

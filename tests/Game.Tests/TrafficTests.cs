@@ -112,6 +112,37 @@ public class TrafficTests : GameTest
         Assert.False(Resident.IsActive);
     }
 
+    /// <summary>
+    /// A salon designed with the laser and the design screen (its type picked on the drop-down)
+    /// and built by the crew, then a house beside it: its resident, out in the day, goes into the
+    /// salon and, the clock set on past the visit, comes out with other hair (a visit can pick the
+    /// same of the template's heads again, so it may take another).
+    /// </summary>
+    [Fact]
+    public void ResidentComesOutOfTheSalonWithOtherHair()
+    {
+        Vector3 Spawn = NewGame().transform.position;
+        ScannerTests.DesignAHouse(false, Brivenex.City.Structure.StructureType.SALON);
+        Run("click Complete", "wait 2");
+        var Structures = CityControl.Instance.StructureControl;
+        Time.timeScale = 4;
+        StepUntil(() => Structures.List_SALON.Count == 1 && Brivenex.City.Design.Design.Instance == null, 6000, "the salon built");
+        Time.timeScale = 1;
+        House Salon = Structures.List_SALON[0];
+        var Resident = BuildHouse(Spawn - new Vector3(0, 0, 14), out _).Residents[0];
+        WeatherSystem Clock = CityControl.Instance.WeatherSystem;
+        int Hair = Resident.CharacterSheet.Head;
+        for (int Visit = 0; Resident.CharacterSheet.Head == Hair; Visit++)
+        {
+            Assert.True(Visit < 4, "four salon visits, the same hair");
+            StepUntil(() => { Clock.HourCounter = 10; return Salon.Visitors.Contains(Resident); }, 18000, "the resident goes into the salon");
+            Assert.True(Resident.Pedestrian == null);
+            Clock.HourCounter = 14;
+            StepUntil(() => !Salon.Visitors.Contains(Resident), 120, "out of the salon");
+        }
+        Assert.NotNull(Resident.Pedestrian);
+    }
+
     [Fact]
     public void DemolishingTheHouseEvictsItsResidents()
     {
@@ -212,10 +243,12 @@ public class TrafficTests : GameTest
     [Fact]
     public void UnlockedVehicleTypesSpawnAgainInAGameLoadedFromItsSave()
     {
-        NewGame();
-        // A police station built unlocks police cars.
-        // waits on issue 22: a police station designed through the structure type drop-down replaces this.
-        CityControl.Instance.Jobs.JobAction(Brivenex.City.Jobs.Type.CONSTRUCTION, Brivenex.City.Structure.StructureType.POLICE_STATION);
+        // A police station designed with the laser and the design screen and built unlocks police cars.
+        ScannerTests.DesignAHouse(true, Brivenex.City.Structure.StructureType.POLICE_STATION);
+        Run("click Complete", "wait 2");
+        Time.timeScale = 4;
+        StepUntil(() => CityControl.Instance.StructureControl.List_POLICE_STATION.Count == 1, 6000, "the police station built");
+        Time.timeScale = 1;
         Assert.Contains(CityControl.Instance.Traffic.Spawnable, V => V.VehicleType == VehicleType.POLICE);
         Run("Menu", "wait 1", "click SaveMenu", "click NewSave");
         StepUntil(() => System.IO.File.Exists("GameData/SaveData/NewTown/GameData.dat"), 60, "saved");

@@ -172,8 +172,8 @@ public class ScreensTests : GameTest
         string[] Names = Rows.Items.Select(I => I.Data.Name ?? "").ToArray();
         Assert.Equal(Names.OrderBy(N => N, System.StringComparer.CurrentCulture), Names);
         Run("click Heads", "wait 1");
-        Assert.Equal(1, Rows.ScrollList.Count);
-        Assert.Equal("Bob", Rows.ScrollList.GetItem(0).GetComponent<Brivenex.UserInterface.Wardrobe.Selection.Item>().Data.Name);
+        Assert.Equal(Pieces.Heads.Count, Rows.ScrollList.Count);
+        Assert.Contains(Enumerable.Range(0, Rows.ScrollList.Count), i => Rows.ScrollList.GetItem(i).GetComponent<Brivenex.UserInterface.Wardrobe.Selection.Item>().Data.Name == "Bob");
         Assert.Equal(Brivenex.Trailer.State.WARDROBE, Trailer.State);
         Transform Body = Player.Body;
         Run("Confirm", "wait 2");

@@ -25,6 +25,7 @@ namespace TerrainEngine
         public FList<ICustomTerrainData> Customs = new FList<ICustomTerrainData>(4);
 
         private TerrainHeightMap CachedHeightMap;
+        private readonly object ChunksSync = new object();
 
         protected TerrainDatas()
         {
@@ -168,8 +169,8 @@ namespace TerrainEngine
         {
             int V = Information.VoxelPerChunk;
             ChunkTerrainData Chunk = CreateNewChunk();
-            Chunks.Add(ChunkId, Chunk);
             byte[] Types = Chunk.Types = new byte[Information.TotalVoxelsPerChunk];
+            Chunks.Add(ChunkId, Chunk);
             if (HeightMap != null)
             {
                 int NX = x / V * V, NY = y / V * V, NZ = z / V * V;
@@ -371,7 +372,7 @@ namespace TerrainEngine
         {
             if (HeightMap != null)
                 return;
-            lock (Chunks)
+            lock (ChunksSync)
             {
                 if (HeightMap != null)
                     return;
@@ -433,7 +434,7 @@ namespace TerrainEngine
         /// </summary>
         private void CloseChunks()
         {
-            lock (Chunks)
+            lock (ChunksSync)
             {
                 for (int i = 0; i < Chunks.Count; i++)
                 {

@@ -120,11 +120,11 @@ namespace TerrainEngine
 		{
 			int FirstVoxel = Information.TotalVoxelsPerChunk;
 			VolumeChunkTerrainData Chunk = CreateNewChunk() as VolumeChunkTerrainData;
-			// The chunk is registered before it is filled, so a later lookup with the same id
-			// finds this instance.
-			Chunks.Add(ChunkId, Chunk);
 			byte[] Types = Chunk.Types = new byte[ FirstVoxel ];
 			ushort[] Volumes = Chunk.Volumes = new ushort[ FirstVoxel ];
+			// The chunk is registered with its arrays allocated but before it is filled, so a
+			// later lookup with the same id finds this instance and never a null array.
+			Chunks.Add(ChunkId, Chunk);
 			int index = 0;
 			// Without a height map, the new chunk keeps freshly allocated arrays, so every raw
 			// type and volume is 0.

@@ -72,6 +72,7 @@ public class GameTests : GameTest
         Assert.Equal(new[] { 500, 100, 50 }, Jobs.Items.Select(I => I.Data.Reward_Funds));
         Run("click SortTitle", "wait 1");
         string[] Titles = Jobs.Items.Select(I => I.text_Title.Content.text).ToArray();
+        Assert.DoesNotContain("ERROR", Titles);
         Assert.Equal(Titles.OrderBy(T => T, StringComparer.CurrentCulture), Titles);
         Assert.NotEqual(new[] { 500, 100, 50 }, Jobs.Items.Select(I => I.Data.Reward_Funds));
         Run("click MapTab", "wait 1");

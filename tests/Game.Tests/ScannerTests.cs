@@ -186,7 +186,7 @@ public class ScannerTests : GameTest
         Assert.True(Design.Blueprint.Levels[1].GetVertexCount(true) > 0, "walls on the storey");
 
         // A door from the item menu goes on the storey's south wall.
-        UnityEngine.Object.FindObjectOfType<Brivenex.UserInterface.Design>().OnSelectItem(Brivenex.Data.DataManager.GetData(500001));
+        Run("click DesignDecorate", "wait 20", "click Doors", "wait 2", "Confirm", "wait 20");
         RaycastHit Wall;
         Assert.True(Physics.Raycast(Center + new Vector3(0, 1.5f, -10), Vector3.forward, out Wall, 20, 1 << 27));
         Input.HostSetMousePosition(Camera.WorldToScreenPoint(Wall.point));
@@ -304,5 +304,30 @@ public class ScannerTests : GameTest
         Assert.Single(Design.Blueprint.Levels[1].Items);
         Assert.Equal(Cost, Design.GetDesignCost());
         Assert.True(Window == null);
+    }
+
+    /// <summary>
+    /// The house's door, hovered by the reticle and taken off with the decorate bar's Remove: the
+    /// storey and the cost lose it, and the design has no entrance left.
+    /// </summary>
+    [Fact]
+    public void PlacedDoorIsRemovedFromTheDecorateBar()
+    {
+        Brivenex.City.Design.Design Design = DesignAHouse();
+        Camera Camera = Brivenex.Camera.GameCamera.Instance.Camera;
+        Vector3 Center = Design.transform.position + Design.GetCenter_World();
+        int Cost = Design.GetDesignCost();
+        Brivenex.Items.DesignData Door = Assert.Single(Design.Blueprint.Levels[1].Items);
+        GameObject Placed = Door.DesignItem;
+        RaycastHit Wall;
+        Assert.True(Physics.Raycast(Center + new Vector3(0, 1.5f, -10), Vector3.forward, out Wall, 20, 1 << 27));
+        Input.HostSetMousePosition(Camera.WorldToScreenPoint(Wall.point));
+
+        // The door's placing bar is still up: back to the decorate bar.
+        Run("wait 3", "click Back", "wait 20", "click Remove", "wait 60");
+        Assert.Empty(Design.Blueprint.Levels[1].Items);
+        Assert.Equal(Cost - Door.Value, Design.GetDesignCost());
+        Assert.Empty(Design.Blueprint.GetEntrances());
+        Assert.True(Placed == null);
     }
 }

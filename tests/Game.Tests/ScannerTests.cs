@@ -38,6 +38,15 @@ public class ScannerTests : GameTest
         Drag(Camera.WorldToScreenPoint(Surface(From)), Camera.WorldToScreenPoint(Surface(To)));
     }
 
+    // Points the mouse at the designed storey's south wall, Across units east of the plot's centre.
+    static void PointAtSouthWall(Brivenex.City.Design.Design Design, float Across)
+    {
+        Vector3 Center = Design.transform.position + Design.GetCenter_World();
+        RaycastHit Wall;
+        Assert.True(Physics.Raycast(Center + new Vector3(Across, 1.5f, -10), Vector3.forward, out Wall, 20, 1 << 27));
+        Input.HostSetMousePosition(Brivenex.Camera.GameCamera.Instance.Camera.WorldToScreenPoint(Wall.point));
+    }
+
     static Vector3 Surface(Vector3 Point)
     {
         RaycastHit Hit;
@@ -160,7 +169,6 @@ public class ScannerTests : GameTest
 
         // Drag the foundation across the plot with the mouse.
         Rewired.ReInput.HostSetController(Rewired.ControllerType.Mouse);
-        Camera Camera = Brivenex.Camera.GameCamera.Instance.Camera;
         Vector3 Center = Design.transform.position + Design.GetCenter_World();
         Run("wait 120");
         DragOnPlot(Center + new Vector3(-1.4f, 0, -1.4f), Center + new Vector3(1.4f, 0, 1.4f));
@@ -187,9 +195,7 @@ public class ScannerTests : GameTest
 
         // A door from the item menu goes on the storey's south wall.
         Run("click DesignDecorate", "wait 20", "click Doors", "wait 2", "Confirm", "wait 20");
-        RaycastHit Wall;
-        Assert.True(Physics.Raycast(Center + new Vector3(0, 1.5f, -10), Vector3.forward, out Wall, 20, 1 << 27));
-        Input.HostSetMousePosition(Camera.WorldToScreenPoint(Wall.point));
+        PointAtSouthWall(Design, 0);
         Run("wait 3");
         Run("MouseAction", "wait 3");
         Assert.Single(Design.Blueprint.GetEntrances());
@@ -287,14 +293,10 @@ public class ScannerTests : GameTest
     public void PlacedWindowIsRemovedFromTheDecorateBar()
     {
         Brivenex.City.Design.Design Design = DesignAHouse();
-        Camera Camera = Brivenex.Camera.GameCamera.Instance.Camera;
-        Vector3 Center = Design.transform.position + Design.GetCenter_World();
         int Cost = Design.GetDesignCost();
         // The door's placing bar is still up: back to the decorate bar.
         Run("click Back", "wait 20", "click Windows", "wait 2", "Confirm", "wait 20");
-        RaycastHit Wall;
-        Assert.True(Physics.Raycast(Center + new Vector3(1, 1.5f, -10), Vector3.forward, out Wall, 20, 1 << 27));
-        Input.HostSetMousePosition(Camera.WorldToScreenPoint(Wall.point));
+        PointAtSouthWall(Design, 1);
         Run("wait 3", "click Place", "wait 3");
         Assert.Equal(2, Design.Blueprint.Levels[1].Items.Count);
         Assert.True(Design.GetDesignCost() > Cost);
@@ -314,14 +316,10 @@ public class ScannerTests : GameTest
     public void PlacedDoorIsRemovedFromTheDecorateBar()
     {
         Brivenex.City.Design.Design Design = DesignAHouse();
-        Camera Camera = Brivenex.Camera.GameCamera.Instance.Camera;
-        Vector3 Center = Design.transform.position + Design.GetCenter_World();
         int Cost = Design.GetDesignCost();
         Brivenex.Items.DesignData Door = Assert.Single(Design.Blueprint.Levels[1].Items);
         GameObject Placed = Door.DesignItem;
-        RaycastHit Wall;
-        Assert.True(Physics.Raycast(Center + new Vector3(0, 1.5f, -10), Vector3.forward, out Wall, 20, 1 << 27));
-        Input.HostSetMousePosition(Camera.WorldToScreenPoint(Wall.point));
+        PointAtSouthWall(Design, 0);
 
         // The door's placing bar is still up: back to the decorate bar.
         Run("wait 3", "click Back", "wait 20", "click Remove", "wait 60");

@@ -284,7 +284,7 @@ public class BiomeData : IPoolable
 	public void RemoveIndex(int Start, int Size)
 	{
 		int Tmp = Noises.Count - (Start + Size);
-		for (int a = Tmp - 1; a >= 0; a--)
+		for (int a = 0; a < Tmp; a++)
 			Noises.array[a + Start] = Noises.array[a + Start + Size];
 		Noises.Count = Tmp + Start;
 	}

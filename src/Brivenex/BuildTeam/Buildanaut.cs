@@ -329,7 +329,11 @@ namespace Brivenex.BuildTeam {
 				return;
 			}
 			
-			if (Data.Section.BuildPositions == null) Debug.Log("<color=red>ERROR</color>: Section does not contain any BuildPositions -> " + Data.Section.SectionAction);
+			if (Data.Section.BuildPositions == null) {
+				Debug.Log("<color=red>ERROR</color>: Section does not contain any BuildPositions -> " + Data.Section.SectionAction);
+				JobComplete();
+				return;
+			}
 			
 			// When farther than 10 units from the first build position, the builder teleports
 			// there and waits 1 s. The teleport lands within about 1 unit on x and z, so the next

@@ -36,7 +36,8 @@ namespace Brivenex.City.Construction
                     Block Block = Rows[j].Blocks[i];
                     if (!Block.Visited)
                     {
-                        // Marks the whole group joined through Neighbour_1, 3, 5 and 7 as visited,
+                        // Marks the whole group joined through Neighbour_1, 3, 5 and 7 (and, for a
+                        // filled group, also through the corner neighbours) as visited,
                         // so no other block of the group, empty or filled, starts a second trace.
                         // Empty groups are filled only for this marking.
                         if (Block.IsEmpty)
@@ -76,7 +77,8 @@ namespace Brivenex.City.Construction
         }
 
         /// <summary>
-        /// Recursive flood fill over Neighbour_1, 3, 5 and 7 only. It marks block and every
+        /// Recursive flood fill over Neighbour_1, 3, 5 and 7, and for filled blocks also over
+        /// Neighbour_0, 2, 4 and 6, matching the steps the trace takes. It marks block and every
         /// reachable block of the same kind as visited: empty blocks when outside is true, filled
         /// ones when it is false. Null is ignored. A neighbour already visited is not entered
         /// again, which stops the recursion. Depth can reach the size of the group.
@@ -125,6 +127,18 @@ namespace Brivenex.City.Construction
                     if (Temp != null && Temp.Visited == false && Temp.IsEmpty == false)
                         Fill(Temp, outside);
                     Temp = block.Neighbour_7;
+                    if (Temp != null && Temp.Visited == false && Temp.IsEmpty == false)
+                        Fill(Temp, outside);
+                    Temp = block.Neighbour_0;
+                    if (Temp != null && Temp.Visited == false && Temp.IsEmpty == false)
+                        Fill(Temp, outside);
+                    Temp = block.Neighbour_2;
+                    if (Temp != null && Temp.Visited == false && Temp.IsEmpty == false)
+                        Fill(Temp, outside);
+                    Temp = block.Neighbour_4;
+                    if (Temp != null && Temp.Visited == false && Temp.IsEmpty == false)
+                        Fill(Temp, outside);
+                    Temp = block.Neighbour_6;
                     if (Temp != null && Temp.Visited == false && Temp.IsEmpty == false)
                         Fill(Temp, outside);
                 }

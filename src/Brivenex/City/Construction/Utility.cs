@@ -24,7 +24,7 @@ namespace Brivenex.City.Construction
         /// </summary>
         public List<DesignData> FramedItems = new List<DesignData>();
         /// <summary>
-        /// Doors and windows already framed. create_ConstructionPlan does not clear this list, and
+        /// Doors and windows already framed. create_ConstructionPlan clears this list, and
         /// SetUsedItems emits every entry whose LevelIndex matches the level being built.
         /// </summary>
         public List<DesignData> UsedItems = new List<DesignData>();
@@ -43,6 +43,7 @@ namespace Brivenex.City.Construction
             Key = key;
             Sections.Clear();
             FramedItems.Clear();
+            UsedItems.Clear();
 
             // A copy of structure.Items, so pulling doors and windows out below leaves the
             // structure's own list untouched.

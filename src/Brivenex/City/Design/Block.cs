@@ -666,7 +666,7 @@ namespace Brivenex.City.Design
                         if (Neighbour_1 == null || Neighbour_1.Value <= 0 || Neighbour_1.Value == 2 || Neighbour_1.Value == 3)
                             value += DataManager.GetData(MaterialKey_1, ItemType.WALLS).Value;
 
-                        if (Neighbour_3 == null || Neighbour_3.Value <= 0 || Neighbour_3.Value == 4 || Neighbour_3.Value == 5)
+                        if (Neighbour_3 == null || Neighbour_3.Value <= 0 || Neighbour_3.Value == 3 || Neighbour_3.Value == 4)
                             value += DataManager.GetData(MaterialKey_3, ItemType.WALLS).Value;
 
                         if (Neighbour_5 == null || Neighbour_5.Value <= 0 || Neighbour_5.Value == 4 || Neighbour_5.Value == 5)
@@ -1227,7 +1227,7 @@ namespace Brivenex.City.Design
                     // A corner is filled only when both neighbours beside its missing vertex are
                     // non-empty. Vertex 2 of CORNER_0 sits at +X/-Z, next to neighbours 3 and 5.
                     case (int)DesignBlock.CORNER_0: // Corner split inactive = 3
-                        if (Neighbour_3.Value > (int)DesignBlock.CLEAR && Neighbour_5.Value > (int)DesignBlock.CLEAR)
+                        if (Neighbour_3 != null && Neighbour_5 != null && Neighbour_3.Value > (int)DesignBlock.CLEAR && Neighbour_5.Value > (int)DesignBlock.CLEAR)
                         {
                             SetSolid();
                             return true;
@@ -1236,7 +1236,7 @@ namespace Brivenex.City.Design
                         break;
 
                     case (int)DesignBlock.CORNER_1:  // Corner split inactive = 3
-                        if (Neighbour_5.Value > (int)DesignBlock.CLEAR && Neighbour_7.Value > (int)DesignBlock.CLEAR)
+                        if (Neighbour_5 != null && Neighbour_7 != null && Neighbour_5.Value > (int)DesignBlock.CLEAR && Neighbour_7.Value > (int)DesignBlock.CLEAR)
                         {
                             SetSolid();
                             return true;
@@ -1245,7 +1245,7 @@ namespace Brivenex.City.Design
                         break;
 
                     case (int)DesignBlock.CORNER_2: // Corner split inactive = 3
-                        if (Neighbour_1.Value > (int)DesignBlock.CLEAR && Neighbour_7.Value > (int)DesignBlock.CLEAR)
+                        if (Neighbour_1 != null && Neighbour_7 != null && Neighbour_1.Value > (int)DesignBlock.CLEAR && Neighbour_7.Value > (int)DesignBlock.CLEAR)
                         {
                             SetSolid();
                             return true;
@@ -1254,7 +1254,7 @@ namespace Brivenex.City.Design
                         break;
 
                     case (int)DesignBlock.CORNER_3: // Corner split inactive = 3
-                        if (Neighbour_1.Value > (int)DesignBlock.CLEAR && Neighbour_3.Value > (int)DesignBlock.CLEAR)
+                        if (Neighbour_1 != null && Neighbour_3 != null && Neighbour_1.Value > (int)DesignBlock.CLEAR && Neighbour_3.Value > (int)DesignBlock.CLEAR)
                         {
                             SetSolid();
                             return true;

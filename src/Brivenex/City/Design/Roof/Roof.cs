@@ -844,7 +844,7 @@ namespace Brivenex.City.Design.Roof
             Vector3 Sizeoffset = new Vector2(0, 0);
             Vector2 Sizemax = new Vector2(Vector3.Distance(W_0, W_1), Vector3.Distance(W_0, W_2));
 
-            if (subMesh == DormerSidingMaterialKey || subMesh == SecondaryMaterialKey_Siding || subMesh == ParapetMaterialKey)
+            if (subMesh == DormerSidingMaterialIndex || subMesh == SecondaryMaterialIndex_Siding || subMesh == ParapetMaterialIndex)
             {
                 Sizemax.x *= 2f;
                 Sizemax.y *= 0.33333334f;
@@ -965,7 +965,7 @@ namespace Brivenex.City.Design.Roof
                         int indexD = indices[j];
                         if (indexD == index_A || indexD == index_B || indexD == index_C) continue;
 
-                        int indexE = (j + 1) % length;
+                        int indexE = indices[(j + 1) % numIndices];
                         Brivenex.Extension.Vector2z midpoint = Brivenex.Extension.Vector2z.Lerp(points[indexD], points[indexE], 0.5f);
 
                         if (IntersectsTriangle(points[index_A], points[index_B], points[index_C], midpoint))

@@ -877,8 +877,9 @@ namespace Brivenex.City.Design.Roof
 		}
 
 		/// <summary>
-		/// Recursive flood fill that sets Visited. Only the four odd-numbered neighbours (1, 3, 5,
-		/// 7) are followed. Null blocks are ignored.
+		/// Recursive flood fill that sets Visited. The four odd-numbered neighbours (1, 3, 5, 7)
+		/// are followed, and in inside mode also the even-numbered ones that match the key. Null
+		/// blocks are ignored.
 		/// </summary>
 		private void Fill(Block block, bool outside)
 		{
@@ -932,7 +933,8 @@ namespace Brivenex.City.Design.Roof
 				}
 				else
 				{
-					// Inside mode spreads through every non-empty neighbour whatever its material.
+					// Inside mode spreads through every non-empty odd-numbered neighbour whatever
+					// its material, and through even-numbered neighbours of the same material.
 					// Blocks of other materials reached this way are marked visited too.
 					if (!block.IsEmpty && block.MaterialKey_Top == this.Key)
 					{
@@ -958,6 +960,14 @@ namespace Brivenex.City.Design.Roof
 						if (neighbour != null && !neighbour.Visited && !neighbour.IsEmpty)
 						{
 							this.Fill(neighbour, outside);
+						}
+
+						foreach (Block corner in new Block[] { block.Neighbour_0, block.Neighbour_2, block.Neighbour_4, block.Neighbour_6 })
+						{
+							if (corner != null && !corner.Visited && !corner.IsEmpty && corner.MaterialKey_Top == this.Key)
+							{
+								this.Fill(corner, outside);
+							}
 						}
 					}
 				}

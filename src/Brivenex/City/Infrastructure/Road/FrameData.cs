@@ -196,6 +196,11 @@ namespace Brivenex.City.Infrastructure.Road
 					{
 						frameStyle = 8;
 					}
+					// LEFT:FRONT
+					else if (piece.Neighbours [3] && piece.Neighbours [0])
+					{
+						frameStyle = 9;
+					}
 					else
 					{
 						frameStyle = 16;

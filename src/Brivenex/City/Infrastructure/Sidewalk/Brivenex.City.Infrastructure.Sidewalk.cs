@@ -513,7 +513,7 @@ namespace Brivenex.City.Infrastructure.Sidewalk
 						{
 							AddToSection(pieceBack.Center, action.Position, action.UnitRotation);
 
-							pieceBack.SetNeighbour(2, true);
+							pieceBack.SetNeighbour(0, true);
 
 							if (!pieceFront.Intersection)
 							{
@@ -527,14 +527,14 @@ namespace Brivenex.City.Infrastructure.Sidewalk
 								}
 							}
 
-							pieceFront.SetNeighbour(0, true);
+							pieceFront.SetNeighbour(2, true);
 						}
 						else
 						{
 							Add(action.Position, action.UnitRotation);
 
-							pieceFront.SetNeighbour(0, true);
-							pieceBack.SetNeighbour(2, true);
+							pieceFront.SetNeighbour(2, true);
+							pieceBack.SetNeighbour(0, true);
 
 							SecondaryAction = pieceFront;
 							SecondaryAction = pieceBack;
@@ -606,7 +606,7 @@ namespace Brivenex.City.Infrastructure.Sidewalk
 						{
 							AddToSection(pieceLeft.Center, action.Position, action.UnitRotation);
 
-							pieceLeft.SetNeighbour(3, true);
+							pieceLeft.SetNeighbour(1, true);
 
 							if (!pieceRight.Intersection)
 							{
@@ -620,14 +620,14 @@ namespace Brivenex.City.Infrastructure.Sidewalk
 								}
 							}
 
-							pieceRight.SetNeighbour(1, true);
+							pieceRight.SetNeighbour(3, true);
 						}
 						else
 						{
 							Add(action.Position, action.UnitRotation);
 
-							pieceRight.SetNeighbour(1, true);
-							pieceLeft.SetNeighbour(3, true);
+							pieceRight.SetNeighbour(3, true);
+							pieceLeft.SetNeighbour(1, true);
 
 							SecondaryAction = pieceRight;
 							SecondaryAction = pieceLeft;
@@ -1289,8 +1289,8 @@ namespace Brivenex.City.Infrastructure.Sidewalk
 			bool splitVertical;
 
 			// If the first and last pieces share x, the run lies along z and is cut on z;
-			// otherwise it is cut on x.
-			if (pieces[0].Center.x == pieces[pieces.Length - 1].Center.x)
+			// otherwise it is cut on x. A single piece is compared with the cut position instead.
+			if (pieces.Length > 1 ? pieces[0].Center.x == pieces[pieces.Length - 1].Center.x : pieces[0].Center.x == position.x)
 			{
 				splitVertical = true;
 			}

@@ -43,7 +43,7 @@ namespace Brivenex.City.Jobs
 
 			for (int i = 0; i < Goals.Count; ++i)
 			{
-				if (!Goals[i].IsComplete() && !Goals[i].Complete(component, Method, value))
+				if (!GoalComplete(Goals[i]) && !Goals[i].Complete(component, Method, value))
 				{
 					result = false;
 				}
@@ -53,6 +53,15 @@ namespace Brivenex.City.Jobs
 			CityControl.Instance.Jobs.JobAction(this);
 
 			return result;
+		}
+
+		bool GoalComplete(Goal goal)
+		{
+			if (Method == Method.DECREMENT)
+				return goal.CurrentAmount <= goal.GoalAmount;
+			if (Method == Method.COMPARE)
+				return goal.CurrentAmount == goal.GoalAmount;
+			return goal.IsComplete();
 		}
 
 		public bool IsComplete()

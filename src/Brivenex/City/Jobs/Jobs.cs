@@ -50,7 +50,6 @@ namespace Brivenex.City.Jobs
 		/// </summary>
 		public void PopulateJobData()
 		{
-			Rank = 0;
 			if (JobsDictionary == null || JobsDictionary.Count <= 0)
 			{
 				JobsDictionary = DataManager.PopulateJobData();

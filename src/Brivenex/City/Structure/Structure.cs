@@ -70,8 +70,13 @@ namespace Brivenex.City.Structure
                 {
 					Data.Visitors[0].Spawn(Data.Visitors[0], Data.GetPathStart(), Data.GetPathEnd());
 					Data.Visitors[0].Pedestrian.ExitStructure(Data.GetPathFromDoor());
+					Data.Visitors.RemoveAt(0);
 					// Exiting visitors are spaced 1.5 s apart.
 					yield return new WaitForSeconds(1.5f);
+				}
+				else
+				{
+					Data.Visitors.RemoveAt(0);
 				}
 			}
 			Data.Visitors.Clear();

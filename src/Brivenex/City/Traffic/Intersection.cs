@@ -28,6 +28,8 @@ namespace Brivenex.City.Traffic
         [SerializeField]
         public bool IgnoreCanFitAcrossIntersectionCheck = true;
 
+        private Coroutine lightsCycle;
+
         /// <summary>
         /// Only an enabled socket accepts a director. The prefab is instantiated under the socket
         /// and its local transform is reset so it sits exactly on the socket.
@@ -117,7 +119,12 @@ namespace Brivenex.City.Traffic
             {
                 this.Active = true;
 
-                StartCoroutine(ActivateLightsAuto());
+                if (this.lightsCycle != null)
+                {
+                    StopCoroutine(this.lightsCycle);
+                }
+
+                this.lightsCycle = StartCoroutine(ActivateLightsAuto());
             }
         }
 

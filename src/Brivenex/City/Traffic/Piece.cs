@@ -1557,7 +1557,7 @@ namespace Brivenex.City.Traffic
 						right.TrafficPiece.LeftNodes[5].LaneChange.Add(RightNodes[2]);
 						LeftNodes[1].LaneChange.Clear();
 						LeftNodes[1].Local = null;
-						LeftNodes[1].LaneChange.Add(RightNodes[6]);
+						LeftNodes[1].LaneChange.Add(right.TrafficPiece.RightNodes[6]);
 						break;
 					case 6:
 						right.TrafficPiece.RightNodes[1].LaneChange.Clear();
@@ -1577,7 +1577,7 @@ namespace Brivenex.City.Traffic
 						right.TrafficPiece.RightNodes[1].LaneChange.Add(RightNodes[2]);
 						LeftNodes[1].LaneChange.Clear();
 						LeftNodes[1].Local = null;
-						LeftNodes[1].LaneChange.Add(LeftNodes[6]);
+						LeftNodes[1].LaneChange.Add(right.TrafficPiece.LeftNodes[6]);
 						break;
 					case 8:
 						right.TrafficPiece.RightNodes[1].LaneChange.Clear();
@@ -1806,7 +1806,6 @@ namespace Brivenex.City.Traffic
 					back.TrafficPiece.RightNodes[0].LaneChange.Clear();
 					back.TrafficPiece.RightNodes[0].Local = null;
 					back.TrafficPiece.RightNodes[0].LaneChange.Add(RightNodes[4]);
-					back.TrafficPiece.RightNodes[0].LaneChange.Add(LeftNodes[4]);
 					LeftNodes[3].Local = back.TrafficPiece.LeftNodes[0];
 				}
 				else
@@ -1883,18 +1882,18 @@ namespace Brivenex.City.Traffic
 					switch (back.TrafficPiece.IntersectionType)
 					{
 					case 1:
-						back.TrafficPiece.LeftNodes[0].LaneChange.Clear();
-						back.TrafficPiece.LeftNodes[0].Local = null;
-						back.TrafficPiece.LeftNodes[0].LaneChange.Add(RightNodes[4]);
-						back.TrafficPiece.LeftNodes[0].LaneChange.Add(LeftNodes[4]);
+						back.TrafficPiece.LeftNodes[1].LaneChange.Clear();
+						back.TrafficPiece.LeftNodes[1].Local = null;
+						back.TrafficPiece.LeftNodes[1].LaneChange.Add(RightNodes[4]);
+						back.TrafficPiece.LeftNodes[1].LaneChange.Add(LeftNodes[4]);
 						RightNodes[7].Local = back.TrafficPiece.RightNodes[0];
 						LeftNodes[3].Local = back.TrafficPiece.RightNodes[0];
 						break;
 					case 2:
-						back.TrafficPiece.RightNodes[0].LaneChange.Clear();
-						back.TrafficPiece.RightNodes[0].Local = null;
-						back.TrafficPiece.RightNodes[0].LaneChange.Add(RightNodes[4]);
-						back.TrafficPiece.RightNodes[0].LaneChange.Add(LeftNodes[4]);
+						back.TrafficPiece.RightNodes[1].LaneChange.Clear();
+						back.TrafficPiece.RightNodes[1].Local = null;
+						back.TrafficPiece.RightNodes[1].LaneChange.Add(RightNodes[4]);
+						back.TrafficPiece.RightNodes[1].LaneChange.Add(LeftNodes[4]);
 						RightNodes[7].Local = back.TrafficPiece.LeftNodes[0];
 						LeftNodes[3].Local = back.TrafficPiece.LeftNodes[0];
 						break;
@@ -2148,7 +2147,7 @@ namespace Brivenex.City.Traffic
 					{
 					case 2:
 						LeftNodes[1].Local = left.TrafficPiece.RightNodes[0];
-						left.TrafficPiece.LeftNodes[0].Local = RightNodes[0];
+						left.TrafficPiece.LeftNodes[1].Local = RightNodes[0];
 						break;
 					case 3:
 						LeftNodes[1].Local = left.TrafficPiece.LeftNodes[0];

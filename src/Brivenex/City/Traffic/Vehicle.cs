@@ -292,10 +292,12 @@ namespace Brivenex.City.Traffic
                 }
                 else if (CanSeeVehicle() && !TrafficDirector.IgnoreCanFitAcrossIntersectionCheck())
                 {
+                    StopRequired = true;
                     StopMoving = true;
                 }
                 else if (!CanFitAcrossIntersection() && !TrafficDirector.IgnoreCanFitAcrossIntersectionCheck())
                 {
+                    StopRequired = true;
                     StopMoving = true;
                 }
                 else
@@ -312,6 +314,7 @@ namespace Brivenex.City.Traffic
                         }
                         else
                         {
+                            StopRequired = true;
                             StopMoving = true;
                         }
                     }

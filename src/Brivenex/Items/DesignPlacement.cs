@@ -112,8 +112,8 @@ namespace Brivenex.Items
             // A y of negative infinity puts every position infinitely far from ValidPoint, so
             // SetValid cannot snap back to an earlier valid point.
             ValidPoint.y = float.NegativeInfinity;
-            AllowPlacement = false;
             SetValid(false);
+            AllowPlacement = false;
         }
 
         /// <summary>
@@ -292,7 +292,9 @@ namespace Brivenex.Items
             {
                 if (index < 0)
                 {
+                    transform.position = position;
                     SetValid(false);
+                    return;
 
                 }
                 else if (index == 0)
@@ -303,7 +305,9 @@ namespace Brivenex.Items
                     }
                     else
                     {
+                        transform.position = position;
                         SetValid(false);
+                        return;
                     }
                 }
                 else
@@ -320,7 +324,9 @@ namespace Brivenex.Items
             }
             else
             {
+                transform.position = position;
                 SetValid(false);
+                return;
             }
 
             transform.position = position;

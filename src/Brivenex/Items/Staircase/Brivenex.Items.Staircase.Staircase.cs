@@ -264,6 +264,7 @@ namespace Brivenex.Items.Staircase
 			}
 			else
 			{
+				this.ActiveCount = Math.Min(sectionCount, 1);
 				// Missing sections are created in order, so each new one lands at index i.
 				for(Int32 i = 1; i <= distance; ++i)
 				{

@@ -135,6 +135,7 @@ namespace Brivenex.Items.Utility
                 if (this.Items.ContainsKey(dictionary.Key))
                 {
                     Debug.Log("<color=red>Items.ContainsKey</color>: " + dictionary.Name);
+                    continue;
                 }
 
                 this.Items.Add(dictionary.Key, dictionary);

@@ -99,7 +99,8 @@ public class TrafficTests : GameTest
         Pedestrian Walker = Resident.Pedestrian;
         Assert.NotNull(Walker.Body);
         Assert.Equal(Home.Key, Walker.HomeKey);
-        StepUntil(() => Walker.MotionState == MotionState.MOVE_TO_POINT, 600, "a walk along the sidewalk");
+        // A resident whose personality picks home walks back in, and comes out again in the day.
+        StepUntil(() => (Walker = Resident.Pedestrian) != null && Walker.MotionState == MotionState.MOVE_TO_POINT, 1200, "a walk along the sidewalk");
         Assert.All(Walker.Path, P => Assert.Contains(Walk, T => Vector3.Distance(T, (Vector3)P) < 1.5f));
         // What the walker thinks of shows above its head.
         Assert.Contains(UserInterface.Instance.Overhead.Icons, I => I.Target == Walker.transform);

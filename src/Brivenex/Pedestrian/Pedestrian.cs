@@ -641,6 +641,7 @@ namespace Brivenex.Pedestrian
                     {
                         SetPath_Home(go_home.GetPathEnd());
                         if (GoalCounter == 1) UserInterface.UserInterface.Instance.Overhead.Add(transform, new Vector3(0.0f, 2.5f, 0.0f), IconType.STRUCTURE, 1, 10.0f, new Color(0.2f, 0.6f, 0.0f));
+                        return;
                     }
                     break;
 
@@ -806,6 +807,7 @@ namespace Brivenex.Pedestrian
         {
             // The data comes from the house record.
             Data data = GetData();
+            if (data == null) return;
 
             // Success raises happiness by 2.5 while at most one destination has been missing, and
             // by only 1.0 after that, plus the building's Influence bonus. Example: Influence 40

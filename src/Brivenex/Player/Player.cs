@@ -396,6 +396,7 @@ namespace Brivenex.Player
             else
             {
                 MoveDirection.x = 0;
+                MoveDirection.y = 0;
                 MoveDirection.z = 0;
             }
 			

@@ -39,7 +39,7 @@ namespace Brivenex.TerrainEngineExpanded
 
             // Half extents are the box size halved, and the sweep travels down at most Height.
             // Mask 256 is 1 << 8, so only layer 8 is hit.
-            if (Physics.BoxCast(transform.position, new Vector3(Width, Height, Depth) / 2.0f, Vector3.down, out hit, transform.rotation, Height,
+            if (Physics.BoxCast(position, new Vector3(Width, Height, Depth) / 2.0f, Vector3.down, out hit, transform.rotation, Height,
                 256))
             {
                 // Returns null when the hit collider is not a terrain chunk.

@@ -184,6 +184,8 @@ namespace Brivenex.TerrainEngineExpanded
                             if (CubeModifier.IsFlushing () == false)
                             {
                                 CubeModifier.ModifyVoxel ();
+                                PreviousPosition = this.transform.position;
+                                HasMoved = false;
 
                                 // Items are cleared in the same call, right after the voxel
                                 // request is issued.
@@ -197,6 +199,8 @@ namespace Brivenex.TerrainEngineExpanded
                             if (SphereModifier.IsFlushing () == false)
                             {
                                 SphereModifier.ModifyVoxel ();
+                                PreviousPosition = this.transform.position;
+                                HasMoved = false;
 
                                 RemoveItems ();
                             }

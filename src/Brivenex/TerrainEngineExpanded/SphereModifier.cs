@@ -44,7 +44,7 @@ namespace Brivenex.TerrainEngineExpanded
 
             RaycastHit hit;
 
-            if (Physics.SphereCast (transform.position, radius, Vector3.down, out hit, Size, 1 << 8) == true)
+            if (Physics.SphereCast (pos, radius, Vector3.down, out hit, Size, 1 << 8) == true)
             {
                 TerrainChunkScript chunk = TerrainManager.GetGameObjectChunk (hit.collider.gameObject);
 

@@ -264,7 +264,7 @@ namespace Brivenex.Trailer
         {
             // Yaw is snapped to quarter turns, so 93 degrees gives 93/90 = 1.03, which rounds to
             // 1.
-            int rotation = Mathf.RoundToInt((transform.eulerAngles.y < 0 ? transform.eulerAngles.y + 360f : transform.eulerAngles.y) / 90);
+            int rotation = Mathf.RoundToInt((transform.eulerAngles.y < 0 ? transform.eulerAngles.y + 360f : transform.eulerAngles.y) / 90) % 4;
             GameObject Bounds = Instantiate(Resources.Load("Tools/TerrainModification/Terraformer", typeof(GameObject)) as GameObject) as GameObject;
             TerrainEngineExpanded.Terraformer terraformer = Bounds.GetComponent<Terraformer>();
             // The terraformer instance is placed 2 units above the trailer origin.

@@ -16,6 +16,8 @@ namespace Brivenex.UserInterface.Blueprint.Preview
         [SerializeField]
         public bool Valid;
 
+        private Texture2D loadedTexture;
+
         public void Display(Data data, bool valid)
         {
             Data = data;
@@ -30,6 +32,11 @@ namespace Brivenex.UserInterface.Blueprint.Preview
                 Texture2D texture = new Texture2D(2, 2);
                 texture.LoadImage(bytes);
                 PreviewMaterial.mainTexture = texture;
+                if (loadedTexture != null)
+                {
+                    Destroy(loadedTexture);
+                }
+                loadedTexture = texture;
             }
 
             Valid = valid;

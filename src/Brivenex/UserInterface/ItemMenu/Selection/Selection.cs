@@ -36,8 +36,10 @@ namespace Brivenex.UserInterface.ItemMenu.Selection
 			// bar at 0.4.
 			ScrollBarHeight = (1.0f/(float)ScrollList.Count);
 			
-			ScrollList.GetItem(0).gameObject.SetActive(true);
-			ScrollList.SetSelectedItem(0);
+			if(ScrollList.Count > 0) {
+				ScrollList.GetItem(0).gameObject.SetActive(true);
+				ScrollList.SetSelectedItem(0);
+			}
 			for(int h  =  0; h < Items.Count; h++)
 			{
 				// Every item is given the new index, not only the one being selected.
@@ -172,12 +174,13 @@ namespace Brivenex.UserInterface.ItemMenu.Selection
 			
 			ScrollList.ClearList(true);
 			Items.Clear();
+			SortState = SortState.NONE;
 		}
 		
 		//---Sorting
 		public void Sort(int index) {
 			if(index == 0) {
-				if(SortState == SortState.NONE) {
+				if(SortState == SortState.NONE || SortState == SortState.ASCENDING_NAME) {
 					Sort(SortState.DESCENDING_NAME);
 				}
 				else if(SortState == SortState.DESCENDING_NAME) {

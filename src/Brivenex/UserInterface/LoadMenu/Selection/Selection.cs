@@ -53,6 +53,7 @@ namespace Brivenex.UserInterface.LoadMenu.Selection
 				ScrollList.RemoveItem(ListIndex, true);
 				
 				if(Items.Count > 0) {
+					ListIndex = -1;
 					Select(0);
 				}
 				else {
@@ -151,7 +152,7 @@ namespace Brivenex.UserInterface.LoadMenu.Selection
 		public void Clear() {
 			if(Items.Count > 0) {
 				PopulateScrollList();
-				ScrollList.ClearList(false);
+				ScrollList.ClearList(true);
 			}
 			
 			Items.Clear();

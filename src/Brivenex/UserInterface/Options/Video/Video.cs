@@ -708,14 +708,14 @@ namespace Brivenex.UserInterface.Options.Video {
 			BloomType value = DataManager.GameSettings.BloomType;
 			switch (value) {
 			    case BloomType.HDR:     Set_BloomType (BloomType.Simple);   break;
-                case BloomType.Simple:  Set_BloomType (BloomType.Simple);   break;
+                case BloomType.Simple:  Set_BloomType (BloomType.HDR);   break;
 			}
 		}
 
 		public void Decrease_BloomType() {
 			BloomType value = DataManager.GameSettings.BloomType;
 			switch (value) {
-                case BloomType.Simple:  Set_BloomType (BloomType.Simple);   break;
+                case BloomType.Simple:  Set_BloomType (BloomType.HDR);   break;
 			    case BloomType.HDR:     Set_BloomType (BloomType.Simple);   break;
 			}
 		}
@@ -989,8 +989,8 @@ namespace Brivenex.UserInterface.Options.Video {
 		public void Decrease_AberrationType() {
             AberrationType value = DataManager.GameSettings.AberrationType;
 			switch (value) {
-                case AberrationType.Full:       Set_AberrationType (AberrationType.Vertical);   break;
-                case AberrationType.Vertical:   Set_AberrationType (AberrationType.Vignette);   break;
+                case AberrationType.Vignette:   Set_AberrationType (AberrationType.Vertical);   break;
+                case AberrationType.Vertical:   Set_AberrationType (AberrationType.Full);   break;
 			}
 		}
 

@@ -80,8 +80,9 @@ namespace Brivenex.UserInterface.PauseMenu.General.Load.Selection
                 {
                     // Focus moves to the previous row, clamped to what remains: deleting index 2
                     // of 3 leaves 1, deleting index 0 leaves 0.
-                    ListIndex = Mathf.Clamp( ListIndex - 1, 0, Items.Count - 1 );
-                    Select( ListIndex );
+                    int index = Mathf.Clamp( ListIndex - 1, 0, Items.Count - 1 );
+                    ListIndex = -1;
+                    Select( index );
                 }
                 else 
                 {

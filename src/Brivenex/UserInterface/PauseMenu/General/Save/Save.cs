@@ -43,6 +43,7 @@ namespace Brivenex.UserInterface.PauseMenu.General.Save
         {            
             DataManager.SaveBegin -= SaveBegin;
             DataManager.SaveComplete -= SaveComplete;
+            Saving = false;
         }
 
         private void Initialize()

@@ -40,8 +40,11 @@ namespace Brivenex.UserInterface.PauseMenu.Jobs.Selection
             // Each row moves the scroll bar by this much. For example, 10 rows gives 0.1 per step.
             ScrollBarHeight = 1.0f / ScrollList.Count;
 
-            ScrollList.GetItem(0).gameObject.SetActive(true);
-            ScrollList.SetSelectedItem(0);
+            if (ScrollList.Count > 0)
+            {
+                ScrollList.GetItem(0).gameObject.SetActive(true);
+                ScrollList.SetSelectedItem(0);
+            }
 
             for (int i = 0; i < Items.Count; i++)
             {
@@ -80,6 +83,19 @@ namespace Brivenex.UserInterface.PauseMenu.Jobs.Selection
                 }
             }
 
+            // Items are appended in data order, so the current sort order is applied again here.
+            Item[] sortedItems = Items.ToArray();
+            if (SortState == SortState.ASCENDING_TITLE || SortState == SortState.DESCENDING_TITLE)
+            {
+                Utility.AlphabeticalSort(SortState == SortState.ASCENDING_TITLE, sortedItems);
+            }
+            else if (SortState == SortState.ASCENDING_REWARD || SortState == SortState.DESCENDING_REWARD)
+            {
+                Utility.ValueSort(SortState == SortState.ASCENDING_REWARD, sortedItems);
+            }
+            Items.Clear();
+            Items.AddRange(sortedItems);
+
             // The scroll list must be filled before Initialize, because Initialize reads
             // ScrollList.Count and selects row 0.
             PopulateScrollList();
@@ -91,7 +107,7 @@ namespace Brivenex.UserInterface.PauseMenu.Jobs.Selection
             // When Items is empty, the scroll list is left untouched.
             if (Items.Count > 0)
             {
-                ScrollList.ClearList(true);
+                ScrollList.ClearList(false);
 
                 for (int i = 0; i < Items.Count; i++)
                 {

@@ -26,7 +26,8 @@ namespace Brivenex.UserInterface.PauseMenu.MenuSelection.Filter
             // Clearing first keeps repeated Initialize calls from adding the tabs twice.
             Clear();
 
-            FilterIndex = 0;
+            // No tab is current yet, so the first SetFilter below always switches the page.
+            FilterIndex = FilterItems_Menu.Length > 0 ? -1 : 0;
 
             Populate(FilterItems_Menu);
 

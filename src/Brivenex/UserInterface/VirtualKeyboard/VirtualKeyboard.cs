@@ -129,7 +129,10 @@ namespace Brivenex.UserInterface.VirtualKeyboard
 
         private void OnDestroy()
         {
-            s_instance = null;
+            if (s_instance == this)
+            {
+                s_instance = null;
+            }
             this.m_bInitialized = false;
         }
 

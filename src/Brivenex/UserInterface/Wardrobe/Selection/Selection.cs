@@ -43,10 +43,13 @@ namespace Brivenex.UserInterface.Wardrobe.Selection
 		public void Initialize()
 		{
 			ListIndex = 0;
-			// Scroll-bar step per row, e.g. 10 rows give 0.1.
-			ScrollBarHeight = (float)( 1.0f / ScrollList.Count );
-			ScrollList.GetItem( 0 ).gameObject.SetActive( true );
-			ScrollList.SetSelectedItem( 0 );
+			if( ScrollList.Count > 0 )
+			{
+				// Scroll-bar step per row, e.g. 10 rows give 0.1.
+				ScrollBarHeight = (float)( 1.0f / ScrollList.Count );
+				ScrollList.GetItem( 0 ).gameObject.SetActive( true );
+				ScrollList.SetSelectedItem( 0 );
+			}
 			for( int i = 0; i < Items.Count; i++ )
 			{
 				Items[i].Select( ListIndex );
@@ -200,12 +203,12 @@ namespace Brivenex.UserInterface.Wardrobe.Selection
 		}
 
 		/// <summary>
-		/// Cycle: NONE goes to descending, descending goes to ascending, and any other state goes
-		/// to ascending.
+		/// Cycle: NONE and ascending go to descending, descending goes to ascending, and any other
+		/// state goes to ascending.
 		/// </summary>
 		public void Sort()
 		{
-			if( SortState == SortState.NONE )
+			if( SortState == SortState.NONE || SortState == SortState.ASCENDING_NAME )
 			{
 				Sort( SortState.DESCENDING_NAME );
 			}

@@ -152,7 +152,7 @@ public class DetailInfo : IObjectBaseInformations
         }
         for (int i = 0; i < Data.VerticesCount; i++)
         {
-            Data.CColors[i].a *= (Data.CVertices[i].y + MinHeight) / MaxHeight;
+            Data.CColors[i].a *= MaxHeight > MinHeight ? (Data.CVertices[i].y - MinHeight) / (MaxHeight - MinHeight) : 1f;
             if (SetVerticeZeroCenter)
             {
                 Data.CVertices[i].y += MaxHeight;

@@ -832,7 +832,7 @@ public class DetailProcessor : IViewableProcessor
                 System.Array.Copy(Info.Data.CUVs, 0, Data.CUVs, MeshSize, Info.Data.VerticesCount);
 
                 // CopyColors if needed
-                if (!Info.GenerateColors)
+                if (!Info.GenerateColors && Data.CColors != null)
                     System.Array.Copy(Info.Data.CColors, 0, Data.CColors, MeshSize, Info.Data.VerticesCount);
 
                 for (Step = 0; Step < Info.Data.CIndices.Length; Step++)

@@ -54,6 +54,14 @@ public class FlammableScript : MonoBehaviour
 		this.StartCoroutine(FlameRoutine());
 	}
 
+	private void OnDestroy()
+	{
+		if (EffectObject != null)
+		{
+			Destroy(EffectObject);
+		}
+	}
+
 	public IEnumerator FlameRoutine()
 	{
 		int Count = 0;

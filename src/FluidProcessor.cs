@@ -654,8 +654,8 @@ public class FluidProcessor : IBlockProcessor
 				ChunkId = FData.FluidMesh.array [j].ChunkId;
 				Index = FChunk.Indices [0];
 				Offset = TerrainChunk.GetLocalWorldPosition (Block, ChunkId);
-				if (Index.Length + i1 > OVertices.Length) {
-					UnityEngine.Debug.LogError ("Too many Indices:" + Index.Length + ",VerticesCount:" + OVertices.Length + ",Current:" + i1);
+				if (Index.Length + i2 > OVertices.Length) {
+					UnityEngine.Debug.LogError ("Too many Indices:" + Index.Length + ",VerticesCount:" + OVertices.Length + ",Current:" + i2);
 					continue;
 				}
 				// should be releative to Terrain					

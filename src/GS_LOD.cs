@@ -1,5 +1,6 @@
 using UnityEngine;
 using System;
+using System.Linq;
 using UnityEngine.Rendering;
 
 using TerrainEngine;
@@ -175,7 +176,7 @@ public class GS_MaterialContainer : MonoBehaviour {
     {
         if (Renderer == null)
             return false;
-        if (MatArray.SharedMaterials != Renderer.sharedMaterials)
+        if (!MatArray.SharedMaterials.SequenceEqual(Renderer.sharedMaterials))
             return false;
 
         return true;
@@ -278,6 +279,9 @@ public class GS_LODFadeIn : GS_LOD
 
     public override void Disable(GS_LODSwitcher Switcher)
     {
+        if (Materials != null)
+            for (int i = 0; i < Materials.Length; i++)
+                UnityEngine.Object.Destroy(Materials[i]);
         Materials = null;
 
         // This puts the renderer back on the shared materials and drops the cached instances.
@@ -370,6 +374,9 @@ public class GS_LODFadeOut : GS_LOD
     {
         enabled = false;
 
+        if (Materials != null)
+            for (int i = 0; i < Materials.Length; i++)
+                UnityEngine.Object.Destroy(Materials[i]);
         Materials = null;
 
         GetComponentInChildren<Renderer>().sharedMaterials = MatContainers.MatArray.SharedMaterials;

@@ -491,12 +491,18 @@ public class GameObjectProcessor : IBlockProcessor
         {
             Switchers[Index].UnityUpdate();
         }
+        // When the first pass stops early, the next call resumes where it stopped.
+        if (Index < Max)
+        {
+            LastLODId = Index;
+            return;
+        }
         Index = 0;
         for (; Index < MaxCount && Index < Max && Watch.ElapsedMilliseconds < MaxUpdateTime; Index++)
         {
             Switchers[Index].UnityUpdate();
         }
-        // LastLODId becomes the point where the second pass stopped, or 0 when it reached the end.
+        // Otherwise LastLODId becomes the point where the second pass stopped, or 0 when it reached the end.
         if (Index >= Max)
             Index = 0;
         LastLODId = Index;

@@ -935,7 +935,7 @@ public class GrassProcessor : IViewableProcessor
                                 Info.Colors.AddSafe(Color.white);
                             }
                         }
-                        Info.Colors.CheckArray(GInfo.Data.CColors.Length);
+                        Info.Colors.CheckArray(GInfo.Data.CVertices.Length);
                     }
 
                     Info.Vertices.CheckArray(GInfo.Data.CVertices.Length);
@@ -967,12 +967,12 @@ public class GrassProcessor : IViewableProcessor
                                 if (YV < -Scale * 1.5f)
                                 {
                                     WrongVertice++;
-                                    V1.y = -Scale * 1.5f;
+                                    V1.y += -Scale * 1.5f;
                                 }
                                 else if (YV > Scale * 1.5f)
                                 {
                                     WrongVertice++;
-                                    V1.y = Scale * 1.5f;
+                                    V1.y += Scale * 1.5f;
                                 }
                                 else
                                 {

@@ -369,13 +369,14 @@ public abstract class IBlockProcessor : MonoBehaviour
                 {
                     continue;
                 }
-                // ChunkId is taken before the callback runs. A callback that returns false drops
+                // ChunkId is taken after the callback runs. A callback that returns false drops
                 // the point.
-                Int32 ChunkId = NewTerrainBlock.GetSafeChunkIdFromVoxel(Point.x, Point.y, Point.z);
                 if (Point.Callback != null && !Point.Callback.Invoke(ref NewTerrainBlock, ref Point.x, ref Point.y, ref Point.z))
                 {
                     continue;
                 }
+                Int32 ChunkId = NewTerrainBlock.GetSafeChunkIdFromVoxel(Point.x, Point.y, Point.z);
+                Point.Block = NewTerrainBlock;
                 Point.ChunkId = ChunkId;
                 this.ApplyPoint(Point);
             }

@@ -51,6 +51,7 @@ public class LavaMarchingConstructor : FluidMeshConstructor
         MarchingVoxelArray Interpolations = GetInterpolations(Thread,Terrain as MarchingBlock,ChunkId, FluidInterpolations, TerrainManager.Instance.Palette.DataCount, Type);
         if (Interpolations.MaterialCount == 0)
         {
+            Interpolations.Close();
             return null;
         }
         TempMeshData TempData = Thread.Pool.UnityPool.TempChunkPool.GetData<TempMeshData>();

@@ -47,10 +47,10 @@ namespace LibNoise
 			x *= this.Frequency;
 			z *= this.Frequency;
 			this.Perlin.Frequency = this.SphereNoise;
-			// For non-negative input this rounds to the nearest cell center. Example: SphereSize
-			// 2, x 2.9 gives (2.9 + 1) / 2 = 1.95, truncated to 1, so the center is 2.
-			double num = this.SphereSize * (double)((int)((x + this.SphereSize * 0.5) / this.SphereSize));
-			double num2 = this.SphereSize * (double)((int)((z + this.SphereSize * 0.5) / this.SphereSize));
+			// This rounds to the nearest cell center. Example: SphereSize
+			// 2, x 2.9 gives (2.9 + 1) / 2 = 1.95, floored to 1, so the center is 2.
+			double num = this.SphereSize * System.Math.Floor((x + this.SphereSize * 0.5) / this.SphereSize);
+			double num2 = this.SphereSize * System.Math.Floor((z + this.SphereSize * 0.5) / this.SphereSize);
 			// A MinNoise below -1 skips the noise test, so every cell gets a sphere.
 			if (this.MinNoise < -1.0 || this.Perlin.GetValue(num, num2) > this.MinNoise)
 			{
@@ -68,8 +68,8 @@ namespace LibNoise
 			x *= this.Frequency;
 			z *= this.Frequency;
 			this.Perlin.Frequency = this.SphereNoise;
-			double num = this.SphereSize * (double)((int)((x + this.SphereSize * 0.5) / this.SphereSize));
-			double num2 = this.SphereSize * (double)((int)((z + this.SphereSize * 0.5) / this.SphereSize));
+			double num = this.SphereSize * System.Math.Floor((x + this.SphereSize * 0.5) / this.SphereSize);
+			double num2 = this.SphereSize * System.Math.Floor((z + this.SphereSize * 0.5) / this.SphereSize);
 			if (this.MinNoise < -1.0 || this.Perlin.GetValue(num, num2) > this.MinNoise)
 			{
 				num = (num - x) * (num - x);
@@ -88,8 +88,8 @@ namespace LibNoise
 			x *= this.Frequency;
 			z *= this.Frequency;
 			this.Perlin.Frequency = this.SphereNoise;
-			double num = this.SphereSize * (double)((int)((x + this.SphereSize * 0.5) / this.SphereSize));
-			double num2 = this.SphereSize * (double)((int)((z + this.SphereSize * 0.5) / this.SphereSize));
+			double num = this.SphereSize * System.Math.Floor((x + this.SphereSize * 0.5) / this.SphereSize);
+			double num2 = this.SphereSize * System.Math.Floor((z + this.SphereSize * 0.5) / this.SphereSize);
 			if (this.MinNoise < -1.0 || this.Perlin.GetValue(num, num2) > this.MinNoise)
 			{
 				num = (num - x) * (num - x);
@@ -104,8 +104,8 @@ namespace LibNoise
 			x *= this.Frequency;
 			z *= this.Frequency;
 			this.Perlin.Frequency = this.SphereNoise;
-			double num = this.SphereSize * (double)((int)((x + this.SphereSize * 0.5) / this.SphereSize));
-			double num2 = this.SphereSize * (double)((int)((z + this.SphereSize * 0.5) / this.SphereSize));
+			double num = this.SphereSize * System.Math.Floor((x + this.SphereSize * 0.5) / this.SphereSize);
+			double num2 = this.SphereSize * System.Math.Floor((z + this.SphereSize * 0.5) / this.SphereSize);
 			if (this.MinNoise < -1.0 || this.Perlin.GetValue(num, num2) > this.MinNoise)
 			{
 				num = (num - x) * (num - x);

@@ -97,7 +97,7 @@ namespace LibNoise
 					}
 					else
 					{
-						num7 = 1.0 - (num3 + num4) / this.radius;
+						num7 = 1.0 - (num3 + num4) / (this.radius * this.radius);
 					}
 					// Bowl depth: with the defaults (radius, rimheight and craterdepth all 1), the
 					// round form gives 0 at the center and 1 at the edge, where the falloff
@@ -175,7 +175,7 @@ namespace LibNoise
 					}
 					else
 					{
-						num7 = 1.0 - (num3 + num4) / this.radius;
+						num7 = 1.0 - (num3 + num4) / (this.radius * this.radius);
 					}
 					num7 = this.rimheight - num7 * this.craterdepth;
 					if (this.InCenter != null)
@@ -247,7 +247,7 @@ namespace LibNoise
 					}
 					else
 					{
-						num8 = 1.0 - (num4 + num5) / this.radius;
+						num8 = 1.0 - (num4 + num5) / (this.radius * this.radius);
 					}
 					num8 = this.rimheight - num8 * this.craterdepth;
 					if (this.InCenter != null)
@@ -317,7 +317,7 @@ namespace LibNoise
 					}
 					else
 					{
-						num8 = 1.0 - (num4 + num5) / this.radius;
+						num8 = 1.0 - (num4 + num5) / (this.radius * this.radius);
 					}
 					num8 = this.rimheight - num8 * this.craterdepth;
 					if (this.InCenter != null)

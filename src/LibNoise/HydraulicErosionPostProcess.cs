@@ -759,9 +759,9 @@ namespace LibNoise
 
                         // Determine downward water slope, and move matter
                         Single diffTotal = 0f;// this is the sum of all the height differences
-                        // Starts with the centre terrain only, without its water, then adds the
+                        // Starts with the centre water surface, terrain plus water, then adds the
                         // terrain plus water of each lower neighbour.
-                        Single avgHeight = Container.Get(x + centerX + offsetX, y + centerY + offsetY); // terrain height at our position plus the total heights of the lower squares and their water
+                        Single avgHeight = Container.Get(x + centerX + offsetX, y + centerY + offsetY) + waterMap[x + centerX + offsetX, y + centerY + offsetY]; // water surface at our position plus the total heights of the lower squares and their water
                         Int32 count = 0; // this is how many squares were lower than our current square
                         Single surface = Container.Get(x + centerX + offsetX, y + centerY + offsetY); // terrain height at our position
                         Single surfaceWater = waterMap[x + centerX + offsetX, y + centerY + offsetY]; // water level at our position
@@ -802,7 +802,7 @@ namespace LibNoise
                         Single averageHeight = avgHeight / (count + 1);
                         Single calculatedHeight = surface + surfaceWater - averageHeight;
                         // With terrain at 0.5, water at 0.1 and one lower neighbour at 0.4: the
-                        // average is (0.5 + 0.4) / 2 = 0.45 and calculatedHeight is 0.15, so all
+                        // average is (0.6 + 0.4) / 2 = 0.5 and calculatedHeight is 0.1, so all
                         // 0.1 water moves.
                         Single waterMovement = Mathf.Min(surfaceWater, calculatedHeight);
 

@@ -28,8 +28,8 @@ namespace LibNoise
 			z *= this.Frequency;
 
 			double distance = System.Math.Sqrt(x * x + y * y + z * z);
-			// Whole part of the scaled x, going one lower for x at or below zero.
-			int floor = (x > 0.0) ? (int)x : ((int)x - 1);
+			// Whole part of the distance, going one lower for a distance at or below zero.
+			int floor = (distance > 0.0) ? (int)distance : ((int)distance - 1);
 			double fromSmaller = distance - floor;
 			double fromLarger = 1.0 - fromSmaller;
 			double nearest = Math.GetSmaller(fromSmaller, fromLarger);
@@ -45,7 +45,7 @@ namespace LibNoise
 			z *= this.Frequency;
 
 			double distance = System.Math.Sqrt(x * x + z * z);
-			int floor = (x > 0.0) ? (int)x : ((int)x - 1);
+			int floor = (distance > 0.0) ? (int)distance : ((int)distance - 1);
 			double fromSmaller = distance - floor;
 			double fromLarger = 1.0 - fromSmaller;
 			double nearest = Math.GetSmaller(fromSmaller, fromLarger);
@@ -62,7 +62,7 @@ namespace LibNoise
 			z *= this.Frequency;
 
 			double distance = System.Math.Sqrt(x * x + y * y + z * z);
-			int floor = (x > 0.0) ? (int)x : ((int)x - 1);
+			int floor = (distance > 0.0) ? (int)distance : ((int)distance - 1);
 			double fromSmaller = distance - floor;
 			double fromLarger = 1.0 - fromSmaller;
 			double nearest = Math.GetSmaller(fromSmaller, fromLarger);
@@ -75,7 +75,7 @@ namespace LibNoise
 			z *= this.Frequency;
 
 			double distance = System.Math.Sqrt(x * x + z * z);
-			int floor = (x > 0.0) ? (int)x : ((int)x - 1);
+			int floor = (distance > 0.0) ? (int)distance : ((int)distance - 1);
 			double fromSmaller = distance - floor;
 			double fromLarger = 1.0 - fromSmaller;
 			double nearest = Math.GetSmaller(fromSmaller, fromLarger);

@@ -103,5 +103,6 @@ public class LocalTerrainObjectServerScript : MonoBehaviour
             return;
         ServerObject.RemoveFromWorld();
         ServerObject = null;
+        IsInited = false;
     }
 }

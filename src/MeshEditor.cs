@@ -49,24 +49,34 @@ public class MeshEditor : MonoBehaviour
         }
 
         // Needs a UV for every vertex, because CMesh.uv[x] is read alongside each vertex.
-        for (int Id = CMesh.vertices.Length, x = 0; x < Id; x++)
+        for (int Id = HasVertexChild() ? 0 : CMesh.vertices.Length, x = 0; x < Id; x++)
         {
             CreateVertex(CMesh.vertices[x], x, CMesh.uv[x].x, CMesh.uv[x].y);
         }
     }
 
+    private bool HasVertexChild()
+    {
+        foreach (Transform Child in transform)
+        {
+            if (Child.name.Split(':')[0] == "Vertex")
+            {
+                return true;
+            }
+        }
+        return false;
+    }
+
     public void CreateVertex(Vector3 Position, int Id, float UvX, float UvY)
     {
-        Quaternion Q = Quaternion.Euler(0, 45, 0);
-
         GameObject GO = GameObject.CreatePrimitive(PrimitiveType.Sphere);
         GO.transform.localScale = new Vector3(0.1f, 0.1f, 0.1f);
         // Update splits this name on ':', so the id and both UV parts must keep this format.
         GO.name = "Vertex:" + Id + ":" + UvX + ":" + UvY + ":";
 
         GO.transform.parent = transform;
-        // The sphere sits at the vertex rotated 45 degrees about Y.
-        GO.transform.localPosition = Q * Position;
+        // The sphere sits at the vertex.
+        GO.transform.localPosition = Position;
     }
 
     public void AddTriangle(int a, int b, int c)
@@ -143,7 +153,7 @@ public class MeshEditor : MonoBehaviour
         {
             CreatePlane = false;
             AddTriangle(ipos + 0, ipos + 1, ipos + 2);
-            AddTriangle(ipos + 1, ipos + 2, ipos + 3);
+            AddTriangle(ipos + 0, ipos + 2, ipos + 3);
         }
 
         CMesh.RecalculateNormals();

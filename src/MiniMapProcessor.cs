@@ -96,6 +96,7 @@ public class MiniMapProcessor : IBlockProcessor
             map.Data = meshData;
         else {
             map.Data = null;
+            map.IsGenerating = false;
             meshData.Close();
         }
         data.Close();
@@ -120,7 +121,10 @@ public class MiniMapProcessor : IBlockProcessor
                 Minimaps.Remove(map.Position);
             }
             if (map.Minimap != null)
+            {
+                Destroy(map.Minimap.GetComponent<MeshFilter>().sharedMesh);
                 Destroy(map.Minimap);
+            }
             map.HasMinimap = false;
             return;
         }

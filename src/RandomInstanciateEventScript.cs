@@ -42,7 +42,7 @@ public class RandomInstanciateEventScript : MonoBehaviour
                 else
                     CreatedObject.transform.localPosition = Vector3.zero;
                 if (UseCurrentRotation)
-                    CreatedObject.transform.localRotation = Quaternion.Euler(t.rotation.eulerAngles + RotationOffset);
+                    CreatedObject.transform.rotation = Quaternion.Euler(t.rotation.eulerAngles + RotationOffset);
                 CreatedObject.transform.localScale = new Vector3(1, 1, 1);
             }
         }

@@ -320,6 +320,13 @@ namespace TerrainEngine
                 if (OceanTypes == null)
                 {
                     OceanTypes = new byte[TotalVoxelsPerAxis * TotalVoxelsPerAxis];
+                    if (LastOceanType > 0)
+                    {
+                        for (int i = OceanTypes.Length - 1; i >= 0; i--)
+                        {
+                            OceanTypes[i] = (byte)LastOceanType;
+                        }
+                    }
                 }
             }
             // Once LastOceanType is -1, no byte type equals it, so every later call writes its
@@ -383,6 +390,7 @@ namespace TerrainEngine
         public byte GetFluidType(int x, int z)
         {
             if (LastOceanType > 0) { return (byte)LastOceanType; }
+            if (OceanTypes == null) { return 0; }
             return OceanTypes[x * TotalVoxelsPerAxis + z];
         }
 
@@ -393,6 +401,7 @@ namespace TerrainEngine
             Level = (byte)(v / 1.0f * 255.0f);
 
             if(LastOceanType > 0) { Type = (byte)LastOceanType;return; }
+            if (OceanTypes == null) { Type = 0; return; }
             Type = OceanTypes[x * TotalVoxelsPerAxis + z];
         }
 

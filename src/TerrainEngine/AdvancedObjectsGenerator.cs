@@ -367,7 +367,7 @@ namespace TerrainEngine
                                 Id = Stream.ReadByte();
                                 if (Id != 0)
                                 {
-                                    SetByteIntFloat(Stream.ReadByte() + x * _VoxelPerChunk, Stream.ReadByte() + y * _VoxelPerChunk, Stream.ReadByte() + z * _VoxelPerChunk, Id, Stream.ReadByte(), Stream.ReadByte());
+                                    SetByteIntFloat(Stream.ReadByte() + x * _VoxelPerChunk, Stream.ReadByte() + y * _VoxelPerChunk, Stream.ReadByte() + z * _VoxelPerChunk, Id, ConvertOrientation(Stream.ReadByte()), ConvertScale(Stream.ReadByte()));
                                     DCount++;
                                 }
                             }
@@ -520,7 +520,7 @@ namespace TerrainEngine
                                 if (Obj.SlopeLimits.x != Obj.SlopeLimits.y)
                                 {
                                     Norm = BlockServer.GetNormalY(x, y, z);
-                                    if (Norm >= Obj.SlopeLimits.x && Norm < Obj.SlopeLimits.y)
+                                    if (Norm < Obj.SlopeLimits.x || Norm >= Obj.SlopeLimits.y)
                                     {
                                         break;
                                     }

@@ -1,4 +1,5 @@
 using System.Collections.Generic;
+using System.Globalization;
 using UnityEngine;
 using LibNoise;
 using LibNoise.Modifiers;
@@ -62,8 +63,8 @@ namespace TerrainEngine
             }
         }
         /// <summary>
-        /// Parse and ToString use the current culture, so text such as "0.5" written under one
-        /// culture may fail under another that expects "0,5".
+        /// Parse and ToString use the invariant culture, so text such as "0.5" reads the same
+        /// under every culture.
         /// </summary>
         [XmlIgnore]
         public float FloatValue
@@ -72,11 +73,11 @@ namespace TerrainEngine
             {
                 if (string.IsNullOrEmpty(Value))
                     Value = "0";
-                return float.Parse(Value);
+                return float.Parse(Value, CultureInfo.InvariantCulture);
             }
             set
             {
-                Value = value.ToString();
+                Value = value.ToString(CultureInfo.InvariantCulture);
             }
         }
         [XmlIgnore] 
@@ -86,11 +87,11 @@ namespace TerrainEngine
             {
                 if (string.IsNullOrEmpty(Value))
                     Value = "0";
-                return double.Parse(Value);
+                return double.Parse(Value, CultureInfo.InvariantCulture);
             }
             set
             {
-                Value = value.ToString(); 
+                Value = value.ToString(CultureInfo.InvariantCulture); 
             }
         }
         [XmlIgnore]

@@ -328,7 +328,7 @@ namespace TerrainEngine
                     // The failing value is dropped from the node, so a later save no longer
                     // contains it.
                     Values.RemoveAt(i);
-                    Debug.LogError("TargetType:" + TargetType + ",Obj:" + obj + ",Id:" + UniqueId + ",Value:" + Value.IntValue + ",Name:" + Value.Name + "," + i + "\n" + E.ToString());
+                    Debug.LogError("TargetType:" + TargetType + ",Obj:" + obj + ",Id:" + UniqueId + ",Value:" + Value.Value + ",Name:" + Value.Name + "," + i + "\n" + E.ToString());
                     continue;
                 }
             }

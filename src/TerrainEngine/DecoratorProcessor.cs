@@ -125,7 +125,7 @@ namespace TerrainEngine
                 b = this.Blocks[i];
                 if (b == null || b.HasState(TerrainEngine.TerrainBlockStates.CLOSED) || !b.HasState(TerrainEngine.TerrainBlockStates.LOADED))
                 {
-                    return;
+                    continue;
                 }
                 TerrainEngine.DecoratorUpdateAction a = new TerrainEngine.DecoratorUpdateAction();
                 a.Processor = this;

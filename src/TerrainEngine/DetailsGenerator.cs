@@ -92,7 +92,7 @@ namespace TerrainEngine
                                         if (Obj.SlopeLimits.x != Obj.SlopeLimits.y)
                                         {
                                             Norm = BlockServer.GetNormalY(x, y, z);
-                                            if (Norm >= Obj.SlopeLimits.x && Norm < Obj.SlopeLimits.y)
+                                            if (Norm < Obj.SlopeLimits.x || Norm >= Obj.SlopeLimits.y)
                                             {
                                                 break;
                                             }

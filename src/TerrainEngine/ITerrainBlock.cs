@@ -565,7 +565,7 @@ namespace TerrainEngine {
                 ITerrainBlock Block = this.GetAroundBlock(ref x, ref y, ref z);
 
                 // A missing block is treated as not fluid, whereas HasVolume treats it as solid.
-                if (Block == null || Block.HasRegisterVolume(x, y, z)) {
+                if (Block == null || Block.Voxels == null || Block.HasRegisterVolume(x, y, z)) {
                     return false;
                 } else {
                     Block.Voxels.GetTypeAndVolume(x, y, z, ref VType, ref VVolume);
@@ -1060,7 +1060,7 @@ namespace TerrainEngine {
             }
 
             if (TopBlock != null) {
-                return TopBlock.GetUpperHeight(ref Block, x, y, z, ref Type, null);
+                return TopBlock.GetUpperHeight(ref Block, x, y - Information.VoxelsPerAxis, z, ref Type, null);
             }
 
             return new Vector3(-1, -1, -1);
@@ -1178,7 +1178,7 @@ namespace TerrainEngine {
             }
 
             if (TopBlock != null) {
-                return TopBlock.GetUpperHeightY(x, y, z, Type, Safe);
+                return TopBlock.GetUpperHeightY(x, y - Information.VoxelsPerAxis, z, Type, Safe);
             }
             return -1;
         }
@@ -1537,7 +1537,7 @@ namespace TerrainEngine {
             }
 
             if (TopBlock != null) {
-                return TopBlock.GetTopUpperHeight(ref Block, x, y, z, ref Type, null);
+                return TopBlock.GetTopUpperHeight(ref Block, x, y - Information.VoxelsPerAxis, z, ref Type, null);
             }
 
             return new Vector3(-1, -1, -1);
@@ -1616,6 +1616,7 @@ namespace TerrainEngine {
                 if (Result.y == -1) {
                     return GetTopLowerHeight(ref Block, x, y, z, ref Type, CustomData);
                 }
+                return Result;
             }
 
             Result = GetTopLowerHeight(ref Block, x, y, z, ref Type, CustomData);

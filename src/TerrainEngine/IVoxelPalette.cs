@@ -125,10 +125,10 @@ namespace TerrainEngine
         public virtual T GetVoxelData<T>(string Name) where T : VoxelInformation
         {
             // Returns the first voxel whose Name matches, or null when none does.
-            for (byte i = 0; i < GetDataCount(); i++)
+            for (int i = 0; i < GetDataCount(); i++)
             {
-                if (GetVoxelData<VoxelInformation>(i).Name == Name)
-                    return (GetVoxelData<VoxelInformation>(i) as T);
+                if (GetVoxelData<VoxelInformation>((byte)i).Name == Name)
+                    return (GetVoxelData<VoxelInformation>((byte)i) as T);
             }
             return null;
         }
@@ -141,10 +141,10 @@ namespace TerrainEngine
         {
             // Returns 0 both when nothing matches and when id 0 matches, so callers cannot tell
             // the two apart.
-            for (byte i = 0; i < GetDataCount(); i++)
+            for (int i = 0; i < GetDataCount(); i++)
             {
-                if (GetVoxelData<VoxelInformation>(i).Name == Name)
-                    return i;
+                if (GetVoxelData<VoxelInformation>((byte)i).Name == Name)
+                    return (byte)i;
             }
             return 0;
         }

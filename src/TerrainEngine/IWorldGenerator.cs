@@ -183,6 +183,7 @@ namespace TerrainEngine
         public static void GenerateValidObjects(SelecterContainer SC, HeightSides Side, VoxelTypes VType)
         {
             SC.ValidObjects.ClearFast();
+            SC.ValidChances.ClearFast();
             SC.ValidContainers.ClearFast();
 
             NoiseObjects Info;

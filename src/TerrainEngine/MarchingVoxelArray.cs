@@ -46,6 +46,7 @@ namespace TerrainEngine
 
             Temp[x].VType = Type;
             Temp[x].Volume = Volume;
+            Temp[x].State &= ~MarchingInterpolationInfo.InterpolationState.FULL;
             Temp[x].Full = Type != 0 && Volume >= 0.5f;
         }
 

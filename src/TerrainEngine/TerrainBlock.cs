@@ -722,14 +722,12 @@ namespace TerrainEngine
         {
           int cId=cbs.Chunks[i];
           if (IsCombined(cId))
-          {
             RemoveCombined(cId);
-            if (HasScript[cId])
-            {
-              Chunk=GetChunkScript(cId);
-              if (Chunk!=null)
-                Chunk.CRenderer.enabled=true;
-            }
+          if (HasScript[cId])
+          {
+            Chunk=GetChunkScript(cId);
+            if (Chunk!=null)
+              Chunk.CRenderer.enabled=true;
           }
         }
         cbs.Chunks.Clear();
@@ -795,14 +793,12 @@ namespace TerrainEngine
           {
             int cId=cbs.Chunks[i];
             if (IsCombined(cId))
-            {
               RemoveCombined(cId);
-              if (HasScript[cId])
-              {
-                Chunk=GetChunkScript(cId);
-                if (Chunk!=null)
-                  Chunk.CRenderer.enabled=true;
-              }
+            if (HasScript[cId])
+            {
+              Chunk=GetChunkScript(cId);
+              if (Chunk!=null)
+                Chunk.CRenderer.enabled=true;
             }
           }
           cbs.Chunks.Clear();

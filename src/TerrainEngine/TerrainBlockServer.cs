@@ -126,6 +126,7 @@ namespace TerrainEngine
                 if (Objects.Contains(Object) == false)
                 {
                     Objects.Add(Object);
+                    this.LastObjectsTime = 0;
                     FList<IServerPlugin> Current = Server.Plugins;
                     for (int s = 0; s < Current.Count; s++)
                     {

@@ -89,7 +89,7 @@ namespace TerrainEngine
             }
         }
         public Vector3 WorldBlockSize { get { return new Vector3(BlockSizeX, BlockSizeY, BlockSizeZ); } }
-        public Bounds ChunkBounds { get { return new Bounds(WorldChunkSize * 0.5f, WorldChunkSize * 0.5f); } }
+        public Bounds ChunkBounds { get { return new Bounds(WorldChunkSize * 0.5f, WorldChunkSize); } }
 
         public float MaxBlockSize
         {
@@ -166,9 +166,9 @@ namespace TerrainEngine
             LocalPos.y = (int)(LocalPos.y / BlockSizeY);
             LocalPos.z = (int)(LocalPos.z / BlockSizeZ);
 
-            LocalPos.x -= (int)(WorldX < 0 ? 1 : 0);
-            LocalPos.y -= (int)(WorldY < 0 ? 1 : 0);
-            LocalPos.z -= (int)(WorldZ < 0 ? 1 : 0);
+            LocalPos.x -= (int)(WorldX < 0 && LocalPos.x * BlockSizeX != WorldX ? 1 : 0);
+            LocalPos.y -= (int)(WorldY < 0 && LocalPos.y * BlockSizeY != WorldY ? 1 : 0);
+            LocalPos.z -= (int)(WorldZ < 0 && LocalPos.z * BlockSizeZ != WorldZ ? 1 : 0);
 
             return LocalPos;
         }
@@ -180,21 +180,21 @@ namespace TerrainEngine
             LocalPos.y = (int)(LocalPos.y / BlockSizeY);
             LocalPos.z = (int)(LocalPos.z / BlockSizeZ);
 
-            LocalPos.x -= (int)(WorldPosition.x < 0 ? 1 : 0);
-            LocalPos.y -= (int)(WorldPosition.y < 0 ? 1 : 0);
-            LocalPos.z -= (int)(WorldPosition.z < 0 ? 1 : 0);
+            LocalPos.x -= (int)(WorldPosition.x < 0 && LocalPos.x * BlockSizeX != WorldPosition.x ? 1 : 0);
+            LocalPos.y -= (int)(WorldPosition.y < 0 && LocalPos.y * BlockSizeY != WorldPosition.y ? 1 : 0);
+            LocalPos.z -= (int)(WorldPosition.z < 0 && LocalPos.z * BlockSizeZ != WorldPosition.z ? 1 : 0);
 
             return LocalPos;
         }
         public VectorI3 GetBlockFromVoxelPosition(VectorI3 VoxelPositon)
         {
+            VoxelPositon.x -= (int)(VoxelPositon.x < 0 ? VoxelsPerAxis - 1 : 0);
+            VoxelPositon.y -= (int)(VoxelPositon.y < 0 ? VoxelsPerAxis - 1 : 0);
+            VoxelPositon.z -= (int)(VoxelPositon.z < 0 ? VoxelsPerAxis - 1 : 0);
+
             VoxelPositon.x = VoxelPositon.x / VoxelsPerAxis;
             VoxelPositon.y = VoxelPositon.y / VoxelsPerAxis;
             VoxelPositon.z = VoxelPositon.z / VoxelsPerAxis;
-
-            VoxelPositon.x -= (int)(VoxelPositon.x < 0 ? 1 : 0);
-            VoxelPositon.y -= (int)(VoxelPositon.y < 0 ? 1 : 0);
-            VoxelPositon.z -= (int)(VoxelPositon.z < 0 ? 1 : 0);
 
             return VoxelPositon;
         }

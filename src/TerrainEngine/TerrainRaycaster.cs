@@ -91,7 +91,7 @@ namespace TerrainEngine
 					}
 					else
 					{
-						if (x % VoxelPerChunk == 0)
+						if (x % VoxelPerChunk == (stepX > 0 ? 0 : VoxelPerChunk - 1))
 						{
 							cx = Block.GetChunkIdFromVoxel(x, y, z);
 						}
@@ -120,7 +120,7 @@ namespace TerrainEngine
 					}
 					else
 					{
-						if (y % VoxelPerChunk == 0)
+						if (y % VoxelPerChunk == (stepY > 0 ? 0 : VoxelPerChunk - 1))
 						{
 							cx = Block.GetChunkIdFromVoxel(x, y, z);
 						}
@@ -148,7 +148,7 @@ namespace TerrainEngine
 					}
 					else
 					{
-						if (z % VoxelPerChunk == 0)
+						if (z % VoxelPerChunk == (stepZ > 0 ? 0 : VoxelPerChunk - 1))
 						{
 							cx = Block.GetChunkIdFromVoxel(x, y, z);
 						}

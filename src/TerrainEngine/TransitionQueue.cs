@@ -65,8 +65,11 @@ namespace TerrainEngine
         public void Clear()
         {
             List.Clear();
-            Interdata.Clear();
-            WaitingCount = 0;
+            lock (Interdata)
+            {
+                Interdata.Clear();
+                WaitingCount = 0;
+            }
         }
     }
 }

@@ -59,6 +59,8 @@ namespace TerrainEngine
 							if (Stream.ReadBoolean ())
 							{
 								Chunk = CreateNewChunk() as VolumeChunkTerrainData;
+								Chunk.Types = new byte[ FirstVoxel ];
+								Chunk.Volumes = new ushort[ FirstVoxel ];
 								Chunks.Add(ChunkId, Chunk);
 								i = 0;
 								// The chunk's types are stored as run-length pairs (repeat byte,
@@ -696,6 +698,8 @@ namespace TerrainEngine
 					{
 						z = l+ChunkZ*ChunkPerBlock;
 
+						IsFull = false;
+						LastType = 0;
 						for (i =0; i<Blocks; i++)
 						{
 							if (Data.HasChunks[i] != null)

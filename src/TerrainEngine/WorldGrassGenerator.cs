@@ -191,7 +191,7 @@ namespace TerrainEngine
                                     if (info.SlopeLimits.x != info.SlopeLimits.y)
                                     {
                                         slope = BlockServer.GetNormalY(xx, GroundLocal, zz);
-                                        if (slope >= info.SlopeLimits.x && slope < info.SlopeLimits.y)
+                                        if (slope < info.SlopeLimits.x || slope >= info.SlopeLimits.y)
                                             break;
                                     }
 

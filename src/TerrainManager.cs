@@ -702,6 +702,10 @@ public abstract class TerrainManager : MonoBehaviour
             else if (this.Processors.Count != this.ProcessorsById.Count)
             {
                 this.ProcessorsById.Clear();
+                for (int i = 0; i < this.Processors.Count; i++)
+                {
+                    this.SetProcessorId(this.Processors[i]);
+                }
             }
 
             // A UniqueId of 255 means no id is assigned yet, so the processor takes the next slot.
@@ -714,7 +718,7 @@ public abstract class TerrainManager : MonoBehaviour
             }
             else
             {
-                ProcessorsById.array[Processor.UniqueId] = Processor;
+                this.SetProcessorId(Processor);
             }
 
             this.Processors.Add(Processor);
@@ -726,6 +730,15 @@ public abstract class TerrainManager : MonoBehaviour
                 Processor.OnInitSeed(this.Informations.IntSeed);
             }
         }
+    }
+
+    private void SetProcessorId(IBlockProcessor Processor)
+    {
+        while (this.ProcessorsById.Count <= Processor.UniqueId)
+        {
+            this.ProcessorsById.Add(null);
+        }
+        this.ProcessorsById.array[Processor.UniqueId] = Processor;
     }
 
     public void RemoveProcessor(IBlockProcessor Processor)

@@ -206,7 +206,7 @@ public class TransvoxelManager : MarchingManager
                             Vector3 P1 = ITerrainCameraHandler.Instance.Container.GetClosest(B.CenterPosition, false);
 
 
-                            return Vector3.Distance(A.CenterPosition, P) > Vector3.Distance(B.CenterPosition, P1) ? +1 : -1;
+                            return Vector3.Distance(A.CenterPosition, P).CompareTo(Vector3.Distance(B.CenterPosition, P1));
                         });
 
                     // clear the list

@@ -70,7 +70,7 @@ public class UnityTerrainDetailsConverter : DetailProcessor
             // The array is sized from the container, but it is filled only with prototypes that
             // pass the MeshFilter filter. The two stay aligned only if the container's entries
             // come from that same filter.
-            int Length = Container.Details.Count; ;
+            int Length = Container != null ? Container.Details.Count : 0; ;
             DetailsLayers = new int[Length][,];
             Length = 0;
             for(int i=0;i<UnityTerrain.detailPrototypes.Length;i++)

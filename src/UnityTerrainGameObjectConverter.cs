@@ -167,7 +167,7 @@ public class UnityTerrainGameObjectConverter : GameObjectProcessor
                 Container.Objects = new System.Collections.Generic.List<GameObjectInfo>();
             }
         }
-        foreach (TreePrototype prototype in UnityTerrain.treePrototypes)
+        foreach (TreePrototype prototype in Prototypes)
         {
             if (GetInfo(prototype.prefab.name) != null)
             {

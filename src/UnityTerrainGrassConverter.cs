@@ -79,7 +79,7 @@ public class UnityTerrainGrassConverter : GrassProcessor
             Length = 0;
             for (int i = 0; i < UnityTerrain.detailPrototypes.Length; i++)
             {
-                if (UnityTerrain.detailPrototypes[i].prototypeTexture != null)
+                if (UnityTerrain.detailPrototypes[i].prototypeTexture != null && Length < GrassLayers.Length)
                 {
                     GrassLayers[Length] = UnityTerrain.GetDetailLayer(0, 0, SizeX, SizeY, i);
                     Length++;
@@ -122,7 +122,6 @@ public class UnityTerrainGrassConverter : GrassProcessor
 
         }
         Debug.Log(name + ",Objects :" + Objects);
-        if (Objects == 0) { return; }
 
         if (Container == null)
         {
@@ -133,6 +132,8 @@ public class UnityTerrainGrassConverter : GrassProcessor
             }
 
         }
+
+        if (Objects == 0) { return; }
 
         GrassCount = Objects;
         Objects = 0;

@@ -18,7 +18,8 @@ public class Voxel2DManager : TerrainManager
         for (int i = 0; i < Palette.VoxelBlocks.Length; i++)
         {
             // Type equals array position, which the tool's Items and Buttons arrays rely on.
-            Palette.VoxelBlocks[i].Type = i;
+            if (Palette.VoxelBlocks[i] != null)
+                Palette.VoxelBlocks[i].Type = i;
         }
         for (int i = 0; i < Palette.VoxelBlocks.Length; i++)
         {

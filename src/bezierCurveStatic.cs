@@ -219,23 +219,33 @@ public static class bezierCurveStatic
         {
             if (ex > 0)
             {
-                barycenter3(ptsPosition, barylist, (estimation - 1));
+                estimation--;
+                barylist.Clear();
+                barycenter3(ptsPosition, barylist, estimation);
                 ex = distance - segmentLength(barylist[0], barylist[1]);
                 wasMorePrecise = true;
             }
             else if (ex < 0)
             {
-                barycenter3(ptsPosition, barylist, (estimation + 1));
+                estimation++;
+                barylist.Clear();
+                barycenter3(ptsPosition, barylist, estimation);
                 ex = distance - segmentLength(barylist[0], barylist[1]);
                 wasMorePrecise = false;
             }
+            else
+            {
+                isFind = true;
+            }
             if (oldex < ex && wasMorePrecise)
             {
+                barylist.Clear();
                 barycenter3(ptsPosition, barylist, (estimation + 1));
                 isFind = true;
             }
             else if (oldex < ex && !wasMorePrecise)
             {
+                barylist.Clear();
                 barycenter3(ptsPosition, barylist, (estimation - 1));
                 isFind = true;
             }
@@ -262,6 +272,7 @@ public static class bezierCurveStatic
         float start = step;
         float currentPoint = step;
         Vector3 pts = new Vector3();
+        int startIndex = barylist.Count;
         barylist.Add(ptsPosition[0]);
         float distance = 0;
         Vector3 A = ptsPosition[0];
@@ -306,9 +317,9 @@ public static class bezierCurveStatic
             currentPoint = start;
             start += step;
         }
-        // If the last kept point lies within Distance of the end, it is replaced by the end point
-        // instead of leaving a short final gap.
-        if (Vector3.Distance(ptsPosition[3], barylist[barylist.Count - 1]) < Distance)
+        // If the last kept interior point lies within Distance of the end, it is replaced by the
+        // end point instead of leaving a short final gap.
+        if (barylist.Count - 1 > startIndex && Vector3.Distance(ptsPosition[3], barylist[barylist.Count - 1]) < Distance)
         {
             barylist[barylist.Count - 1] = ptsPosition[3];
         }
@@ -333,6 +344,7 @@ public static class bezierCurveStatic
         float start = step;
         float currentPoint = step;
         Vector3 pts = new Vector3();
+        int startIndex = barylist.Count;
         barylist.Add(A);
         float distance = 0;
         Vector3 last = A;
@@ -371,7 +383,7 @@ public static class bezierCurveStatic
             currentPoint = start;
             start += step;
         }
-        if (Vector3.Distance(D, barylist[barylist.Count - 1]) < Distance)
+        if (barylist.Count - 1 > startIndex && Vector3.Distance(D, barylist[barylist.Count - 1]) < Distance)
         {
             barylist[barylist.Count - 1] = D;
         }

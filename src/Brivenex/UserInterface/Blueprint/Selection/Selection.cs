@@ -103,6 +103,23 @@ namespace Brivenex.UserInterface.Blueprint.Selection
                 }
             }
 
+            // Items are appended in folder order, so the current sort order is applied here.
+            Item[] sortedItems = Items.ToArray();
+            if (SortState == SortState.ASCENDING_NAME || SortState == SortState.DESCENDING_NAME)
+            {
+                Utility.AlphabeticalSort(SortState == SortState.ASCENDING_NAME, sortedItems);
+            }
+            else if (SortState == SortState.ASCENDING_TYPE || SortState == SortState.DESCENDING_TYPE)
+            {
+                Utility.TypeSort(SortState == SortState.ASCENDING_TYPE, sortedItems);
+            }
+            else
+            {
+                Utility.ValueSort(SortState == SortState.ASCENDING_VALUE, sortedItems);
+            }
+            Items.Clear();
+            Items.AddRange(sortedItems);
+
             // The order matters. Items are created, the list is filled with all subtypes, and only
             // then does Initialize size the scroll bar from the filled list.
             Populate(0);

@@ -388,6 +388,7 @@ namespace Brivenex.UserInterface
             texture.ReadPixels(new Rect(0, 0, RenderTexture.width, RenderTexture.height), 0, 0);
             RenderTexture.active = null;
             byte[] bytes = texture.EncodeToPNG();
+            Destroy(texture);
             return bytes;
         }
     }

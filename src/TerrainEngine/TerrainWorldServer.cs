@@ -312,15 +312,14 @@ namespace TerrainEngine
                     }
                 }
             }
-            // Sorted by ascending Priority. The comparer never returns 0, so equal priorities have
-            // no fixed order.
+            // Sorted by ascending Priority. Equal priorities have no fixed order.
             this.PluginsInfo.Sort((ServerPluginInfo A, ServerPluginInfo B) =>
             {
                 if (A.Attribute.Priority < B.Attribute.Priority)
                 {
                     return -1;
                 }
-                return 1;
+                return A.Attribute.Priority > B.Attribute.Priority ? 1 : 0;
             });
             // Creates the server's own plugins from entries whose ObjectType is this server's
             // type.

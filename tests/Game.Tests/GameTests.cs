@@ -68,6 +68,7 @@ public class GameTests : GameTest
         Run("click SortReward", "wait 1");
         Assert.Equal(new[] { 50, 100, 500 }, Jobs.Items.Select(I => I.Data.Reward_Funds));
         Assert.Equal(Jobs.Items[0].gameObject, Jobs.ScrollList.GetItem(0).gameObject);
+        Assert.All(Jobs.Items, I => Assert.True(I != null, "the sorted rows stay"));
         Run("click SortReward", "wait 1");
         Assert.Equal(new[] { 500, 100, 50 }, Jobs.Items.Select(I => I.Data.Reward_Funds));
         Run("click SortTitle", "wait 1");

@@ -146,8 +146,13 @@ public class PlayerTests : GameTest
     {
         Player Player = StartClimbing(6f);
         Run("wait 20");
-        Vector3 OnWall = Player.transform.position;
         Rewired.ReInput.HostSetAxis("MovementZ", 0f);
+        Run("wait 10");
+        Vector3 OnWall = Player.transform.position;
+        // With the stick let go the player hangs still on the wall.
+        Run("wait 30");
+        Assert.Equal(2, Player.MotionState);
+        Assert.InRange(Player.transform.position.y, OnWall.y - 0.05f, OnWall.y + 0.05f);
         Run("ActionActive", "wait 2");
         Assert.Equal(0, Player.MotionState);
         Assert.False(Player.Grounded);

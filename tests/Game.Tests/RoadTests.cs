@@ -154,6 +154,10 @@ public class RoadTests : GameTest
         Assert.Null(Walks.get_Piece(Tiles[0]));
         Assert.Equal(Before + 25, Funds);
         Assert.Equal(2f, Walks.stats_Removed);
+        // Taking one tile off the two-tile walk along x leaves the other.
+        Jackhammer(Cross + new Vector3(2, 0, 0));
+        Assert.Null(Walks.get_Piece(Cross + new Vector3(2, 0, 0)));
+        Assert.NotNull(Walks.get_Piece(Cross));
     }
 
     [Fact]

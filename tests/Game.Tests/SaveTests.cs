@@ -104,6 +104,7 @@ public class SaveTests : GameTest
     {
         NewGame();
         CityControl.Instance.Wallet.SetWallet(654321);
+        CityControl.Instance.Jobs.Rank = 1;
         Run("Menu", "wait 1", "click SaveMenu", "click NewSave");
         StepUntil(() => File.Exists("GameData/SaveData/NewTown/GameData.dat"), 60, "saved");
         EngineHost.Reset();
@@ -117,6 +118,9 @@ public class SaveTests : GameTest
         StepUntil(() => State == InterfaceState.EQUIPMENT, 1800, "player in the loaded game");
         Assert.Equal(654321, CityControl.Instance.Wallet.Funds);
         Assert.Equal("New Town", DataManager.GameData.ProfileName);
+        // The jobs page lists the loaded game's jobs at its saved rank.
+        Run("Menu", "wait 1", "click JobsTab", "wait 1");
+        Assert.Equal(1, CityControl.Instance.Jobs.Rank);
     }
 
     [Fact]

@@ -49,16 +49,16 @@ namespace LibNoise
 			this.Perlin.Frequency = this.SphereNoise;
 			// This rounds to the nearest cell center. Example: SphereSize
 			// 2, x 2.9 gives (2.9 + 1) / 2 = 1.95, floored to 1, so the center is 2.
-			double num = this.SphereSize * System.Math.Floor((x + this.SphereSize * 0.5) / this.SphereSize);
-			double num2 = this.SphereSize * System.Math.Floor((z + this.SphereSize * 0.5) / this.SphereSize);
+			double centerX = this.SphereSize * System.Math.Floor((x + this.SphereSize * 0.5) / this.SphereSize);
+			double centerZ = this.SphereSize * System.Math.Floor((z + this.SphereSize * 0.5) / this.SphereSize);
 			// A MinNoise below -1 skips the noise test, so every cell gets a sphere.
-			if (this.MinNoise < -1.0 || this.Perlin.GetValue(num, num2) > this.MinNoise)
+			if (this.MinNoise < -1.0 || this.Perlin.GetValue(centerX, centerZ) > this.MinNoise)
 			{
-				num = (num - x) * (num - x);
-				num2 = (num2 - z) * (num2 - z);
+				centerX = (centerX - x) * (centerX - x);
+				centerZ = (centerZ - z) * (centerZ - z);
 				// The value is 1 at the center and drops 4 per unit of distance: 0 at 0.25, -1 at
 				// 0.5, and lower farther out.
-				return 1.0 - System.Math.Sqrt(num + num2) * 4.0;
+				return 1.0 - System.Math.Sqrt(centerX + centerZ) * 4.0;
 			}
 			return -1.0;
 		}
@@ -68,17 +68,17 @@ namespace LibNoise
 			x *= this.Frequency;
 			z *= this.Frequency;
 			this.Perlin.Frequency = this.SphereNoise;
-			double num = this.SphereSize * System.Math.Floor((x + this.SphereSize * 0.5) / this.SphereSize);
-			double num2 = this.SphereSize * System.Math.Floor((z + this.SphereSize * 0.5) / this.SphereSize);
-			if (this.MinNoise < -1.0 || this.Perlin.GetValue(num, num2) > this.MinNoise)
+			double centerX = this.SphereSize * System.Math.Floor((x + this.SphereSize * 0.5) / this.SphereSize);
+			double centerZ = this.SphereSize * System.Math.Floor((z + this.SphereSize * 0.5) / this.SphereSize);
+			if (this.MinNoise < -1.0 || this.Perlin.GetValue(centerX, centerZ) > this.MinNoise)
 			{
-				num = (num - x) * (num - x);
-				num2 = (num2 - z) * (num2 - z);
+				centerX = (centerX - x) * (centerX - x);
+				centerZ = (centerZ - z) * (centerZ - z);
 				if (this.NameHashCode != 0)
 				{
 					Modules.Noises.Add(this.NameHashCode);
 				}
-				return 1.0 - System.Math.Sqrt(num + num2) * 4.0;
+				return 1.0 - System.Math.Sqrt(centerX + centerZ) * 4.0;
 			}
 			return -1.0;
 		}
@@ -88,13 +88,13 @@ namespace LibNoise
 			x *= this.Frequency;
 			z *= this.Frequency;
 			this.Perlin.Frequency = this.SphereNoise;
-			double num = this.SphereSize * System.Math.Floor((x + this.SphereSize * 0.5) / this.SphereSize);
-			double num2 = this.SphereSize * System.Math.Floor((z + this.SphereSize * 0.5) / this.SphereSize);
-			if (this.MinNoise < -1.0 || this.Perlin.GetValue(num, num2) > this.MinNoise)
+			double centerX = this.SphereSize * System.Math.Floor((x + this.SphereSize * 0.5) / this.SphereSize);
+			double centerZ = this.SphereSize * System.Math.Floor((z + this.SphereSize * 0.5) / this.SphereSize);
+			if (this.MinNoise < -1.0 || this.Perlin.GetValue(centerX, centerZ) > this.MinNoise)
 			{
-				num = (num - x) * (num - x);
-				num2 = (num2 - z) * (num2 - z);
-				return 1.0 - System.Math.Sqrt(num + num2) * 4.0;
+				centerX = (centerX - x) * (centerX - x);
+				centerZ = (centerZ - z) * (centerZ - z);
+				return 1.0 - System.Math.Sqrt(centerX + centerZ) * 4.0;
 			}
 			return -1.0;
 		}
@@ -104,17 +104,17 @@ namespace LibNoise
 			x *= this.Frequency;
 			z *= this.Frequency;
 			this.Perlin.Frequency = this.SphereNoise;
-			double num = this.SphereSize * System.Math.Floor((x + this.SphereSize * 0.5) / this.SphereSize);
-			double num2 = this.SphereSize * System.Math.Floor((z + this.SphereSize * 0.5) / this.SphereSize);
-			if (this.MinNoise < -1.0 || this.Perlin.GetValue(num, num2) > this.MinNoise)
+			double centerX = this.SphereSize * System.Math.Floor((x + this.SphereSize * 0.5) / this.SphereSize);
+			double centerZ = this.SphereSize * System.Math.Floor((z + this.SphereSize * 0.5) / this.SphereSize);
+			if (this.MinNoise < -1.0 || this.Perlin.GetValue(centerX, centerZ) > this.MinNoise)
 			{
-				num = (num - x) * (num - x);
-				num2 = (num2 - z) * (num2 - z);
+				centerX = (centerX - x) * (centerX - x);
+				centerZ = (centerZ - z) * (centerZ - z);
 				if (this.NameHashCode != 0)
 				{
 					Modules.Noises.Add(this.NameHashCode);
 				}
-				return 1.0 - System.Math.Sqrt(num + num2) * 4.0;
+				return 1.0 - System.Math.Sqrt(centerX + centerZ) * 4.0;
 			}
 			return -1.0;
 		}

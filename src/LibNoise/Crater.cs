@@ -52,8 +52,8 @@ namespace LibNoise
 		public override double GetValue(double x, double z)
 		{
 			// The nested modules get these unscaled, unmirrored coordinates.
-			double num = x;
-			double num2 = z;
+			double inputX = x;
+			double inputZ = z;
 			// Mirroring makes the pattern symmetric about both axes. It also makes the int cast
 			// below round negative input the same way it rounds positive input.
 			if (x < 0.0)
@@ -66,73 +66,73 @@ namespace LibNoise
 			}
 			x *= this.Frequency;
 			z *= this.Frequency;
-			double num3 = this.Size * (double)((int)((x + this.Size * 0.5) / this.Size));
-			double num4 = this.Size * (double)((int)((z + this.Size * 0.5) / this.Size));
+			double centerX = this.Size * (double)((int)((x + this.Size * 0.5) / this.Size));
+			double centerZ = this.Size * (double)((int)((z + this.Size * 0.5) / this.Size));
 			// One offset per cell is added to both axes, so the point shifts diagonally.
 			// OffsetScale 0 leaves it in place.
-			double num5 = this.OffsetNoise.GetValue(num3, num4) * (double)this.OffsetScale;
-			x += num5;
-			z += num5;
+			double offset = this.OffsetNoise.GetValue(centerX, centerZ) * (double)this.OffsetScale;
+			x += offset;
+			z += offset;
 			// The shifted point may fall into a neighbouring cell, so the center is found again.
-			num3 = this.Size * (double)((int)((x + this.Size * 0.5) / this.Size));
-			num4 = this.Size * (double)((int)((z + this.Size * 0.5) / this.Size));
+			centerX = this.Size * (double)((int)((x + this.Size * 0.5) / this.Size));
+			centerZ = this.Size * (double)((int)((z + this.Size * 0.5) / this.Size));
 			// A noise value v maps to (1 + v) * 50, so v = 0 gives 50. The cell gets a crater when
 			// that result is below Chance. A Chance of 100 or more skips the noise.
-			if (this.Chance >= 100 || (1.0 + this.Noise.GetValue(num3, num4)) * 0.5 * 100.0 < (double)this.Chance)
+			if (this.Chance >= 100 || (1.0 + this.Noise.GetValue(centerX, centerZ)) * 0.5 * 100.0 < (double)this.Chance)
 			{
-				// From here num3 and num4 hold squared offsets from the center.
-				num3 = (num3 - x) * (num3 - x);
-				num4 = (num4 - z) * (num4 - z);
+				// From here centerX and centerZ hold squared offsets from the center.
+				centerX = (centerX - x) * (centerX - x);
+				centerZ = (centerZ - z) * (centerZ - z);
 				// CubicForm takes the root of the fourth powers, which gives squarer contours. At
 				// offsets 0.5, 0.5 the round form measures 0.71 and the cubic form 0.35.
-				double num6 = this.CubicForm ? System.Math.Sqrt(num3 * num3 + num4 * num4) : System.Math.Sqrt(num3 + num4);
-				double num7 = 0.0;
-				if (num6 < this.radius)
+				double distance = this.CubicForm ? System.Math.Sqrt(centerX * centerX + centerZ * centerZ) : System.Math.Sqrt(centerX + centerZ);
+				double height = 0.0;
+				if (distance < this.radius)
 				{
 					if (this.CubicForm)
 					{
-						// This equals 1 - num6² / radius², so this form reaches 0 at the edge for
+						// This equals 1 - distance² / radius², so this form reaches 0 at the edge for
 						// any radius.
-						num7 = 1.0 - (num3 * num3 + num4 * num4) / (this.radius * this.radius);
+						height = 1.0 - (centerX * centerX + centerZ * centerZ) / (this.radius * this.radius);
 					}
 					else
 					{
-						num7 = 1.0 - (num3 + num4) / (this.radius * this.radius);
+						height = 1.0 - (centerX + centerZ) / (this.radius * this.radius);
 					}
 					// Bowl depth: with the defaults (radius, rimheight and craterdepth all 1), the
 					// round form gives 0 at the center and 1 at the edge, where the falloff
 					// starts.
-					num7 = this.rimheight - num7 * this.craterdepth;
+					height = this.rimheight - height * this.craterdepth;
 					if (this.InCenter != null)
 					{
-						this.InCenter.GetValue(num, num2);
+						this.InCenter.GetValue(inputX, inputZ);
 					}
 				}
-				else if (num6 - this.radius < this.falloff)
+				else if (distance - this.radius < this.falloff)
 				{
 					// A linear slope from rimheight at the edge down to 0 at radius + falloff.
 					// With the defaults, a distance of 4 gives (1 - 3/6) * 1 = 0.5.
-					num7 = (1.0 - (num6 - this.radius) / this.falloff) * this.rimheight;
+					height = (1.0 - (distance - this.radius) / this.falloff) * this.rimheight;
 					if (this.InFalloff != null)
 					{
-						this.InFalloff.GetValue(num, num2);
+						this.InFalloff.GetValue(inputX, inputZ);
 					}
 				}
 				else
 				{
-					num7 = 0.0;
+					height = 0.0;
 				}
 				// Reached for every point in a crater cell, including points past the falloff.
 				if (this.InCrater != null)
 				{
-					this.InCrater.GetValue(num, num2);
+					this.InCrater.GetValue(inputX, inputZ);
 				}
-				return num7;
+				return height;
 			}
 			// Only points in cells without a crater reach OutCrater.
 			if (this.OutCrater != null)
 			{
-				this.OutCrater.GetValue(num, num2);
+				this.OutCrater.GetValue(inputX, inputZ);
 			}
 			return 0.0;
 		}
@@ -142,8 +142,8 @@ namespace LibNoise
 		/// </summary>
 		public override double GetValue(double x, double z, BiomeData Modules)
 		{
-			double num = x;
-			double num2 = z;
+			double inputX = x;
+			double inputZ = z;
 			if (x < 0.0)
 			{
 				x = -x;
@@ -154,65 +154,65 @@ namespace LibNoise
 			}
 			x *= this.Frequency;
 			z *= this.Frequency;
-			double num3 = this.Size * (double)((int)((x + this.Size * 0.5) / this.Size));
-			double num4 = this.Size * (double)((int)((z + this.Size * 0.5) / this.Size));
-			double num5 = this.OffsetNoise.GetValue(num3, num4) * (double)this.OffsetScale;
-			x += num5;
-			z += num5;
-			num3 = this.Size * (double)((int)((x + this.Size * 0.5) / this.Size));
-			num4 = this.Size * (double)((int)((z + this.Size * 0.5) / this.Size));
-			if (this.Chance >= 100 || (1.0 + this.Noise.GetValue(num3, num4)) * 0.5 * 100.0 < (double)this.Chance)
+			double centerX = this.Size * (double)((int)((x + this.Size * 0.5) / this.Size));
+			double centerZ = this.Size * (double)((int)((z + this.Size * 0.5) / this.Size));
+			double offset = this.OffsetNoise.GetValue(centerX, centerZ) * (double)this.OffsetScale;
+			x += offset;
+			z += offset;
+			centerX = this.Size * (double)((int)((x + this.Size * 0.5) / this.Size));
+			centerZ = this.Size * (double)((int)((z + this.Size * 0.5) / this.Size));
+			if (this.Chance >= 100 || (1.0 + this.Noise.GetValue(centerX, centerZ)) * 0.5 * 100.0 < (double)this.Chance)
 			{
-				num3 = (num3 - x) * (num3 - x);
-				num4 = (num4 - z) * (num4 - z);
-				double num6 = this.CubicForm ? System.Math.Sqrt(num3 * num3 + num4 * num4) : System.Math.Sqrt(num3 + num4);
-				double num7 = 0.0;
-				if (num6 < this.radius)
+				centerX = (centerX - x) * (centerX - x);
+				centerZ = (centerZ - z) * (centerZ - z);
+				double distance = this.CubicForm ? System.Math.Sqrt(centerX * centerX + centerZ * centerZ) : System.Math.Sqrt(centerX + centerZ);
+				double height = 0.0;
+				if (distance < this.radius)
 				{
 					if (this.CubicForm)
 					{
-						num7 = 1.0 - (num3 * num3 + num4 * num4) / (this.radius * this.radius);
+						height = 1.0 - (centerX * centerX + centerZ * centerZ) / (this.radius * this.radius);
 					}
 					else
 					{
-						num7 = 1.0 - (num3 + num4) / (this.radius * this.radius);
+						height = 1.0 - (centerX + centerZ) / (this.radius * this.radius);
 					}
-					num7 = this.rimheight - num7 * this.craterdepth;
+					height = this.rimheight - height * this.craterdepth;
 					if (this.InCenter != null)
 					{
-						this.InCenter.GetValue(num, num2, Modules);
+						this.InCenter.GetValue(inputX, inputZ, Modules);
 					}
 				}
-				else if (num6 - this.radius < this.falloff)
+				else if (distance - this.radius < this.falloff)
 				{
-					num7 = (1.0 - (num6 - this.radius) / this.falloff) * this.rimheight;
+					height = (1.0 - (distance - this.radius) / this.falloff) * this.rimheight;
 					if (this.InFalloff != null)
 					{
-						this.InFalloff.GetValue(num, num2, Modules);
+						this.InFalloff.GetValue(inputX, inputZ, Modules);
 					}
 				}
 				else
 				{
-					num7 = 0.0;
+					height = 0.0;
 				}
 				if (this.InCrater != null)
 				{
-					this.InCrater.GetValue(num, num2, Modules);
+					this.InCrater.GetValue(inputX, inputZ, Modules);
 				}
-				return num7;
+				return height;
 			}
 			if (this.OutCrater != null)
 			{
-				this.OutCrater.GetValue(num, num2, Modules);
+				this.OutCrater.GetValue(inputX, inputZ, Modules);
 			}
 			return 0.0;
 		}
 
 		public override double GetValue(double x, double y, double z)
 		{
-			double num = x;
-			double num2 = y;
-			double num3 = z;
+			double inputX = x;
+			double inputY = y;
+			double inputZ = z;
 			if (x < 0.0)
 			{
 				x = -x;
@@ -226,65 +226,65 @@ namespace LibNoise
 			// as the 2D ones for equal x and z.
 			y *= this.Frequency;
 			z *= this.Frequency;
-			double num4 = this.Size * (double)((int)((x + this.Size * 0.5) / this.Size));
-			double num5 = this.Size * (double)((int)((z + this.Size * 0.5) / this.Size));
-			double num6 = this.OffsetNoise.GetValue(num4, num5) * (double)this.OffsetScale;
-			x += num6;
-			z += num6;
-			num4 = this.Size * (double)((int)((x + this.Size * 0.5) / this.Size));
-			num5 = this.Size * (double)((int)((z + this.Size * 0.5) / this.Size));
-			if (this.Chance >= 100 || (1.0 + this.Noise.GetValue(num4, num5)) * 0.5 * 100.0 < (double)this.Chance)
+			double centerX = this.Size * (double)((int)((x + this.Size * 0.5) / this.Size));
+			double centerZ = this.Size * (double)((int)((z + this.Size * 0.5) / this.Size));
+			double offset = this.OffsetNoise.GetValue(centerX, centerZ) * (double)this.OffsetScale;
+			x += offset;
+			z += offset;
+			centerX = this.Size * (double)((int)((x + this.Size * 0.5) / this.Size));
+			centerZ = this.Size * (double)((int)((z + this.Size * 0.5) / this.Size));
+			if (this.Chance >= 100 || (1.0 + this.Noise.GetValue(centerX, centerZ)) * 0.5 * 100.0 < (double)this.Chance)
 			{
-				num4 = (num4 - x) * (num4 - x);
-				num5 = (num5 - z) * (num5 - z);
-				double num7 = this.CubicForm ? System.Math.Sqrt(num4 * num4 + num5 * num5) : System.Math.Sqrt(num4 + num5);
-				double num8 = 0.0;
-				if (num7 < this.radius)
+				centerX = (centerX - x) * (centerX - x);
+				centerZ = (centerZ - z) * (centerZ - z);
+				double distance = this.CubicForm ? System.Math.Sqrt(centerX * centerX + centerZ * centerZ) : System.Math.Sqrt(centerX + centerZ);
+				double height = 0.0;
+				if (distance < this.radius)
 				{
 					if (this.CubicForm)
 					{
-						num8 = 1.0 - (num4 * num4 + num5 * num5) / (this.radius * this.radius);
+						height = 1.0 - (centerX * centerX + centerZ * centerZ) / (this.radius * this.radius);
 					}
 					else
 					{
-						num8 = 1.0 - (num4 + num5) / (this.radius * this.radius);
+						height = 1.0 - (centerX + centerZ) / (this.radius * this.radius);
 					}
-					num8 = this.rimheight - num8 * this.craterdepth;
+					height = this.rimheight - height * this.craterdepth;
 					if (this.InCenter != null)
 					{
-						this.InCenter.GetValue(num, num2, num3);
+						this.InCenter.GetValue(inputX, inputY, inputZ);
 					}
 				}
-				else if (num7 - this.radius < this.falloff)
+				else if (distance - this.radius < this.falloff)
 				{
-					num8 = (1.0 - (num7 - this.radius) / this.falloff) * this.rimheight;
+					height = (1.0 - (distance - this.radius) / this.falloff) * this.rimheight;
 					if (this.InFalloff != null)
 					{
-						this.InFalloff.GetValue(num, num2, num3);
+						this.InFalloff.GetValue(inputX, inputY, inputZ);
 					}
 				}
 				else
 				{
-					num8 = 0.0;
+					height = 0.0;
 				}
 				if (this.InCrater != null)
 				{
-					this.InCrater.GetValue(num, num2, num3);
+					this.InCrater.GetValue(inputX, inputY, inputZ);
 				}
-				return num8;
+				return height;
 			}
 			if (this.OutCrater != null)
 			{
-				this.OutCrater.GetValue(num, num2, num3);
+				this.OutCrater.GetValue(inputX, inputY, inputZ);
 			}
 			return 0.0;
 		}
 
 		public override double GetValue(double x, double y, double z, BiomeData Modules)
 		{
-			double num = x;
-			double num2 = y;
-			double num3 = z;
+			double inputX = x;
+			double inputY = y;
+			double inputZ = z;
 			if (x < 0.0)
 			{
 				x = -x;
@@ -296,56 +296,56 @@ namespace LibNoise
 			x *= this.Frequency;
 			y *= this.Frequency;
 			z *= this.Frequency;
-			double num4 = this.Size * (double)((int)((x + this.Size * 0.5) / this.Size));
-			double num5 = this.Size * (double)((int)((z + this.Size * 0.5) / this.Size));
-			double num6 = this.OffsetNoise.GetValue(num4, num5) * (double)this.OffsetScale;
-			x += num6;
-			z += num6;
-			num4 = this.Size * (double)((int)((x + this.Size * 0.5) / this.Size));
-			num5 = this.Size * (double)((int)((z + this.Size * 0.5) / this.Size));
-			if (this.Chance >= 100 || (1.0 + this.Noise.GetValue(num4, num5)) * 0.5 * 100.0 < (double)this.Chance)
+			double centerX = this.Size * (double)((int)((x + this.Size * 0.5) / this.Size));
+			double centerZ = this.Size * (double)((int)((z + this.Size * 0.5) / this.Size));
+			double offset = this.OffsetNoise.GetValue(centerX, centerZ) * (double)this.OffsetScale;
+			x += offset;
+			z += offset;
+			centerX = this.Size * (double)((int)((x + this.Size * 0.5) / this.Size));
+			centerZ = this.Size * (double)((int)((z + this.Size * 0.5) / this.Size));
+			if (this.Chance >= 100 || (1.0 + this.Noise.GetValue(centerX, centerZ)) * 0.5 * 100.0 < (double)this.Chance)
 			{
-				num4 = (num4 - x) * (num4 - x);
-				num5 = (num5 - z) * (num5 - z);
-				double num7 = this.CubicForm ? System.Math.Sqrt(num4 * num4 + num5 * num5) : System.Math.Sqrt(num4 + num5);
-				double num8 = 0.0;
-				if (num7 < this.radius)
+				centerX = (centerX - x) * (centerX - x);
+				centerZ = (centerZ - z) * (centerZ - z);
+				double distance = this.CubicForm ? System.Math.Sqrt(centerX * centerX + centerZ * centerZ) : System.Math.Sqrt(centerX + centerZ);
+				double height = 0.0;
+				if (distance < this.radius)
 				{
 					if (this.CubicForm)
 					{
-						num8 = 1.0 - (num4 * num4 + num5 * num5) / (this.radius * this.radius);
+						height = 1.0 - (centerX * centerX + centerZ * centerZ) / (this.radius * this.radius);
 					}
 					else
 					{
-						num8 = 1.0 - (num4 + num5) / (this.radius * this.radius);
+						height = 1.0 - (centerX + centerZ) / (this.radius * this.radius);
 					}
-					num8 = this.rimheight - num8 * this.craterdepth;
+					height = this.rimheight - height * this.craterdepth;
 					if (this.InCenter != null)
 					{
-						this.InCenter.GetValue(num, num2, num3, Modules);
+						this.InCenter.GetValue(inputX, inputY, inputZ, Modules);
 					}
 				}
-				else if (num7 - this.radius < this.falloff)
+				else if (distance - this.radius < this.falloff)
 				{
-					num8 = (1.0 - (num7 - this.radius) / this.falloff) * this.rimheight;
+					height = (1.0 - (distance - this.radius) / this.falloff) * this.rimheight;
 					if (this.InFalloff != null)
 					{
-						this.InFalloff.GetValue(num, num2, num3, Modules);
+						this.InFalloff.GetValue(inputX, inputY, inputZ, Modules);
 					}
 				}
 				else
 				{
-					num8 = 0.0;
+					height = 0.0;
 				}
 				if (this.InCrater != null)
 				{
-					this.InCrater.GetValue(num, num2, num3, Modules);
+					this.InCrater.GetValue(inputX, inputY, inputZ, Modules);
 				}
-				return num8;
+				return height;
 			}
 			if (this.OutCrater != null)
 			{
-				this.OutCrater.GetValue(num, num2, num3, Modules);
+				this.OutCrater.GetValue(inputX, inputY, inputZ, Modules);
 			}
 			return 0.0;
 		}
@@ -362,28 +362,28 @@ namespace LibNoise
 
 		private static double Distance(double pointAx, double pointAy, double pointBx, double pointBy)
 		{
-			double num = pointAx - pointBx;
-			double num2 = pointAy - pointBy;
-			return System.Math.Sqrt(num * num + num2 * num2);
+			double dx = pointAx - pointBx;
+			double dy = pointAy - pointBy;
+			return System.Math.Sqrt(dx * dx + dy * dy);
 		}
 
 		private static double LineToPointDistance2D(double pointAx, double pointAy, double pointBx, double pointBy, double pointCx, double pointCy, bool isSegment)
 		{
-			double num = CrossProduct(pointAx, pointAy, pointBx, pointBy, pointCx, pointCy) / Distance(pointAx, pointAy, pointBx, pointBy);
+			double lineDistance = CrossProduct(pointAx, pointAy, pointBx, pointBy, pointCx, pointCy) / Distance(pointAx, pointAy, pointBx, pointBy);
 			if (isSegment)
 			{
-				double num2 = DotProduct(pointAx, pointAy, pointBx, pointBy, pointCx, pointCy);
-				if (num2 > 0.0)
+				double dot1 = DotProduct(pointAx, pointAy, pointBx, pointBy, pointCx, pointCy);
+				if (dot1 > 0.0)
 				{
 					return Distance(pointBx, pointBy, pointCx, pointCy);
 				}
-				double num3 = DotProduct(pointAx, pointAy, pointBx, pointBy, pointCx, pointCy);
-				if (num3 > 0.0)
+				double dot2 = DotProduct(pointAx, pointAy, pointBx, pointBy, pointCx, pointCy);
+				if (dot2 > 0.0)
 				{
 					return Distance(pointAx, pointAy, pointCx, pointCy);
 				}
 			}
-			return System.Math.Abs(num);
+			return System.Math.Abs(lineDistance);
 		}
 	}
 }

@@ -22,14 +22,14 @@ namespace LibNoise
 		{
 			x *= this.Frequency;
 			z *= this.Frequency;
-			double num = System.Math.Sqrt(x * x + z * z);
-			// The radius is never negative. At exactly 0 the floor becomes -1, so num3 is 1.
-			int num2 = (num > 0.0) ? ((int)num) : ((int)num - 1);
-			// num3 and d are the distances to the ring inside and the ring outside. Example:
+			double radius = System.Math.Sqrt(x * x + z * z);
+			// The radius is never negative. At exactly 0 the floor becomes -1, so fromInner is 1.
+			int floor = (radius > 0.0) ? ((int)radius) : ((int)radius - 1);
+			// fromInner and fromOuter are the distances to the ring inside and the ring outside. Example:
 			// radius 2.3 gives 0.3 and 0.7, and the smaller yields 1 - 0.3 * 4 = -0.2.
-			double num3 = num - (double)num2;
-			double d = 1.0 - num3;
-			double smaller = Math.GetSmaller(num3, d);
+			double fromInner = radius - (double)floor;
+			double fromOuter = 1.0 - fromInner;
+			double smaller = Math.GetSmaller(fromInner, fromOuter);
 			return 1.0 - smaller * 4.0;
 		}
 
@@ -37,11 +37,11 @@ namespace LibNoise
 		{
 			x *= this.Frequency;
 			z *= this.Frequency;
-			double num = System.Math.Sqrt(x * x + z * z);
-			int num2 = (num > 0.0) ? ((int)num) : ((int)num - 1);
-			double num3 = num - (double)num2;
-			double d = 1.0 - num3;
-			double smaller = Math.GetSmaller(num3, d);
+			double radius = System.Math.Sqrt(x * x + z * z);
+			int floor = (radius > 0.0) ? ((int)radius) : ((int)radius - 1);
+			double fromInner = radius - (double)floor;
+			double fromOuter = 1.0 - fromInner;
+			double smaller = Math.GetSmaller(fromInner, fromOuter);
 			return 1.0 - smaller * 4.0;
 		}
 
@@ -49,11 +49,11 @@ namespace LibNoise
 		{
 			x *= this.Frequency;
 			z *= this.Frequency;
-			double num = System.Math.Sqrt(x * x + z * z);
-			int num2 = (num > 0.0) ? ((int)num) : ((int)num - 1);
-			double num3 = num - (double)num2;
-			double d = 1.0 - num3;
-			double smaller = Math.GetSmaller(num3, d);
+			double radius = System.Math.Sqrt(x * x + z * z);
+			int floor = (radius > 0.0) ? ((int)radius) : ((int)radius - 1);
+			double fromInner = radius - (double)floor;
+			double fromOuter = 1.0 - fromInner;
+			double smaller = Math.GetSmaller(fromInner, fromOuter);
 			return 1.0 - smaller * 4.0;
 		}
 
@@ -61,11 +61,11 @@ namespace LibNoise
 		{
 			x *= this.Frequency;
 			z *= this.Frequency;
-			double num = System.Math.Sqrt(x * x + z * z);
-			int num2 = (num > 0.0) ? ((int)num) : ((int)num - 1);
-			double num3 = num - (double)num2;
-			double d = 1.0 - num3;
-			double smaller = Math.GetSmaller(num3, d);
+			double radius = System.Math.Sqrt(x * x + z * z);
+			int floor = (radius > 0.0) ? ((int)radius) : ((int)radius - 1);
+			double fromInner = radius - (double)floor;
+			double fromOuter = 1.0 - fromInner;
+			double smaller = Math.GetSmaller(fromInner, fromOuter);
 			return 1.0 - smaller * 4.0;
 		}
 	}

@@ -24,11 +24,11 @@ namespace LibNoise
 		public override double GetValue(double x, double z)
 		{
 			double value = this.Source.GetValue(x, z);
-			double num = 0.0;
-			double num2 = 0.0;
-			double num3 = 0.0;
-			double num4 = 0.0;
-			double num5 = 0.0;
+			double outsideValue = 0.0;
+			double insideValue = 0.0;
+			double edgeFalloff = 0.0;
+			double lowerBound = 0.0;
+			double upperBound = 0.0;
 			if (value < -this.RiverSize)
 			{
 				return this.Biome.GetValue(x, z);
@@ -37,60 +37,60 @@ namespace LibNoise
 			// down to Biome * RiverScale.
 			if (value < 0.0)
 			{
-				double value2 = this.Biome.GetValue(x, z);
-				num3 = this.RiverSize * 0.5;
-				num4 = -num3;
-				num5 = this.RiverSize + num3;
-				num = value2;
-				num2 = value2 * this.RiverScale;
+				double biomeValue = this.Biome.GetValue(x, z);
+				edgeFalloff = this.RiverSize * 0.5;
+				lowerBound = -edgeFalloff;
+				upperBound = this.RiverSize + edgeFalloff;
+				outsideValue = biomeValue;
+				insideValue = biomeValue * this.RiverScale;
 			}
 			else if (value < this.RiverSize)
 			{
 				// Positive side: the result blends from Biome * RiverScale at 0 back up to Biome
 				// at RiverSize. The channel is therefore lowest where Source is 0 and meets the
 				// surrounding terrain at both edges.
-				double value3 = this.Biome.GetValue(x, z);
-				num3 = this.RiverSize * 0.5;
-				num4 = this.RiverSize - num3;
-				num5 = 1.0 + num3;
-				num = value3 * this.RiverScale;
-				num2 = value3;
+				double biomeValue = this.Biome.GetValue(x, z);
+				edgeFalloff = this.RiverSize * 0.5;
+				lowerBound = this.RiverSize - edgeFalloff;
+				upperBound = 1.0 + edgeFalloff;
+				outsideValue = biomeValue * this.RiverScale;
+				insideValue = biomeValue;
 			}
 			else
 			{
 				return this.Biome.GetValue(x, z);
 			}
-			if (value < num4 - num3)
+			if (value < lowerBound - edgeFalloff)
 			{
-				return num;
+				return outsideValue;
 			}
-			if (value < num4 + num3)
+			if (value < lowerBound + edgeFalloff)
 			{
-				double num6 = num4 - num3;
+				double lowerEdgeStart = lowerBound - edgeFalloff;
 				// Example: RiverSize 0.15 and Source -0.075 give a blend factor of 0.5. SCurve3
 				// maps that to 0.5, halfway between Biome and Biome * RiverScale.
-				return Math.LinearInterpolate(num, num2, Math.SCurve3((value - num6) / (num4 + num3 - num6)));
+				return Math.LinearInterpolate(outsideValue, insideValue, Math.SCurve3((value - lowerEdgeStart) / (lowerBound + edgeFalloff - lowerEdgeStart)));
 			}
-			if (value < num5 - num3)
+			if (value < upperBound - edgeFalloff)
 			{
-				return num2;
+				return insideValue;
 			}
-			if (value >= num5 + num3)
+			if (value >= upperBound + edgeFalloff)
 			{
-				return num;
+				return outsideValue;
 			}
-			double num7 = num5 - num3;
-			return Math.LinearInterpolate(num2, num, Math.SCurve3((value - num7) / (num5 + num3 - num7)));
+			double upperEdgeStart = upperBound - edgeFalloff;
+			return Math.LinearInterpolate(insideValue, outsideValue, Math.SCurve3((value - upperEdgeStart) / (upperBound + edgeFalloff - upperEdgeStart)));
 		}
 
 		public override double GetValue(double x, double z, BiomeData Modules)
 		{
 			double value = this.Source.GetValue(x, z, Modules);
-			double num = 0.0;
-			double num2 = 0.0;
-			double num3 = 0.0;
-			double num4 = 0.0;
-			double num5 = 0.0;
+			double outsideValue = 0.0;
+			double insideValue = 0.0;
+			double edgeFalloff = 0.0;
+			double lowerBound = 0.0;
+			double upperBound = 0.0;
 			if (value < -this.RiverSize)
 			{
 				if (this.OutsideRiver != null)
@@ -101,12 +101,12 @@ namespace LibNoise
 			}
 			if (value < 0.0)
 			{
-				double value2 = this.Biome.GetValue(x, z, Modules);
-				num3 = this.RiverSize * 0.5;
-				num4 = -num3;
-				num5 = this.RiverSize + num3;
-				num = value2;
-				num2 = value2 * this.RiverScale;
+				double biomeValue = this.Biome.GetValue(x, z, Modules);
+				edgeFalloff = this.RiverSize * 0.5;
+				lowerBound = -edgeFalloff;
+				upperBound = this.RiverSize + edgeFalloff;
+				outsideValue = biomeValue;
+				insideValue = biomeValue * this.RiverScale;
 				// InsideRiverPCT is a fraction of the band width. At 0.5, only |Source| below half
 				// of RiverSize counts as inside; the default 1.0 counts the whole band.
 				if (-value / this.RiverSize < this.InsideRiverPCT)
@@ -123,12 +123,12 @@ namespace LibNoise
 			}
 			else if (value < this.RiverSize)
 			{
-				double value3 = this.Biome.GetValue(x, z, Modules);
-				num3 = this.RiverSize * 0.5;
-				num4 = this.RiverSize - num3;
-				num5 = 1.0 + num3;
-				num = value3 * this.RiverScale;
-				num2 = value3;
+				double biomeValue = this.Biome.GetValue(x, z, Modules);
+				edgeFalloff = this.RiverSize * 0.5;
+				lowerBound = this.RiverSize - edgeFalloff;
+				upperBound = 1.0 + edgeFalloff;
+				outsideValue = biomeValue * this.RiverScale;
+				insideValue = biomeValue;
 				if (value / this.RiverSize < this.InsideRiverPCT)
 				{
 					if (this.InsideRiver != null)
@@ -149,25 +149,25 @@ namespace LibNoise
 				}
 				return this.Biome.GetValue(x, z, Modules);
 			}
-			if (value < num4 - num3)
+			if (value < lowerBound - edgeFalloff)
 			{
-				return num;
+				return outsideValue;
 			}
-			if (value < num4 + num3)
+			if (value < lowerBound + edgeFalloff)
 			{
-				double num6 = num4 - num3;
-				return Math.LinearInterpolate(num, num2, Math.SCurve3((value - num6) / (num4 + num3 - num6)));
+				double lowerEdgeStart = lowerBound - edgeFalloff;
+				return Math.LinearInterpolate(outsideValue, insideValue, Math.SCurve3((value - lowerEdgeStart) / (lowerBound + edgeFalloff - lowerEdgeStart)));
 			}
-			if (value < num5 - num3)
+			if (value < upperBound - edgeFalloff)
 			{
-				return num2;
+				return insideValue;
 			}
-			if (value >= num5 + num3)
+			if (value >= upperBound + edgeFalloff)
 			{
-				return num;
+				return outsideValue;
 			}
-			double num7 = num5 - num3;
-			return Math.LinearInterpolate(num2, num, Math.SCurve3((value - num7) / (num5 + num3 - num7)));
+			double upperEdgeStart = upperBound - edgeFalloff;
+			return Math.LinearInterpolate(insideValue, outsideValue, Math.SCurve3((value - upperEdgeStart) / (upperBound + edgeFalloff - upperEdgeStart)));
 		}
 	}
 }

@@ -81,23 +81,23 @@ namespace LibNoise
 			{
 				z = -z;
 			}
-			double num = this.VolcanoSize * (double)((int)((x + this.VolcanoSize * 0.5) / this.VolcanoSize));
-			double num2 = this.VolcanoSize * (double)((int)((z + this.VolcanoSize * 0.5) / this.VolcanoSize));
+			double centerX = this.VolcanoSize * (double)((int)((x + this.VolcanoSize * 0.5) / this.VolcanoSize));
+			double centerZ = this.VolcanoSize * (double)((int)((z + this.VolcanoSize * 0.5) / this.VolcanoSize));
 			// The default MinNoise of -2 skips this test, so every cell holds a volcano.
-			if (this.MinNoise >= -1.0 && this.Perlin.GetValue(num, num2) <= this.MinNoise)
+			if (this.MinNoise >= -1.0 && this.Perlin.GetValue(centerX, centerZ) <= this.MinNoise)
 			{
 				return 0.0;
 			}
-			num = (num - x) * (num - x);
-			num2 = (num2 - z) * (num2 - z);
-			double num3 = 0.0;
+			centerX = (centerX - x) * (centerX - x);
+			centerZ = (centerZ - z) * (centerZ - z);
+			double result = 0.0;
 			// Without Expodend, the squared distance is paired with VolcanoSize in GetResult. With
 			// Expodend, the true distance is paired with the root of VolcanoSize.
-			double num4 = this.Expodend ? System.Math.Sqrt(num + num2) : (num + num2);
-			num3 = num4;
-			double distance = num4;
-			double num5 = this.Expodend ? (System.Math.Sqrt(this.VolcanoSize * 0.5) * this.CraterSize) : (this.CraterSize * (this.VolcanoSize * 0.5 + this.VolcanoSize * 0.5));
-			return this.GetResult(num3, distance, num5, x, z, num, num2);
+			double measuredDistance = this.Expodend ? System.Math.Sqrt(centerX + centerZ) : (centerX + centerZ);
+			result = measuredDistance;
+			double distance = measuredDistance;
+			double mid = this.Expodend ? (System.Math.Sqrt(this.VolcanoSize * 0.5) * this.CraterSize) : (this.CraterSize * (this.VolcanoSize * 0.5 + this.VolcanoSize * 0.5));
+			return this.GetResult(result, distance, mid, x, z, centerX, centerZ);
 		}
 
 		/// <summary>
@@ -121,25 +121,25 @@ namespace LibNoise
 			{
 				z = -z;
 			}
-			double num = this.VolcanoSize * (double)((int)((x + this.VolcanoSize * 0.5) / this.VolcanoSize));
-			double num2 = this.VolcanoSize * (double)((int)((z + this.VolcanoSize * 0.5) / this.VolcanoSize));
-			if (this.MinNoise >= -1.0 && this.Perlin.GetValue(num, num2) <= this.MinNoise)
+			double centerX = this.VolcanoSize * (double)((int)((x + this.VolcanoSize * 0.5) / this.VolcanoSize));
+			double centerZ = this.VolcanoSize * (double)((int)((z + this.VolcanoSize * 0.5) / this.VolcanoSize));
+			if (this.MinNoise >= -1.0 && this.Perlin.GetValue(centerX, centerZ) <= this.MinNoise)
 			{
 				return 0.0;
 			}
-			num = (num - x) * (num - x);
-			num2 = (num2 - z) * (num2 - z);
+			centerX = (centerX - x) * (centerX - x);
+			centerZ = (centerZ - z) * (centerZ - z);
 			double num3 = 0.0;
-			double num4 = System.Math.Sqrt(num + num2);
-			double a;
-			num3 = (a = num4);
-			double num5 = this.VolcanoSize * this.CraterSize;
-			if (num4 < num5 / 2.0)
+			double clampedDistance = System.Math.Sqrt(centerX + centerZ);
+			double distance;
+			num3 = (distance = clampedDistance);
+			double mid = this.VolcanoSize * this.CraterSize;
+			if (clampedDistance < mid / 2.0)
 			{
-				num4 = num5 / 2.0;
-				return (1.0 - a) * num5 / num4;
+				clampedDistance = mid / 2.0;
+				return (1.0 - distance) * mid / clampedDistance;
 			}
-			return 1.0 - a;
+			return 1.0 - distance;
 		}
 
 		/// <summary>
@@ -149,9 +149,9 @@ namespace LibNoise
 		public override double GetValue(double x, double y, double z, BiomeData Modules)
 		{
 			// The nested modules get these unscaled, unmirrored coordinates.
-			double x2 = x;
-			double y2 = y;
-			double z2 = z;
+			double inputX = x;
+			double inputY = y;
+			double inputZ = z;
 			x *= this.Frequency;
 			z *= this.Frequency;
 			this.Perlin.Frequency = this.PerlinFrequency;
@@ -163,15 +163,15 @@ namespace LibNoise
 			{
 				z = -z;
 			}
-			double num = this.VolcanoSize * (double)((int)((x + this.VolcanoSize * 0.5) / this.VolcanoSize));
-			double num2 = this.VolcanoSize * (double)((int)((z + this.VolcanoSize * 0.5) / this.VolcanoSize));
-			if (this.MinNoise >= -1.0 && this.Perlin.GetValue(num, num2) <= this.MinNoise)
+			double centerX = this.VolcanoSize * (double)((int)((x + this.VolcanoSize * 0.5) / this.VolcanoSize));
+			double centerZ = this.VolcanoSize * (double)((int)((z + this.VolcanoSize * 0.5) / this.VolcanoSize));
+			if (this.MinNoise >= -1.0 && this.Perlin.GetValue(centerX, centerZ) <= this.MinNoise)
 			{
 				if (this.OutsideVolcanoe != null)
 				{
 					// Unlike the other zone modules, OutsideVolcanoe's value is returned as the
 					// height.
-					return this.OutsideVolcanoe.GetValue(x2, y2, z2, Modules);
+					return this.OutsideVolcanoe.GetValue(inputX, inputY, inputZ, Modules);
 				}
 				return 0.0;
 			}
@@ -179,39 +179,39 @@ namespace LibNoise
 			{
 				// River direction per cell: noise at the cell center, times 360 degrees, rotates
 				// the unit vector (0, 1).
-				float z3 = (float)this.Perlin.GetValue(num * 10.0, num2 * 10.0) * 360f;
-				Vector2 vector = Quaternion.Euler(0f, 0f, z3) * new Vector2(0f, 1f);
+				float riverAngle = (float)this.Perlin.GetValue(centerX * 10.0, centerZ * 10.0) * 360f;
+				Vector2 riverDirection = Quaternion.Euler(0f, 0f, riverAngle) * new Vector2(0f, 1f);
 				if (this.InsideVolcanoe != null)
 				{
-					this.InsideVolcanoe.GetValue(x2, y2, z2, Modules);
+					this.InsideVolcanoe.GetValue(inputX, inputY, inputZ, Modules);
 				}
 				// Distance from the point to the infinite line through the cell center along that
 				// direction, in scaled, mirrored units.
-				double num3 = this.GenerateRivers ? LineToPointDistance2D(num + (double)vector.x, num2 + (double)vector.y, num - (double)vector.x, num2 - (double)vector.y, x, z, false) : 0.0;
-				num = (num - x) * (num - x);
-				num2 = (num2 - z) * (num2 - z);
-				double num4 = 0.0;
-				double num5 = this.Expodend ? System.Math.Sqrt(num + num2) : (num + num2);
-				num4 = num5;
-				double distance = num5;
-				double num6 = this.Expodend ? (System.Math.Sqrt(this.VolcanoSize * 0.5) * this.CraterSize) : (this.CraterSize * (this.VolcanoSize * 0.5 + this.VolcanoSize * 0.5));
-				if (distance < num6 / 2.0 && this.InsideCrater != null)
+				double riverDistance = this.GenerateRivers ? LineToPointDistance2D(centerX + (double)riverDirection.x, centerZ + (double)riverDirection.y, centerX - (double)riverDirection.x, centerZ - (double)riverDirection.y, x, z, false) : 0.0;
+				centerX = (centerX - x) * (centerX - x);
+				centerZ = (centerZ - z) * (centerZ - z);
+				double result = 0.0;
+				double measuredDistance = this.Expodend ? System.Math.Sqrt(centerX + centerZ) : (centerX + centerZ);
+				result = measuredDistance;
+				double distance = measuredDistance;
+				double mid = this.Expodend ? (System.Math.Sqrt(this.VolcanoSize * 0.5) * this.CraterSize) : (this.CraterSize * (this.VolcanoSize * 0.5 + this.VolcanoSize * 0.5));
+				if (distance < mid / 2.0 && this.InsideCrater != null)
 				{
-					this.InsideCrater.GetValue(x2, y2, z2, Modules);
+					this.InsideCrater.GetValue(inputX, inputY, inputZ, Modules);
 				}
 				// River width is 0.02 plus noise * 0.015. Rivers are kept out of the crater.
-				if (this.GenerateRivers && distance > num6 / 2.0 && num3 < 0.02 + this.Perlin.GetValue(x * 20.0, z * 20.0) * 0.015 && this.InsideRiver != null)
+				if (this.GenerateRivers && distance > mid / 2.0 && riverDistance < 0.02 + this.Perlin.GetValue(x * 20.0, z * 20.0) * 0.015 && this.InsideRiver != null)
 				{
-					this.InsideRiver.GetValue(x2, y2, z2, Modules);
+					this.InsideRiver.GetValue(inputX, inputY, inputZ, Modules);
 				}
-				return this.GetResult(num4, distance, num6, x, z, num, num2);
+				return this.GetResult(result, distance, mid, x, z, centerX, centerZ);
 			}
 		}
 
 		public override double GetValue(double x, double z, BiomeData Modules)
 		{
-			double x2 = x;
-			double y = z;
+			double inputX = x;
+			double inputZ = z;
 			x *= this.Frequency;
 			z *= this.Frequency;
 			this.Perlin.Frequency = this.PerlinFrequency;
@@ -223,43 +223,43 @@ namespace LibNoise
 			{
 				z = -z;
 			}
-			double num = this.VolcanoSize * (double)((int)((x + this.VolcanoSize * 0.5) / this.VolcanoSize));
-			double num2 = this.VolcanoSize * (double)((int)((z + this.VolcanoSize * 0.5) / this.VolcanoSize));
-			if (this.MinNoise >= -1.0 && this.Perlin.GetValue(num, num2) <= this.MinNoise)
+			double centerX = this.VolcanoSize * (double)((int)((x + this.VolcanoSize * 0.5) / this.VolcanoSize));
+			double centerZ = this.VolcanoSize * (double)((int)((z + this.VolcanoSize * 0.5) / this.VolcanoSize));
+			if (this.MinNoise >= -1.0 && this.Perlin.GetValue(centerX, centerZ) <= this.MinNoise)
 			{
 				if (this.OutsideVolcanoe != null)
 				{
-					return this.OutsideVolcanoe.GetValue(x2, y, Modules);
+					return this.OutsideVolcanoe.GetValue(inputX, inputZ, Modules);
 				}
 				return 0.0;
 			}
 			else
 			{
-				float z2 = (float)this.Perlin.GetValue(num * 10.0, num2 * 10.0) * 360f;
-				Vector2 vector = Quaternion.Euler(0f, 0f, z2) * new Vector2(0f, 1f);
-				double num3 = this.GenerateRivers ? LineToPointDistance2D(num + (double)vector.x, num2 + (double)vector.y, num - (double)vector.x, num2 - (double)vector.y, x, z, false) : 0.0;
-				num = (num - x) * (num - x);
-				num2 = (num2 - z) * (num2 - z);
-				double num4 = 0.0;
-				double num5 = this.Expodend ? System.Math.Sqrt(num + num2) : (num + num2);
-				num4 = num5;
-				double distance = num5;
-				double num6 = this.Expodend ? (System.Math.Sqrt(this.VolcanoSize * 0.5) * this.CraterSize) : (this.CraterSize * (this.VolcanoSize * 0.5 + this.VolcanoSize * 0.5));
-				if (distance < num6 / 2.0 && this.InsideCrater != null)
+				float riverAngle = (float)this.Perlin.GetValue(centerX * 10.0, centerZ * 10.0) * 360f;
+				Vector2 riverDirection = Quaternion.Euler(0f, 0f, riverAngle) * new Vector2(0f, 1f);
+				double riverDistance = this.GenerateRivers ? LineToPointDistance2D(centerX + (double)riverDirection.x, centerZ + (double)riverDirection.y, centerX - (double)riverDirection.x, centerZ - (double)riverDirection.y, x, z, false) : 0.0;
+				centerX = (centerX - x) * (centerX - x);
+				centerZ = (centerZ - z) * (centerZ - z);
+				double result = 0.0;
+				double measuredDistance = this.Expodend ? System.Math.Sqrt(centerX + centerZ) : (centerX + centerZ);
+				result = measuredDistance;
+				double distance = measuredDistance;
+				double mid = this.Expodend ? (System.Math.Sqrt(this.VolcanoSize * 0.5) * this.CraterSize) : (this.CraterSize * (this.VolcanoSize * 0.5 + this.VolcanoSize * 0.5));
+				if (distance < mid / 2.0 && this.InsideCrater != null)
 				{
-					this.InsideCrater.GetValue(x2, y, Modules);
+					this.InsideCrater.GetValue(inputX, inputZ, Modules);
 				}
-				if (this.GenerateRivers && distance > num6 / 2.0 && num3 < 0.02 + this.Perlin.GetValue(x * 20.0, z * 20.0) * 0.015 && this.InsideRiver != null)
+				if (this.GenerateRivers && distance > mid / 2.0 && riverDistance < 0.02 + this.Perlin.GetValue(x * 20.0, z * 20.0) * 0.015 && this.InsideRiver != null)
 				{
-					this.InsideRiver.GetValue(x2, y, Modules);
+					this.InsideRiver.GetValue(inputX, inputZ, Modules);
 				}
 				// Here InsideVolcanoe runs after the crater and river modules; the 3D overload
 				// calls it before them.
 				if (this.InsideVolcanoe != null)
 				{
-					this.InsideVolcanoe.GetValue(x2, y, Modules);
+					this.InsideVolcanoe.GetValue(inputX, inputZ, Modules);
 				}
-				return this.GetResult(num4, distance, num6, x, z, num, num2);
+				return this.GetResult(result, distance, mid, x, z, centerX, centerZ);
 			}
 		}
 
@@ -277,30 +277,30 @@ namespace LibNoise
 
 		private static double Distance(double pointAx, double pointAy, double pointBx, double pointBy)
 		{
-			double num = pointAx - pointBx;
-			double num2 = pointAy - pointBy;
-			return System.Math.Sqrt(num * num + num2 * num2);
+			double dx = pointAx - pointBx;
+			double dy = pointAy - pointBy;
+			return System.Math.Sqrt(dx * dx + dy * dy);
 		}
 
 		private static double LineToPointDistance2D(double pointAx, double pointAy, double pointBx, double pointBy, double pointCx, double pointCy, bool isSegment)
 		{
 			// At both calls, A and B are the cell center plus and minus a unit vector, so AB has
 			// length 2 and the division never meets 0.
-			double num = CrossProduct(pointAx, pointAy, pointBx, pointBy, pointCx, pointCy) / Distance(pointAx, pointAy, pointBx, pointBy);
+			double lineDistance = CrossProduct(pointAx, pointAy, pointBx, pointBy, pointCx, pointCy) / Distance(pointAx, pointAy, pointBx, pointBy);
 			if (isSegment)
 			{
-				double num2 = DotProduct(pointAx, pointAy, pointBx, pointBy, pointCx, pointCy);
-				if (num2 > 0.0)
+				double dot1 = DotProduct(pointAx, pointAy, pointBx, pointBy, pointCx, pointCy);
+				if (dot1 > 0.0)
 				{
 					return Distance(pointBx, pointBy, pointCx, pointCy);
 				}
-				double num3 = DotProduct(pointAx, pointAy, pointBx, pointBy, pointCx, pointCy);
-				if (num3 > 0.0)
+				double dot2 = DotProduct(pointAx, pointAy, pointBx, pointBy, pointCx, pointCy);
+				if (dot2 > 0.0)
 				{
 					return Distance(pointAx, pointAy, pointCx, pointCy);
 				}
 			}
-			return System.Math.Abs(num);
+			return System.Math.Abs(lineDistance);
 		}
 	}
 }

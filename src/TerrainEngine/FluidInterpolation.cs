@@ -55,20 +55,20 @@ namespace TerrainEngine
 		}
 
 		/// <summary>
-		/// Walks in the same order as the indexer, so num equals the index of this[i,j,k]. Cells on
+		/// Walks in the same order as the indexer, so index equals the index of this[i,j,k]. Cells on
 		/// the grid edge keep null links, and no upward link exists.
 		/// </summary>
 		public void RelinkBlock()
 		{
 			FluidTempBlock fluidTempBlock = null;
-			int num = 0;
+			int index = 0;
 			for (int i = 0; i < this.SizeX; i++)
 			{
 				for (int j = 0; j < this.SizeY; j++)
 				{
 					for (int k = 0; k < this.SizeZ; k++)
 					{
-						fluidTempBlock = this.Temp[num];
+						fluidTempBlock = this.Temp[index];
 						if (i != 0)
 						{
 							fluidTempBlock.Left = this[i - 1, j, k];
@@ -89,7 +89,7 @@ namespace TerrainEngine
 						{
 							fluidTempBlock.Backward = this[i, j, k - 1];
 						}
-						num++;
+						index++;
 					}
 				}
 			}

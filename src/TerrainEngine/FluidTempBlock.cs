@@ -235,10 +235,10 @@ namespace TerrainEngine
 			{
 				return;
 			}
-			bool flag = false;
+			bool WasFull = false;
 			if (this.Volume >= FluidData.MaxVolume)
 			{
-				flag = true;
+				WasFull = true;
 			}
 			FluidTempBlock.FlowBottom(this);
 			// A cell left exactly at RiverVolume after draining is handed to OnCascade and does
@@ -286,7 +286,7 @@ namespace TerrainEngine
 			}
 			// A cell that started full is restored to MaxVolume after giving volume away, so it
 			// acts as a source.
-			if (flag)
+			if (WasFull)
 			{
 				this.Volume = FluidData.MaxVolume;
 			}
@@ -314,9 +314,9 @@ namespace TerrainEngine
 		{
 			if (Fluid.Bottom != null && Fluid.Bottom.Data != null && (int)Fluid.Volume != 0 && Fluid.Bottom.Volume < FluidData.MaxVolume && (Fluid.Bottom.Type == 0 || (int)Fluid.Bottom.Type == (int)Fluid.Type))
 			{
-				int num = Math.Min(FluidData.MaxVolume - Fluid.Bottom.Volume, (int)Fluid.Volume);
-				Fluid.Bottom.Set((int)Fluid.Bottom.Volume + num, FluidDirections.BOTTOM);
-				Fluid.Set((int)Fluid.Volume - num, FluidDirections.BOTTOM);
+				int MovedVolume = Math.Min(FluidData.MaxVolume - Fluid.Bottom.Volume, (int)Fluid.Volume);
+				Fluid.Bottom.Set((int)Fluid.Bottom.Volume + MovedVolume, FluidDirections.BOTTOM);
+				Fluid.Set((int)Fluid.Volume - MovedVolume, FluidDirections.BOTTOM);
 				return true;
 			}
 			return false;
@@ -357,34 +357,34 @@ namespace TerrainEngine
 		/// </summary>
 		public static void FlowLeft(FluidTempBlock Fluid)
 		{
-			int num = (int)(Fluid.Left.Volume + Fluid.Volume) / 2;
-			int num2 = (int)(Fluid.Left.Volume + Fluid.Volume) % 2;
-			Fluid.Left.Set(num + num2, FluidDirections.LEFT);
-			Fluid.Set(num, Fluid.Direction);
+			int Share = (int)(Fluid.Left.Volume + Fluid.Volume) / 2;
+			int Remainder = (int)(Fluid.Left.Volume + Fluid.Volume) % 2;
+			Fluid.Left.Set(Share + Remainder, FluidDirections.LEFT);
+			Fluid.Set(Share, Fluid.Direction);
 		}
 
 		public static void FlowRight(FluidTempBlock Fluid)
 		{
-			int num = (int)(Fluid.Right.Volume + Fluid.Volume) / 2;
-			int num2 = (int)(Fluid.Right.Volume + Fluid.Volume) % 2;
-			Fluid.Right.Set(num + num2, FluidDirections.RIGHT);
-			Fluid.Set(num, Fluid.Direction);
+			int Share = (int)(Fluid.Right.Volume + Fluid.Volume) / 2;
+			int Remainder = (int)(Fluid.Right.Volume + Fluid.Volume) % 2;
+			Fluid.Right.Set(Share + Remainder, FluidDirections.RIGHT);
+			Fluid.Set(Share, Fluid.Direction);
 		}
 
 		public static void FlowForward(FluidTempBlock Fluid)
 		{
-			int num = (int)(Fluid.Forward.Volume + Fluid.Volume) / 2;
-			int num2 = (int)(Fluid.Forward.Volume + Fluid.Volume) % 2;
-			Fluid.Forward.Set(num + num2, FluidDirections.FORWARD);
-			Fluid.Set(num, Fluid.Direction);
+			int Share = (int)(Fluid.Forward.Volume + Fluid.Volume) / 2;
+			int Remainder = (int)(Fluid.Forward.Volume + Fluid.Volume) % 2;
+			Fluid.Forward.Set(Share + Remainder, FluidDirections.FORWARD);
+			Fluid.Set(Share, Fluid.Direction);
 		}
 
 		public static void FlowBackward(FluidTempBlock Fluid)
 		{
-			int num = (int)(Fluid.Backward.Volume + Fluid.Volume) / 2;
-			int num2 = (int)(Fluid.Backward.Volume + Fluid.Volume) % 2;
-			Fluid.Backward.Set(num + num2, FluidDirections.BACKWARD);
-			Fluid.Set(num, Fluid.Direction);
+			int Share = (int)(Fluid.Backward.Volume + Fluid.Volume) / 2;
+			int Remainder = (int)(Fluid.Backward.Volume + Fluid.Volume) % 2;
+			Fluid.Backward.Set(Share + Remainder, FluidDirections.BACKWARD);
+			Fluid.Set(Share, Fluid.Direction);
 		}
 
 		/// <summary>
@@ -394,24 +394,24 @@ namespace TerrainEngine
 		/// </summary>
 		public static void FlowLeftRight(FluidTempBlock Fluid)
 		{
-			int num = (int)(Fluid.Left.Volume + Fluid.Right.Volume + Fluid.Volume) / 3;
-			int num2 = (int)(Fluid.Left.Volume + Fluid.Right.Volume + Fluid.Volume) % 3;
-			Fluid.Left.Set(num, FluidDirections.LEFT);
-			Fluid.Right.Set(num, FluidDirections.RIGHT);
-			Fluid.Set(num, Fluid.Direction);
-			if (num2 != 0)
+			int Share = (int)(Fluid.Left.Volume + Fluid.Right.Volume + Fluid.Volume) / 3;
+			int Remainder = (int)(Fluid.Left.Volume + Fluid.Right.Volume + Fluid.Volume) % 3;
+			Fluid.Left.Set(Share, FluidDirections.LEFT);
+			Fluid.Right.Set(Share, FluidDirections.RIGHT);
+			Fluid.Set(Share, Fluid.Direction);
+			if (Remainder != 0)
 			{
 				if (Fluid.Direction == FluidDirections.LEFT)
 				{
-					Fluid.Left.Set((int)Fluid.Left.Volume + num2, FluidDirections.LEFT);
+					Fluid.Left.Set((int)Fluid.Left.Volume + Remainder, FluidDirections.LEFT);
 					return;
 				}
 				if (Fluid.Direction == FluidDirections.RIGHT)
 				{
-					Fluid.Right.Set((int)Fluid.Right.Volume + num2, FluidDirections.RIGHT);
+					Fluid.Right.Set((int)Fluid.Right.Volume + Remainder, FluidDirections.RIGHT);
 					return;
 				}
-				Fluid.Left.Set((int)Fluid.Left.Volume + num2, FluidDirections.LEFT);
+				Fluid.Left.Set((int)Fluid.Left.Volume + Remainder, FluidDirections.LEFT);
 			}
 		}
 
@@ -421,24 +421,24 @@ namespace TerrainEngine
 		/// </summary>
 		public static void FlowForwardBackward(FluidTempBlock Fluid)
 		{
-			int num = (int)(Fluid.Forward.Volume + Fluid.Backward.Volume + Fluid.Volume) / 3;
-			int num2 = (int)(Fluid.Forward.Volume + Fluid.Backward.Volume + Fluid.Volume) % 3;
-			Fluid.Forward.Set(num, FluidDirections.FORWARD);
-			Fluid.Backward.Set(num, FluidDirections.BACKWARD);
-			Fluid.Set(num, Fluid.Direction);
-			if (num2 != 0)
+			int Share = (int)(Fluid.Forward.Volume + Fluid.Backward.Volume + Fluid.Volume) / 3;
+			int Remainder = (int)(Fluid.Forward.Volume + Fluid.Backward.Volume + Fluid.Volume) % 3;
+			Fluid.Forward.Set(Share, FluidDirections.FORWARD);
+			Fluid.Backward.Set(Share, FluidDirections.BACKWARD);
+			Fluid.Set(Share, Fluid.Direction);
+			if (Remainder != 0)
 			{
 				if (Fluid.Direction == FluidDirections.FORWARD)
 				{
-					Fluid.Forward.Set((int)Fluid.Forward.Volume + num2, FluidDirections.FORWARD);
+					Fluid.Forward.Set((int)Fluid.Forward.Volume + Remainder, FluidDirections.FORWARD);
 					return;
 				}
 				if (Fluid.Direction == FluidDirections.RIGHT)
 				{
-					Fluid.Backward.Set((int)Fluid.Backward.Volume + num2, FluidDirections.BACKWARD);
+					Fluid.Backward.Set((int)Fluid.Backward.Volume + Remainder, FluidDirections.BACKWARD);
 					return;
 				}
-				Fluid.Forward.Set((int)Fluid.Forward.Volume + num2, FluidDirections.FORWARD);
+				Fluid.Forward.Set((int)Fluid.Forward.Volume + Remainder, FluidDirections.FORWARD);
 			}
 		}
 
@@ -447,24 +447,24 @@ namespace TerrainEngine
 		/// </summary>
 		public static void FlowForwardLeft(FluidTempBlock Fluid)
 		{
-			int num = (int)(Fluid.Left.Volume + Fluid.Forward.Volume + Fluid.Volume) / 3;
-			int num2 = (int)(Fluid.Left.Volume + Fluid.Forward.Volume + Fluid.Volume) % 3;
-			Fluid.Left.Set(num, FluidDirections.LEFT);
-			Fluid.Forward.Set(num, FluidDirections.FORWARD);
-			Fluid.Set(num, Fluid.Direction);
-			if (num2 != 0)
+			int Share = (int)(Fluid.Left.Volume + Fluid.Forward.Volume + Fluid.Volume) / 3;
+			int Remainder = (int)(Fluid.Left.Volume + Fluid.Forward.Volume + Fluid.Volume) % 3;
+			Fluid.Left.Set(Share, FluidDirections.LEFT);
+			Fluid.Forward.Set(Share, FluidDirections.FORWARD);
+			Fluid.Set(Share, Fluid.Direction);
+			if (Remainder != 0)
 			{
 				if (Fluid.Direction == FluidDirections.LEFT)
 				{
-					Fluid.Left.Set((int)Fluid.Left.Volume + num2, FluidDirections.LEFT);
+					Fluid.Left.Set((int)Fluid.Left.Volume + Remainder, FluidDirections.LEFT);
 					return;
 				}
 				if (Fluid.Direction == FluidDirections.FORWARD)
 				{
-					Fluid.Forward.Set((int)Fluid.Forward.Volume + num2, FluidDirections.FORWARD);
+					Fluid.Forward.Set((int)Fluid.Forward.Volume + Remainder, FluidDirections.FORWARD);
 					return;
 				}
-				Fluid.Left.Set((int)Fluid.Left.Volume + num2, FluidDirections.LEFT);
+				Fluid.Left.Set((int)Fluid.Left.Volume + Remainder, FluidDirections.LEFT);
 			}
 		}
 
@@ -473,24 +473,24 @@ namespace TerrainEngine
 		/// </summary>
 		public static void FlowForwardRight(FluidTempBlock Fluid)
 		{
-			int num = (int)(Fluid.Right.Volume + Fluid.Forward.Volume + Fluid.Volume) / 3;
-			int num2 = (int)(Fluid.Right.Volume + Fluid.Forward.Volume + Fluid.Volume) % 3;
-			Fluid.Right.Set(num, FluidDirections.RIGHT);
-			Fluid.Forward.Set(num, FluidDirections.FORWARD);
-			Fluid.Set(num, Fluid.Direction);
-			if (num2 != 0)
+			int Share = (int)(Fluid.Right.Volume + Fluid.Forward.Volume + Fluid.Volume) / 3;
+			int Remainder = (int)(Fluid.Right.Volume + Fluid.Forward.Volume + Fluid.Volume) % 3;
+			Fluid.Right.Set(Share, FluidDirections.RIGHT);
+			Fluid.Forward.Set(Share, FluidDirections.FORWARD);
+			Fluid.Set(Share, Fluid.Direction);
+			if (Remainder != 0)
 			{
 				if (Fluid.Direction == FluidDirections.RIGHT)
 				{
-					Fluid.Right.Set((int)Fluid.Right.Volume + num2, FluidDirections.RIGHT);
+					Fluid.Right.Set((int)Fluid.Right.Volume + Remainder, FluidDirections.RIGHT);
 					return;
 				}
 				if (Fluid.Direction == FluidDirections.FORWARD)
 				{
-					Fluid.Forward.Set((int)Fluid.Forward.Volume + num2, FluidDirections.FORWARD);
+					Fluid.Forward.Set((int)Fluid.Forward.Volume + Remainder, FluidDirections.FORWARD);
 					return;
 				}
-				Fluid.Right.Set((int)Fluid.Right.Volume + num2, FluidDirections.RIGHT);
+				Fluid.Right.Set((int)Fluid.Right.Volume + Remainder, FluidDirections.RIGHT);
 			}
 		}
 
@@ -499,24 +499,24 @@ namespace TerrainEngine
 		/// </summary>
 		public static void FlowBackwardLeft(FluidTempBlock Fluid)
 		{
-			int num = (int)(Fluid.Left.Volume + Fluid.Backward.Volume + Fluid.Volume) / 3;
-			int num2 = (int)(Fluid.Left.Volume + Fluid.Backward.Volume + Fluid.Volume) % 3;
-			Fluid.Left.Set(num, FluidDirections.LEFT);
-			Fluid.Backward.Set(num, FluidDirections.BACKWARD);
-			Fluid.Set(num, Fluid.Direction);
-			if (num2 != 0)
+			int Share = (int)(Fluid.Left.Volume + Fluid.Backward.Volume + Fluid.Volume) / 3;
+			int Remainder = (int)(Fluid.Left.Volume + Fluid.Backward.Volume + Fluid.Volume) % 3;
+			Fluid.Left.Set(Share, FluidDirections.LEFT);
+			Fluid.Backward.Set(Share, FluidDirections.BACKWARD);
+			Fluid.Set(Share, Fluid.Direction);
+			if (Remainder != 0)
 			{
 				if (Fluid.Direction == FluidDirections.LEFT)
 				{
-					Fluid.Left.Set((int)Fluid.Left.Volume + num2, FluidDirections.LEFT);
+					Fluid.Left.Set((int)Fluid.Left.Volume + Remainder, FluidDirections.LEFT);
 					return;
 				}
 				if (Fluid.Direction == FluidDirections.BACKWARD)
 				{
-					Fluid.Backward.Set((int)Fluid.Backward.Volume + num2, FluidDirections.BACKWARD);
+					Fluid.Backward.Set((int)Fluid.Backward.Volume + Remainder, FluidDirections.BACKWARD);
 					return;
 				}
-				Fluid.Left.Set((int)Fluid.Left.Volume + num2, FluidDirections.LEFT);
+				Fluid.Left.Set((int)Fluid.Left.Volume + Remainder, FluidDirections.LEFT);
 			}
 		}
 
@@ -525,24 +525,24 @@ namespace TerrainEngine
 		/// </summary>
 		public static void FlowBackwardRight(FluidTempBlock Fluid)
 		{
-			int num = (int)(Fluid.Right.Volume + Fluid.Backward.Volume + Fluid.Volume) / 3;
-			int num2 = (int)(Fluid.Right.Volume + Fluid.Backward.Volume + Fluid.Volume) % 3;
-			Fluid.Right.Set(num, FluidDirections.RIGHT);
-			Fluid.Backward.Set(num, FluidDirections.BACKWARD);
-			Fluid.Set(num, Fluid.Direction);
-			if (num2 != 0)
+			int Share = (int)(Fluid.Right.Volume + Fluid.Backward.Volume + Fluid.Volume) / 3;
+			int Remainder = (int)(Fluid.Right.Volume + Fluid.Backward.Volume + Fluid.Volume) % 3;
+			Fluid.Right.Set(Share, FluidDirections.RIGHT);
+			Fluid.Backward.Set(Share, FluidDirections.BACKWARD);
+			Fluid.Set(Share, Fluid.Direction);
+			if (Remainder != 0)
 			{
 				if (Fluid.Direction == FluidDirections.RIGHT)
 				{
-					Fluid.Right.Set((int)Fluid.Right.Volume + num2, FluidDirections.RIGHT);
+					Fluid.Right.Set((int)Fluid.Right.Volume + Remainder, FluidDirections.RIGHT);
 					return;
 				}
 				if (Fluid.Direction == FluidDirections.BACKWARD)
 				{
-					Fluid.Backward.Set((int)Fluid.Backward.Volume + num2, FluidDirections.BACKWARD);
+					Fluid.Backward.Set((int)Fluid.Backward.Volume + Remainder, FluidDirections.BACKWARD);
 					return;
 				}
-				Fluid.Right.Set((int)Fluid.Right.Volume + num2, FluidDirections.RIGHT);
+				Fluid.Right.Set((int)Fluid.Right.Volume + Remainder, FluidDirections.RIGHT);
 			}
 		}
 
@@ -552,30 +552,30 @@ namespace TerrainEngine
 		/// </summary>
 		public static void FlowLeftRightForward(FluidTempBlock Fluid)
 		{
-			int num = (int)(Fluid.Left.Volume + Fluid.Right.Volume + Fluid.Forward.Volume + Fluid.Volume) / 4;
-			int num2 = (int)(Fluid.Left.Volume + Fluid.Right.Volume + Fluid.Forward.Volume + Fluid.Volume) % 4;
-			Fluid.Left.Set(num, FluidDirections.LEFT);
-			Fluid.Right.Set(num, FluidDirections.RIGHT);
-			Fluid.Forward.Set(num, FluidDirections.FORWARD);
-			Fluid.Set(num, Fluid.Direction);
-			if (num2 != 0)
+			int Share = (int)(Fluid.Left.Volume + Fluid.Right.Volume + Fluid.Forward.Volume + Fluid.Volume) / 4;
+			int Remainder = (int)(Fluid.Left.Volume + Fluid.Right.Volume + Fluid.Forward.Volume + Fluid.Volume) % 4;
+			Fluid.Left.Set(Share, FluidDirections.LEFT);
+			Fluid.Right.Set(Share, FluidDirections.RIGHT);
+			Fluid.Forward.Set(Share, FluidDirections.FORWARD);
+			Fluid.Set(Share, Fluid.Direction);
+			if (Remainder != 0)
 			{
 				if (Fluid.Direction == FluidDirections.LEFT)
 				{
-					Fluid.Left.Set((int)Fluid.Left.Volume + num2, FluidDirections.LEFT);
+					Fluid.Left.Set((int)Fluid.Left.Volume + Remainder, FluidDirections.LEFT);
 					return;
 				}
 				if (Fluid.Direction == FluidDirections.RIGHT)
 				{
-					Fluid.Right.Set((int)Fluid.Right.Volume + num2, FluidDirections.RIGHT);
+					Fluid.Right.Set((int)Fluid.Right.Volume + Remainder, FluidDirections.RIGHT);
 					return;
 				}
 				if (Fluid.Direction == FluidDirections.FORWARD)
 				{
-					Fluid.Forward.Set((int)Fluid.Forward.Volume + num2, FluidDirections.FORWARD);
+					Fluid.Forward.Set((int)Fluid.Forward.Volume + Remainder, FluidDirections.FORWARD);
 					return;
 				}
-				Fluid.Left.Set((int)Fluid.Left.Volume + num2, FluidDirections.LEFT);
+				Fluid.Left.Set((int)Fluid.Left.Volume + Remainder, FluidDirections.LEFT);
 			}
 		}
 
@@ -585,30 +585,30 @@ namespace TerrainEngine
 		/// </summary>
 		public static void FlowLeftRightBackward(FluidTempBlock Fluid)
 		{
-			int num = (int)(Fluid.Left.Volume + Fluid.Right.Volume + Fluid.Backward.Volume + Fluid.Volume) / 4;
-			int num2 = (int)(Fluid.Left.Volume + Fluid.Right.Volume + Fluid.Backward.Volume + Fluid.Volume) % 4;
-			Fluid.Left.Set(num, FluidDirections.LEFT);
-			Fluid.Right.Set(num, FluidDirections.RIGHT);
-			Fluid.Backward.Set(num, FluidDirections.BACKWARD);
-			Fluid.Set(num, Fluid.Direction);
-			if (num2 != 0)
+			int Share = (int)(Fluid.Left.Volume + Fluid.Right.Volume + Fluid.Backward.Volume + Fluid.Volume) / 4;
+			int Remainder = (int)(Fluid.Left.Volume + Fluid.Right.Volume + Fluid.Backward.Volume + Fluid.Volume) % 4;
+			Fluid.Left.Set(Share, FluidDirections.LEFT);
+			Fluid.Right.Set(Share, FluidDirections.RIGHT);
+			Fluid.Backward.Set(Share, FluidDirections.BACKWARD);
+			Fluid.Set(Share, Fluid.Direction);
+			if (Remainder != 0)
 			{
 				if (Fluid.Direction == FluidDirections.LEFT)
 				{
-					Fluid.Left.Set((int)Fluid.Left.Volume + num2, FluidDirections.LEFT);
+					Fluid.Left.Set((int)Fluid.Left.Volume + Remainder, FluidDirections.LEFT);
 					return;
 				}
 				if (Fluid.Direction == FluidDirections.RIGHT)
 				{
-					Fluid.Right.Set((int)Fluid.Right.Volume + num2, FluidDirections.RIGHT);
+					Fluid.Right.Set((int)Fluid.Right.Volume + Remainder, FluidDirections.RIGHT);
 					return;
 				}
 				if (Fluid.Direction == FluidDirections.BACKWARD)
 				{
-					Fluid.Backward.Set((int)Fluid.Backward.Volume + num2, FluidDirections.BACKWARD);
+					Fluid.Backward.Set((int)Fluid.Backward.Volume + Remainder, FluidDirections.BACKWARD);
 					return;
 				}
-				Fluid.Left.Set((int)Fluid.Left.Volume + num2, FluidDirections.LEFT);
+				Fluid.Left.Set((int)Fluid.Left.Volume + Remainder, FluidDirections.LEFT);
 			}
 		}
 
@@ -617,30 +617,30 @@ namespace TerrainEngine
 		/// </summary>
 		public static void FlowForwardBackwardLeft(FluidTempBlock Fluid)
 		{
-			int num = (int)(Fluid.Left.Volume + Fluid.Forward.Volume + Fluid.Backward.Volume + Fluid.Volume) / 4;
-			int num2 = (int)(Fluid.Left.Volume + Fluid.Forward.Volume + Fluid.Backward.Volume + Fluid.Volume) % 4;
-			Fluid.Left.Set(num, FluidDirections.LEFT);
-			Fluid.Forward.Set(num, FluidDirections.FORWARD);
-			Fluid.Backward.Set(num, FluidDirections.BACKWARD);
-			Fluid.Set(num, Fluid.Direction);
-			if (num2 != 0)
+			int Share = (int)(Fluid.Left.Volume + Fluid.Forward.Volume + Fluid.Backward.Volume + Fluid.Volume) / 4;
+			int Remainder = (int)(Fluid.Left.Volume + Fluid.Forward.Volume + Fluid.Backward.Volume + Fluid.Volume) % 4;
+			Fluid.Left.Set(Share, FluidDirections.LEFT);
+			Fluid.Forward.Set(Share, FluidDirections.FORWARD);
+			Fluid.Backward.Set(Share, FluidDirections.BACKWARD);
+			Fluid.Set(Share, Fluid.Direction);
+			if (Remainder != 0)
 			{
 				if (Fluid.Direction == FluidDirections.LEFT)
 				{
-					Fluid.Left.Set((int)Fluid.Left.Volume + num2, FluidDirections.LEFT);
+					Fluid.Left.Set((int)Fluid.Left.Volume + Remainder, FluidDirections.LEFT);
 					return;
 				}
 				if (Fluid.Direction == FluidDirections.FORWARD)
 				{
-					Fluid.Forward.Set((int)Fluid.Forward.Volume + num2, FluidDirections.FORWARD);
+					Fluid.Forward.Set((int)Fluid.Forward.Volume + Remainder, FluidDirections.FORWARD);
 					return;
 				}
 				if (Fluid.Direction == FluidDirections.BACKWARD)
 				{
-					Fluid.Backward.Set((int)Fluid.Forward.Volume + num2, FluidDirections.BACKWARD);
+					Fluid.Backward.Set((int)Fluid.Forward.Volume + Remainder, FluidDirections.BACKWARD);
 					return;
 				}
-				Fluid.Left.Set((int)Fluid.Left.Volume + num2, FluidDirections.LEFT);
+				Fluid.Left.Set((int)Fluid.Left.Volume + Remainder, FluidDirections.LEFT);
 			}
 		}
 
@@ -649,30 +649,30 @@ namespace TerrainEngine
 		/// </summary>
 		public static void FlowForwardBackwardRight(FluidTempBlock Fluid)
 		{
-			int num = (int)(Fluid.Right.Volume + Fluid.Forward.Volume + Fluid.Backward.Volume + Fluid.Volume) / 4;
-			int num2 = (int)(Fluid.Right.Volume + Fluid.Forward.Volume + Fluid.Backward.Volume + Fluid.Volume) % 4;
-			Fluid.Right.Set(num, FluidDirections.RIGHT);
-			Fluid.Forward.Set(num, FluidDirections.FORWARD);
-			Fluid.Backward.Set(num, FluidDirections.BACKWARD);
-			Fluid.Set(num, Fluid.Direction);
-			if (num2 != 0)
+			int Share = (int)(Fluid.Right.Volume + Fluid.Forward.Volume + Fluid.Backward.Volume + Fluid.Volume) / 4;
+			int Remainder = (int)(Fluid.Right.Volume + Fluid.Forward.Volume + Fluid.Backward.Volume + Fluid.Volume) % 4;
+			Fluid.Right.Set(Share, FluidDirections.RIGHT);
+			Fluid.Forward.Set(Share, FluidDirections.FORWARD);
+			Fluid.Backward.Set(Share, FluidDirections.BACKWARD);
+			Fluid.Set(Share, Fluid.Direction);
+			if (Remainder != 0)
 			{
 				if (Fluid.Direction == FluidDirections.RIGHT)
 				{
-					Fluid.Right.Set((int)Fluid.Right.Volume + num2, FluidDirections.RIGHT);
+					Fluid.Right.Set((int)Fluid.Right.Volume + Remainder, FluidDirections.RIGHT);
 					return;
 				}
 				if (Fluid.Direction == FluidDirections.FORWARD)
 				{
-					Fluid.Forward.Set((int)Fluid.Forward.Volume + num2, FluidDirections.FORWARD);
+					Fluid.Forward.Set((int)Fluid.Forward.Volume + Remainder, FluidDirections.FORWARD);
 					return;
 				}
 				if (Fluid.Direction == FluidDirections.BACKWARD)
 				{
-					Fluid.Backward.Set((int)Fluid.Forward.Volume + num2, FluidDirections.BACKWARD);
+					Fluid.Backward.Set((int)Fluid.Forward.Volume + Remainder, FluidDirections.BACKWARD);
 					return;
 				}
-				Fluid.Forward.Set((int)Fluid.Forward.Volume + num2, FluidDirections.FORWARD);
+				Fluid.Forward.Set((int)Fluid.Forward.Volume + Remainder, FluidDirections.FORWARD);
 			}
 		}
 
@@ -681,36 +681,36 @@ namespace TerrainEngine
 		/// </summary>
 		public static void FlowAll(FluidTempBlock Fluid)
 		{
-			int num = (int)(Fluid.Left.Volume + Fluid.Right.Volume + Fluid.Forward.Volume + Fluid.Backward.Volume + Fluid.Volume) / 5;
-			int num2 = (int)(Fluid.Left.Volume + Fluid.Right.Volume + Fluid.Forward.Volume + Fluid.Backward.Volume + Fluid.Volume) % 5;
-			Fluid.Left.Set(num, FluidDirections.LEFT);
-			Fluid.Right.Set(num, FluidDirections.RIGHT);
-			Fluid.Forward.Set(num, FluidDirections.FORWARD);
-			Fluid.Backward.Set(num, FluidDirections.BACKWARD);
-			Fluid.Set(num, Fluid.Direction);
-			if (num2 != 0)
+			int Share = (int)(Fluid.Left.Volume + Fluid.Right.Volume + Fluid.Forward.Volume + Fluid.Backward.Volume + Fluid.Volume) / 5;
+			int Remainder = (int)(Fluid.Left.Volume + Fluid.Right.Volume + Fluid.Forward.Volume + Fluid.Backward.Volume + Fluid.Volume) % 5;
+			Fluid.Left.Set(Share, FluidDirections.LEFT);
+			Fluid.Right.Set(Share, FluidDirections.RIGHT);
+			Fluid.Forward.Set(Share, FluidDirections.FORWARD);
+			Fluid.Backward.Set(Share, FluidDirections.BACKWARD);
+			Fluid.Set(Share, Fluid.Direction);
+			if (Remainder != 0)
 			{
 				if (Fluid.Direction == FluidDirections.LEFT)
 				{
-					Fluid.Left.Set((int)Fluid.Left.Volume + num2, FluidDirections.LEFT);
+					Fluid.Left.Set((int)Fluid.Left.Volume + Remainder, FluidDirections.LEFT);
 					return;
 				}
 				if (Fluid.Direction == FluidDirections.RIGHT)
 				{
-					Fluid.Right.Set((int)Fluid.Right.Volume + num2, FluidDirections.RIGHT);
+					Fluid.Right.Set((int)Fluid.Right.Volume + Remainder, FluidDirections.RIGHT);
 					return;
 				}
 				if (Fluid.Direction == FluidDirections.FORWARD)
 				{
-					Fluid.Forward.Set((int)Fluid.Forward.Volume + num2, FluidDirections.FORWARD);
+					Fluid.Forward.Set((int)Fluid.Forward.Volume + Remainder, FluidDirections.FORWARD);
 					return;
 				}
 				if (Fluid.Direction == FluidDirections.BACKWARD)
 				{
-					Fluid.Backward.Set((int)Fluid.Forward.Volume + num2, FluidDirections.BACKWARD);
+					Fluid.Backward.Set((int)Fluid.Forward.Volume + Remainder, FluidDirections.BACKWARD);
 					return;
 				}
-				Fluid.Left.Set((int)Fluid.Left.Volume + num2, FluidDirections.FORWARD);
+				Fluid.Left.Set((int)Fluid.Left.Volume + Remainder, FluidDirections.FORWARD);
 			}
 		}
 	}

@@ -333,11 +333,11 @@ namespace TerrainEngine
 		{
 			radius = Math.Max(1, radius);
 			HeightMapContainer Copy = new HeightMapContainer(width, height);
-			float num = 1.0f / ((2 * radius + 1) * (2 * radius + 1));
+			float weight = 1.0f / ((2 * radius + 1) * (2 * radius + 1));
 			for (int y = 0; y < height; y++)
 			{
 				for (int x = 0; x < width; x++)
-					Copy.Set(x, y, num * Get(x, y));
+					Copy.Set(x, y, weight * Get(x, y));
 			}
 			for (int x = radius; x < width - radius; x++)
 			{
@@ -370,11 +370,11 @@ namespace TerrainEngine
 		{
 			radius = Math.Max(1, radius);
 			HeightMapContainer Copy = new HeightMapContainer(width, height);
-			float num = 1.0f / ((2 * radius + 1) * (2 * radius + 1));
+			float weight = 1.0f / ((2 * radius + 1) * (2 * radius + 1));
 			for (int y = 0; y < height; y++)
 			{
 				for (int x = 0; x < width; x++)
-					Copy.Set(x, y, num * Get(x, y));
+					Copy.Set(x, y, weight * Get(x, y));
 			}
 			for (int x = 0; x < width; x++)
 			{
@@ -403,11 +403,11 @@ namespace TerrainEngine
 		{
 			radius = Math.Max(1, radius);
 			HeightMapContainer Copy = new HeightMapContainer(width, height);
-			float num = 1.0f / ((2 * radius + 1) * (2 * radius + 1));
+			float weight = 1.0f / ((2 * radius + 1) * (2 * radius + 1));
 			for (int y = 0; y < height; y++)
 			{
 				for (int x = 0; x < width; x++)
-					Copy.Set(x, y, num * Get(x, y));
+					Copy.Set(x, y, weight * Get(x, y));
 			}
 			for (int x = radius; x < width - radius; x++)
 			{

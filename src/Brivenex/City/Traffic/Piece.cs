@@ -180,24 +180,24 @@ namespace Brivenex.City.Traffic
 		/// </summary>
 		public void SetTrafficType(bool front, bool right, bool back, bool left)
 		{
-			int num = 0;
+			int openSides = 0;
 			if (front)
 			{
-				num++;
+				openSides++;
 			}
 			if (right)
 			{
-				num++;
+				openSides++;
 			}
 			if (back)
 			{
-				num++;
+				openSides++;
 			}
 			if (left)
 			{
-				num++;
+				openSides++;
 			}
-			switch (num)
+			switch (openSides)
 			{
 			case 0:
 				RoadType = RoadType.NORMAL;

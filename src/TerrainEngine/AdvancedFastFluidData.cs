@@ -400,9 +400,7 @@ namespace TerrainEngine
             if (v < 0) { v = 0; } if (v > 1.0f) { v = 1.0f; }
             Level = (byte)(v / 1.0f * 255.0f);
 
-            if(LastOceanType > 0) { Type = (byte)LastOceanType;return; }
-            if (OceanTypes == null) { Type = 0; return; }
-            Type = OceanTypes[x * TotalVoxelsPerAxis + z];
+            Type = GetFluidType(x, z);
         }
 
         /// <summary>

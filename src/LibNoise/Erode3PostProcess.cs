@@ -170,9 +170,9 @@ namespace LibNoise
                 // Evaporation comes before the deposit step, so sediment is measured against the
                 // reduced water.
                 water.AddClip(-vaporization);
-                // f2 is reused as scratch here: sediment minus water is the amount moved from
-                // sediment back onto terrain, which leaves their sum unchanged.
-                f2 = sediment.copy().ContainerSubtract(water);
+                // f2 is reused as scratch here: sediment above the water, clipped at 0, is the
+                // amount moved from sediment back onto terrain, which leaves their sum unchanged.
+                f2 = sediment.copy().ContainerSubtract(water).AddClip(0f);
 
                 sediment.ContainerSubtract(f2);
                 Container.ContainerAdd(f2);

@@ -423,13 +423,13 @@ namespace TerrainEngine
 				for (y++; y < height - radius; y++)
 				{
 					float maskval = mask.Get(x, y);
+					for (int s = -radius; s < radius + 1; s++)
+					{
+						sum -= Copy.Get(x + s, y - radius - 1);
+						sum += Copy.Get(x + s, y + radius);
+					}
 					if (maskval > 0)
 					{
-						for (int s = -radius; s < radius + 1; s++)
-						{
-							sum -= Copy.Get(x + s, y - radius - 1);
-							sum += Copy.Get(x + s, y + radius);
-						}
 						Set(x, y, maskval * sum + (1 - maskval) * Get(x, y));
 					}
 				}

@@ -55,4 +55,41 @@ public class NoiseTests
         // The east neighbour took half the drop and handed half of it on along the sweep.
         Assert.Equal(0.1f, Map.Heights[3 * 8 + 4], 5);
     }
+
+    /// <summary>
+    /// Rain on a flat map moves no water, so the sediment left above the evaporated water is none
+    /// and the ground keeps its height.
+    /// </summary>
+    [Fact]
+    public void Erode3LeavesAFlatMapUnderRainAsItWas()
+    {
+        HeightMapContainer Map = new HeightMapContainer(8).Fill(0.5f);
+        Erode3PostProcess Erode = new Erode3PostProcess { rain_map = new HeightMapContainer(8).Fill(0.1f), vaporization = 0.05f, rain_freq = 1, iterations = 2 };
+
+        Erode.Process(null, Map);
+
+        Assert.All(Map.Heights, h => Assert.Equal(0.5f, h, 5));
+    }
+
+    /// <summary>
+    /// A masked smooth blurs each cell of mask 1 as the unmasked smooth does, also past a row of
+    /// mask 0, whose cells keep their heights.
+    /// </summary>
+    [Fact]
+    public void MaskedSmoothSkipsMaskedRowsAndBlursTheRest()
+    {
+        HeightMapContainer Plain = new HeightMapContainer(8), Masked = new HeightMapContainer(8);
+        HeightMapContainer All = new HeightMapContainer(8).Fill(1f), Mask = new HeightMapContainer(8).Fill(1f);
+        for (int i = 0; i < 64; i++)
+            Plain.Heights[i] = Masked.Heights[i] = (i * 0.37f) % 1f;
+        for (int x = 0; x < 8; x++)
+            Mask.Set(x, 3, 0f);
+
+        Plain.smooth(1, All);
+        Masked.smooth(1, Mask);
+
+        for (int x = 0; x < 8; x++)
+            for (int y = 0; y < 8; y++)
+                Assert.Equal(y == 3 ? (x * 8 + y) * 0.37f % 1f : Plain.Get(x, y), Masked.Get(x, y), 5);
+    }
 }

@@ -216,12 +216,12 @@ namespace TerrainEngine
             FList<IServerPlugin> Current = Plugins;
             for (int s = 0; s < Current.Count; s++)
             {
-                Current.array[s].OnServerAfterUpdate(Thread, this);
+                Current.array[s].OnServerBeforeUpdate(Thread, this);
             }
             this.WorldUpdate(Thread);
             for (int s = 0; s < Current.Count; s++)
             {
-                Current.array[s].OnServerBeforeUpdate(Thread, this);
+                Current.array[s].OnServerAfterUpdate(Thread, this);
             }
             return false;
         }
@@ -576,7 +576,7 @@ namespace TerrainEngine
         {
             // The queue alone is not enough. A dequeued block stays in progress until its callback
             // has run.
-            return this.SavingBlocks.Count > 0 || this.SavingBlock == true || this.TerrainSave.IsWorking == true;
+            return this.SavingBlocks.Count > 0 || this.SavingBlock > 0 || this.TerrainSave.IsWorking == true;
         }
         public void AddBlockToSave(TerrainBlockServer Block, OnBlockEventDelegate OnSaved)
         {
@@ -587,16 +587,16 @@ namespace TerrainEngine
                 this.SavingBlocks.Enqueue(new TempTerrainEvent(Block, OnSaved));
             }
         }
-        bool SavingBlock = false;
+        int SavingBlock = 0;
         private bool GetBlockToSave(ref TempTerrainEvent Info)
         {
             lock (this.SavingBlocks)
             {
                 if (this.SavingBlocks.Count > 0)
                 {
-                    // SavingBlock is set under the same lock as the dequeue, so IsSaving sees no
-                    // gap between taking a block and saving it.
-                    this.SavingBlock = true;
+                    // SavingBlock counts the saves in progress and is raised under the same lock
+                    // as the dequeue, so IsSaving sees no gap between taking a block and saving it.
+                    Interlocked.Increment(ref this.SavingBlock);
                     Info = this.SavingBlocks.Dequeue();
                     return true;
                 }
@@ -613,7 +613,10 @@ namespace TerrainEngine
             if (GetBlockToSave(ref Info) == true)
             {
                 if (Info.Block == null)
+                {
+                    Interlocked.Decrement(ref this.SavingBlock);
                     return false;
+                }
 
                 if (ThreadManager.EnableStats == true)
                 {
@@ -638,7 +641,7 @@ namespace TerrainEngine
                 {
                     Thread.AddStats("[Server][Save][SaveTerrain]", Thread.Time(), false);
                 }
-                this.SavingBlock = false;
+                Interlocked.Decrement(ref this.SavingBlock);
                 return true;
             }
             return false;

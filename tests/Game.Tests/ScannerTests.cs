@@ -283,6 +283,9 @@ public class ScannerTests : GameTest
         Run("wait 2");
         Assert.True(Storey.RoofData.RoofHeight > Height);
         Assert.Equal(Storey.RoofData.RoofHeight, Storey.Roof.Mesh.bounds.max.y - Storey.Roof.Mesh.bounds.min.y, 1);
+        // The roof's collider has the built shape: a ray down its middle hits it.
+        Vector3 Middle = Storey.Roof.transform.TransformPoint(Storey.Roof.Mesh.bounds.center);
+        Assert.Contains(Physics.RaycastAll(Middle + Vector3.up * 50, Vector3.down, 100, 1 << 25), Hit => Hit.collider == Storey.Roof.MeshCollider);
     }
 
     /// <summary>

@@ -41,7 +41,7 @@ namespace Brivenex.City.Design.Roof
 
         /// <summary>
         /// This adds a filter, renderer and collider, so call it once per GameObject. The
-        /// collider's sharedMesh is the same Mesh object that Build fills.
+        /// collider's sharedMesh is the same Mesh object that Build fills and assigns again.
         /// </summary>
         public void Initialize(int index)
         {
@@ -1057,6 +1057,10 @@ namespace Brivenex.City.Design.Roof
             // Normals must be recalculated before tangents, which read Mesh.normals.
             Mesh.RecalculateNormals();
             CalculateMeshTangents(Mesh);
+
+            // Reassigned after every build because a MeshCollider only takes on the mesh's shape
+            // when sharedMesh is set.
+            MeshCollider.sharedMesh = Mesh;
         }
 
         /// <summary>

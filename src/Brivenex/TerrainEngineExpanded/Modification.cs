@@ -126,14 +126,20 @@ namespace Brivenex.TerrainEngineExpanded
                     // gives (3, 13, -2). Unlocked, the same hit gives (3, 7, -2).
                     if (LockHeight == true)
                     {
-                        this.CubeModifier.transform.localPosition = LockedOffset;
+                        if (CubeModifier != null)
+                        {
+                            this.CubeModifier.transform.localPosition = LockedOffset;
+                        }
                         this.transform.position = new Vector3 (Mathf.Round (target.Value.x), Mathf.Ceil (this.transform.position.y), Mathf.Round (target.Value.z));
 
                         UpdateStrictVoxel ();
                     }
                     else
                     {
-                        this.CubeModifier.transform.localPosition = Vector3.zero;
+                        if (CubeModifier != null)
+                        {
+                            this.CubeModifier.transform.localPosition = Vector3.zero;
+                        }
                         this.transform.position = new Vector3 (Mathf.Round (target.Value.x), Mathf.Round (target.Value.y), Mathf.Round (target.Value.z));
 
                         UpdateStrictVoxel ();
@@ -274,7 +280,10 @@ namespace Brivenex.TerrainEngineExpanded
                 ModificationStyle = ModificationStyle.CUBE;
 
                 CubeModifier.gameObject.SetActive (true);
-                SphereModifier.gameObject.SetActive (false);
+                if (SphereModifier != null)
+                {
+                    SphereModifier.gameObject.SetActive (false);
+                }
         
                 if (OnTerrainModificationStyleChange != null)
                 {
@@ -294,7 +303,10 @@ namespace Brivenex.TerrainEngineExpanded
                 ModificationStyle = ModificationStyle.SPHERE;
 
                 SphereModifier.gameObject.SetActive (true);
-                CubeModifier.gameObject.SetActive (false);
+                if (CubeModifier != null)
+                {
+                    CubeModifier.gameObject.SetActive (false);
+                }
         
                 if (OnTerrainModificationStyleChange != null)
                 {

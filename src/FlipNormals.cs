@@ -5,8 +5,8 @@ public class FlipNormals : MonoBehaviour {
 	void Start() {
 		Debug.Log("Flip");
 		MeshFilter filter = GetComponent<MeshFilter>();
-		// Alters sharedMesh, so every user flips; each Start flips again.
-		Mesh mesh = filter.sharedMesh;
+		// Flips this object's own copy of the mesh, so other users of the shared mesh keep theirs.
+		Mesh mesh = filter.mesh;
 		Vector3[] normals = mesh.normals;
 		for (int i = 0; i < normals.Length; i++) {
 			normals[i] = -normals[i];

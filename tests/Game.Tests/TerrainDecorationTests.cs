@@ -222,6 +222,27 @@ public class TerrainDecorationTests : GameTest
         StepUntil(() => UnityEngine.Object.FindObjectsOfType<FlammableScript>().Length > 1, 120, "the fire spread");
     }
 
+    /// <summary>
+    /// Two objects showing one mesh, each with FlipNormals: each shows the normals turned over,
+    /// and the shared mesh keeps its own.
+    /// </summary>
+    [Fact]
+    public void FlipNormalsTurnsEachObjectsNormalsAndKeepsTheSharedMesh()
+    {
+        Mesh Shared = new Mesh { vertices = new[] { Vector3.zero, Vector3.right, Vector3.forward }, normals = new[] { Vector3.up, Vector3.up, Vector3.up } };
+        MeshFilter[] Filters = new MeshFilter[2];
+        for (int i = 0; i < 2; i++)
+        {
+            Filters[i] = new GameObject("Inside" + i).AddComponent<MeshFilter>();
+            Filters[i].sharedMesh = Shared;
+            Filters[i].gameObject.AddComponent<FlipNormals>();
+        }
+        EngineHost.Step(1);
+
+        Assert.All(Filters, F => Assert.All(F.sharedMesh.normals, N => Assert.True(N == Vector3.down)));
+        Assert.All(Shared.normals, N => Assert.True(N == Vector3.up));
+    }
+
     [Fact]
     public void FirstLoadingEventsFireAsTheTerrainLoads()
     {

@@ -44,7 +44,7 @@ namespace TerrainEngine
             {
                 Fluids = new FluidInfo[VoxelPerChunk * VoxelPerChunk * VoxelPerChunk];
             }
-            if(Dirty == null)
+            if(Dirty == null || Dirty.Length < VoxelPerChunk * VoxelPerChunk * VoxelPerChunk)
             {
                 Dirty = new BitArray(VoxelPerChunk * VoxelPerChunk * VoxelPerChunk);
             }else

@@ -190,6 +190,13 @@ public class FluidTests : GameTest
 
         // What flowed into the hole left the water beside it: the world holds as much as before.
         Assert.Equal(Before, Water(Manager));
+
+        // A flow taken again from the pool for a larger chunk marks its cells past the first size.
+        AdvancedFluidFlow Reused = new AdvancedFluidFlow();
+        Reused.Init(Data.VoxelPerChunk + 2);
+        Reused.Init(Data.VoxelPerChunk + 4);
+        Reused.Set(Reused.Fluids.Length - 1, Type, 1, AdvancedFastFluidData.FluidDirections.NONE);
+        Assert.True(Reused.Dirty[Reused.Fluids.Length - 1]);
     }
 
     /// <summary>

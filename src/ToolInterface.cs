@@ -286,12 +286,12 @@ public class ToolInterface : MonoBehaviour
 
     /// <summary>
     /// Shifts down by a quarter voxel before dividing, so a hit lying on a voxel boundary falls
-    /// into the lower cell. With Scale 1, P = 3.0 gives 2.75, which becomes 2. The cast truncates
-    /// toward zero, so P = -0.5 gives 0, not -1.
+    /// into the lower cell. With Scale 1, P = 3.0 gives 2.75, which becomes 2. It floors, so
+    /// P = -0.5 gives -1.
     /// </summary>
     public int GetVoxelPoint(float P)
     {
-        return (int)((P - Scale * 0.25f) / Scale);
+        return Mathf.FloorToInt((P - Scale * 0.25f) / Scale);
     }
 
     public float GetWorldPoint(int P)
@@ -311,8 +311,11 @@ public class ToolInterface : MonoBehaviour
             return;
         }
 
-        // Reassigned every step, so a camera set in the inspector is replaced by Camera.main here.
-        CurrentCam = Camera.main;
+        // A camera set in the inspector is kept; Camera.main is taken only when none is set.
+        if (CurrentCam == null)
+        {
+            CurrentCam = Camera.main;
+        }
         if (CurrentCam == null)
         {
             return;

@@ -315,6 +315,11 @@ public class TerrainEditTests : GameTest
         ToolInterface Interface = Editor.AddComponent<ToolInterface>();
         Editor.AddComponent<PlaceTool>();
         Interface.Layer = 256;
+        // The editor picks through the camera set on it while Camera.main looks up.
+        Camera Own = new GameObject("Editor Camera").AddComponent<Camera>();
+        Own.transform.SetPositionAndRotation(Camera.main.transform.position, Camera.main.transform.rotation);
+        Interface.CurrentCam = Own;
+        Camera.main.transform.rotation = Quaternion.Euler(-90, 0, 0);
         Editor.SetActive(true);
         Input.HostSetMousePosition(new Vector3(Screen.width / 2f, Screen.height / 2f, 0));
         for (int i = 0; i < 3; i++)
@@ -324,6 +329,9 @@ public class TerrainEditTests : GameTest
         }
         Assert.Equal(1, Interface.TypeId);
         Assert.True(Interface.ChunkRef.IsValid());
+        Camera.main.transform.rotation = Own.transform.rotation;
+        // Hits at negative coordinates fall into the cell below, as positive ones do.
+        Assert.Equal(-1, Interface.GetVoxelPoint(-0.5f * Interface.Scale));
 
         RaycastHit Hit;
         Assert.True(Aim(out Hit));
